@@ -1,0 +1,7 @@
+namespace Jalvirel.Serialization
+{
+    /// <summary>
+    /// Called with the ItemState produced on success.
+    /// </summary>
+    public delegate void OnItemStateSuccessHandler(ItemState itemState);
+}

@@ -1,0 +1,14 @@
+using Jalvirel.VR.Tools.Selector;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Jalvirel.VR.Tools
+{
+    public interface IImerseCreatorToolUI
+    {
+        /// <summary>
+        /// Returns the RectTransform panels that make up the tool's UI.
+        /// </summary>
+        RectTransform[] GetPanels();
+    }
+}
