@@ -10,8 +10,8 @@ public class ActionDisplayNameAttribute : Attribute {
   /// <summary>
   /// Limited to classes, one per class, and not inherited by subclasses.
   /// </summary>
-  public ActionDisplayNameAttribute( string DisplayName, int OrderOverride = -1 ) {
+  public ActionDisplayNameAttribute( string DisplayName, int priority = -1 ) {
     this.DisplayName = DisplayName;
-    this.OrderOverride = OrderOverride;
+    this.OrderOverride = priority;
   }
 }

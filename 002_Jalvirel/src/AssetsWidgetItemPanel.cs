@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
-using static Utils;
+using static Jalvirel.Utils;
 /// <summary>
 /// Holds the transform that item buttons are parented under.
 /// </summary>

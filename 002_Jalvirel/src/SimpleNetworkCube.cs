@@ -132,7 +132,7 @@ public class SimpleNetworkCube : MonoBehaviour {
 		Debug.LogWarning("Late registration for "+ sceneId, go );
 		MSNetworkDesignator msd = go.AddComponent<MSNetworkDesignator>();
 		msd.sceneId = sceneId;
-		msd.tickRate = MSNetworkDesignator.TickUpdatePriority.HIGH;
+		msd.tickRate = MSNetworkDesignator.TickUpdatePriority.High;
 		msd.customFloats = new float[1]; msd.customFloats[0] = 5f;
 		// Let the system know we are finishing this custom instantiate, and this is the object associated with the scene id.  This allows MSNetwork to push any messages that arrived before this object was made the correct scale, etc
 		MSNetwork.CustomGOCreated( sceneId, go );

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class MSButtonActionsStub : UnityEngine.MonoBehaviour
 {
-	public enum Actions { GeneralConfigPanel, VoiceConfigPanel, FPSToggle, PingToggle, AvatarColorPicker, ChooseAvatarColor, InstantiateRemoteObject }
+	public enum Actions { GeneralConfigPanel, VoiceConfigPanel, FPSToggle, PingToggle, AvatarColorPicker, ChooseAvatarColor, InstantiateRemoteObject, CLOSE_PARENT_PANEL, SWITCH_TO_THIS_PANEL }
 	public Actions buttonAction;
 
 	public IEnumerator AddCallback(UnityEvent evt, UnityAction call)

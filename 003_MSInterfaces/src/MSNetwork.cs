@@ -123,7 +123,7 @@ public class MSNetwork
 		}
 	}
 
-	public static void InstantiateCustom(string objectDefinition, Vector3 pos, Quaternion rot, string sceneId, MSNetworkDesignator.TickUpdatePriority updatePriority)
+	public static void InstantiateCustom(string objectDefinition, Vector3 pos, Quaternion rot, string sceneId, MSNetworkDesignator.TickUpdatePriority updatePriority = MSNetworkDesignator.TickUpdatePriority.Medium)
 	{
 		NewCustomObjectQueue.Add(new CustomObjectDescriptor { definition = objectDefinition, position = pos, rotation = rot, sceneId = sceneId, networkId = -1, updatePriority = updatePriority });
 	}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class MSNetworkDesignator : MonoBehaviour 
 { 
-	public enum TickUpdatePriority { Lowest, Low, Medium, High, RealTIme }
+	public enum TickUpdatePriority { Lowest, Low, Medium, High, RealTIme, Max }
 
 	public delegate void VoidBoolCallback(bool b);
 

@@ -1,6 +1,3 @@
-using Jalvirel.Audio;
-using Jalvirel.BfEditor;
-using Jalvirel.BfEditor.PropertyDrawers;
 using Jalvirel.Widgets;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -93,7 +93,7 @@ namespace Jalvirel
       // SetOff always pauses; SetTo pauses only when every matching source is playing, and
       // otherwise unpauses them all.
       if (toggleType == JalvirelAction.ToggleType.SetOff ||
-          (toggleType == JalvirelAction.ToggleType.SetTo && !IsPausedOrStopped(clip)))
+          (toggleType == JalvirelAction.ToggleType.Toggle && !IsPausedOrStopped(clip)))
       {
         // Play/pause toggles will need to decide whether to play or to pause
         shouldPause = true;

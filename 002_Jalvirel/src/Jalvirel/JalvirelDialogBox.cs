@@ -72,7 +72,7 @@ namespace Jalvirel
 			ShowDialogWithOptions(message, new DialogButton { callback = onOkClicked, buttonText = "OK" });
 		}
 
-		public static void ShowOkCancelDialog(string message, GenericCallbackHolder onOkClicked, GenericCallbackHolder onCancelClicked)
+		public static void ShowOkCancelDialog(string message, GenericCallbackHolder onOkClicked, GenericCallbackHolder onCancelClicked = null)
 		{
 			ShowDialogWithOptions(message, new DialogButton { callback = onOkClicked, buttonText = "OK" },
 				new DialogButton { callback = onCancelClicked, buttonText = "Cancel" });

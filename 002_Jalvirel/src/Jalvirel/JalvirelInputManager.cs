@@ -198,7 +198,7 @@ namespace Jalvirel
     }
 
     // Smooth the zoom - smooth = 0..1
-    public static float smoothedScrollDelta(float smoothAmount)
+    public static float smoothedScrollDelta(float smoothAmount = 0.5f)
     {
       // The older samples are weighted 0.5, 0.25, 0.125, 0.125, summing to 1.
       var historyScroll =

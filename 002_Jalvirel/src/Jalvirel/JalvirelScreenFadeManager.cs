@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using Jalvirel.JalvirelRuntimeEditor;
 using Jalvirel.Serialization;
 using UnityEngine.SceneManagement;
 

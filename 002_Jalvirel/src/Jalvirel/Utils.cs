@@ -23,7 +23,7 @@ namespace Jalvirel
         public const string UntaggedTag = "Untagged";
         public const string DefaultSecondaryCursorTag = "Jalvirel Secondary Cursor";
 
-        public static bool IsPlayerTag(string tag)
+        public static bool IsPlayerTag(this string tag)
         {
             // The main camera counts as the player, so either tag passes.
             return tag == PlayerTag || tag == MainCameraTag;
@@ -184,7 +184,7 @@ namespace Jalvirel
             return FindObjectsCaching.Get<T>(tag);
         }
 
-        public static GameObject FindEventReceiverForGameObject<T>(GameObject go) where T : UnityEngine.EventSystems.IEventSystemHandler
+        public static GameObject FindEventReceiverForGameObject<T>(this GameObject go) where T : UnityEngine.EventSystems.IEventSystemHandler
         {
             if (go == null)
             {
@@ -272,7 +272,7 @@ namespace Jalvirel
         /// </summary>
         /// <param name="transform"></param>
         /// <returns></returns>
-        public static List<Transform> GetAllImmediateChildren(this Transform transform, bool includeRoot)
+        public static List<Transform> GetAllImmediateChildren(this Transform transform, bool includeRoot = false)
         {
             // Capacity holds every child, plus one slot for the root when requested.
             List<Transform> listOfChildren = new List<Transform>(transform.childCount + (includeRoot == true ? 1 : 0));
@@ -293,7 +293,7 @@ namespace Jalvirel
             return listOfChildren;
         }
 
-        public static Bounds GetBoundsOfObjectAndChildren(Transform parent)
+        public static Bounds GetBoundsOfObjectAndChildren(this Transform parent)
         {
             Quaternion originalRot = parent.transform.rotation;
             // Rotation is zeroed so the renderer bounds, which are axis aligned in world space,

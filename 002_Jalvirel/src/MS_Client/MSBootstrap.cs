@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.VR;
 using System.Collections;
 using MS_Interfaces;
-using MS_Interfaces.MSInterfaceTypes;
+using static MS_Interfaces.MSInterfaceTypes;
 using XInputDotNetPure;
 
 namespace MS_Client

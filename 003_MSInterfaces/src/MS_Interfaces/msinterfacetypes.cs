@@ -21,6 +21,11 @@ namespace MS_Interfaces {
             LeftStickY = 1,
             RightStickX = 2,
             RightStickY = 3,
+            // Older names, still used by MSBootstrap; same numbers as the axes above.
+            LEFT_STICK_X = LeftStickX,
+            LEFT_STICK_Y = LeftStickY,
+            RIGHT_STICK_X = RightStickX,
+            RIGHT_STICK_Y = RightStickY,
         }
 
         /// <summary>
@@ -37,6 +42,14 @@ namespace MS_Interfaces {
             TeleportTypeToggle = 6,
             Auxiliary = 7,
             LaserToggleRight = 8,
+            // Older names, still used by MSBootstrap's gamepad mapping; same numbers as the buttons above.
+            LEFT_SHOULDER = LaserToggle,
+            START = RecenterView,
+            RIGHT_SHOULDER = PTT,
+            A = IncAvatarColor,
+            X = DecAvatarColor,
+            Y = Auxiliary,
+            B = LaserToggleRight,
         }
 
         public delegate void VoidDelegate();

@@ -60,7 +60,7 @@ namespace Jalvirel.Assets
         }
 
         public Group() { }
-        public Group(string name, Group parent)
+        public Group(string name, Group parent = null)
         {
             this.parent = parent;
             this.Name = name;

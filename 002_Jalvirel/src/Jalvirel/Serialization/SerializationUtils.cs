@@ -226,7 +226,7 @@ namespace Jalvirel.Serialization
 
         }
 
-       public static void RecordShapeChange(GameObject go, int Id)
+       public static void RecordShapeChange(this GameObject go, int Id)
         {
           if(go == null)
               return;

@@ -409,7 +409,7 @@ namespace Jalvirel.VR {
 
 			bool hitFloor = Physics.SphereCast(vertRay, JalvirelPlayerManager.CharacterRadius, out floorPosition, rayDistance);
 
-			if( JalvirelDebug.logLevel == JalvirelDebug.LogLevel.DEBUG ) {
+			if( JalvirelDebug.logLevel == JalvirelDebug.LogLevel.Verbose ) {
 				JalvirelDebug.LogVerbose("Teleport test params: " + vertRay + ", " + JalvirelPlayerManager.Instance.characterSize + ", " + rayDistance + ", " + hitFloor);
 
 				if( floorPosition.transform != null ) {

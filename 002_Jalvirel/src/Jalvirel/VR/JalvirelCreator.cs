@@ -3,10 +3,7 @@ using System.Xml.Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Jalvirel.Tags;
 using Jalvirel.VR.Tools;
-using DataTag = Jalvirel.Tags.DataTag;
-using TagMetaData = Jalvirel.Tags.MetaData;
 
 namespace Jalvirel.VR
 {
@@ -930,16 +927,16 @@ namespace Jalvirel.VR
                 ivrdl.LimitPositionUseLocalGrid = DragManager.LimitPositionUseLocalGrid;
                 // A set freeze flag locks that axis. Otherwise the axis is left free, and the same
                 // rule applies to each position and rotation axis.
-                ivrdl.XAxisMoveMode = (DragManager.LimitPositionFreezeX) ? JalvirelVRDraggableLimits.AxisMode.FROZEN : JalvirelVRDraggableLimits.AxisMode.FREE;
-                ivrdl.YAxisMoveMode = (DragManager.LimitPositionFreezeY) ? JalvirelVRDraggableLimits.AxisMode.FROZEN : JalvirelVRDraggableLimits.AxisMode.FREE;
-                ivrdl.ZAxisMoveMode = (DragManager.LimitPositionFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.FROZEN : JalvirelVRDraggableLimits.AxisMode.FREE;
+                ivrdl.XAxisMoveMode = (DragManager.LimitPositionFreezeX) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                ivrdl.YAxisMoveMode = (DragManager.LimitPositionFreezeY) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                ivrdl.ZAxisMoveMode = (DragManager.LimitPositionFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
 
                 ivrdl.limitRotationToGrid = DragManager.LimitRotationToGrid;
                 ivrdl.RotationGridSize = DragManager.LimitRotationGridSize;
                 ivrdl.LimitRotationUseLocalGrid = DragManager.LimitRotationUseLocalGrid;
-                ivrdl.XAxisRotateMode = (DragManager.LimitRotationFreezeX) ? JalvirelVRDraggableLimits.AxisMode.FROZEN : JalvirelVRDraggableLimits.AxisMode.FREE;
-                ivrdl.YAxisRotateMode = (DragManager.LimitRotationFreezeY) ? JalvirelVRDraggableLimits.AxisMode.FROZEN : JalvirelVRDraggableLimits.AxisMode.FREE;
-                ivrdl.ZAxisRotateMode = (DragManager.LimitRotationFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.FROZEN : JalvirelVRDraggableLimits.AxisMode.FREE;
+                ivrdl.XAxisRotateMode = (DragManager.LimitRotationFreezeX) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                ivrdl.YAxisRotateMode = (DragManager.LimitRotationFreezeY) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                ivrdl.ZAxisRotateMode = (DragManager.LimitRotationFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
             }
 
             JalvirelVRDraggableRaycastLimits ivrdrl = go.GetComponent<JalvirelVRDraggableRaycastLimits>();

@@ -1,6 +1,4 @@
-using MS.Configurator;
 using UnityEngine;
-using Jalvirel.Widgets.Actions;
 
 namespace Jalvirel.Widgets
 {

@@ -1,16 +1,13 @@
 using JsonFx.Json;
 using Jalvirel.Serialization;
-using Jalvirel.Widgets.Buttons;
 using Jalvirel.VR;
 using System.Linq;
 using System;
 using System.Diagnostics;
 using Jalvirel.VR.Tools;
 using System.Collections.Generic;
-using Jalvirel.Interfaces;
 using System.Collections;
 using System.IO;
-using Jalvirel.Widgets.Actions;
 using UnityEngine;
 
 namespace Jalvirel.Widgets

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jalvirel.Assets;
 using Jalvirel.Serialization;
-using static Utils;
+using static Jalvirel.Utils;
 
 namespace Jalvirel.VR.Tools
 {
@@ -88,7 +88,7 @@ namespace Jalvirel.VR.Tools
         {
             // DestroyImmediate is used so the old panels are gone before new ones are built in
             // this same call, not at the end of the frame.
-            foreach (Transform item in GetAllImmediateChildren(transform))
+            foreach (Transform item in transform.GetAllImmediateChildren())
             {
                 DestroyImmediate(item.gameObject);
             }

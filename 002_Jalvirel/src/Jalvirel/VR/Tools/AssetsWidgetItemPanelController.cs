@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using static Utils;
+using static Jalvirel.Utils;
 using Jalvirel.Serialization;
 
 namespace Jalvirel.VR.Tools
@@ -42,7 +42,7 @@ namespace Jalvirel.VR.Tools
                 if (item == null)
                     continue;
                 var itemGroups = item.GetComponent<Jalvirel.Assets.JalvirelGroup>();
-                if (IsNullOrEmpty(itemGroups.GetGroups()))
+                if (itemGroups.GetGroups().IsNullOrEmpty())
                     continue;
                 // Items with no JalvirelGroup, or with an empty group list, get no button.
                 var itemButton = Instantiate(button_Prefab, rootPanel.rootPanel.transform, false);
@@ -66,7 +66,7 @@ namespace Jalvirel.VR.Tools
 
         void ClearItemPanel()
         {
-            foreach (var item in GetAllImmediateChildren(rootPanel.rootPanel.transform))
+            foreach (var item in rootPanel.rootPanel.transform.GetAllImmediateChildren())
             {
                 DestroyImmediate(item.gameObject);
             }

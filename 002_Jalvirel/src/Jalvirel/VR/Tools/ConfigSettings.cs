@@ -8,7 +8,7 @@ namespace Jalvirel.VR.Tools
 		[SerializeField]
 		string _name;
 		public GameObject config;
-		public Jalvirel.VR.Tools.JalvirelUIButton button;
+		public Jalvirel.JalvirelUIButton button;
 
 		public ConfigSettings(string name, GameObject config)
 		{

@@ -1,7 +1,6 @@
 using Jalvirel;
 using UnityEngine;
 using UnityEngine.UI;
-using Vectrosity;
 
 namespace Jalvirel.VR.Tools {
 	/// <summary>

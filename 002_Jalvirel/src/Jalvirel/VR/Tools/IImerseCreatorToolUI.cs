@@ -1,4 +1,3 @@
-using Jalvirel.VR.Tools.Selector;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using Jalvirel.Assets;
 using Jalvirel.Serialization;
-using Jalvirel.Utils;
+using static Jalvirel.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;

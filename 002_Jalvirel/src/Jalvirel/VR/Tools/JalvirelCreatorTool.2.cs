@@ -1,4 +1,3 @@
-using Jalvirel.VR.Widgets;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Jalvirel.VR.Utils.Jalvirel.VR.Utils;
 using UnityEngine;
 
 namespace Jalvirel.VR.Tools

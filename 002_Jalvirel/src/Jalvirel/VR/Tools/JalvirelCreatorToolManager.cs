@@ -3,23 +3,6 @@ using Jalvirel.VR.Tools;
 using Jalvirel.Widgets;
 using UnityEngine;
 
-/// <summary>
-/// Names the single tool the manager treats as equipped; None means no tool.
-/// </summary>
-public enum Tool
-{
-    None,
-    Selector,
-    Lines,
-    Shapes,
-    Tags,
-    Assets,
-    Materials,
-    Multiplayer,
-    Utilities,
-    Saver
-};
-
 namespace Jalvirel.VR.Tools
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using Jalvirel.BfEditor;
-using Jalvirel.BfEditor.Actions;
 
 namespace Jalvirel.VR.Tools
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.VR;
 using System.Collections;
 using System.Collections.Generic;
-using Jalvirel.BfEditor;
 using MS_Interfaces;
 using UnityEngine.UI;
 
@@ -317,7 +316,7 @@ namespace Jalvirel.VR.Tools
         public void ToggleMicrophone()
         {
             micStatus = !micStatus;
-            MSNetwork.SetMicStatus(micStatus ? MSNetwork.DesiredMicStatus.On : MSNetwork.DesiredMicStatus.Off, SetMicIndicator);
+            MSNetwork.SetMicStatus(micStatus ? MSNetwork.DesiredMicStatus.Unmuted : MSNetwork.DesiredMicStatus.Muted, SetMicIndicator);
             SetMicIndicator(micStatus);
         }
         

@@ -1,0 +1,103 @@
+// The example host: does Unity's part for the program. It sets the data folder, registers the scenes
+// (built in code, see Scenes.cs), loads the bootstrap scene and runs frames at a fixed game-time step,
+// reading one device-input command per typed line on standard input (see README.md).
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class Program
+    {
+        static readonly ConcurrentQueue<string> commands = new ConcurrentQueue<string>();
+
+        public static int Main(string[] args)
+        {
+            EngineHost.DataPath = args.Length > 0 ? args[0] : typeof(Program).Assembly
+                .GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "DataPath").Value;
+            Scenes.Register();
+            SceneManager.LoadScene(Scenes.Bootstrap);
+
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) commands.Enqueue(line);
+            }) { IsBackground = true }.Start();
+
+            int frameMs = (int)(EngineHost.FrameDelta * 1000);
+            while (true)
+            {
+                while (commands.TryDequeue(out string line))
+                {
+                    if (!Apply(line.Trim())) return 0;
+                }
+                EngineHost.Step();
+                Thread.Sleep(frameMs);
+            }
+        }
+
+        /// <summary>Applies one input command; false means quit.</summary>
+        public static bool Apply(string line)
+        {
+            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) return true;
+            try
+            {
+                switch (w[0].ToLowerInvariant())
+                {
+                    case "quit":
+                        Application.Quit();
+                        return false;
+                    case "frames":
+                        EngineHost.Step(int.Parse(w[1]));
+                        break;
+                    case "key":
+                        EngineHost.SetKey(Enum.Parse<KeyCode>(w[1], true), Held(w, 2));
+                        break;
+                    case "press":
+                        EngineHost.SetKey(Enum.Parse<KeyCode>(w[1], true), true);
+                        EngineHost.Step();
+                        EngineHost.SetKey(Enum.Parse<KeyCode>(w[1], true), false);
+                        break;
+                    case "mouse":
+                        EngineHost.SetMousePosition(new Vector3(F(w[1]), F(w[2]), 0));
+                        break;
+                    case "mousebutton":
+                        EngineHost.SetMouseButton(int.Parse(w[1]), Held(w, 2));
+                        break;
+                    case "click":
+                        int b = w.Length > 1 ? int.Parse(w[1]) : 0;
+                        EngineHost.SetMouseButton(b, true);
+                        EngineHost.Step();
+                        EngineHost.SetMouseButton(b, false);
+                        break;
+                    case "scroll":
+                        EngineHost.SetScroll(new Vector2(0, F(w[1])));
+                        break;
+                    case "axis":
+                        EngineHost.SetAxis(w[1], F(w[2]));
+                        break;
+                    case "button":
+                        EngineHost.SetButton(w[1], Held(w, 2));
+                        break;
+                    default:
+                        Console.WriteLine("unknown command: " + line);
+                        break;
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("bad command: " + line + " (" + e.Message + ")");
+            }
+            return true;
+        }
+
+        static bool Held(string[] w, int i) => w.Length <= i || w[i] != "up";
+        static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    }
+}

@@ -1,0 +1,56 @@
+// The host's scenes, built in code (the scene files of the Unity project are not here): each is
+// registered under the name the program loads it by.
+using MS_Client;
+using MS_Interfaces;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        public const string Bootstrap = "Bootstrap";
+        public const string Tour = "Tour";
+
+        public static void Register()
+        {
+            EngineHost.RegisterScene(Bootstrap, BuildBootstrap);
+            EngineHost.RegisterScene(Tour, BuildTour);
+        }
+
+        /// <summary>A root object with MSBootstrap and its scene definitions, set before it wakes.</summary>
+        static void BuildBootstrap()
+        {
+            var root = new GameObject("MSBootstrap");
+            root.SetActive(false);
+            var tour = Definition(root, Tour, "tour");
+            var boot = root.AddComponent<MSBootstrap>();
+            boot.customerId = "host";
+            boot.sceneDefinitions = new[] { tour };
+            boot.sceneToLoadAfterLogin = tour;
+            MainCamera();
+            root.SetActive(true);
+        }
+
+        static void BuildTour()
+        {
+            MainCamera();
+        }
+
+        static MSSceneConfiguration Definition(GameObject parent, string scene, string chatroom)
+        {
+            var go = new GameObject(scene + " definition");
+            go.transform.SetParent(parent.transform);
+            var def = go.AddComponent<MSSceneConfiguration>();
+            def.sceneName = scene;
+            def.chatroomName = chatroom;
+            return def;
+        }
+
+        static Camera MainCamera()
+        {
+            var go = new GameObject("Main Camera");
+            go.tag = "MainCamera";
+            return go.AddComponent<Camera>();
+        }
+    }
+}
