@@ -15,6 +15,7 @@ namespace Host
         {
             EngineHost.RegisterScene(Bootstrap, BuildBootstrap);
             EngineHost.RegisterScene(Tour, BuildTour);
+            EngineHost.RegisterScene(CreatorScene.Name, CreatorScene.Build);
         }
 
         /// <summary>A root object with MSBootstrap and its scene definitions, set before it wakes.</summary>
@@ -34,6 +35,11 @@ namespace Host
         static void BuildTour()
         {
             MainCamera();
+            // The loading screen that takes the visitor on to the creator scene.
+            var loader = new GameObject("Loading");
+            loader.SetActive(false);
+            loader.AddComponent<LoadSceneAdditive>().progressBar = loader.AddComponent<UnityEngine.UI.Image>();
+            loader.SetActive(true);
         }
 
         static MSSceneConfiguration Definition(GameObject parent, string scene, string chatroom)

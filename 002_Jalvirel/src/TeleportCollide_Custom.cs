@@ -73,7 +73,7 @@ public class TeleportCollide_Custom : TeleportCollideRoot
         yield return new WaitForSeconds(otherstuff2starts);
         otherstuff2.gameObject.SetActive(true);
         yield return new WaitForSeconds(otherstuff2stops);
-        otherstuff2.gameObject.SetActive(true);
+        otherstuff2.gameObject.SetActive(false);
 
     }
 

@@ -350,9 +350,7 @@ namespace JalvirelCollaborative
                 return;
             }
             Debug.Log("MSController: logged in, loading '" + jumpScene + "'");
-            currentScene = jumpScene;
-            sceneDirty = true;
-            SceneManager.LoadScene(jumpScene);
+            SceneManager.LoadScene(jumpScene);   // the room follows with activeSceneChanged / OnLevelWasLoaded
         }
 
         /// <summary>A new scene: objects of the old one are gone, join the room of the new one.</summary>

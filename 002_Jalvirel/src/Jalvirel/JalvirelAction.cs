@@ -95,6 +95,7 @@ namespace Jalvirel
         public JalvirelAction(Animate data) : this()
         {
             animateActionData = data;
+            SetCurrentAction(typeof(Animate));
         }
 
         public JalvirelAction(CallMethod data)
@@ -105,6 +106,7 @@ namespace Jalvirel
         public JalvirelAction(CreateOrDestroy data) : this()
         {
             createOrDestroyActionData = data;
+            SetCurrentAction(typeof(CreateOrDestroy));
             // The create and load-scene data keep the owning action's GUID in actionId, so the
             // GUID has to be assigned before this line.
             createOrDestroyActionData.actionId = GUID;
@@ -113,11 +115,13 @@ namespace Jalvirel
         public JalvirelAction(JumpToTarget data) : this()
         {
             jumpToTargetActionData = data;
+            SetCurrentAction(typeof(JumpToTarget));
         }
 
         public JalvirelAction(ManageCanvas data) : this()
         {
             manageCanvasActionData = data;
+            SetCurrentAction(typeof(ManageCanvas));
         }
 
         /// <summary>
@@ -132,16 +136,19 @@ namespace Jalvirel
         public JalvirelAction(PlayAudio data) : this()
         {
             playAudioActionData = data;
+            SetCurrentAction(typeof(PlayAudio));
         }
 
         public JalvirelAction(PlayVideo data) : this()
         {
             playVideoActionData = data;
+            SetCurrentAction(typeof(PlayVideo));
         }
 
         public JalvirelAction(SceneManagement data) : this()
         {
             sceneManagementActionData = data;
+            SetCurrentAction(typeof(SceneManagement));
             sceneManagementActionData.actionId = GUID;
         }
 
@@ -156,6 +163,7 @@ namespace Jalvirel
         public JalvirelAction(ToggleObject data) : this()
         {
             toggleObjectActionData = data;
+            SetCurrentAction(typeof(ToggleObject));
         }
 
         /// <summary>

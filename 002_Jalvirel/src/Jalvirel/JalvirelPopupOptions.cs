@@ -119,6 +119,7 @@ namespace Jalvirel
             {
                 this.canvas.UnRegisterForToggleEvents(OnCanvasToggled);
             }
+            JalvirelCanvasManager.OnWindowClosed(this);
             // Skips the lookup when the input manager no longer exists, e.g. during shutdown, so
             // it is not re-created.
             if(JalvirelInputManager.IsInstantiated)

@@ -163,6 +163,30 @@ namespace UnityEngine
             return s_Serializable[t] = ok;
         }
 
+        // As Unity's serializer does for a new script instance: a null serialized field of a script type gets an empty
+        // string, array or list, or a new instance of its serializable class (UnityEvent included), down to depth 7.
+        internal static void FillNullSerialized(object obj, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(obj.GetType()))
+            {
+                if (f.DeclaringType.Assembly == s_Engine) continue;
+                Type t = f.FieldType;
+                object v = f.GetValue(obj);
+                if (v == null)
+                {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (typeof(Object).IsAssignableFrom(t) || t.IsValueType || t.IsAbstract) continue;
+                    else if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+                    else v = Activator.CreateInstance(t, true);
+                    f.SetValue(obj, v);
+                }
+                if (!t.IsValueType && !t.IsArray && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(IEnumerable).IsAssignableFrom(t))
+                    FillNullSerialized(v, depth + 1);
+            }
+        }
+
         static bool ElementOk(Type e) => !e.IsArray && !(e.IsGenericType && e.GetGenericTypeDefinition() == typeof(List<>)) && Serializable(e);
 
         static bool HasRefs(Type t)

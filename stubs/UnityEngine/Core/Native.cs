@@ -175,6 +175,7 @@ namespace UnityEngine
                     if (req != null && !req.IsAbstract && typeof(Component).IsAssignableFrom(req) && !go.m_Components.Any(req.IsInstanceOfType))
                         AddComponent(go, req);
             var c = go.AddComponentRaw(t);
+            if (c is MonoBehaviour) Cloner.FillNullSerialized(c);
             if (c is MonoBehaviour mb) RefreshBehaviour(mb);
             return c;
         }

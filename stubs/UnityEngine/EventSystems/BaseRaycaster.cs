@@ -11,8 +11,6 @@ namespace UnityEngine.EventSystems
 
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
-        [Obsolete("Please use sortOrderPriority and renderOrderPriority", false)]
-        public virtual int priority => 0;
         public virtual int sortOrderPriority => int.MinValue;
         public virtual int renderOrderPriority => int.MinValue;
 

@@ -7,8 +7,8 @@ namespace UnityEngine.EventSystems
     [DisallowMultipleComponent]
     public class EventSystem : UIBehaviour
     {
-        private List<BaseInputModule> m_SystemInputModules = new List<BaseInputModule>();
-        private BaseInputModule m_CurrentInputModule;
+        [NonSerialized] private List<BaseInputModule> m_SystemInputModules = new List<BaseInputModule>();
+        [NonSerialized] private BaseInputModule m_CurrentInputModule;
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
 
         [SerializeField] private GameObject m_FirstSelected;

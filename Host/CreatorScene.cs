@@ -1,0 +1,535 @@
+// The "JalvirelCreator" scene (loaded by LoadSceneAdditive), built in code as the Unity scene and its prefabs would hold it:
+// the core systems with the VR input modules on the EventSystem, an OvrAvatar whose controllers the modules use, the
+// container parent the container manager looks up by name, a floor, and the JalvirelCreator with its prefabs (UI, selection
+// and drag managers, container, the nine tools), each with the objects and children their code looks up, binds or
+// instantiates. UI buttons are wired to the public methods the prefabs' inspector events name.
+using System;
+using System.Reflection;
+using Jalvirel;
+using Jalvirel.VR;
+using Jalvirel.Serialization;
+using Jalvirel.VR.Tools;
+using Jalvirel.Widgets;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class CreatorScene
+    {
+        public const string Name = "JalvirelCreator";
+
+        public static void Build()
+        {
+            Core();
+            var cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            cam.transform.position = new Vector3(0, 1.6f, -1);
+
+            // The avatar's tracked controllers: left hand holding the menu, right hand pointing ahead.
+            var avatar = new GameObject("OvrAvatar").AddComponent<OvrAvatar>();
+            avatar.ControllerLeft = Child(avatar.transform, "controller_left").AddComponent<OvrAvatarTouchController>();
+            avatar.ControllerRight = Child(avatar.transform, "controller_right").AddComponent<OvrAvatarTouchController>();
+            avatar.ControllerLeft.transform.position = new Vector3(-0.3f, 1.2f, 0);
+            avatar.ControllerRight.transform.position = new Vector3(0.3f, 1.2f, 0);
+
+            var floor = GameObject.CreatePrimitive(PrimitiveType.Plane);
+            floor.name = "Floor";
+            floor.transform.localScale = new Vector3(2, 1, 2);
+
+            new GameObject("Jalvirel Creator Containers(Clone)").AddComponent<UniqueId>();
+
+            var creatorGo = new GameObject("Jalvirel Creator Root");
+            creatorGo.SetActive(false);
+            var creator = creatorGo.AddComponent<JalvirelCreator>();
+            creator.JalvirelCreatorUIPrefab = UIPrefab();
+            creator.JalvirelCreatorSelectionManagerPrefab = SelectionManagerPrefab();
+            creator.JalvirelCreatorDragManagerPrefab = DragManagerPrefab();
+            creator.JalvirelCreatorContainerPrefab = Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer), typeof(UniqueId));
+            creator.MultiplayerToolPrefab = MultiplayerPrefab();
+            creator.SelectorToolPrefab = SelectorPrefab();
+            creator.LinesToolPrefab = LinesPrefab();
+            creator.ShapesToolPrefab = ShapesPrefab();
+            creator.TagsToolPrefab = TagsPrefab();
+            creator.AssetsToolPrefab = AssetsPrefab();
+            creator.MaterialsToolPrefab = MaterialsPrefab();
+            creator.UtilitiesToolPrefab = UtilitiesPrefab();
+            creator.SaverToolPrefab = SaverPrefab();
+            creatorGo.SetActive(true);
+        }
+
+        // ---- scene objects
+
+        /// <summary>The core systems, as JalvirelCoreSystems sets them up in the editor, with the VR modules on the EventSystem.</summary>
+        static void Core()
+        {
+            var core = new GameObject("Jalvirel Core Systems");
+            var cs = core.AddComponent<JalvirelCoreSystems>();
+            core.AddComponent<JalvirelFinder>();
+            cs.ProjectManager = Child(core.transform, "Project Settings").AddComponent<JalvirelProjectManager>();
+            cs.SceneManager = Child(core.transform, "Scene Settings").AddComponent<JalvirelSceneManager>();
+            cs.PlayerManager = Child(core.transform, "Player Settings").AddComponent<JalvirelPlayerManager>();
+            cs.ModuleManager = Child(core.transform, "Module Settings").AddComponent<JalvirelModuleManager>();
+            cs.SerializationManager = Child(core.transform, "Serialization Settings").AddComponent<JalvirelSerializationManager>();
+            var es = Child(core.transform, "Input Settings");
+            es.SetActive(false);
+            es.AddComponent<EventSystem>();
+            cs.InputManager = es.AddComponent<JalvirelInputManager>();
+            es.AddComponent<MultipleInputSystemSupport>();
+            var vr = es.AddComponent<JalvirelVRControllerInputModule>();
+            Set(vr, "showLaserPointerVisuals", false);
+            vr.usePrimaryCursor = false;
+            vr.useSecondaryCursor = false;
+            es.SetActive(true);
+            cs.EventSystem = es;
+        }
+
+        // ---- prefabs
+
+        static GameObject UIPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Jalvirel Creator UI");
+            var ui = root.AddComponent<JalvirelCreatorUI>();
+
+            var menuGo = Canvas(root.transform, "Main Menu");
+            var menu = menuGo.AddComponent<JalvirelCreatorUIMainMenu>();
+            menu.JalvirelCreatorUIMainMenuFullPanelBottom = Child(menuGo.transform, "Full Panel Bottom").AddComponent<Image>();
+            menu.JalvirelCreatorUIMainMenuCollapsedPanel = Child(menuGo.transform, "Collapsed Panel").AddComponent<Image>();
+            string[] tools = { "Lines", "Shapes", "Tags", "Assets", "Materials", "Saver", "Multiplayer", "Utilities", "Settings" };
+            Set(menu, "JalvirelCreatorUIMainMenuSelectorPanel", Rect(menuGo.transform, "Selector Panel").gameObject);
+            for (int i = 0; i < tools.Length; i++)
+            {
+                string t = tools[i];
+                Set(menu, "JalvirelCreatorUIMainMenu" + t + "Panel", Rect(menuGo.transform, t + " Panel").gameObject);
+                // The tool's menu button: shown unselected (click opens its panel) or selected (click closes it).
+                var open = Button(menuGo.transform, t + " Button", new Vector2(-300 + 75 * i, 200), Delegate<UnityAction>(menu, "OpenMainMenu" + t + "Panel"));
+                var close = Button(menuGo.transform, t + " Button Selected", new Vector2(-300 + 75 * i, 200), Delegate<UnityAction>(menu, "CloseMainMenu" + t + "Panel"));
+                Set(menu, "JalvirelCreatorUIMainMenuButton" + t + "UnSelected", open.gameObject);
+                Set(menu, "JalvirelCreatorUIMainMenuButton" + t + "Selected", close.gameObject);
+                var anim = Child(menuGo.transform, t + " Panel Animator").AddComponent<Animator>();
+                anim.AddParameter("PanelOpen", AnimatorControllerParameterType.Bool);
+                Set(menu, "JalvirelCreatorUI" + t + "PanelAnimator", anim);
+            }
+            ui.MainMenu = menu;
+
+            var containersGo = Canvas(root.transform, "Containers");
+            var containers = containersGo.AddComponent<JalvirelCreatorUIContainers>();
+            containers.ContainersBackground = Child(containersGo.transform, "Background").AddComponent<Image>();
+            containers.ContainerUIParent = Rect(containersGo.transform, "Container List");
+            containers.ContainerUIPrefab = ContainerUIPrefab();
+            Button(containersGo.transform, "Add Container", new Vector2(-100, -200), containers.AddContainer);
+            Button(containersGo.transform, "Duplicate Container", new Vector2(0, -200), containers.DuplicateContainer);
+            Button(containersGo.transform, "Remove Container", new Vector2(100, -200), containers.RemoveSelectedContainer);
+            ui.Containers = containers;
+
+            var selectedGo = Canvas(root.transform, "Selected Object");
+            var selected = selectedGo.AddComponent<JalvirelCreatorUISelectedObject>();
+            selected.SelectedObjectPanel = Rect(selectedGo.transform, "Selected Object Panel").gameObject;
+            foreach (var f in new[] { "Name", "UniqueId", "PositionX", "PositionY", "PositionZ", "RotationX", "RotationY", "RotationZ", "ScaleX", "ScaleY", "ScaleZ" })
+                Set(selected, "SelectedObject" + f, Text(selected.SelectedObjectPanel.transform, f));
+            Button(selected.SelectedObjectPanel.transform, "Duplicate", new Vector2(-100, -300), selected.DuplicateSelected);
+            Button(selected.SelectedObjectPanel.transform, "Delete", new Vector2(100, -300), selected.DeleteSelected);
+            ui.SelectedObject = selected;
+            return root;
+        }
+
+        static GameObject ContainerUIPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Container UI");
+            root.AddComponent<RectTransform>();
+            var cui = root.AddComponent<JalvirelCreatorContainerUI>();
+            cui.ContainerLabelText = Text(root.transform, "Label");
+            cui.Selector = Child(root.transform, "Selector");
+            var b = root.AddComponent<Image>();
+            root.AddComponent<Button>().onClick.AddListener(() => cui.SelectContainer(true));
+            return root;
+        }
+
+        static GameObject SelectionManagerPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Selection Manager");
+            var sm = root.AddComponent<JalvirelCreatorSelectionManager>();
+            sm.SelectionBoundingBox = Child(root.transform, "Selection Bounding Box");
+            return root;
+        }
+
+        static GameObject DragManagerPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Drag Manager");
+            var dm = root.AddComponent<JalvirelCreatorDragManager>();
+            dm.DragManagerMenuPanel = Rect(root.transform, "Drag Settings Panel");
+            var p = dm.DragManagerMenuPanel.transform;
+            foreach (var f in new[] { "LimitUseLocalAxis", "LimitPositionToGrid", "LimitPositionUseLocalGrid", "LimitPositionFreezeX", "LimitPositionFreezeY",
+                "LimitPositionFreezeZ", "LimitRotationToGrid", "LimitRotationUseLocalGrid", "LimitRotationFreezeX", "LimitRotationFreezeY", "LimitRotationFreezeZ",
+                "LimitPositionToRaycast" })
+            {
+                var toggle = Child(p, f).AddComponent<Toggle>();
+                toggle.onValueChanged.AddListener(_ => Delegate<Action>(dm, "Toggle" + f)());
+                Set(dm, f + "Toggle", toggle);
+            }
+            foreach (var f in new[] { "LimitPositionGridSize", "LimitRotationGridSize" })
+            {
+                var slider = Child(p, f).AddComponent<Slider>();
+                slider.onValueChanged.AddListener(_ => Delegate<Action>(dm, f + "Changed")());
+                Set(dm, f + "Slider", slider);
+                Set(dm, f + "Value", Text(p, f + " Value"));
+            }
+            return root;
+        }
+
+        static GameObject SelectorPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Selector");
+            var s = root.AddComponent<JalvirelSelectorWidget>();
+            s.SelectableLayers = ~0;
+            s.mainMenuUIPanels[0] = Rect(root.transform, "Selector Menu Panel");
+            return root;
+        }
+
+        static GameObject LinesPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Lines");
+            var w = root.AddComponent<JalvirelLinesWidget>();
+            w.mainMenuUIPanels[0] = Rect(root.transform, "Lines Menu Panel");
+            w.RightControllerItems = Child(root.transform, "Right Controller Items");
+            w.drawTarget = Child(w.RightControllerItems.transform, "Pen Tip").transform;
+            w.drawTarget.localPosition = new Vector3(0, 0, 0.05f);
+            var color = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            color.name = "Pen Colour";
+            color.transform.SetParent(w.RightControllerItems.transform, false);
+            color.GetComponent<Renderer>().material.color = Color.blue;
+            w.colorTarget = color;
+            var eraser = Child(w.RightControllerItems.transform, "Eraser");
+            w.eraser = eraser.AddComponent<LinesEraser>();
+            var rui = Child(w.RightControllerItems.transform, "Right Controller UI").AddComponent<LinesRightControllerUI>();
+            foreach (var f in new[] { "Draw", "StraightEdge", "StraightEdgeLocked", "StraightEdgeUnlocked", "Eraser" })
+                Set(rui, f, Child(rui.transform, f));
+            w.RightControllerUI = rui;
+            w.LeftControllerUI = Child(root.transform, "Left Controller UI");
+            w.MainMenuUI = Child(root.transform, "Main Menu UI");
+            var panel = w.mainMenuUIPanels[0].transform;
+            Button(panel, "Draw", new Vector2(-100, 0), w.SetToDraw);
+            Button(panel, "Straight Edge", new Vector2(0, 0), w.SetToStraightEdge);
+            Button(panel, "Eraser", new Vector2(100, 0), w.SetToEraser);
+
+            var line = EngineHost.CreatePrefab("Line");
+            line.AddComponent<LineRenderer>();
+            line.AddComponent<TaggerMarkupLineCollider>();
+            w.linePrefab = line;
+            return root;
+        }
+
+        static GameObject ShapesPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Shapes");
+            root.SetActive(false);
+            var w = root.AddComponent<JalvirelShapesWidget>();
+            w.mainMenuUIPanels[0] = Rect(root.transform, "Shapes Menu Panel");
+            w.CursorPrefab = Prefab("Shapes Cursor");
+            w.TargetTransform = Child(root.transform, "Target").transform;
+            var ui = Child(root.transform, "Shapes UI").AddComponent<ShapesUI>();
+            ui.MainMenuUI = Child(ui.transform, "Main Menu UI");
+            ui.LeftControllerUI = Child(ui.transform, "Left Controller UI");
+            ui.RightControllerUI = Child(ui.transform, "Right Controller UI");
+            ui.MainMenuPanel = Child(ui.transform, "Main Menu Panel");
+            ui.SettingsPanel = Child(ui.transform, "Settings Panel");
+            w.ShapesUI = ui;
+            w.ShapesTransformBox = TransformBox(root.transform);
+            var panel = w.mainMenuUIPanels[0].transform;
+            int i = 0;
+            foreach (var shape in new[] { PrimitiveType.Cube, PrimitiveType.Sphere, PrimitiveType.Cylinder })
+            {
+                var piece = Piece(shape);
+                Button(panel, shape + " Button", new Vector2(-100 + 100 * i++, 0), () => w.SpawnPiece(piece));
+            }
+            root.SetActive(true);
+            return root;
+        }
+
+        /// <summary>A shape piece prefab: a primitive with ShapableObject, UniqueId and drag limits.</summary>
+        static GameObject Piece(PrimitiveType shape)
+        {
+            var primitive = GameObject.CreatePrimitive(shape);
+            var prefab = EngineHost.CreatePrefab(shape.ToString());
+            var mesh = primitive.GetComponent<MeshFilter>().sharedMesh;
+            prefab.AddComponent<MeshFilter>().sharedMesh = mesh;
+            prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(primitive.GetComponent<Renderer>().sharedMaterial);
+            prefab.AddComponent<BoxCollider>().size = mesh.bounds.size;
+            UnityEngine.Object.DestroyImmediate(primitive);
+            prefab.AddComponent<UniqueId>();
+            prefab.AddComponent<JalvirelVRDraggableObject>();
+            prefab.AddComponent<ShapableObject>().DraggableLimits = prefab.AddComponent<JalvirelVRDraggableLimits>();
+            return prefab;
+        }
+
+        static ShapesTransformBox TransformBox(Transform parent)
+        {
+            var go = Child(parent, "Shapes Transform Box");
+            go.SetActive(false);
+            var box = go.AddComponent<ShapesTransformBox>();
+            box.GizmoAnchorBox = Child(go.transform, "Gizmo Anchor Box").transform;
+            box.Gizmos = Child(go.transform, "Gizmos").transform;
+            box.tempObject = Child(go.transform, "Temp");
+            foreach (var f in typeof(ShapesTransformBox).GetFields())
+            {
+                if (f.Name.StartsWith("GizmoAnchor") && f.FieldType == typeof(Transform) && f.GetValue(box) == null)
+                    f.SetValue(box, Child(box.GizmoAnchorBox, f.Name).transform);
+                else if (f.FieldType == typeof(Gizmo))
+                {
+                    var g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                    g.name = f.Name;
+                    g.transform.SetParent(box.Gizmos, false);
+                    g.transform.localScale = Vector3.one * 0.02f;
+                    f.SetValue(box, g.AddComponent<Gizmo>());
+                }
+            }
+            return box;
+        }
+
+        static GameObject TagsPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Tags");
+            var w = root.AddComponent<JalvirelTagsWidget>();
+            w.mainMenuUIPanels[0] = Rect(root.transform, "Tags Menu Panel");
+            w.LeftControllerUI = Child(root.transform, "Left Controller UI");
+            w.MainMenuUI = Child(root.transform, "Main Menu UI");
+            var hudGo = Child(root.transform, "Tags HUD");
+            hudGo.SetActive(false);
+            var hud = hudGo.AddComponent<TaggerHUD>();
+            hud.noteCanvas = Canvas(hudGo.transform, "Note Canvas").GetComponent<Canvas>();
+            hud.displayText = Text(hud.noteCanvas.transform, "Display Text");
+            Button(hud.noteCanvas.transform, "Close", new Vector2(-100, -200), hud.CloseNote);
+            Button(hud.noteCanvas.transform, "Delete", new Vector2(100, -200), hud.DeleteNote);
+            hudGo.SetActive(true);
+            w.TagsHUD = hudGo;
+
+            // The note prefab: a small board with its title; clicking it selects the note.
+            var note = EngineHost.CreatePrefab("Note");
+            note.SetActive(false);
+            note.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.01f);
+            var tn = note.AddComponent<TaggerNote>();
+            tn.noteTitle = Text(note.transform, "Title");
+            note.AddComponent<Button>().onClick.AddListener(tn.SelectNote);
+            note.SetActive(true);
+
+            var create = Child(w.mainMenuUIPanels[0].transform, "Create Note");
+            create.AddComponent<Image>();
+            w.createButton = create.AddComponent<JalvirelUIButton>();
+            var action = new JalvirelAction.CreateOrDestroy { Type = JalvirelAction.CreateOrDestroy.CreateOrDestroyType.Create };
+            action.PrefabCollection.SingleObject = note;
+            action.targetTransform = w.LeftControllerUI.transform;
+            w.createButton.actionCollection.Add(new JalvirelAction(action));
+            return root;
+        }
+
+        static GameObject AssetsPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Assets");
+            root.AddComponent<ICAssetBundleManager>();
+            var w = root.AddComponent<JalvirelAssetsWidget>();
+            var uiGo = Rect(root.transform, "Assets UI").gameObject;
+            var ui = uiGo.AddComponent<JalvirelAssetsWidgetUI>();
+            ui.Item_Panel = Rect(uiGo.transform, "Item Panel");
+            ui.Group_Panel = Rect(uiGo.transform, "Group Panel");
+            ui.Store_Panel = Rect(uiGo.transform, "Store Panel");
+            var store = ui.Store_Panel.gameObject.AddComponent<AssetWidgetStorePanel>();
+            store.ScrollViewContentRoot = Rect(ui.Store_Panel, "Content");
+            ui.Tab_Panel = Rect(uiGo.transform, "Tab Panel");
+            w.Asset_UI = ui;
+            w.ItemPanelController = Child(root.transform, "Item Panel Controller").AddComponent<AssetsWidgetItemPanelController>();
+            w.GroupPanelController = Child(root.transform, "Group Panel Controller").AddComponent<AssetsWidgetGroupNavigationController>();
+            w.GroupPanelController.ItemsPanelController = w.ItemPanelController;
+            return root;
+        }
+
+        static GameObject MaterialsPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Materials");
+            var w = root.AddComponent<JalvirelMaterialsPainterWidget>();
+            w.mainMenuUIPanels[0] = Rect(root.transform, "Materials Menu Panel");
+            var brush = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            brush.name = "Paint Brush";
+            brush.transform.SetParent(root.transform, false);
+            UnityEngine.Object.DestroyImmediate(brush.GetComponent<Collider>());
+            brush.GetComponent<Renderer>().material.color = Color.red;
+            w.paintBrush = brush.GetComponent<Renderer>();
+            var panel = w.mainMenuUIPanels[0].transform;
+            var ui = Child(panel, "Materials Painter UI").AddComponent<JalvirelMaterialsPainterUI>();
+            ui.grabSetSwitch = Child(ui.transform, "Grab Set Switch").AddComponent<Image>();
+            Text(ui.grabSetSwitch.transform, "Label");
+            ui.paletteOne = Palette(ui.transform, "Palette One");
+            ui.paletteTwo = Palette(ui.transform, "Palette Two");
+            ui.paletteThree = Palette(ui.transform, "Palette Three");
+            ui.paletteFour = Palette(ui.transform, "Palette Four");
+            w.materialsPainter_UI = ui;
+            Button(panel, "Grab Or Set", new Vector2(-150, 0), ui.ToggleGrabbingAndSetting);
+            Button(panel, "Undo", new Vector2(-50, 0), w.Undo);
+            Button(panel, "Redo", new Vector2(50, 0), w.Redo);
+            Button(panel, "Reset Brush", new Vector2(150, 0), w.ResetPaintBrush);
+            return root;
+        }
+
+        static Image Palette(Transform parent, string name)
+        {
+            var img = Child(parent, name).AddComponent<Image>();
+            img.material = new Material(Shader.Find("Standard"));
+            Child(img.transform, "Swatch").AddComponent<RawImage>();
+            return img;
+        }
+
+        static GameObject UtilitiesPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Utilities");
+            var w = root.AddComponent<JalvirelTapeMeasureUtility>();
+            w.mainMenuUIPanels[0] = Rect(root.transform, "Utilities Menu Panel");
+            w.LeftControllerUI = Child(root.transform, "Left Controller UI");
+            w.lengthDisplayMetric = Text(w.LeftControllerUI.transform, "Length Metric");
+            w.lengthDisplayImperial = Text(w.LeftControllerUI.transform, "Length Imperial");
+            w.hitIndicator = Child(root.transform, "Hit Indicator");
+            var panel = w.mainMenuUIPanels[0].transform;
+            Button(panel, "New Measurement", new Vector2(-100, 0), w.CreateNewMeasurement);
+            Button(panel, "Change Units", new Vector2(100, 0), w.ChangeUnits);
+
+            var line = EngineHost.CreatePrefab("Measurement");
+            line.SetActive(false);
+            var tml = line.AddComponent<TapeMeasureLine>();
+            tml.rend = line.AddComponent<LineRenderer>();
+            tml.rend.numPositions = 2;
+            tml.measurementUI = Child(line.transform, "Measurement UI");
+            tml.lengthTextMetric = Text(tml.measurementUI.transform, "Metric");
+            tml.lengthTextImperial = Text(tml.measurementUI.transform, "Imperial");
+            tml.startPointIndicator = Child(line.transform, "Start");
+            tml.endPointIndicator = Child(line.transform, "End");
+            line.SetActive(true);
+            w.linePrefab = line;
+            return root;
+        }
+
+        static GameObject MultiplayerPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Multiplayer");
+            var w = root.AddComponent<JalvirelMultiplayerWidget>();
+            w.leftControllerUI = Child(root.transform, "Left Controller UI");
+            w.mainUIPanels = new[] { Rect(root.transform, "Multiplayer Menu Panel") };
+            foreach (var f in new[] { "avatarTab", "visitorsTab", "settingsTab", "enterTab", "exitTab" })
+                Set(w, f, Child(w.mainUIPanels[0].transform, f));
+            w.micStatusTexture = Child(w.mainUIPanels[0].transform, "Mic Status").AddComponent<Image>();
+            w.avatarBodies = new GameObject[0];
+            w.bodyPositionMarkers = new Transform[0];
+            w.avatarMaterialDemos = new GameObject[0];
+            w.materialPositionMarkers = new Transform[0];
+            w.colorChoiceBlocks = new Transform[0];
+            w.selectedAvatarPosition = Child(root.transform, "Selected Avatar").transform;
+            w.selectedFinishPosition = Child(root.transform, "Selected Finish").transform;
+            w.selectedColorPosition = Child(root.transform, "Selected Colour").transform;
+            return root;
+        }
+
+        static GameObject SaverPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Saver");
+            var w = root.AddComponent<JalvirelConfigurationSaverWidget>();
+            w.mainMenuUIPanels[0] = Rect(root.transform, "Saver Menu Panel");
+            var panel = w.mainMenuUIPanels[0].transform;
+            var uiGo = Child(panel, "Saver UI");
+            var ui = uiGo.AddComponent<ConfigurationSaverUI>();
+            foreach (var f in new[] { "LoadPanel_Offline", "LoadPanel_Online", "SavePanel", "ButtonViewPanel_Offline", "ButtonViewPanel_Online", "MainPanel",
+                "SaveButtons_Offline", "SaveButtons_Online" })
+                Set(ui, f, Child(uiGo.transform, f));
+            ui.saveFileNameField = Text(ui.SavePanel.transform, "File Name");
+            ui.loadFileButtonsRoot = Rect(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
+            ui.loadFileButtonsRoot_Online = Rect(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
+            w.saverUI = uiGo;
+            w.saveFileNameField = ui.saveFileNameField;
+            w.LoadFileButtonsRoot = ui.loadFileButtonsRoot;
+            w.LoadFileButtonsRoot_Online = ui.loadFileButtonsRoot_Online;
+            Button(ui.MainPanel.transform, "Open Save", new Vector2(-100, 0), () => ui.OpenSavePanel());
+            Button(ui.MainPanel.transform, "Open Load", new Vector2(100, 0), () => ui.OpenLoadPanel());
+            Button(ui.SaveButtons_Offline.transform, "Save", new Vector2(0, -100), () => w.SaveFile(false));
+            Button(ui.SavePanel.transform, "Back", new Vector2(0, -200), ui.ClosePanelBackToMain);
+            Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(0, -200), ui.ClosePanelBackToMain);
+            Button(panel, "New File", new Vector2(0, -300), w.NewFile);
+
+            var dialog = Child(root.transform, "Delete Dialog");
+            Child(dialog.transform, "DeleteButton").AddComponent<Image>().gameObject.AddComponent<Button>();
+            dialog.SetActive(false);
+            w.deleteDialogBox = dialog;
+
+            var load = EngineHost.CreatePrefab("Load File Button");
+            load.AddComponent<RectTransform>();
+            var lb = load.AddComponent<JalvirelConfigurationLoadButton>();
+            lb.LoadFileName = Text(load.transform, "File Name");
+            load.AddComponent<Image>();
+            lb.button = load.AddComponent<Button>();
+            lb.deleteButton = Child(load.transform, "Delete").AddComponent<Image>().gameObject.AddComponent<Button>();
+            w.LoadFileButtonPrefab = load;
+            return root;
+        }
+
+        // ---- helpers
+
+        static GameObject Prefab(string name, params Type[] components)
+        {
+            var go = EngineHost.CreatePrefab(name);
+            foreach (var t in components) go.AddComponent(t);
+            return go;
+        }
+
+        /// <summary>A child made under its parent before any component is added (so a prefab's child stays part of the asset).</summary>
+        static GameObject Child(Transform parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        static RectTransform Rect(Transform parent, string name)
+        {
+            var go = Child(parent, name);
+            return go.AddComponent<RectTransform>();
+        }
+
+        /// <summary>A world-space canvas (0.001 m a unit) that the laser pointers can click.</summary>
+        static GameObject Canvas(Transform parent, string name)
+        {
+            var go = Child(parent, name);
+            go.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 800);
+            go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            go.AddComponent<GraphicRaycaster>();
+            go.transform.localScale = Vector3.one * 0.001f;
+            return go;
+        }
+
+        static Text Text(Transform parent, string name)
+        {
+            var t = Child(parent, name).AddComponent<Text>();
+            return t;
+        }
+
+        static Button Button(Transform parent, string name, Vector2 position, UnityAction onClick)
+        {
+            var go = Child(parent, name);
+            var rt = go.AddComponent<RectTransform>();
+            rt.sizeDelta = new Vector2(60, 40);
+            rt.anchoredPosition = position;
+            go.AddComponent<Image>();
+            var b = go.AddComponent<Button>();
+            b.onClick.AddListener(onClick);
+            Text(go.transform, "Label").text = name;
+            return b;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            var f = target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                ?? throw new MissingFieldException(target.GetType().Name, field);
+            f.SetValue(target, value);
+        }
+
+        static T Delegate<T>(object target, string method) where T : System.Delegate =>
+            (T)System.Delegate.CreateDelegate(typeof(T), target, method);
+    }
+}
