@@ -10,6 +10,7 @@ using Jalvirel.VR;
 using Jalvirel.Serialization;
 using Jalvirel.VR.Tools;
 using Jalvirel.Widgets;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -118,11 +119,13 @@ namespace Host
             var containersGo = Canvas(root.transform, "Containers");
             var containers = containersGo.AddComponent<JalvirelCreatorUIContainers>();
             containers.ContainersBackground = Child(containersGo.transform, "Background").AddComponent<Image>();
+            containers.ContainersBackground.rectTransform.anchoredPosition = new Vector2(0, -250);
+            containers.ContainersBackground.rectTransform.sizeDelta = new Vector2(300, 60);
             containers.ContainerUIParent = Rect(containersGo.transform, "Container List");
             containers.ContainerUIPrefab = ContainerUIPrefab();
-            Button(containersGo.transform, "Add Container", new Vector2(-100, -200), containers.AddContainer);
-            Button(containersGo.transform, "Duplicate Container", new Vector2(0, -200), containers.DuplicateContainer);
-            Button(containersGo.transform, "Remove Container", new Vector2(100, -200), containers.RemoveSelectedContainer);
+            Button(containersGo.transform, "Add Container", new Vector2(-100, -250), containers.AddContainer);
+            Button(containersGo.transform, "Duplicate Container", new Vector2(0, -250), containers.DuplicateContainer);
+            Button(containersGo.transform, "Remove Container", new Vector2(100, -250), containers.RemoveSelectedContainer);
             ui.Containers = containers;
 
             var selectedGo = Canvas(root.transform, "Selected Object");
@@ -130,8 +133,8 @@ namespace Host
             selected.SelectedObjectPanel = Rect(selectedGo.transform, "Selected Object Panel").gameObject;
             foreach (var f in new[] { "Name", "UniqueId", "PositionX", "PositionY", "PositionZ", "RotationX", "RotationY", "RotationZ", "ScaleX", "ScaleY", "ScaleZ" })
                 Set(selected, "SelectedObject" + f, Text(selected.SelectedObjectPanel.transform, f));
-            Button(selected.SelectedObjectPanel.transform, "Duplicate", new Vector2(-100, -300), selected.DuplicateSelected);
-            Button(selected.SelectedObjectPanel.transform, "Delete", new Vector2(100, -300), selected.DeleteSelected);
+            Button(selected.SelectedObjectPanel.transform, "Duplicate", new Vector2(-100, -350), selected.DuplicateSelected);
+            Button(selected.SelectedObjectPanel.transform, "Delete", new Vector2(100, -350), selected.DeleteSelected);
             ui.SelectedObject = selected;
             return root;
         }
@@ -144,7 +147,7 @@ namespace Host
             cui.ContainerLabelText = Text(root.transform, "Label");
             cui.Selector = Child(root.transform, "Selector");
             var b = root.AddComponent<Image>();
-            root.AddComponent<Button>().onClick.AddListener(() => cui.SelectContainer(true));
+            UnityEventTools.AddBoolPersistentListener(root.AddComponent<Button>().onClick, cui.SelectContainer, true);
             return root;
         }
 
@@ -167,13 +170,13 @@ namespace Host
                 "LimitPositionToRaycast" })
             {
                 var toggle = Child(p, f).AddComponent<Toggle>();
-                toggle.onValueChanged.AddListener(_ => Delegate<Action>(dm, "Toggle" + f)());
+                UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, Delegate<UnityAction>(dm, "Toggle" + f));
                 Set(dm, f + "Toggle", toggle);
             }
             foreach (var f in new[] { "LimitPositionGridSize", "LimitRotationGridSize" })
             {
                 var slider = Child(p, f).AddComponent<Slider>();
-                slider.onValueChanged.AddListener(_ => Delegate<Action>(dm, f + "Changed")());
+                UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, Delegate<UnityAction>(dm, f + "Changed"));
                 Set(dm, f + "Slider", slider);
                 Set(dm, f + "Value", Text(p, f + " Value"));
             }
@@ -218,6 +221,8 @@ namespace Host
             var line = EngineHost.CreatePrefab("Line");
             line.AddComponent<LineRenderer>();
             line.AddComponent<TaggerMarkupLineCollider>();
+            line.AddComponent<MeshCollider>();
+            line.AddComponent<UniqueId>();
             w.linePrefab = line;
             return root;
         }
@@ -243,7 +248,7 @@ namespace Host
             foreach (var shape in new[] { PrimitiveType.Cube, PrimitiveType.Sphere, PrimitiveType.Cylinder })
             {
                 var piece = Piece(shape);
-                Button(panel, shape + " Button", new Vector2(-100 + 100 * i++, 0), () => w.SpawnPiece(piece));
+                UnityEventTools.AddObjectPersistentListener<GameObject>(Button(panel, shape + " Button", new Vector2(-100 + 100 * i++, 0), null).onClick, w.SpawnPiece, piece);
             }
             root.SetActive(true);
             return root;
@@ -312,11 +317,11 @@ namespace Host
             note.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.01f);
             var tn = note.AddComponent<TaggerNote>();
             tn.noteTitle = Text(note.transform, "Title");
-            note.AddComponent<Button>().onClick.AddListener(tn.SelectNote);
+            UnityEventTools.AddPersistentListener(note.AddComponent<Button>().onClick, tn.SelectNote);
             note.SetActive(true);
 
             var create = Child(w.mainMenuUIPanels[0].transform, "Create Note");
-            create.AddComponent<Image>();
+            create.AddComponent<Image>().rectTransform.sizeDelta = new Vector2(60, 40);
             w.createButton = create.AddComponent<JalvirelUIButton>();
             var action = new JalvirelAction.CreateOrDestroy { Type = JalvirelAction.CreateOrDestroy.CreateOrDestroyType.Create };
             action.PrefabCollection.SingleObject = note;
@@ -359,11 +364,13 @@ namespace Host
             var panel = w.mainMenuUIPanels[0].transform;
             var ui = Child(panel, "Materials Painter UI").AddComponent<JalvirelMaterialsPainterUI>();
             ui.grabSetSwitch = Child(ui.transform, "Grab Set Switch").AddComponent<Image>();
+            ui.grabSetSwitch.rectTransform.anchoredPosition = new Vector2(-200, 100);
+            ui.grabSetSwitch.rectTransform.sizeDelta = new Vector2(60, 40);
             Text(ui.grabSetSwitch.transform, "Label");
-            ui.paletteOne = Palette(ui.transform, "Palette One");
-            ui.paletteTwo = Palette(ui.transform, "Palette Two");
-            ui.paletteThree = Palette(ui.transform, "Palette Three");
-            ui.paletteFour = Palette(ui.transform, "Palette Four");
+            ui.paletteOne = Palette(ui.transform, "Palette One", -100);
+            ui.paletteTwo = Palette(ui.transform, "Palette Two", 0);
+            ui.paletteThree = Palette(ui.transform, "Palette Three", 100);
+            ui.paletteFour = Palette(ui.transform, "Palette Four", 200);
             w.materialsPainter_UI = ui;
             Button(panel, "Grab Or Set", new Vector2(-150, 0), ui.ToggleGrabbingAndSetting);
             Button(panel, "Undo", new Vector2(-50, 0), w.Undo);
@@ -372,9 +379,11 @@ namespace Host
             return root;
         }
 
-        static Image Palette(Transform parent, string name)
+        static Image Palette(Transform parent, string name, float x)
         {
             var img = Child(parent, name).AddComponent<Image>();
+            img.rectTransform.anchoredPosition = new Vector2(x, 100);
+            img.rectTransform.sizeDelta = new Vector2(60, 40);
             img.material = new Material(Shader.Find("Standard"));
             Child(img.transform, "Swatch").AddComponent<RawImage>();
             return img;
@@ -432,26 +441,30 @@ namespace Host
         {
             var root = EngineHost.CreatePrefab("Saver");
             var w = root.AddComponent<JalvirelConfigurationSaverWidget>();
-            w.mainMenuUIPanels[0] = Rect(root.transform, "Saver Menu Panel");
-            var panel = w.mainMenuUIPanels[0].transform;
-            var uiGo = Child(panel, "Saver UI");
+            // No menu panel of its own: GetPanels hands out the saver UI.
+            var uiGo = Rect(root.transform, "Saver UI").gameObject;
             var ui = uiGo.AddComponent<ConfigurationSaverUI>();
             foreach (var f in new[] { "LoadPanel_Offline", "LoadPanel_Online", "SavePanel", "ButtonViewPanel_Offline", "ButtonViewPanel_Online", "MainPanel",
                 "SaveButtons_Offline", "SaveButtons_Online" })
-                Set(ui, f, Child(uiGo.transform, f));
+            {
+                var p = Child(uiGo.transform, f);
+                p.SetActive(f == "MainPanel");
+                Set(ui, f, p);
+            }
             ui.saveFileNameField = Text(ui.SavePanel.transform, "File Name");
+            ui.saveFileNameField.text = "My Scene";
             ui.loadFileButtonsRoot = Rect(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
             ui.loadFileButtonsRoot_Online = Rect(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
             w.saverUI = uiGo;
             w.saveFileNameField = ui.saveFileNameField;
             w.LoadFileButtonsRoot = ui.loadFileButtonsRoot;
             w.LoadFileButtonsRoot_Online = ui.loadFileButtonsRoot_Online;
-            Button(ui.MainPanel.transform, "Open Save", new Vector2(-100, 0), () => ui.OpenSavePanel());
-            Button(ui.MainPanel.transform, "Open Load", new Vector2(100, 0), () => ui.OpenLoadPanel());
-            Button(ui.SaveButtons_Offline.transform, "Save", new Vector2(0, -100), () => w.SaveFile(false));
-            Button(ui.SavePanel.transform, "Back", new Vector2(0, -200), ui.ClosePanelBackToMain);
-            Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(0, -200), ui.ClosePanelBackToMain);
-            Button(panel, "New File", new Vector2(0, -300), w.NewFile);
+            Button(ui.MainPanel.transform, "Open Save", new Vector2(-100, 0), ui.OpenSavePanel);
+            Button(ui.MainPanel.transform, "Open Load", new Vector2(100, 0), ui.OpenLoadPanel);
+            UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Offline.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveFile, false);
+            Button(ui.SavePanel.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            Button(uiGo.transform, "New File", new Vector2(-100, -100), w.NewFile);
 
             var dialog = Child(root.transform, "Delete Dialog");
             Child(dialog.transform, "DeleteButton").AddComponent<Image>().gameObject.AddComponent<Button>();
@@ -459,12 +472,12 @@ namespace Host
             w.deleteDialogBox = dialog;
 
             var load = EngineHost.CreatePrefab("Load File Button");
-            load.AddComponent<RectTransform>();
+            load.AddComponent<RectTransform>().sizeDelta = new Vector2(60, 40);
             var lb = load.AddComponent<JalvirelConfigurationLoadButton>();
             lb.LoadFileName = Text(load.transform, "File Name");
             load.AddComponent<Image>();
             lb.button = load.AddComponent<Button>();
-            lb.deleteButton = Child(load.transform, "Delete").AddComponent<Image>().gameObject.AddComponent<Button>();
+            lb.deleteButton = Button(load.transform, "Delete", new Vector2(100, 0), null);
             w.LoadFileButtonPrefab = load;
             return root;
         }
@@ -506,6 +519,7 @@ namespace Host
         static Text Text(Transform parent, string name)
         {
             var t = Child(parent, name).AddComponent<Text>();
+            t.raycastTarget = false;
             return t;
         }
 
@@ -517,8 +531,10 @@ namespace Host
             rt.anchoredPosition = position;
             go.AddComponent<Image>();
             var b = go.AddComponent<Button>();
-            b.onClick.AddListener(onClick);
-            Text(go.transform, "Label").text = name;
+            if (onClick != null) UnityEventTools.AddPersistentListener(b.onClick, onClick);
+            var label = Text(go.transform, "Label");
+            label.text = name;
+            label.rectTransform.sizeDelta = rt.sizeDelta;
             return b;
         }
 

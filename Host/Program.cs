@@ -15,6 +15,7 @@ namespace Host
     public static class Program
     {
         static readonly ConcurrentQueue<string> commands = new ConcurrentQueue<string>();
+        static bool quitRequested;  // Application.Quit was called (by the program or the quit command): the player ends
 
         public static int Main(string[] args)
         {
@@ -29,16 +30,19 @@ namespace Host
                 while ((line = Console.ReadLine()) != null) commands.Enqueue(line);
             }) { IsBackground = true }.Start();
 
+            Application.quitting += () => quitRequested = true;
             int frameMs = (int)(EngineHost.FrameDelta * 1000);
-            while (true)
+            while (!quitRequested)
             {
-                while (commands.TryDequeue(out string line))
+                while (!quitRequested && commands.TryDequeue(out string line))
                 {
                     if (!Apply(line.Trim())) return 0;
                 }
+                if (quitRequested) break;
                 EngineHost.Step();
                 Thread.Sleep(frameMs);
             }
+            return 0;
         }
 
         /// <summary>Applies one input command; false means quit.</summary>

@@ -13,10 +13,17 @@ namespace Host
 
         public static void Register()
         {
-            EngineHost.RegisterScene(Bootstrap, BuildBootstrap);
-            EngineHost.RegisterScene(Tour, BuildTour);
-            EngineHost.RegisterScene(CreatorScene.Name, CreatorScene.Build);
+            EngineHost.RegisterScene(Bootstrap, WithIds(BuildBootstrap));
+            EngineHost.RegisterScene(Tour, WithIds(BuildTour));
+            EngineHost.RegisterScene(CreatorScene.Name, WithIds(CreatorScene.Build));
         }
+
+        /// <summary>The scene's objects get their UniqueIds before they wake, as the editor gives them when the scene is saved.</summary>
+        static System.Action WithIds(System.Action build) => () =>
+        {
+            build();
+            Jalvirel.JalvirelSerializationManager.CheckUniqueIdsOnAllObjectsInScene();
+        };
 
         /// <summary>A root object with MSBootstrap and its scene definitions, set before it wakes.</summary>
         static void BuildBootstrap()
@@ -28,6 +35,7 @@ namespace Host
             boot.customerId = "host";
             boot.sceneDefinitions = new[] { tour };
             boot.sceneToLoadAfterLogin = tour;
+            boot.sceneControllerPrefab = TourScene.SceneController();
             MainCamera();
             root.SetActive(true);
         }
@@ -35,11 +43,8 @@ namespace Host
         static void BuildTour()
         {
             MainCamera();
-            // The loading screen that takes the visitor on to the creator scene.
-            var loader = new GameObject("Loading");
-            loader.SetActive(false);
-            loader.AddComponent<LoadSceneAdditive>().progressBar = loader.AddComponent<UnityEngine.UI.Image>();
-            loader.SetActive(true);
+            // The shared-tour objects; the loading screen to the creator scene starts on LeftControl+U+F1 (TourScene.cs).
+            TourScene.Build();
         }
 
         static MSSceneConfiguration Definition(GameObject parent, string scene, string chatroom)

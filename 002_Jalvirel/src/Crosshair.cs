@@ -151,10 +151,11 @@ public class Crosshair : MonoBehaviour {
         {
             if (selected)
             {
-                // Looking at the current selection leaves hover untouched, so the selected object
+                // Looking at the current selection clears the previous hover, so the selected object
                 // doesn't also get hover markers.
                 if (hit.transform.gameObject == selected)
                 {
+                    if (hovered) UnHighlight(hovered);
                     return;
                 }
             }

@@ -72,8 +72,8 @@ public class MSOVRAvatarLocal : MonoBehaviour
         packetSequence = 0;
         OvrAvatar avatar = localAvatar.GetComponent<OvrAvatar>();
         avatar.RecordPackets = true;
-        // The handler is attached on every setup call, so a driver that survives a load collects
-        // one extra subscription each time.
+        // Detached first, so a driver that survives a load keeps a single subscription.
+        avatar.PacketRecorded -= OnLocalAvatarPacketRecorded;
         avatar.PacketRecorded += OnLocalAvatarPacketRecorded;
     }
 

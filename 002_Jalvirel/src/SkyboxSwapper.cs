@@ -22,16 +22,15 @@ public class SkyboxSwapper : UnityEngine.MonoBehaviour
 
     }
 
-    /// <summary>
-    /// Setting the skybox directly leaves SunOn unchanged, so the next swap may not toggle visibly.
-    /// </summary>
     public void SkyboxBlue()
     {
         UnityEngine.RenderSettings.skybox = sunOn;
+        SunOn = true;
     }
 
     public void SkyboxBlack()
     {
         UnityEngine.RenderSettings.skybox = sunOff;
+        SunOn = false;
     }
 }

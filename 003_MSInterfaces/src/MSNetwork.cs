@@ -113,7 +113,7 @@ public class MSNetwork
 	{
 		if (instantiate != null)
 		{
-			var result = instantiate(prefabAlias, pos, rot, null);
+			var result = instantiate(prefabAlias, pos, rot, sceneId);
 			NewObjectQueue.Add(result);
 			return result;
 		}

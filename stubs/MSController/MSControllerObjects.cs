@@ -352,6 +352,7 @@ namespace JalvirelCollaborative
             a.Set(J.I(u, "model"), J.I(u, "color"), J.I(u, "finish"), J.B(u, "muted"));
             a.IsAdmin = J.B(u, "admin");
             a.OculusId = J.U(u, "oculus");
+            Debug.Log("MSController: user " + a + ": body " + a.ModelIndex + ", colour " + a.ColorIndex + (a.Muted ? ", muted" : ""));
             if (inRoom) RebuildAvatarList();
         }
 

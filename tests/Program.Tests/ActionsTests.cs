@@ -113,8 +113,9 @@ namespace Program.Tests
                 }
                 case "ManageCanvas":
                 {
+                    Make("Main Camera", setup: go => { go.tag = "MainCamera"; go.AddComponent<Camera>(); });
                     JalvirelMenu menu = null;
-                    var menuObject = Make("Menu", setup: go => { go.AddComponent<Canvas>(); menu = go.AddComponent<JalvirelMenu>(); });
+                    var menuObject = Make("Menu", setup: go => { go.AddComponent<Canvas>(); go.AddComponent<UnityEngine.UI.GraphicRaycaster>(); menu = go.AddComponent<JalvirelMenu>(); });
                     menu.expandedUIRoot = Make("Expanded", menuObject.transform, active: false);
                     var data = new JalvirelAction.ManageCanvas { canvasToggleType = JalvirelAction.ToggleType.SetOn };
                     data.ManageCanvasTargets.SingleObject = menu;
@@ -191,6 +192,373 @@ namespace Program.Tests
             Assert.True(check(), type + " did not give its result");
             Assert.Equal(1, finished);
             Assert.True(!Log.Contains("Exception"), Log);
+        }
+
+        // The saved configuration the saver widget carries for a new file, read from the widget as the program holds it.
+        static Dictionary<string, object> SavedConfiguration()
+        {
+            var holder = Make("Saver", active: false, setup: go => go.AddComponent<Jalvirel.Widgets.JalvirelConfigurationSaverWidget>());
+            var saver = holder.GetComponent<Jalvirel.Widgets.JalvirelConfigurationSaverWidget>();
+            var text = (string)saver.GetType().GetField("SinglePlayerNewFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(saver);
+            return JsonReader.Deserialize<Dictionary<string, object>>(text);
+        }
+
+        static string Entry(Dictionary<string, object> file, string list, int index) => JsonWriter.Serialize(((object[])file[list])[index]);
+
+        static string[] Keys(string json) => JsonReader.Deserialize<Dictionary<string, object>>(json).Keys.OrderBy(k => k).ToArray();
+
+        [Fact]
+        public void RecordedStatesTravelAsJsonAndRestoreOntoTheScene()
+        {
+            var lamp = WithId(Make("Lamp"));
+            var box = WithId(Make("Box")).transform;
+            var room = WithId(Make("Room")).transform;
+            room.position = new Vector3(0, 0, 4);
+            var chair = WithId(EngineHost.CreatePrefab("Chair"));
+            new GameObject("Cushion").transform.SetParent(chair.transform);
+            var toggle = new JalvirelAction.ToggleObject();
+            toggle.ToggleVisibilityTargets.SingleObject = lamp;
+            var move = new JalvirelAction.MoveRotateScale { targetType = JalvirelAction.TargetType.None, changeType = JalvirelAction.MoveRotateScale.ChangeType.SetDirectly, positionParameter = new Vector3(1, 2, 3), rotationParameter = Quaternion.Euler(0, 45, 0), scaleParameter = new Vector3(2, 2, 2) };
+            move.MoveRotateScaleTargets.SingleObject = box;
+            var create = new JalvirelAction.CreateOrDestroy { parentTransform = room };
+            create.PrefabCollection.SingleObject = chair;
+            var actions = new JalvirelActionCollection();
+            actions.Add(toggle);
+            actions.Add(move);
+            actions.Add(create);
+            actions.PerformActions();
+            var clone = room.GetChild(0).gameObject;
+            string cloneId = clone.GetUniqueId(), cushionId = clone.transform.GetChild(0).gameObject.GetUniqueId();
+
+            var packets = Mods.Select(m => new StateContainer(m).Serialize()).ToList();
+            Assert.Equal(3, packets.Count);
+            var file = SavedConfiguration();
+            // Each state is written with the members the saved configurations carry; a switched-off toggle is its guid alone.
+            Assert.Equal("{\"guid\":\"" + lamp.GetUniqueId() + "\"}", Mods.OfType<ToggleState>().Single().Serialize());
+            Assert.Equal(Keys(Entry(file, "transformModifications", 0)), Keys(Mods.OfType<TransformState>().Single().Serialize()));
+            Assert.Equal(Keys(Entry(file, "createDestroyModifications", 0)), Keys(Mods.OfType<CreateDestroyState>().Single().Serialize()));
+
+            // The scene goes back to how it was, then the packets come in from another device.
+            lamp.SetActive(true);
+            box.position = Vector3.zero;
+            box.rotation = Quaternion.identity;
+            box.localScale = Vector3.one;
+            UnityEngine.Object.Destroy(clone);
+            EngineHost.Step();
+            Assert.Equal(0, room.childCount);
+            foreach (var packet in packets)
+            {
+                var received = JsonReader.Deserialize<StateContainer>(packet);
+                received.sender = "another device";
+                received.ApplyModificationBackToTarget();
+            }
+            EngineHost.Step(3);
+
+            Assert.False(lamp.activeSelf);
+            Assert.Equal(new Vector3(1, 2, 3), box.position);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 45, 0), box.rotation) < 0.01f);
+            Assert.Equal(new Vector3(2, 2, 2), box.localScale);
+            Assert.Equal(1, room.childCount);
+            Assert.Equal(cloneId, room.GetChild(0).gameObject.GetUniqueId());
+            Assert.Equal(new Vector3(0, 0, 4), room.GetChild(0).position);
+            Assert.Same(room.GetChild(0).GetChild(0).gameObject, SerializationUtils.FindInSceneById(cushionId));
+        }
+
+        [Fact]
+        public void SavedConfigurationEntriesRestoreAndMissingTargetsWaitForTheirCreation()
+        {
+            var file = SavedConfiguration();
+            var shown = Make("Shown", active: false, setup: go => go.AddComponent<UniqueId>().Setup("d657ead2-4d15-476b-a29a-820ea17e7f28"));
+            var hidden = Make("Hidden", setup: go => go.AddComponent<UniqueId>().Setup("31aa5296-fb5f-4a76-9ced-0f29e181938e"));
+            var wall = Make("Wall", setup: go => { go.AddComponent<UniqueId>().Setup("7abda2c2-313d-4706-8d9e-51e28721c37d"); go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard")); });
+            var room = Make("Room", setup: go => go.AddComponent<UniqueId>().Setup("7d7d51e2-aa51-4753-95e7-b7cfc3ad1d75")).transform;
+            room.position = new Vector3(0, 0, 4);
+            EngineHost.CreatePrefab("Container").AddComponent<UniqueId>().Setup("b40322f1-1431-4752-a358-2aa83448e546");
+            const string cloneId = "3c4ba454-7718-4074-a5c5-dd3f2b703184";
+            var tilted = JsonReader.Deserialize<TransformState>(Entry(file, "transformModifications", 3).Replace("4eb35f9d-fb69-40d1-a087-3c94d260e9d9", cloneId));
+            EngineHost.Step();
+
+            // The clone's transform arrives before the clone: it waits under the clone's id.
+            Assert.False(tilted.ApplyModificationBackToTarget());
+            Assert.Single(JalvirelSerializationManager.Instance.FailedAppliedItemStates[cloneId]);
+
+            Assert.True(JsonReader.Deserialize<CreateDestroyState>(Entry(file, "createDestroyModifications", 0)).ApplyModificationBackToTarget());
+            Assert.True(JsonReader.Deserialize<ToggleState>(Entry(file, "toggleModifications", 0)).ApplyModificationBackToTarget());
+            Assert.True(JsonReader.Deserialize<ToggleState>(Entry(file, "toggleModifications", 1)).ApplyModificationBackToTarget());
+            Assert.True(JsonReader.Deserialize<MaterialState>(Entry(file, "materialModifications", 0)).ApplyModificationBackToTarget());
+
+            var clone = room.GetChild(0);
+            Assert.Equal(cloneId, clone.gameObject.GetUniqueId());
+            Assert.Equal(room.position, clone.position);
+            Assert.True(Quaternion.Angle(new Quaternion(-0.00132644176f, 0.021291256f, -0.0014424324f, 0.9997714f), clone.rotation) < 0.01f);
+            Assert.False(JalvirelSerializationManager.Instance.FailedAppliedItemStates.ContainsKey(cloneId));
+            Assert.True(shown.activeSelf);
+            Assert.False(hidden.activeSelf);
+            var material = wall.GetComponent<Renderer>().sharedMaterial;
+            Assert.Equal("Sherwin_Williams_Spare_White_SW_6203 (Instance) (Instance)", material.name);
+            Assert.Equal(new Color(0, 0, 0, 1), material.GetColor("_EmissionColor"));
+            Assert.Equal(0.02f, material.GetFloat("_Parallax"));
+            Assert.True(material.IsKeywordEnabled("_EMISSION"));
+        }
+
+        [Fact]
+        public void SceneObjectsGetStableIdsWhenTheSceneIsBuilt()
+        {
+            var prefab = EngineHost.CreatePrefab("Lamp prefab");
+            GameObject lamp = null, shade = null, spare = null;
+            // As the host builds a scene: its objects, then the ids the editor gives them when the scene is saved.
+            EngineHost.RegisterScene("Room", () =>
+            {
+                lamp = Make("Lamp");
+                shade = Make("Shade", lamp.transform);
+                spare = Make("Spare", active: false);
+                JalvirelSerializationManager.CheckUniqueIdsOnAllObjectsInScene();
+            });
+            SceneManager.LoadScene("Room");
+            EngineHost.Step();
+
+            var ids = new[] { lamp, shade, spare }.Select(go => go.GetUniqueId()).ToArray();
+            Assert.All(ids, id => Assert.True(Guid.TryParse(id, out _)));
+            Assert.Equal(3, ids.Distinct().Count());
+            Assert.Null(prefab.GetComponent<UniqueId>());
+            Assert.Same(shade, SerializationUtils.FindInSceneById(ids[1]));
+            Assert.Same(spare, SerializationUtils.FindInSceneById(ids[2]));
+
+            JalvirelSerializationManager.CheckUniqueIdsOnAllObjectsInScene();
+            Assert.Equal(ids, new[] { lamp, shade, spare }.Select(go => go.GetUniqueId()));
+            JalvirelGameObject.Destroy(shade);
+            EngineHost.Step();
+            Assert.Null(SerializationUtils.FindInSceneById(ids[1]));
+            Assert.Same(lamp, SerializationUtils.FindInSceneById(ids[0]));
+        }
+
+        static JalvirelAction Toggle(GameObject target, JalvirelAction.ToggleType type = JalvirelAction.ToggleType.Toggle)
+        {
+            var data = new JalvirelAction.ToggleObject { toggleType = type };
+            data.ToggleVisibilityTargets.SingleObject = target;
+            return new JalvirelAction(data);
+        }
+
+        [Fact]
+        public void ZoneRunsItsActionsWhenThePlayerEntersAndLeaves()
+        {
+            var lamp = WithId(Make("Lamp"));
+            Make("Zone", setup: go =>
+            {
+                var zone = JalvirelTriggerZone.Create(go);
+                zone.onEnterActions.Add(Toggle(lamp, JalvirelAction.ToggleType.SetOff));
+                zone.onExitActions.Add(Toggle(lamp, JalvirelAction.ToggleType.SetOn));
+            });
+            var visitor = Make("Cart", setup: go => go.AddComponent<BoxCollider>());
+            var player = Make("Player", setup: go => { go.tag = "Player"; go.AddComponent<BoxCollider>(); go.AddComponent<Rigidbody>().isKinematic = true; });
+            visitor.transform.position = player.transform.position = new Vector3(0, 0, 5);
+            EngineHost.Step();
+
+            visitor.transform.position = Vector3.zero;
+            EngineHost.Step();
+            Assert.True(lamp.activeSelf);
+            player.transform.position = Vector3.zero;
+            EngineHost.Step();
+            Assert.False(lamp.activeSelf);
+            player.transform.position = new Vector3(0, 0, 5);
+            EngineHost.Step();
+            Assert.True(lamp.activeSelf);
+        }
+
+        [Fact]
+        public void StandaloneActionRunsOnItsKeyAfterItsDelay()
+        {
+            var lamp = WithId(Make("Lamp"));
+            Make("Switch", setup: go =>
+            {
+                var sw = go.AddComponent<JalvirelStandaloneAction>();
+                sw.runAutomatically = false;
+                sw.activationType = JalvirelStandaloneAction.ActivationType.KeyCode;
+                sw.activationKeycode = KeyCode.L;
+                sw.delay = 0.5f;
+                sw.actions = new JalvirelActionCollection();
+                sw.actions.Add(Toggle(lamp));
+            });
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.L, true);
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.L, false);
+            EngineHost.Step(20);
+            Assert.True(lamp.activeSelf);
+            EngineHost.Step(15);
+            Assert.False(lamp.activeSelf);
+        }
+
+        [Fact]
+        public void SequenceWaitsForEachActionToFinishAndForItsDelay()
+        {
+            var lamp = WithId(Make("Lamp"));
+            var fan = WithId(Make("Fan"));
+            var clip = AudioClip.Create("Announcement", 22050, 1, 44100, false);
+            JalvirelActionSequence.ActionInstruction Step(JalvirelBaseActionType data, JalvirelActionSequence.ActionInstruction.WaitBehaviour wait, float delay)
+            {
+                var instruction = new JalvirelActionSequence.ActionInstruction { waitType = wait, delayUntilNextAction = delay };
+                instruction.action.SetCurrentAction(data.GetType(), data);
+                return instruction;
+            }
+            var lampOff = new JalvirelAction.ToggleObject();
+            lampOff.ToggleVisibilityTargets.SingleObject = lamp;
+            var fanOff = new JalvirelAction.ToggleObject();
+            fanOff.ToggleVisibilityTargets.SingleObject = fan;
+            Make("Show", setup: go =>
+            {
+                var sequence = go.AddComponent<JalvirelActionSequence>();
+                sequence.sequenceName = "Show";
+                sequence.loop = false;
+                sequence.playAutomatically = true;
+                sequence.actionInstructions.Add(Step(new JalvirelAction.PlayAudio { audioClip = clip, audioMode = JalvirelAction.PlayAudio.AudioMode.PlayEveryTime }, JalvirelActionSequence.ActionInstruction.WaitBehaviour.WaitToFinish, 0));
+                sequence.actionInstructions.Add(Step(lampOff, JalvirelActionSequence.ActionInstruction.WaitBehaviour.ContinueImmediately, 0.5f));
+                sequence.actionInstructions.Add(Step(fanOff, JalvirelActionSequence.ActionInstruction.WaitBehaviour.ContinueImmediately, 0));
+            });
+
+            EngineHost.Step(24);
+            Assert.True(lamp.activeSelf);
+            EngineHost.Step(12);
+            Assert.False(lamp.activeSelf);
+            Assert.True(fan.activeSelf);
+            EngineHost.Step(33);
+            Assert.False(fan.activeSelf);
+            Assert.Contains("Jalvirel Action Sequence (Show): Finished (Was cancelled: False)", Log);
+        }
+
+        [Fact]
+        public void CycleRunsItsSetsInTurn()
+        {
+            var rooms = new[] { WithId(Make("Hall")), WithId(Make("Kitchen")), WithId(Make("Study")) };
+            JalvirelActionCycle cycle = null;
+            Make("Cycle", setup: go =>
+            {
+                cycle = go.AddComponent<JalvirelActionCycle>();
+                foreach (var room in rooms)
+                {
+                    var set = new JalvirelActionCollection();
+                    set.Add(Toggle(room));
+                    cycle.actionCollections.Add(set);
+                }
+            });
+
+            cycle.PerformNextActionsInCycle();
+            cycle.PerformNextActionsInCycle();
+            Assert.Equal(new[] { false, false, true }, rooms.Select(r => r.activeSelf));
+            cycle.PerformNextActionsInCycle();
+            Assert.Equal(0, cycle.index);
+            cycle.PerformActionsInCycle(1);
+            Assert.Equal(new[] { false, true, false }, rooms.Select(r => r.activeSelf));
+            Assert.Equal(2, cycle.index);
+        }
+
+        static System.Collections.IEnumerator Count(List<int> steps)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                steps.Add(Time.frameCount);
+                yield return null;
+            }
+        }
+
+        [Fact]
+        public void TaskStepsPausesAndReportsHowItEnded()
+        {
+            var steps = new List<int>();
+            var ends = new List<bool>();
+            var task = new Task(Count(steps), true, manual => ends.Add(manual));
+            EngineHost.Step(3);
+            task.Pause();
+            int counted = steps.Count;
+            EngineHost.Step(3);
+            Assert.Equal(counted, steps.Count);
+            task.Unpause();
+            EngineHost.Step(10);
+            Assert.Equal(5, steps.Count);
+            Assert.Equal(new[] { false }, ends);
+            Assert.False(task.Running);
+
+            var stopped = new Task(Count(new List<int>()), true, manual => ends.Add(manual));
+            EngineHost.Step(2);
+            stopped.Stop();
+            EngineHost.Step(2);
+            Assert.Equal(new[] { false, true }, ends);
+        }
+
+        [Theory]
+        [InlineData(JalvirelAction.ToggleType.Toggle, 2, false)]
+        [InlineData(JalvirelAction.ToggleType.SetOn, 2, true)]
+        [InlineData(JalvirelAction.ToggleType.SetOff, 1, false)]
+        public void ToggleOfSeveralObjectsSetsThemAllAndReportsTheirState(JalvirelAction.ToggleType type, int startOn, bool endOn)
+        {
+            var lamps = Enumerable.Range(0, 3).Select(i => WithId(Make("Lamp " + i, active: i < startOn))).ToList();
+            var data = new JalvirelAction.ToggleObject { toggleType = type };
+            data.ToggleVisibilityTargets.targetType = ObjectCollection.TargetType.List;
+            data.ToggleVisibilityTargets.Objects = lamps;
+
+            new JalvirelAction(data).PerformAction();
+
+            Assert.All(lamps, l => Assert.Equal(endOn, l.activeSelf));
+            Assert.Equal(endOn, data.TargetIsVisible);
+            Assert.Equal(3, Mods.OfType<ToggleState>().Count(t => t.isOn == endOn));
+        }
+
+        [Fact]
+        public void RecordingKeepsTheLatestStatePerObjectAndADelayedDestroyDropsIt()
+        {
+            var lamp = WithId(Make("Lamp"));
+            var heard = new List<ItemState>();
+            JalvirelSceneManager.Instance.RegisterForSceneChangedEvent(heard.Add);
+            var toggle = Toggle(lamp);
+            toggle.PerformAction();
+            toggle.PerformAction();
+            Assert.Equal(2, heard.Count);
+            Assert.True(Mods.OfType<ToggleState>().Single().isOn);
+
+            var destroy = new JalvirelAction.CreateOrDestroy { Type = JalvirelAction.CreateOrDestroy.CreateOrDestroyType.Destroy, delayToDestroy = 0.5f };
+            destroy.ToDestroyCollection.SingleObject = lamp;
+            string id = lamp.GetUniqueId();
+            new JalvirelAction(destroy).PerformAction();
+
+            var state = Mods.Single() as CreateDestroyState;
+            Assert.Equal(CreateDestroyState.CreateDestroyType.Destroy, state.type);
+            Assert.Equal(new[] { id }, state.targetIds);
+            EngineHost.Step(20);
+            Assert.Contains("Destroying Object: Lamp Delay: 0.5", Log);
+            Assert.True(lamp != null);
+            EngineHost.Step(20);
+            Assert.True(lamp == null);
+            Assert.Null(SerializationUtils.FindInSceneById(id));
+        }
+
+        [Fact]
+        public void ReceivedStatesSkipOwnPacketsAndRepeatedCreatesAndRetryWhenTheSourceArrives()
+        {
+            var lamp = WithId(Make("Lamp"));
+            var own = new StateContainer(new ToggleState(lamp, false));
+            own.ApplyModificationBackToTarget();
+            EngineHost.Step(3);
+            Assert.True(lamp.activeSelf);
+            Assert.Contains("Got own packet back from server!", Log);
+
+            // A create whose source the scene does not have yet (an asset still to come) waits under the source's id.
+            var create = new CreateDestroyState { cloneId = "clone-1", guid = "clone-1", targetIds = { "sofa" }, priority = 2,
+                localPos = new CreateDestroyState.Vector3Serializable { x = 1 }, localRot = new CreateDestroyState.QuaternionSerializable { w = 1 },
+                localScale = new CreateDestroyState.Vector3Serializable { x = 1, y = 1, z = 1 } };
+            var received = JsonReader.Deserialize<CreateDestroyState>(create.Serialize());
+            Assert.False(received.ApplyModificationBackToTarget());
+            Assert.Single(JalvirelSerializationManager.Instance.FailedAppliedItemStates["sofa"]);
+
+            EngineHost.CreatePrefab("Sofa").AddComponent<UniqueId>().Setup("sofa");
+            JalvirelSerializationManager.Instance.RetryFailedItemStatesWithIds(new List<string> { "sofa" });
+            var clone = SerializationUtils.FindInSceneById("clone-1");
+            Assert.Equal("Sofa(Clone)", clone.name);
+            Assert.Equal(new Vector3(1, 0, 0), clone.transform.position);
+            Assert.Empty(JalvirelSerializationManager.Instance.FailedAppliedItemStates);
+
+            Assert.False(JsonReader.Deserialize<CreateDestroyState>(create.Serialize()).ApplyModificationBackToTarget());
+            EngineHost.Step();
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<UniqueId>(), u => u.GUID == "clone-1");
         }
     }
 }

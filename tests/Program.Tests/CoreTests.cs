@@ -135,6 +135,17 @@ namespace Program.Tests
             Assert.Same(eye, JalvirelPlayerManager.MainCamera);
         }
 
+        [Fact]
+        public void TheResetCameraButtonTellsItsListeners()
+        {
+            MakeCamera();
+            int resets = 0;
+            JalvirelPlayerManager.Instance.RegisterForResetCameraEvent(() => resets++);
+            EngineHost.SetButton("ResetCamera", true);
+            EngineHost.Step(3);
+            Assert.Equal(1, resets);
+        }
+
         // ---- J3 gaze input module
 
         static GameObject CursorPrefab(string name, bool animated)
@@ -196,6 +207,37 @@ namespace Program.Tests
             Assert.DoesNotContain("click", rec.events);
             EngineHost.Step(3 * 60);
             Assert.Equal(1, rec.events.Count(e => e == "click"));
+        }
+
+        class DragRecorder : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+        {
+            public List<string> events = new List<string>();
+            public List<Vector2> deltas = new List<Vector2>();
+            public void OnBeginDrag(PointerEventData e) => events.Add("begin");
+            public void OnDrag(PointerEventData e) { events.Add("drag"); deltas.Add(e.delta); }
+            public void OnEndDrag(PointerEventData e) => events.Add("end");
+        }
+
+        [Fact]
+        public void AGazeDragFollowsThePressedObjectWithSmallSteps()
+        {
+            var cam = MakeCamera();
+            var pressed = Cube(new Vector3(0, 0, 5)).AddComponent<DragRecorder>();
+            var other = Cube(new Vector3(3, 0, 5)).AddComponent<DragRecorder>();
+            Gaze(false);
+            EngineHost.Step(2);
+
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            for (int i = 1; i <= 10; i++) { cam.transform.rotation = Quaternion.Euler(0, 4 * i, 0); EngineHost.Step(); }
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+
+            Assert.Empty(other.events);
+            Assert.Equal("begin", pressed.events.First());
+            Assert.Equal("end", pressed.events.Last());
+            Assert.Equal(10, pressed.deltas.Count);
+            Assert.All(pressed.deltas, d => Assert.InRange(d.x, -200f, -10f));
         }
 
         // ---- J4 several input modules
@@ -329,6 +371,68 @@ namespace Program.Tests
             Assert.Equal(RenderMode.WorldSpace, menu.canvas.renderMode);
         }
 
+        [Fact]
+        public void AClickedSceneButtonOpensItsCanvasAndHidesUntilItCloses()
+        {
+            MakeCamera();
+            var core = JalvirelCoreSystems.Instance;
+            var menu = Menu(new Vector3(0, 3, 2), out var expanded, out _);
+            menu.gameObject.SetActive(true);
+            menu.Toggle(false);
+
+            var go = new GameObject("Scene Button");
+            go.SetActive(false);
+            go.transform.position = new Vector3(0, 0, 2);
+            go.transform.localScale = Vector3.one * 0.01f;
+            go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            go.AddComponent<GraphicRaycaster>();
+            var img = new GameObject("Image");
+            img.transform.SetParent(go.transform, false);
+            img.AddComponent<Image>();
+            var sceneButton = go.AddComponent<JalvirelSceneButton>();
+            sceneButton.actionCollection.Add(new JalvirelAction(new JalvirelAction.ManageCanvas { canvasTargetType = JalvirelAction.TargetType.SingleObject, canvas = menu }));
+            img.AddComponent<Button>().onClick.AddListener(sceneButton.OnClick);
+            go.SetActive(true);
+            EngineHost.Step();
+
+            EngineHost.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0));
+            Click();
+            Assert.True(expanded.activeSelf);
+            Assert.False(go.activeSelf);
+            menu.Toggle(false);
+            Assert.True(go.activeSelf);
+        }
+
+        [Fact]
+        public void AnInfoPanelShowsTheClickedTabWithItsSound()
+        {
+            MakeCamera();
+            var go = new GameObject("Info");
+            go.SetActive(false);
+            go.transform.position = new Vector3(0, 0, 2);
+            go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            go.AddComponent<GraphicRaycaster>();
+            var panel = go.AddComponent<JalvirelInfoPanel>();
+            panel.mainImage = new GameObject("Main Image").AddComponent<Image>();
+            panel.mainText = new GameObject("Main Text").AddComponent<Text>();
+            var clip = AudioClip.Create("tab two", 44100, 1, 44100, false);
+            for (int i = 0; i < 2; i++)
+            {
+                var b = new GameObject("Tab " + i);
+                b.transform.SetParent(go.transform, false);
+                b.AddComponent<Image>();
+                var tabButton = b.AddComponent<JalvirelUIButton>();
+                tabButton.ID = i;
+                panel.tabs.Add(new JalvirelInfoPanel.Tab { tabButton = tabButton, text = "text " + i, audioClip = i == 1 ? clip : null });
+            }
+            go.SetActive(true);
+            Assert.Equal("text 0", panel.mainText.text);
+
+            ClickOn(panel.tabs[1].tabButton.gameObject);
+            Assert.Equal("text 1", panel.mainText.text);
+            Assert.True(JalvirelAudioManager.IsPlaying(clip));
+        }
+
         // ---- J7 pop-ups
 
         static JalvirelSceneButton PopupButton(float seconds)
@@ -391,6 +495,25 @@ namespace Program.Tests
             Assert.True(popup.gameObject.activeSelf);
             cam.transform.position = new Vector3(1.5f, 0, 0);
             EngineHost.Step(10);
+            Assert.False(popup.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void APopupClosesWhenTheGazeLeavesIt()
+        {
+            var cam = MakeCamera();
+            Gaze(false);
+            var popup = PopupButton(0f);
+            var options = popup.GetComponent<JalvirelPopupOptions>();
+            options.ShouldHideAfterTime = BoolOrDefault.DefaultValue;
+            options.ShouldHideOnLookAway = BoolOrDefault.True;
+            popup.transform.localScale = Vector3.one * 0.01f;
+            popup.Toggle(false);
+            popup.Toggle(true);
+            EngineHost.Step(5);
+            Assert.True(popup.gameObject.activeSelf);
+            cam.transform.rotation = Quaternion.Euler(0, 90, 0);
+            EngineHost.Step(2);
             Assert.False(popup.gameObject.activeSelf);
         }
 
@@ -467,6 +590,23 @@ namespace Program.Tests
             EngineHost.Step(40);
             Assert.False(JalvirelScreenFadeManager.isFading);
             Assert.Empty(Object.FindObjectsOfType<Camera>().Where(c => c.GetComponent("JalvirelCameraFader") != null));
+        }
+
+        [Fact]
+        public void ADialogShownOverAnOpenOneKeepsOnlyItsOwnButtons()
+        {
+            MakeCamera();
+            SceneManagerWithDialog();
+            var jump = new JalvirelAction(new JalvirelAction.JumpToTarget { jumpType = JalvirelAction.JumpToTarget.JumpType.LoadScene, sceneNameTarget = "Nowhere", askBeforeJump = true });
+            jump.PerformAction();
+            jump.PerformAction();
+            var dialog = GameObject.Find("Dialog(Clone)");
+            EngineHost.Step();
+            Assert.Equal(2, dialog.GetComponentsInChildren<Button>().Length);
+            ClickOn(dialog.GetComponentsInChildren<Button>()[1].gameObject);
+            EngineHost.Step();
+            Assert.False(dialog.activeSelf);
+            Assert.Empty(dialog.GetComponentsInChildren<Button>(true));
         }
 
         [Fact]
@@ -578,12 +718,12 @@ namespace Program.Tests
             var target = new GameObject("3D target");
             objectButton.clickActions.Add(Toggle(target));
             EngineHost.Step();
-            Assert.Same(objectButton.highlightMaterial, cube.GetComponent<Renderer>().material);
+            Assert.Same(objectButton.highlightMaterial, cube.GetComponent<Renderer>().sharedMaterial);
             Click();
             Assert.False(target.activeSelf);
             EngineHost.SetMousePosition(new Vector3(10, 10, 0));
             EngineHost.Step();
-            Assert.Same(original, cube.GetComponent<Renderer>().material);
+            Assert.Same(original, cube.GetComponent<Renderer>().sharedMaterial);
         }
 
         [Fact]
@@ -600,15 +740,17 @@ namespace Program.Tests
             var iconImage = icon.AddComponent<Image>();
             var button = go.AddComponent<JalvirelUIButton>();
             button.actionCollection.Add(Toggle(target));
-            button.CloseCanvasAfterClick = true;
             go.SetActive(true);
             menu.gameObject.SetActive(true);
 
             button.OnClick();
             Assert.Equal(0.25f, iconImage.color.a);
-            Assert.False(expanded.activeSelf);
             button.OnClick();
             Assert.Equal(1f, iconImage.color.a);
+            Assert.True(expanded.activeSelf);
+            button.CloseCanvasAfterClick = true;
+            button.OnClick();
+            Assert.False(expanded.activeSelf);
         }
 
         // ---- J11 orbit camera
@@ -635,21 +777,9 @@ namespace Program.Tests
             cam.XAngle = 90;
             Assert.Equal(-20f, cam.transform.position.x, 3);
 
-            cam.XAngle = 0;
-            var core = JalvirelCoreSystems.Instance;
-            EngineHost.SetMousePosition(new Vector3(960, 540, 0));
-            EngineHost.Step();
-            EngineHost.SetMouseButton(0, true);
-            for (int i = 0; i < 10; i++) { EngineHost.SetMousePosition(new Vector3(960 + 5 * i, 540, 0)); EngineHost.Step(); }
-            EngineHost.SetMouseButton(0, false);
-            EngineHost.Step(60);
-            Assert.True(cam.XAngle > 0);
-            Assert.Equal(20f, cam.transform.position.magnitude, 2);
-
             var surfaceGo = Cube(new Vector3(0, 0, 0));
             surfaceGo.transform.localScale = new Vector3(40, 40, 40);
             cam.XAngle = 0;
-            cam.transform.position = new Vector3(0, 0, -30);
             var surface = surfaceGo.AddComponent<JalvirelCameraOrbitSurface>();
             var data = new PointerEventData(EventSystem.current) { position = new Vector2(100, 100), pressPosition = new Vector2(100, 100) };
             data.pointerCurrentRaycast = new RaycastResult { worldPosition = new Vector3(5, 0, 0) };
@@ -659,6 +789,25 @@ namespace Program.Tests
             Assert.True(cam.userInputEnabled);
             Assert.Equal(5f, cam.transform.position.x, 1);
             Assert.Equal(-20f, cam.transform.position.z, 1);
+        }
+
+        [Fact]
+        public void AMouseDragOrbitsTheCameraAtItsDistanceAndKeepsTurningAfterRelease()
+        {
+            var point = new GameObject("Point").AddComponent<JalvirelCameraOrbitPoint>();
+            var cam = OrbitCamera(point, 20);
+            EngineHost.SetMousePosition(new Vector3(960, 540, 0));
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, true);
+            for (int i = 1; i <= 10; i++) { EngineHost.SetMousePosition(new Vector3(960 + 5 * i, 540, 0)); EngineHost.Step(); }
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+            float released = cam.XAngle;
+            Assert.True(released > 0);
+            EngineHost.Step(10);
+            Assert.True(cam.XAngle > released);
+            Assert.Equal(0f, cam.YAngle);
+            Assert.Equal(20f, cam.transform.position.magnitude, 2);
         }
 
         [Fact]
@@ -680,6 +829,7 @@ namespace Program.Tests
         [Fact]
         public void TheFirstPersonControllerWalksForwardOnTheFloor()
         {
+            Time.fixedDeltaTime = EngineHost.FrameDelta;  // the stand-in runs one fixed step a frame
             var floor = Cube(new Vector3(0, -0.5f, 0));
             floor.transform.localScale = new Vector3(100, 1, 100);
             var player = new GameObject("Player");
@@ -733,6 +883,7 @@ namespace Program.Tests
             MakeCamera();
             var line = Cube(new Vector3(0, 0, 0));
             line.tag = "MarkupLine";
+            line.AddComponent<Jalvirel.Serialization.UniqueId>();
             var eraserGo = new GameObject("Eraser");
             eraserGo.transform.position = new Vector3(3, 0, 0);
             eraserGo.AddComponent<SphereCollider>().isTrigger = true;

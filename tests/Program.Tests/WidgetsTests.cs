@@ -92,6 +92,9 @@ namespace Program.Tests
             Assert.Equal(Color.green, rend.sharedMaterial.color);
             AssertColor(new Color(0.2f, 0.4f, 1f, 1f), outlines[2].color);
             AssertColor(new Color(0.8f, 0.6f, 0f, 1f), outlines[1].color);
+            // Choosing the selected swatch again keeps its highlight.
+            buttons[1].onClick.Invoke();
+            AssertColor(new Color(0.8f, 0.6f, 0f, 1f), outlines[1].color);
             Assert.Contains(widget.GetActions(), a => a.swapAlternatesActionData == widget.swapAlternatesAction);
         }
 
@@ -302,10 +305,48 @@ namespace Program.Tests
             Assert.Equal(yaw, model.transform.localEulerAngles.y, 2);
         }
 
+        [Fact]
+        public void TurntableDragTurnsAndScrollZoomsOnlyOnceRaised()
+        {
+            EngineHost.SetScreenSize(1000, 500);
+            Assert.NotNull(JalvirelInputManager.Instance);   // the scene's core systems, which smooth the scroll
+            var model = Inactive("Model");
+            var tt = model.AddComponent<JalvirelTurntable>();
+            tt.scaleRange = new Range(0.5f, 1.5f);
+            model.SetActive(true);
+            EngineHost.Step();
+            var drag = new PointerEventData(null) { delta = new Vector2(10, 0) };
+            tt.OnDrag(drag);
+            Assert.Equal(Quaternion.identity, model.transform.localRotation);
+
+            tt.StartTurntable();
+            EngineHost.Step();
+            tt.OnDrag(drag);   // ignored while the transition runs
+            Assert.Equal(true, tt.autoRotate);
+            Seconds(1.2f);
+            tt.autoRotate = false;
+            EngineHost.Step(2);
+            float yaw = model.transform.localEulerAngles.y;
+            tt.OnDrag(drag);
+            Assert.Null(tt.autoRotate);
+            Assert.Equal(-10 * 360f / 1000 * 90 * EngineHost.FrameDelta, Mathf.DeltaAngle(yaw, model.transform.localEulerAngles.y), 2);
+
+            for (int i = 0; i < 60; i++)
+            {
+                EngineHost.SetScroll(new Vector2(0, 5));
+                EngineHost.Step();
+                ExecuteEvents.Execute(model, new PointerEventData(null), ExecuteEvents.scrollHandler);
+            }
+            AssertNear(Vector3.one * 1.5f, model.transform.localScale);
+        }
+
         // ---- tools J19: quality manager ----
 
-        [Fact]
-        public void QualityManagerKeepsOnlyTheNearestTaggedModelsEnabled()
+        [Theory]
+        [InlineData(5f, 1, new[] { true, false, false }, new[] { false, false, true })]
+        [InlineData(0f, 2, new[] { true, true, false }, new[] { false, true, true })]   // radius 0: unlimited
+        [InlineData(2f, 0, new[] { true, false, false }, new[] { false, false, true })]  // count 0: unlimited
+        public void QualityManagerKeepsOnlyTheNearestTaggedModelsEnabled(float radius, int maxCount, bool[] atStart, bool[] afterMove)
         {
             MainCamera(Vector3.zero);
             var cubes = new[] { 1f, 3f, 10f }.Select(z =>
@@ -319,15 +360,47 @@ namespace Program.Tests
             var go = Inactive("Quality");
             var qm = go.AddComponent<JalvirelQualityManager>();
             qm.AdjustmentsToMake = JalvirelQualityManager.Adjustment.Control3DModels;
-            qm.RendererGroupsByTag.Add(new JalvirelQualityManager.ObjectGroup { Tag = "G", Radius = 5, MaxCount = 1 });
+            qm.RendererGroupsByTag.Add(new JalvirelQualityManager.ObjectGroup { Tag = "G", Radius = radius, MaxCount = maxCount });
             go.SetActive(true);
             EngineHost.Step(2);
-            Assert.Equal(new[] { true, false, false }, cubes.Select(r => r.enabled));
+            Assert.Equal(atStart, cubes.Select(r => r.enabled));
 
-            qm.RendererGroupsByTag[0].MaxCount = 2;
-            JalvirelPlayerManager.MainCameraTrans.position = new Vector3(0, 0, 0.1f);
+            JalvirelPlayerManager.MainCameraTrans.position = new Vector3(0, 0, 10);
             EngineHost.Step();
-            Assert.Equal(new[] { true, true, false }, cubes.Select(r => r.enabled));
+            Assert.Equal(afterMove, cubes.Select(r => r.enabled));
+        }
+
+        [Fact]
+        public void QualityManagerFadesLightsInAndOutByDistance()
+        {
+            MainCamera(Vector3.zero);
+            var lights = new[] { 1f, 8f }.Select(z =>
+            {
+                var l = Active("Light " + z);
+                l.tag = "Lamp";
+                l.transform.position = new Vector3(0, 0, z);
+                var light = l.AddComponent<Light>();
+                light.intensity = 2;
+                return light;
+            }).ToArray();
+            var go = Inactive("Quality");
+            var qm = go.AddComponent<JalvirelQualityManager>();
+            qm.AdjustmentsToMake = JalvirelQualityManager.Adjustment.ControlLights;
+            qm.LightGroupsByTag.Add(new JalvirelQualityManager.ObjectGroup { Tag = "Lamp", Radius = 5, MaxCount = 4 });
+            go.SetActive(true);
+            EngineHost.Step(2);
+            Seconds(0.5f);
+            Assert.Equal(2f, lights[0].intensity);
+            Assert.InRange(lights[1].intensity, 0.6f, 1.4f);
+            Seconds(0.6f);
+            Assert.Equal(0f, lights[1].intensity);
+            Assert.False(lights[1].enabled);
+
+            JalvirelPlayerManager.MainCameraTrans.position = new Vector3(0, 0, 7);
+            Seconds(1.2f);
+            Assert.True(lights[1].enabled);
+            Assert.Equal(2f, lights[1].intensity);
+            Assert.Equal(0f, lights[0].intensity);
         }
 
         [Fact]
@@ -564,7 +637,7 @@ namespace Program.Tests
             MainCamera(Vector3.zero);
             var reticle = EngineHost.CreatePrefab("Reticle");
             reticle.AddComponent<MeshFilter>();
-            reticle.AddComponent<MeshRenderer>();
+            reticle.AddComponent<MeshRenderer>().material = Mat("reticle", Color.white);
             var wall = Active("Wall");
             wall.transform.position = new Vector3(0, 0, 2);
             wall.AddComponent<BoxCollider>();
@@ -752,6 +825,307 @@ namespace Program.Tests
             tank.transform.position = new Vector3(5, 0, 0);
             EngineHost.Step();
             Assert.False(sparks.activeSelf);
+        }
+        [Fact]
+        public void CrosshairLookingBackAtTheSelectionDropsTheOldHover()
+        {
+            var cam = MainCamera(Vector3.zero);
+            var reticle = EngineHost.CreatePrefab("Reticle");
+            reticle.AddComponent<MeshFilter>();
+            reticle.AddComponent<MeshRenderer>().material = Mat("reticle", Color.white);
+            GameObject Box(string name, Vector3 at)
+            {
+                var b = Active(name);
+                b.transform.position = at;
+                b.AddComponent<BoxCollider>();
+                return b;
+            }
+            var a = Box("A", new Vector3(0, 0, 2));
+            var b = Box("B", new Vector3(2, 0, 0));
+            var go = Inactive("Crosshair");
+            var ch = go.AddComponent<Crosshair>();
+            ch.reticle = reticle;
+            ch.selectableLayer = ~0;
+            ch.tagsToIgnore = new string[0];
+            go.SetActive(true);
+            EngineHost.Step(2);
+            EngineHost.SetKey(KeyCode.E, true);
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.E, false);
+            Assert.Same(a, ch.Selected);
+
+            cam.transform.rotation = Quaternion.Euler(0, 90, 0);
+            EngineHost.Step();
+            Assert.Same(b, ch.Hovered);
+            cam.transform.rotation = Quaternion.identity;
+            EngineHost.Step();
+            Assert.Null(ch.Hovered);
+            Assert.Equal(0, GameObject.Find("Hover Reticles").transform.childCount);
+            EngineHost.SetKey(KeyCode.E, true);
+            EngineHost.Step();
+            Assert.NotSame(b, ch.Selected);
+        }
+
+        // ---- top J16: continuous visual effects ----
+
+        [Fact]
+        public void EffectsFlickerScrollAndFaceTheCamera()
+        {
+            MainCamera(new Vector3(0, 0, -5));
+            var lamp = Inactive("Lamp");
+            var flicker = lamp.AddComponent<SimpleLightFlicker>();
+            flicker.minIntensity = 0.5f;
+            flicker.maxIntensity = 0.7f;
+            flicker.flickerChangeSpeed = 50;
+            var light = lamp.GetComponent<Light>();
+            light.intensity = 0.6f;
+
+            var water = Inactive("Water");
+            water.transform.position = new Vector3(3, 0, 0);
+            water.AddComponent<MeshFilter>();
+            var rend = water.AddComponent<MeshRenderer>();
+            rend.sharedMaterials = new[] { Mat("bed", Color.gray), Mat("surface", Color.blue) };
+            var uvs = water.AddComponent<ScrollingUVs>();
+            uvs.materialIndex = 1;
+            uvs.uvAnimationRate = new Vector2(0.5f, 0.25f);
+            water.AddComponent<FaceCam>();
+            lamp.SetActive(true);
+            water.SetActive(true);
+
+            var seen = new HashSet<float>();
+            for (int i = 0; i < 60; i++)
+            {
+                EngineHost.Step();
+                Assert.InRange(light.intensity, 0.5f, 0.7f);
+                seen.Add(light.intensity);
+            }
+            Assert.True(seen.Count > 10);
+            Vector2 offset = rend.sharedMaterials[1].GetTextureOffset("_MainTex");
+            Assert.Equal(0.5f * UnityEngine.Time.time, offset.x, 3);
+            Assert.Equal(0.25f * UnityEngine.Time.time, offset.y, 3);
+            AssertNear((water.transform.position - new Vector3(0, 0, -5)).normalized, water.transform.forward);
+        }
+
+        // ---- top J17: animation and audio helpers ----
+
+        [Fact]
+        public void MovieVolumeFollowsTheCustomRolloffCurve()
+        {
+            MainCamera(new Vector3(0, 0, 25));
+            var go = Inactive("Screen");
+            var source = go.AddComponent<AudioSource>();
+            source.maxDistance = 50;
+            source.SetCustomCurve(AudioSourceCurveType.CustomRolloff, AnimationCurve.Linear(0, 1, 1, 0));
+            // The class is internal: the scene sets its fields, as here by reflection.
+            var type = typeof(SkyboxSwapper).Assembly.GetType("MovieAudioRolloffForcer");
+            var forcer = go.AddComponent(type);
+            type.GetField("audioSource").SetValue(forcer, source);
+            type.GetField("volumeMultiplier").SetValue(forcer, 0.8f);
+            go.SetActive(true);
+            EngineHost.Step();
+            Assert.Equal(0.4f, source.volume, 3);
+            JalvirelPlayerManager.MainCameraTrans.position = new Vector3(0, 0, 10);
+            EngineHost.Step();
+            Assert.Equal(0.8f * 0.8f, source.volume, 3);
+        }
+
+        [Fact]
+        public void AnimationHelpersPlayClipsAndKeepAudioInStep()
+        {
+            var clip = new AnimationClip { name = "Spin" };
+            clip.SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0, 0, 2, 1));
+            var section = Active("Section");
+            var sectionAnim = section.AddComponent<Animation>();
+            sectionAnim.AddClip(clip, "Spin");
+            var helper = Active("Helper").AddComponent<AnimationPlayHelper>();
+            helper.animation = sectionAnim;
+            helper.Play("Spin");
+            Assert.True(sectionAnim.IsPlaying("Spin"));
+
+            var narrator = Inactive("Narrator");
+            var voice = AudioClip.Create("voice", 44100, 1, 44100, false);
+            narrator.AddComponent<AudioSource>().clip = voice;
+            var own = narrator.AddComponent<Animation>();
+            var lips = new AnimationClip { name = "Lips" };
+            lips.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 3, 1));
+            own.clip = lips;
+            own.AddClip(lips, "Lips");
+            narrator.AddComponent<Audio_Animation>().section = section;
+            narrator.SetActive(true);
+            EngineHost.Step();
+            Assert.True(own.IsPlaying("Lips"));
+
+            // The clip's animation event plays the audio.
+            narrator.SendMessage("playsfx");
+            Assert.True(narrator.GetComponent<AudioSource>().isPlaying);
+        }
+
+        // ---- top J18: bloom demo scripts ----
+
+        [Fact]
+        public void BloomDemoCameraOrbitsAndCubesPulseAgainstTheMainCubeColour()
+        {
+            var camGo = Inactive("Demo camera");
+            camGo.AddComponent<SENBDLCameraAnimation>();
+            var main = Inactive("Main cube");
+            main.AddComponent<SENBDLMainCube>().glowColor = new Color(1, 0, 0, 1);
+            var cube = Inactive("Orbiting cube");
+            cube.AddComponent<MeshFilter>();
+            cube.AddComponent<MeshRenderer>().material = Mat("glow", Color.white);
+            var light = cube.AddComponent<Light>();
+            cube.AddComponent<SENBDLGlowingOrbitingCube>();
+            camGo.SetActive(true);
+            main.SetActive(true);
+            cube.SetActive(true);
+            EngineHost.Step();
+
+            Assert.InRange(camGo.transform.position.magnitude, 49.5f, 50f);
+            AssertNear(-camGo.transform.position.normalized, camGo.transform.forward);
+            Assert.Equal(Vector3.one * 1.5f, cube.transform.localScale);
+            Color c = light.color;
+            Assert.True(c.g > 0);
+            Assert.Equal(0.1f, c.r / c.g, 3);
+            Assert.Equal(c.g, c.b, 4);
+            AssertColor(c, cube.GetComponent<Renderer>().sharedMaterial.GetColor("_EmissionColor"));
+            Seconds(15f);
+            Assert.InRange(camGo.transform.position.magnitude, 14.99f, 15.1f);
+        }
+
+        // ---- top J19: player modes and simple locomotion ----
+
+        [Fact]
+        public void PlayerModesSwitchPlayersDoorsAndTourState()
+        {
+            var fpc = Active("FPC");
+            fpc.transform.position = new Vector3(1, 0, 1);
+            var animated = Active("Animated player");
+            var video = Active("Video player");
+            var animDoor = Active("Animated door");
+            var plainDoor = Active("Door");
+            var tourGo = Active("Tour");
+            var tour = tourGo.AddComponent<Animator>();
+            tour.AddParameter("FPC Mode", AnimatorControllerParameterType.Bool);
+            tour.AddState("Waiting at Beginning");
+            tour.AddState("Walking");
+            var go = Inactive("Player controller");
+            var pc = go.AddComponent<PlayerController>();
+            pc.FPCPlayer = fpc; pc.AnimationPlayer = animated; pc.VideoPlayer = video;
+            pc.AnimatedDoor = animDoor; pc.NonAnimatedDoor = plainDoor; pc.TourAnimation = tour;
+            go.SetActive(true);
+
+            pc.ToFPC();
+            EngineHost.Step();
+            Assert.Equal(new[] { true, false, false, false, true }, new[] { fpc, animated, video, animDoor, plainDoor }.Select(g => g.activeSelf));
+            Assert.True(tour.GetBool("FPC Mode"));
+            Assert.True(tour.GetCurrentAnimatorStateInfo(0).IsName("Waiting at Beginning"));
+
+            fpc.transform.position = new Vector3(9, 0, 9);
+            pc.ToAnimatedPlayer();
+            EngineHost.Step();
+            Assert.Equal(new[] { false, true, false, true, false }, new[] { fpc, animated, video, animDoor, plainDoor }.Select(g => g.activeSelf));
+            Assert.False(tour.GetBool("FPC Mode"));
+            Assert.Equal(new Vector3(1, 0, 1), fpc.transform.position);
+
+            pc.ToVideo();
+            Assert.Equal(new[] { false, false, true, true, false }, new[] { fpc, animated, video, animDoor, plainDoor }.Select(g => g.activeSelf));
+        }
+
+        [Fact]
+        public void SimpleLocomotionMovesOnTheGroundAndSnapTurns()
+        {
+            var head = Active("Head");
+            head.transform.rotation = Quaternion.Euler(30, 90, 0);
+            var rig = Active("Rig");
+            var mover = rig.AddComponent<MovePlayer>();
+            mover.facingTransform = head.transform;
+            mover.StartMovingForward(2);
+            Seconds(1f);
+            Assert.Equal(2 * Mathf.Cos(30 * Mathf.Deg2Rad), rig.transform.position.x, 2);
+            Assert.Equal(0f, rig.transform.position.y, 4);
+            mover.StartMovingBackward(2);
+            Seconds(1f);
+            mover.StopMoving();
+            Seconds(0.5f);
+            AssertNear(Vector3.zero, rig.transform.position, 0.05f);
+
+            var rotator = Active("Rotator").AddComponent<OVRRotator>();
+            rotator.OVR = rig;
+            rotator.RotateRight();
+            rotator.RotateRight();
+            rotator.RotateLeft();
+            Assert.Equal(15f, rig.transform.localEulerAngles.y, 3);
+
+            OVRManager.display.RecenterCount = 0;
+            Active("Reset").AddComponent<ResetCamera>().ForceReset();
+            Assert.Equal(1, OVRManager.display.RecenterCount);
+        }
+
+        // ---- top J20: environment toggles ----
+
+        [Fact]
+        public void SkyboxSwapsAndVisualsToggleByKey()
+        {
+            var day = Mat("day", Color.cyan);
+            var night = Mat("night", Color.black);
+            var sky = Active("Sky").AddComponent<SkyboxSwapper>();
+            sky.sunOn = day;
+            sky.sunOff = night;
+            sky.SwapSkybox();
+            Assert.Same(night, RenderSettings.skybox);
+            sky.SwapSkybox();
+            Assert.Same(day, RenderSettings.skybox);
+            // After setting a skybox directly, the next swap still changes it.
+            sky.SkyboxBlack();
+            sky.SwapSkybox();
+            Assert.Same(day, RenderSettings.skybox);
+            sky.SkyboxBlue();
+            sky.SwapSkybox();
+            Assert.Same(night, RenderSettings.skybox);
+
+            var walls = Enumerable.Range(0, 2).Select(i => { var w = Active("Wall " + i); w.AddComponent<MeshFilter>(); return (Renderer)w.AddComponent<MeshRenderer>(); }).ToArray();
+            var go = Inactive("Toggle");
+            var tv = go.AddComponent<ToggleVisuals>();
+            tv.renderers = walls;
+            tv.ToggleKeyCode = KeyCode.V;
+            go.SetActive(true);
+            EngineHost.SetKey(KeyCode.V, true);
+            EngineHost.Step();
+            Assert.All(walls, w => Assert.False(w.enabled));
+            EngineHost.Step();
+            Assert.All(walls, w => Assert.False(w.enabled));
+            EngineHost.SetKey(KeyCode.V, false);
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.V, true);
+            EngineHost.Step();
+            Assert.All(walls, w => Assert.True(w.enabled));
+        }
+
+        // ---- top J23: library and metadata types ----
+
+        [Fact]
+        public void UnityStructsRoundTripThroughTheirJsonConverters()
+        {
+            var bounds = new Bounds(new Vector3(1, 2, 3), new Vector3(2, 4, 6));
+            string json = JsonFx.Json.JsonWriter.Serialize(bounds);
+            Assert.Contains("\"ex\":1", json.Replace(" ", ""));
+            Assert.Equal(bounds, JsonFx.Json.JsonReader.Deserialize<Bounds>(json));
+            var v = new Vector3(0.5f, -1, 7);
+            Assert.Equal(v, JsonFx.Json.JsonReader.Deserialize<Vector3>(JsonFx.Json.JsonWriter.Serialize(v)));
+            var v2 = new Vector2(3, 4);
+            Assert.Equal(v2, JsonFx.Json.JsonReader.Deserialize<Vector2>(JsonFx.Json.JsonWriter.Serialize(v2)));
+            LayerMask mask = 1 << 8 | 1;
+            Assert.Equal(mask.value, JsonFx.Json.JsonReader.Deserialize<LayerMask>(JsonFx.Json.JsonWriter.Serialize(mask)).value);
+        }
+
+        [Fact]
+        public void ActionMetadataGivesDisplayNamesAndOptionalTypes()
+        {
+            Assert.Contains("Create or Destroy", ActionDataGetter.ActionNiceNames);
+            Assert.Contains("Scene Management", ActionDataGetter.ActionNiceNames);
+            Assert.Equal(0, ActionDataGetter.ActionNiceNames.IndexOf("None"));
+            Assert.Equal(typeof(JalvirelSimpleFPC), JalvirelCompilerUtils.JalvirelSimpleFPCType);
+            Assert.Contains(typeof(JalvirelConfiguratorWidget), JalvirelCompilerUtils.GetAllChildClassesOfClass(typeof(JalvirelCanvas)));
+            Assert.Contains(typeof(JalvirelConfiguratorWidget), JalvirelCompilerUtils.GetAllClassesThatImplementInterface(typeof(IActionOriginator)));
         }
     }
 }

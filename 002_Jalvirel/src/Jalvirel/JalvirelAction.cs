@@ -2070,9 +2070,8 @@ namespace Jalvirel
                         ApplyToggleType(gameObject, targetIsVisible);
                     }
 
-                    // After the call this holds the state the objects were toggled towards. A
-                    // SetOn or SetOff toggle type does not change that.
-                    targetIsVisible = !targetIsVisible;
+                    // After the call this holds the state the objects were set to.
+                    targetIsVisible = toggleType == ToggleType.Toggle ? !targetIsVisible : toggleType == ToggleType.SetOn;
                 }
             }
 

@@ -84,9 +84,10 @@ namespace Jalvirel
 		public static void ShowDialogWithOptions(string message, params DialogButton[] buttons)
 		{
 			instance.DialogText.text = message;
+			// The buttons of a dialog that is still open are removed before the new ones are added.
+			if (instance.instantiatedButtons != null)
+				Close();
 			instance.gameObject.SetActive(true);
-			// Replacing the list, rather than clearing it, leaves the buttons of an open dialog
-			// orphaned in the scene.
 			instance.instantiatedButtons = new List<GameObject>(buttons.Length);
 			foreach (var button in buttons)
 			{

@@ -170,6 +170,8 @@ namespace Jalvirel
                 {
                     lookData.pointerPressRaycast = lookData.pointerCurrentRaycast;
                     lookData.pointerPress = lookData.pointerPressRaycast.gameObject;
+                    if (lookData.pointerPressRaycast.isValid)
+                        lookData.previousPressRelativePosition = JalvirelPlayerManager.MainCamera.WorldToScreenPoint(lookData.pressWorldPosition.Value);
                     OnPointerDown(startDrag:true);
                 }
 
@@ -184,7 +186,7 @@ namespace Jalvirel
                         if (lookData.previousPressRelativePosition != newPos)
                         {
                             lookData.delta = newPos - lookData.previousPressRelativePosition;
-                            JalvirelInputManager.ExecuteHierarchyAndSendInputEventToListeners(currentLook, lookData, ExecuteEvents.dragHandler);
+                            JalvirelInputManager.ExecuteHierarchyAndSendInputEventToListeners(lookData.pointerPress, lookData, ExecuteEvents.dragHandler);
                         }
                         //This is needed so that we don't spam with drag events only every time we are actually dragging!
                         lookData.previousPressRelativePosition = newPos;

@@ -240,6 +240,8 @@ namespace Jalvirel
             JalvirelCameraOrbitPoint secondOrbitPoint = null, float transition = 0)
 		{
 			if (orbitPoint == null)
+				orbitPoint = secondOrbitPoint;
+			if (orbitPoint == null)
 			{
 				if (Application.isPlaying)
 				{

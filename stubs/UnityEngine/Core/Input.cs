@@ -105,6 +105,9 @@ namespace UnityEngine
                 case "Jump": return keys.Contains(KeyCode.Space);
                 case "Submit": return keys.Contains(KeyCode.Return) || keys.Contains(KeyCode.KeypadEnter) || keys.Contains(KeyCode.Space);
                 case "Cancel": return keys.Contains(KeyCode.Escape);
+                // Unity's default axes are buttons too: held while any of their keys is.
+                case "Horizontal": return keys.Contains(KeyCode.A) || keys.Contains(KeyCode.D) || keys.Contains(KeyCode.LeftArrow) || keys.Contains(KeyCode.RightArrow);
+                case "Vertical": return keys.Contains(KeyCode.W) || keys.Contains(KeyCode.S) || keys.Contains(KeyCode.UpArrow) || keys.Contains(KeyCode.DownArrow);
             }
             return false;
         }

@@ -185,6 +185,7 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             if (n == null) throw new ArgumentNullException(nameof(n));
+            if (n.StartsWith("/")) return GameObject.Find(n)?.transform;   // a path from the scene's roots, as GameObject.Find takes it
             var t = this;
             foreach (var part in n.Split('/'))
             {

@@ -24,12 +24,28 @@ namespace UnityEngine.Events
         [SerializeField] internal string m_MethodName;
         [SerializeField] internal PersistentListenerMode m_Mode = PersistentListenerMode.EventDefined;
         [SerializeField] internal UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
+        // The argument set in the inspector for the Object/Int/Float/String/Bool modes (Unity's ArgumentCache).
+        [SerializeField] internal Object m_ObjectArgument;
+        [SerializeField] internal int m_IntArgument;
+        [SerializeField] internal float m_FloatArgument;
+        [SerializeField] internal string m_StringArgument;
+        [SerializeField] internal bool m_BoolArgument;
 
         internal void Invoke(object[] args)
         {
             if (m_CallState == UnityEventCallState.Off || m_Target == null || string.IsNullOrEmpty(m_MethodName)) return;
-            object[] callArgs = m_Mode == PersistentListenerMode.Void ? Array.Empty<object>() : args;
-            var types = Array.ConvertAll(callArgs, a => a == null ? typeof(object) : a.GetType());
+            object[] callArgs = m_Mode switch
+            {
+                PersistentListenerMode.Void => Array.Empty<object>(),
+                PersistentListenerMode.Object => new object[] { m_ObjectArgument },
+                PersistentListenerMode.Int => new object[] { m_IntArgument },
+                PersistentListenerMode.Float => new object[] { m_FloatArgument },
+                PersistentListenerMode.String => new object[] { m_StringArgument },
+                PersistentListenerMode.Bool => new object[] { m_BoolArgument },
+                _ => args
+            };
+            var types = m_Mode == PersistentListenerMode.Object ? new[] { m_ObjectArgument == null ? typeof(Object) : m_ObjectArgument.GetType() }
+                : Array.ConvertAll(callArgs, a => a == null ? typeof(object) : a.GetType());
             var method = UnityEventBase.GetValidMethodInfo(m_Target, m_MethodName, types)
                          ?? UnityEventBase.GetValidMethodInfo(m_Target, m_MethodName, Type.EmptyTypes);
             if (method == null) return;

@@ -72,12 +72,11 @@ namespace Jalvirel.Serialization
 				this.parentId = parentId;
 								}
 
-			// With a target transform the local position is kept, otherwise the world position; on
-			// apply either one is written back as localPosition.
+			// The local position is kept either way; on apply it is written back as localPosition.
 			if (targetPositionTransform != null) {
 				this.position = clone.transform.localPosition;
 						} else {
-				this.position = cloneTransform.position;
+				this.position = cloneTransform.localPosition;
 						}
 
 			this.rotation = cloneTransform.localRotation;
@@ -259,7 +258,7 @@ namespace Jalvirel.Serialization
 						foreach (Transform child in clone.transform) {
 								UniqueId childNetworkId = child.GetComponent<UniqueId>();
 						if (childNetworkId == null) {
-							childNetworkId = clone.AddComponent<UniqueId> ();
+							childNetworkId = child.gameObject.AddComponent<UniqueId> ();
 								}
 						}
 

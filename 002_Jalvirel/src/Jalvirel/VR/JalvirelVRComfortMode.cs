@@ -85,9 +85,8 @@ namespace Jalvirel.VR {
 			teleportDirection.Normalize();
 
 			Ray ray = new Ray(comfortTrans.position, teleportDirection);
-			// This SphereCast has no distance limit, so the step is refused when no collider lies
-			// anywhere along the line of sight, not when something is too close.
-			if( !Physics.SphereCast(ray, JalvirelPlayerManager.CharacterRadius) ) {
+			// The step is refused when a collider lies within the step distance.
+			if( Physics.SphereCast(ray, JalvirelPlayerManager.CharacterRadius, distance) ) {
 				JalvirelDebug.LogVerbose("Can't teleport forward - not enough space");
 				return;
 			}

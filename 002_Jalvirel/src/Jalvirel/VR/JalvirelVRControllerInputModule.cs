@@ -733,7 +733,7 @@ namespace Jalvirel.VR {
 			else
 			{
 				// When nothing is hovered, the laser runs out to maximumInputDistance.
-				controller.LaserPointer.EndPoint = controller.Transform.forward * maximumInputDistance;
+				controller.LaserPointer.EndPoint = controller.Transform.position + controller.Transform.forward * maximumInputDistance;
 			}
 		}
 

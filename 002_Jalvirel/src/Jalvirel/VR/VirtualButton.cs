@@ -200,10 +200,10 @@ namespace Jalvirel.VR
 			foreach (var binding in userInputMappings)
 			{
 				binding.Update();
-				// Combining states with OR means one Touched input and one Pressed input yield
-				// Touched|Pressed, which matches none of the exact comparisons below.
 				submittedState |= binding.State;
 			}
+			// One input pressed while another is only touched counts as pressed.
+			if (submittedState.ContainsValue(ButtonState.Pressed)) submittedState = ButtonState.Pressed;
 
 			updateVirtualButtonState(submittedState);
 

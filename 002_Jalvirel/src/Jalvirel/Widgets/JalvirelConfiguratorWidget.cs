@@ -31,13 +31,13 @@ public class JalvirelConfiguratorWidget : JalvirelCanvas {
 		swapAlternatesAction.PerformAction();
 
 		//change the visual feedback
+		// Reselecting the same swatch keeps its border highlighted.
+		if (currentSwatch == swatch) { return; }
 		if (currentSwatch != null) {
 			// Inverting twice restores the colour, so the previous swatch goes back to its normal
 			// border.
 			SwapBorderColor(currentSwatch);
 		}
-		// Reselecting the same swatch inverts it twice in this call, leaving its border
-		// unhighlighted.
 		SwapBorderColor(swatch);
 
 		currentSwatch = swatch;

@@ -230,8 +230,7 @@ namespace Jalvirel.Widgets
 
 			public void Setup<T>() where T: Component
 			{
-				// A radius of zero or less means unlimited here, but UpdateObjectState returns
-				// early in that case.
+				// A radius of zero or less means unlimited.
 				if (_radius <= 0) {
 					SqrRadius = float.MaxValue;
 				} else {
@@ -256,7 +255,7 @@ namespace Jalvirel.Widgets
 			}
 
 			public void UpdateObjectState(Vector3 position) {
-				if (components.Length == 0 || Radius <= 0)
+				if (components.Length == 0)
 					return;
 				var isLight = components[0] is Light;
 				var count = 0f;
