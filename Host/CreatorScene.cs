@@ -41,7 +41,7 @@ namespace Host
             floor.name = "Floor";
             floor.transform.localScale = new Vector3(2, 1, 2);
 
-            new GameObject("Jalvirel Creator Containers(Clone)").AddComponent<UniqueId>();
+            Id(new GameObject("Jalvirel Creator Containers(Clone)"));
 
             var creatorGo = new GameObject("Jalvirel Creator Root");
             creatorGo.SetActive(false);
@@ -49,7 +49,7 @@ namespace Host
             creator.JalvirelCreatorUIPrefab = UIPrefab();
             creator.JalvirelCreatorSelectionManagerPrefab = SelectionManagerPrefab();
             creator.JalvirelCreatorDragManagerPrefab = DragManagerPrefab();
-            creator.JalvirelCreatorContainerPrefab = Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer), typeof(UniqueId));
+            creator.JalvirelCreatorContainerPrefab = Id(Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer)));
             creator.MultiplayerToolPrefab = MultiplayerPrefab();
             creator.SelectorToolPrefab = SelectorPrefab();
             creator.LinesToolPrefab = LinesPrefab();
@@ -72,6 +72,7 @@ namespace Host
             core.AddComponent<JalvirelFinder>();
             cs.ProjectManager = Child(core.transform, "Project Settings").AddComponent<JalvirelProjectManager>();
             cs.SceneManager = Child(core.transform, "Scene Settings").AddComponent<JalvirelSceneManager>();
+            cs.SceneManager.DialogBoxPrefab = DialogBoxPrefab();
             cs.PlayerManager = Child(core.transform, "Player Settings").AddComponent<JalvirelPlayerManager>();
             cs.ModuleManager = Child(core.transform, "Module Settings").AddComponent<JalvirelModuleManager>();
             cs.SerializationManager = Child(core.transform, "Serialization Settings").AddComponent<JalvirelSerializationManager>();
@@ -89,6 +90,21 @@ namespace Host
         }
 
         // ---- prefabs
+
+        /// <summary>The pop-up dialog box: its text, a root for its buttons and the button prefab (a Button with its Text).</summary>
+        static GameObject DialogBoxPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Dialog Box");
+            var canvas = Canvas(root.transform, "Dialog Canvas");
+            var box = root.AddComponent(typeof(JalvirelSceneManager).Assembly.GetType("Jalvirel.JalvirelDialogBox"));
+            Set(box, "DialogText", Text(canvas.transform, "Dialog Text"));
+            Set(box, "DialogButtonsRoot", Rect(canvas.transform, "Dialog Buttons"));
+            var button = EngineHost.CreatePrefab("Dialog Button");
+            button.AddComponent<Text>();
+            button.AddComponent<Button>();
+            Set(box, "DialogButtonPrefab", button);
+            return root;
+        }
 
         static GameObject UIPrefab()
         {
@@ -222,7 +238,7 @@ namespace Host
             line.AddComponent<LineRenderer>();
             line.AddComponent<TaggerMarkupLineCollider>();
             line.AddComponent<MeshCollider>();
-            line.AddComponent<UniqueId>();
+            Id(line);
             w.linePrefab = line;
             return root;
         }
@@ -264,7 +280,7 @@ namespace Host
             prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(primitive.GetComponent<Renderer>().sharedMaterial);
             prefab.AddComponent<BoxCollider>().size = mesh.bounds.size;
             UnityEngine.Object.DestroyImmediate(primitive);
-            prefab.AddComponent<UniqueId>();
+            Id(prefab);
             prefab.AddComponent<JalvirelVRDraggableObject>();
             prefab.AddComponent<ShapableObject>().DraggableLimits = prefab.AddComponent<JalvirelVRDraggableLimits>();
             return prefab;
@@ -315,6 +331,7 @@ namespace Host
             var note = EngineHost.CreatePrefab("Note");
             note.SetActive(false);
             note.AddComponent<BoxCollider>().size = new Vector3(0.1f, 0.1f, 0.01f);
+            Id(note);
             var tn = note.AddComponent<TaggerNote>();
             tn.noteTitle = Text(note.transform, "Title");
             UnityEventTools.AddPersistentListener(note.AddComponent<Button>().onClick, tn.SelectNote);
@@ -483,6 +500,14 @@ namespace Host
         }
 
         // ---- helpers
+
+        /// <summary>A UniqueId kept from run to run (as the scene and prefab files keep it), made from the object's name.</summary>
+        static GameObject Id(GameObject go)
+        {
+            var hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("JalvirelCreator/" + go.name));
+            go.AddComponent<UniqueId>().Setup(new Guid(hash).ToString());
+            return go;
+        }
 
         static GameObject Prefab(string name, params Type[] components)
         {

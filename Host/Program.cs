@@ -89,6 +89,25 @@ namespace Host
                     case "button":
                         EngineHost.SetButton(w[1], Held(w, 2));
                         break;
+                    case "ovr": // Oculus controller button: ovr <Button> <LTouch|RTouch|Remote> [down|up]
+                        OVRInput.SetButton(Enum.Parse<OVRInput.Button>(w[1], true), Enum.Parse<OVRInput.Controller>(w[2], true), Held(w, 3));
+                        break;
+                    case "ovraxis": // Oculus Touch trigger or grip: ovraxis <PrimaryIndexTrigger|PrimaryHandTrigger> <LTouch|RTouch> <0..1>
+                        OVRInput.SetAxis1D(Enum.Parse<OVRInput.Axis1D>(w[1], true), Enum.Parse<OVRInput.Controller>(w[2], true), F(w[3]));
+                        break;
+                    case "vive": // SteamVR controller state: vive <1|2> [trigger <0..1>] [menu] [grip] [touchpad]; nothing = all released
+                        var vs = new Valve.VR.VRControllerState_t();
+                        for (int i = 2; i < w.Length; i++)
+                            switch (w[i].ToLowerInvariant())
+                            {
+                                case "trigger": vs.rAxis1.x = F(w[++i]); break;
+                                case "menu": vs.ulButtonPressed |= 1ul << 1; break;
+                                case "grip": vs.ulButtonPressed |= 1ul << 2; break;
+                                case "touchpad": vs.ulButtonPressed |= 1ul << 32; vs.ulButtonTouched |= 1ul << 32; break;
+                                default: throw new ArgumentException("unknown vive input " + w[i]);
+                            }
+                        SteamVR_Controller.SetState(int.Parse(w[1]), vs);
+                        break;
                     default:
                         Console.WriteLine("unknown command: " + line);
                         break;

@@ -3,7 +3,7 @@
 //   T                 toggles the lamp (a Jalvirel scene change, shared with the room)
 //   O, KeypadPlus/Minus, K   the networked cube: take/give control, its synced scale, its colour channel
 //   Period, Comma, M  networked lines: create, delete the last, delete "Test Line 0"
-//   Keypad4/6         previous/next avatar body; B/N (through MSBootstrap's input) previous/next avatar colour
+//   Keypad4/6         previous/next avatar body
 //   L                 the tour panel (after 0.5 s the first time); its buttons, clicked with the mouse (screen pixels):
 //                     "Room open/closed" (760,540), "Admin" (1160,540); beside it the room button "Creator room" (960,640)
 //   the passcode keypad (shown when asked): digits 0-9 at (760+50*d, 340), Submit (860,290), Reset (960,290)

@@ -30,6 +30,7 @@ public class PasscodeEntry : MonoBehaviour {
 	}
 
 	public void PasscodeForRoom( string sceneName ) {
+		modifyPasscode = false;
 		// Activated before the lookup because GetComponentInChildren skips inactive objects by
 		// default.
 		this.gameObject.SetActive( true );

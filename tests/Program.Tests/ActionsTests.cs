@@ -560,5 +560,159 @@ namespace Program.Tests
             EngineHost.Step();
             Assert.Single(UnityEngine.Object.FindObjectsOfType<UniqueId>(), u => u.GUID == "clone-1");
         }
+
+        [Theory]
+        [InlineData(JalvirelAction.PlayAudio.AudioMode.PlayOnceOnly)]
+        [InlineData(JalvirelAction.PlayAudio.AudioMode.StopIfPlaying)]
+        public void LoopingSequenceGoesOnPastAnAudioStepThatDoesNotPlay(JalvirelAction.PlayAudio.AudioMode mode)
+        {
+            var lamp = WithId(Make("Lamp"));
+            var clip = AudioClip.Create("Intro", 4410, 1, 44100, false);
+            int toggles = 0;
+            JalvirelSceneManager.Instance.RegisterForSceneChangedEvent(state => toggles++);
+            Make("Show", setup: go =>
+            {
+                var sequence = go.AddComponent<JalvirelActionSequence>();
+                sequence.playAutomatically = true;
+                var intro = new JalvirelActionSequence.ActionInstruction { waitType = JalvirelActionSequence.ActionInstruction.WaitBehaviour.WaitToFinish };
+                intro.action.SetCurrentAction(typeof(JalvirelAction.PlayAudio), new JalvirelAction.PlayAudio { audioClip = clip, audioMode = mode });
+                var blink = new JalvirelActionSequence.ActionInstruction { delayUntilNextAction = 0.1f };
+                blink.action = Toggle(lamp);
+                sequence.actionInstructions.Add(intro);
+                sequence.actionInstructions.Add(blink);
+            });
+
+            EngineHost.Step(60);
+
+            Assert.True(toggles >= 4, "the lamp blinked " + toggles + " times");
+        }
+
+        [Fact]
+        public void CreatedObjectsJoinTheirGroupAndAGroupToggleReachesThem()
+        {
+            var chair = WithId(EngineHost.CreatePrefab("Chair"));
+            var create = new JalvirelAction.CreateOrDestroy { group = "Furniture/Chairs" };
+            create.PrefabCollection.targetType = ObjectCollection.TargetType.List;
+            create.PrefabCollection.Objects = new List<GameObject> { chair, chair };
+            var clones = create.PerformCreateAction();
+            EngineHost.Step();
+
+            var hide = new JalvirelAction.ToggleObject { toggleType = JalvirelAction.ToggleType.SetOff };
+            hide.ToggleVisibilityTargets.targetType = ObjectCollection.TargetType.ByGroup;
+            hide.ToggleVisibilityTargets.Group = "Furniture/Chairs";
+            new JalvirelAction(hide).PerformAction();
+
+            Assert.All(clones, c => Assert.False(c.activeSelf));
+            Assert.Equal("Furniture/Chairs", Mods.OfType<CreateDestroyState>().First().group);
+            Assert.Equal(2, Mods.OfType<ToggleState>().Count(t => !t.isOn));
+        }
+
+        [Fact]
+        public void SwappedColourIsRecordedWithTheShadersPropertiesAndRestoredElsewhere()
+        {
+            MaterialsDatabase.databaseInstance.MaterialPropertiesPerShader["Standard"] = new[]
+            {
+                new MaterialProperty { Name = "_Color", Type = MaterialPropertyType.Color },
+                new MaterialProperty { Name = "_Glossiness", Type = MaterialPropertyType.Float },
+            };
+            Renderer sofa = null;
+            Make("Sofa", setup: go => { go.AddComponent<UniqueId>().Setup("sofa"); sofa = go.AddComponent<MeshRenderer>(); sofa.material = new Material(Shader.Find("Standard")) { name = "Fabric" }; });
+            sofa.sharedMaterial.SetFloat("_Glossiness", 0.25f);
+            var swap = new JalvirelAction.SwapAlternates { swapTarget = JalvirelAction.SwapAlternates.SwapTarget.Color, alternateColors = { Color.white, Color.red }, targetType = JalvirelAction.TargetType.None };
+            swap.SwapAlternatesTargets.SingleObject = sofa.gameObject;
+
+            new JalvirelAction(swap).PerformAction();
+            string json = Mods.OfType<MaterialState>().Single().Serialize();
+
+            Assert.Equal(Color.red, sofa.material.color);
+            Assert.Contains("\"_Color|C\":[\"FF0000FF\"]", json);
+            Assert.Contains("\"_Glossiness|F\":[0.25]", json);
+            sofa.material = new Material(Shader.Find("Standard"));
+            Assert.True(JsonReader.Deserialize<MaterialState>(json).ApplyModificationBackToTarget());
+            Assert.Equal(Color.red, sofa.sharedMaterial.color);
+            Assert.Equal(0.25f, sofa.sharedMaterial.GetFloat("_Glossiness"));
+        }
+
+        [Fact]
+        public void StatefulAnimatorKeepsItsParametersAndStateAcrossDisable()
+        {
+            Animator animator = null;
+            var door = Make("Door", setup: go =>
+            {
+                animator = go.AddComponent<Animator>();
+                animator.AddParameter("Open", AnimatorControllerParameterType.Bool);
+                animator.AddParameter("Speed", AnimatorControllerParameterType.Float);
+                animator.AddState("Closed");
+                animator.AddState("Opening", 2f);
+                go.AddComponent<StatefulAnimator>();
+            });
+            EngineHost.Step();
+            animator.SetBool("Open", true);
+            animator.SetFloat("Speed", 0.5f);
+            animator.Play("Opening");
+            EngineHost.Step(30);
+
+            door.SetActive(false);
+            EngineHost.Step();
+            door.SetActive(true);
+            EngineHost.Step();
+
+            Assert.True(animator.GetBool("Open"));
+            Assert.Equal(0.5f, animator.GetFloat("Speed"));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Opening"));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0.2f);
+        }
+
+        [Fact]
+        public void TextureAnimationBlendsThroughItsTextures()
+        {
+            var textures = new[] { new Texture2D(2, 2) { name = "Dawn" }, new Texture2D(2, 2) { name = "Noon" }, new Texture2D(2, 2) { name = "Dusk" } };
+            Material sky = new Material(Shader.Find("Standard"));
+            Make("Sky", setup: go =>
+            {
+                go.AddComponent<MeshRenderer>().sharedMaterial = sky;
+                var anim = go.AddComponent<TextureAnimation>();
+                anim.textures = textures;
+                anim.delay = 0;
+                anim.totalTime = 1;
+            });
+            EngineHost.Step(16);
+            Assert.Same(textures[0], sky.mainTexture);
+            Assert.Same(textures[1], sky.GetTexture("_BlendTex"));
+            Assert.InRange(sky.GetFloat("_BlendAmt"), 0.4f, 0.6f);
+            EngineHost.Step(60);
+            Assert.Same(textures[2], sky.mainTexture);
+            Assert.Equal(0f, sky.GetFloat("_BlendAmt"));
+        }
+
+        [Fact]
+        public void OrderedEventsCallLowestOrderFirstAndOnce()
+        {
+            var calls = new List<string>();
+            var e = new ImprovedEvent<int>();
+            GenericDelegate<int> late = v => calls.Add("late " + v);
+            e.Register(late, 5);
+            e.Register(() => calls.Add("early"), -1);
+            e.Register(late, 5);
+            e.Invoke(3);
+            Assert.Equal(new[] { "early", "late 3" }, calls);
+        }
+
+        [Theory]
+        [InlineData("Toggle Object")]
+        [InlineData("Toggle Visibility")]
+        public void ActionKeptUnderItsStoredTypeNameRuns(string storedName)
+        {
+            var lamp = WithId(Make("Lamp"));
+            // As a scene holds the action: its data fields and the name of its type.
+            var action = new JalvirelAction();
+            action.toggleObjectActionData.ToggleVisibilityTargets.SingleObject = lamp;
+            typeof(JalvirelAction).GetField("_currentActionType", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(action, storedName);
+
+            action.PerformAction();
+
+            Assert.False(lamp.activeSelf);
+            Assert.Equal(typeof(JalvirelAction.ToggleObject), action.ActionType);
+        }
     }
 }

@@ -197,6 +197,47 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void GazeClicksAWorldSpaceUIButtonAndPutsTheCursorOnIt()
+        {
+            MakeCamera();
+            var canvas = new GameObject("Panel");
+            canvas.transform.position = new Vector3(0, 0, 2);
+            canvas.transform.localScale = Vector3.one * 0.01f;
+            canvas.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            canvas.AddComponent<GraphicRaycaster>();
+            var go = new GameObject("Button");
+            go.SetActive(false);
+            go.transform.SetParent(canvas.transform, false);
+            go.AddComponent<Image>();
+            var button = go.AddComponent<JalvirelUIButton>();
+            var target = new GameObject("Target");
+            button.actionCollection.Add(Toggle(target));
+            go.SetActive(true);
+            var gaze = Gaze(false);
+
+            EngineHost.Step(2);
+            Click();
+            Assert.False(target.activeSelf);
+            Assert.True(gaze.Cursor.gameObject.activeSelf);
+            Assert.Equal(2f, gaze.Cursor.position.z, 3);
+        }
+
+        [Fact]
+        public void AnObjectWithoutAClickHandlerShowsOnlyTheSecondaryCursorWhenTagged()
+        {
+            MakeCamera();
+            var plain = Cube(new Vector3(0, 0, 5));
+            plain.tag = "Jalvirel Secondary Cursor";
+            var gaze = Gaze(false);
+            EngineHost.Step(2);
+            Assert.False(gaze.Cursor.gameObject.activeSelf);
+            Assert.True(gaze.secondaryCursor.gameObject.activeSelf);
+            plain.tag = "Untagged";
+            EngineHost.Step();
+            Assert.False(gaze.secondaryCursor.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void GazeToClickClicksAfterTheDwellTime()
         {
             MakeCamera();
@@ -853,6 +894,37 @@ namespace Program.Tests
             EngineHost.SetAxis("Vertical", 0f);
             EngineHost.Step();
             Assert.InRange(player.transform.position.z, 4.5f, 5.5f);
+            Assert.InRange(player.transform.position.y, 0.9f, 1.2f);
+        }
+
+        [Fact]
+        public void TheFirstPersonControllerJumpsAndLandsWithItsSounds()
+        {
+            var floor = Cube(new Vector3(0, -0.5f, 0));
+            floor.transform.localScale = new Vector3(100, 1, 100);
+            var player = new GameObject("Player");
+            player.SetActive(false);
+            player.transform.position = new Vector3(0, 1.1f, 0);
+            MakeCamera(parent: player.transform);
+            var fpc = player.AddComponent<JalvirelSimpleFPC>();
+            var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            void Set(string name, object v) => typeof(JalvirelSimpleFPC).GetField(name, f).SetValue(fpc, v);
+            var jump = AudioClip.Create("jump", 44100, 1, 44100, false);
+            var land = AudioClip.Create("land", 44100, 1, 44100, false);
+            Set("m_JumpSpeed", 5f); Set("m_StickToGroundForce", 10f); Set("m_GravityMultiplier", 1f);
+            Set("m_MouseLook", new JalvirelMouseLook()); Set("m_JumpSound", jump); Set("m_LandSound", land);
+            player.SetActive(true);
+            EngineHost.Step(30);
+            var audio = player.GetComponent<AudioSource>();
+
+            EngineHost.SetKey(KeyCode.Space, true);
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Space, false);
+            EngineHost.Step(10);
+            Assert.Same(jump, audio.clip);
+            Assert.True(player.transform.position.y > 1.5f);
+            EngineHost.Step(90);
+            Assert.Same(land, audio.clip);
             Assert.InRange(player.transform.position.y, 0.9f, 1.2f);
         }
 

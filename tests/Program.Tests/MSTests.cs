@@ -54,7 +54,8 @@ namespace Program.Tests
         /// <summary>The static hooks the controller and the program keep between scenes, as a fresh run has them.</summary>
         static void ResetStatics()
         {
-            foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher), typeof(MSClientConfiguration), typeof(MSBootstrap), typeof(RoomData) })
+            foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher), typeof(MSClientConfiguration), typeof(MSBootstrap), typeof(RoomData),
+                typeof(JalvirelScreenFadeManager) })
                 foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     if (f.IsLiteral) continue;
@@ -179,8 +180,9 @@ namespace Program.Tests
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
             go.AddComponent<Image>();
-            new GameObject("Label").AddComponent<Text>().transform.SetParent(go.transform, false);
-            go.GetComponentInChildren<Text>().text = name;
+            var label = new GameObject("Label").AddComponent<Text>();
+            label.transform.SetParent(go.transform, false);
+            label.text = name;
             return go.AddComponent<Button>();
         }
 
@@ -427,7 +429,6 @@ namespace Program.Tests
                 local.gameObject.AddComponent<OvrAvatarLocalDriver>();
                 boot.gameObject.AddComponent<MSOVRAvatarLocal>().forceOVRAvatar = true;
                 var bridge = EngineHost.CreatePrefab("Remote Avatar Bridge");
-                bridge.SetActive(false);
                 var driver = EngineHost.CreatePrefab("Remote Avatar");
                 driver.AddComponent<OvrAvatar>();
                 bridge.AddComponent<MSOVRAvatarBridge>().remoteAvatarPrefab = driver.AddComponent<OvrAvatarRemoteDriver>();
@@ -449,6 +450,582 @@ namespace Program.Tests
             peer.Send(new JsonObject { ["t"] = "ovr", ["data"] = Convert.ToBase64String(packet.ToArray()), ["oculus"] = 77 });
             StepUntil(() => remote.LastAppliedSequence == 5, "the peer's packet applied");
             Assert.Equal(new Vector3(0, 0, 9), remote.transform.position);
+        }
+
+        /// <summary>A toggle state as another user's program serializes it (another sender id).</summary>
+        static string FromOtherUser(ItemState state) =>
+            Regex.Replace(new StateContainer(state).Serialize(), "\"sender\":\"[^\"]*\"", "\"sender\":\"" + Guid.NewGuid() + "\"");
+
+        static GameObject Networked<T>(string name, string id) where T : Component
+        {
+            var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            go.name = name;
+            go.SetActive(false);
+            WithId(go, id);
+            go.AddComponent<MSNetworkDesignator>();
+            go.AddComponent<T>();
+            go.SetActive(true);
+            return go;
+        }
+
+        // ---------------------------------------------------------------- ms J9 item states over data channels
+
+        [Fact]
+        public void ItemStateChangesTravelOnDataChannelsAndTheRoomsChannelsAreApplied()
+        {
+            GameObject lamp = null;
+            Start(() =>
+            {
+                lamp = WithId(GameObject.CreatePrimitive(PrimitiveType.Cube), "0123456789abcdef-lamp");
+                KeyAction(KeyCode.T, Toggle(lamp));
+                Networked<ICNetworkItemStateCommunicator>("Item Sync", "item-sync");
+            });
+            var peer = Join();
+
+            Press(KeyCode.T);
+            var chan = peer.Next("chan");
+            Assert.Equal("item-sync", (string)chan["obj"]);
+            Assert.Equal("T0123456789abcde", (string)chan["ch"]);
+            Assert.Contains("0123456789abcdef-lamp", (string)chan["items"][0]);
+
+            peer.Send(new JsonObject { ["t"] = "chan", ["obj"] = "item-sync", ["ch"] = "T0123456789abcde", ["items"] = new JsonArray(FromOtherUser(new ToggleState(lamp, true))) });
+            StepUntil(() => lamp.activeSelf, "the lamp switched on through the channel");
+        }
+
+        // ---------------------------------------------------------------- ms J10 networked transform ownership
+
+        [Fact]
+        public void ANetworkedTransformFollowsTheRoomUntilItTakesControlThenSendsItsOwn()
+        {
+            GameObject box = null;
+            Start(() => box = Networked<ICNetworkedTransform>("Box", "box-1"));
+            var peer = Join();
+            var net = box.GetComponent<ICNetworkedTransform>();
+            StepUntil(() => net.controlState == ICNetworkedObject.ControlState.Remote, "the box under remote control");
+
+            peer.Send(new JsonObject { ["t"] = "floats", ["obj"] = "box-1", ["v"] = new JsonArray(2f, 2f, 2f, 0f, 1f, 0f) });
+            StepUntil(() => box.transform.localScale == new Vector3(2, 2, 2), "the room's scale");
+            Assert.Equal(new Vector3(0, 1, 0), box.transform.localPosition);
+
+            net.TakeControl();
+            StepUntil(() => net.controlState == ICNetworkedObject.ControlState.Local, "control taken");
+            Assert.Equal(MSNetwork.LocalAvatar.UserId, (int)peer.Next("owner", m => (string)m["obj"] == "box-1")["id"]);
+            box.transform.localPosition = new Vector3(5, 0, 0);
+            peer.Next("floats", m => (string)m["obj"] == "box-1" && (float)m["v"][3] == 5f);
+        }
+
+        // ---------------------------------------------------------------- ms J11 demo networked cube
+
+        [Fact]
+        public void TheDemoCubeTakesControlThenSharesItsScaleAndTakesTheRoomsColour()
+        {
+            GameObject cube = null;
+            Start(() => cube = Networked<SimpleNetworkCube>("Network Cube", "cube-1"));
+            var peer = Join();
+            StepUntil(() => Log.Contains("LOCAL CONTROL False"), "the cube held by nobody here");
+
+            Press(KeyCode.O);
+            StepUntil(() => Log.Contains("LOCAL CONTROL True"), "control of the cube");
+            Press(KeyCode.KeypadPlus);
+            Assert.Equal(new Vector3(2, 2, 2), cube.transform.localScale);
+            peer.Next("floats", m => (float)m["v"][0] == 2f);
+
+            peer.Send(new JsonObject { ["t"] = "chan", ["obj"] = "cube-1", ["ch"] = "color", ["items"] = new JsonArray("RGBA(0.000, 1.000, 0.000, 1.000)") });
+            StepUntil(() => cube.GetComponent<Renderer>().material.color == Color.green, "the room's colour");
+        }
+
+        // ---------------------------------------------------------------- ms J12 room saves
+
+        [Fact]
+        public void SavesGoToTheRoomAndTheRoomsSaveListAndAutoloadReachTheSaver()
+        {
+            Jalvirel.Widgets.JalvirelConfigurationSaverWidget saver = null;
+            Start(() =>
+            {
+                var ui = Make<ConfigurationSaverUI>("Saver UI", u =>
+                {
+                    u.loadFileButtonsRoot = new GameObject("Local Saves").transform;
+                    u.loadFileButtonsRoot_Online = new GameObject("Room Saves").transform;
+                });
+                saver = Make<Jalvirel.Widgets.JalvirelConfigurationSaverWidget>("Saver", w => w.saverUI = ui.gameObject);
+                new GameObject("Room Data Client").AddComponent<ICRoomDataClient>();
+            });
+            var peer = Join();
+            Assert.True(saver.IC_Online);
+
+            saver.SaveFile(true);
+            Assert.Contains("Scene Configuration.ims", J.Strings(peer.Next("saves")["names"]));
+            StepUntil(() => saver.OnlineSavedConfigurations.Contains("Scene Configuration.ims"), "the room's save list in the saver");
+
+            peer.Send(new JsonObject { ["t"] = "autoload", ["name"] = "Temp~~~Configuration", ["data"] = saver.SerializeScene() });
+            StepUntil(() => Log.Contains("Received autoload data for named save: Temp~~~Configuration"), "the room's autoload");
+        }
+
+        static class J
+        {
+            public static List<string> Strings(JsonNode n) => n.AsArray().Select(x => (string)x).ToList();
+        }
+
+        // ---------------------------------------------------------------- ms J13 asset-bundle catalogue
+
+        [Fact]
+        public void TheCatalogueComesFromTheServerAfterLogin()
+        {
+            ICAssetBundleManager bundles = null;
+            List<AssetBundleAssortment> updated = null;
+            Start(() =>
+            {
+                bundles = new GameObject("Asset Bundles").AddComponent<ICAssetBundleManager>();
+                bundles.OnUpdatedAssetBundleAssortments += list => updated = list;
+            });
+
+            StepUntil(() => updated != null, "the catalogue");
+            Assert.Equal(new[] { "Furniture", "Lighting" }, bundles.AssetBundleAssortments.Select(a => a.name));
+            Assert.Equal(new[] { "Windows" }, bundles.PlatformManifestNames);
+            Assert.Equal("http://127.0.0.1:8080/AssetBundles/chairs", bundles.GetURLFromUniqueID("furniture-chairs"));
+            Assert.Equal("lamps", bundles.GetAssetBundleNameFromUniqueID("lighting-lamps"));
+        }
+
+        // ---------------------------------------------------------------- ms J14 room passcode keypad
+
+        static PasscodeEntry Keypad()
+        {
+            var go = new GameObject("Passcode Entry");
+            go.SetActive(false);
+            var canvas = new GameObject("Keypad").AddComponent<Canvas>();
+            canvas.transform.SetParent(go.transform, false);
+            var keypad = go.AddComponent<PasscodeEntry>();
+            keypad.passcode = new GameObject("Code").AddComponent<Text>();
+            keypad.passcode.text = "";
+            keypad.statusText = new GameObject("Status").AddComponent<Text>();
+            keypad.passcode.transform.SetParent(canvas.transform, false);
+            keypad.statusText.transform.SetParent(canvas.transform, false);
+            go.SetActive(true);
+            return keypad;
+        }
+
+        static void Enter(PasscodeEntry keypad, string digits)
+        {
+            keypad.ResetPasscode();
+            foreach (char d in digits) keypad.NumberEntry(d.ToString());
+            keypad.SubmitPasscode();
+        }
+
+        static void Request(Peer peer, string msg, params string[] args)
+        {
+            peer.Send(new JsonObject { ["t"] = "req", ["rid"] = 1, ["msg"] = msg, ["args"] = new JsonArray(args.Select(a => (JsonNode)a).ToArray()) });
+            peer.Next("reply");
+        }
+
+        [Fact]
+        public void ARoomWithAPasscodeShowsTheKeypadAndTheRightCodeFadesIntoTheRoom()
+        {
+            PasscodeEntry keypad = null;
+            Start(() => keypad = Keypad());
+            EngineHost.RegisterScene("Vault", () => MainCamera());
+            var peer = Join();
+            Request(peer, "validate_passcode", "1234", "--admin--");
+            Request(peer, "modify_passcode", "42", "Vault");
+            Assert.False(keypad.gameObject.activeSelf);
+
+            keypad.PasscodeForRoom("Vault");
+            var canvas = keypad.GetComponentInChildren<Canvas>();
+            StepUntil(() => canvas.enabled, "the keypad shown");
+            Enter(keypad, "41123456789");
+            StepUntil(() => keypad.statusText.text == "Invalid passcode, please try again", "the wrong code refused");
+            Assert.Equal("", keypad.passcode.text);
+
+            Enter(keypad, "42");
+            Assert.Equal("42", (string)peer.Next("room_passcode")["code"]);
+            StepUntil(() => SceneManager.GetActiveScene().name == "Vault", "the room loaded");
+        }
+
+        [Fact]
+        public void AfterAFailedPasscodeChangeTheAdminCodeStillGivesAdminRights()
+        {
+            PasscodeEntry keypad = null;
+            Start(() => keypad = Keypad());
+
+            keypad.ModifyPasscodeForRoom("Vault");
+            Enter(keypad, "42");
+            StepUntil(() => keypad.statusText.text == "Passcode modify failed", "the change refused to a guest");
+
+            keypad.PasscodeForRoom("--admin--");
+            Assert.True(keypad.GetComponentInChildren<Canvas>().enabled);
+            Enter(keypad, "1234");
+            StepUntil(() => !keypad.gameObject.activeSelf, "the keypad closed");
+            Assert.True(Controller.UserIsAdmin());
+        }
+
+        // ---------------------------------------------------------------- ms J15 tour panel and room toggle
+
+        [Fact]
+        public void TheTourKeyShowsAndHidesThePanelAndTheRoomToggleReachesTheRoom()
+        {
+            GameObject panel = null;
+            Button roomButton = null;
+            TourDispatcher tour = null;
+            Start(() =>
+            {
+                roomButton = UIButton(null, "Creator room");
+                tour = Make<TourDispatcher>("Tour Dispatcher", t =>
+                {
+                    panel = new GameObject("Tour Panel");
+                    panel.transform.SetParent(t.transform);
+                    t.tourPanel = panel;
+                    t.toggleableLoadSceneButtons = new[] { new TourDispatcher.ButtonToSceneMap { buttonGO = roomButton.gameObject } };
+                });
+            });
+            // In the room, the controller gives the load-scene buttons back.
+            Assert.True(roomButton.enabled);
+            Assert.Equal("Creator room", roomButton.GetComponentInChildren<Text>().text);
+
+            Press(KeyCode.L);
+            Assert.False(panel.activeSelf);
+            EngineHost.Step(30);
+            Assert.True(panel.activeSelf);
+            Press(KeyCode.L);
+            Assert.True(panel.activeSelf);
+            EngineHost.Step(60);
+            Press(KeyCode.L);
+            Assert.False(panel.activeSelf);
+
+            var peer = Join();
+            tour.ToggleCurrentRoomState();
+            Assert.False((bool)peer.Next("room")["open"]);
+            StepUntil(() => !Controller.GetRoomStatus(), "the room closed");
+        }
+
+        // ---------------------------------------------------------------- ms J16 laser pointer
+
+        [Fact]
+        public void TheLaserEndsWhereItsRayHitsAndARemoteLaserDrawsTheEndsItIsGiven()
+        {
+            GameObject.CreatePrimitive(PrimitiveType.Cube).transform.position = new Vector3(0, 1, 5);
+            var laser = Make<LaserPoint>("Laser", l => l.transform.position = new Vector3(0, 1, 0));
+            var line = laser.GetComponent<LineRenderer>();
+            EngineHost.Step();
+            Assert.Equal(new Vector3(0, 1, 4.5f), laser.endPoints[1]);
+            Assert.Equal(new Vector3(0, 1, 4.5f), line.GetPosition(1));
+
+            laser.Remote = true;
+            laser.endPoints = new[] { new Vector3(1, 1, 1), new Vector3(2, 2, 2) };
+            EngineHost.Step();
+            Assert.Equal(new Vector3(2, 2, 2), line.GetPosition(1));
+        }
+
+        // ---------------------------------------------------------------- ms J17 rig selection and headset-off screen
+
+        [Fact]
+        public void SwitchingToTheDesktopRigAndTakingTheHeadsetOffShowTheRightObjects()
+        {
+            var modules = new GameObject("VR Input");
+            modules.SetActive(false);
+            var switcher = Make<PlatformSwitcher>("Platform Switcher", p =>
+            {
+                p.FPC = new GameObject("FPC");
+                p.FPC.SetActive(false);
+                p.RIFT = new GameObject("Rift");
+                p.VIVE = new GameObject("Vive");
+                p.NonVRMenu = new GameObject("Desktop Menu");
+                p.NonVRMenu.SetActive(false);
+                p.PlatformChooser = new GameObject("Platform Chooser");
+                p.standalone = modules.AddComponent<StandaloneInputModule>();
+                p.standalone.enabled = false;
+                p.VRModule = modules.AddComponent<Jalvirel.VR.JalvirelVirtualButtonInputModule>();
+                p.ControllerModule = modules.AddComponent<Jalvirel.VR.JalvirelVRControllerInputModule>();
+            });
+            var offline = Make<OfflineCanvasController>("Offline", o => o.offlineCanvas = new GameObject("Offline Canvas"));
+
+            switcher.SwitchToFPC();
+            Assert.True(switcher.FPC.activeSelf && switcher.NonVRMenu.activeSelf && switcher.standalone.enabled);
+            Assert.False(switcher.RIFT.activeSelf || switcher.VIVE.activeSelf || switcher.PlatformChooser.activeSelf);
+            Assert.False(switcher.VRModule.enabled || switcher.ControllerModule.enabled);
+            Assert.Equal(PlatformSwitcher.PlatformMode.NonVR, switcher.platformMode);
+
+            UnityEngine.VR.VRSettings.LoadDeviceByName("Oculus");
+            OVRManager.isHmdPresent = true;
+            Assert.False(offline.offlineCanvas.activeSelf);
+            Assert.True(UnityEngine.VR.VRSettings.enabled);
+            OVRManager.isHmdPresent = false;
+            Assert.True(offline.offlineCanvas.activeSelf);
+        }
+
+        // ---------------------------------------------------------------- ms J18 keyboard station jumps
+
+        [Fact]
+        public void StationKeysJumpThePlayerFirstToTheFourthStationThenOnAndBack()
+        {
+            var player = MainCamera();
+            var stations = Enumerable.Range(0, 5).Select(i => new GameObject("Station " + i).transform).ToArray();
+            for (int i = 0; i < stations.Length; i++) stations[i].position = new Vector3(5 * i, 0, 10);
+            var jumps = Make<ManualStationJumpController>("Stations", j =>
+            {
+                j.FPC = player.gameObject;
+                j.StationTeleportPositions = stations;
+                j.NextStation = new[] { KeyCode.PageDown };
+                j.PreviousStation = new[] { KeyCode.PageUp };
+            });
+
+            Press(KeyCode.PageDown);
+            EngineHost.Step(60);
+            Assert.Equal(3, jumps.CurrentStation);
+            Assert.Equal(new Vector3(15, 0, 10), player.transform.position);
+            Press(KeyCode.PageUp);
+            EngineHost.Step(60);
+            Assert.Equal(new Vector3(10, 0, 10), player.transform.position);
+        }
+
+        // ---------------------------------------------------------------- ms J19 secret key combination
+
+        [Fact]
+        public void TheSecretCombinationRunsItsActionOnceASecond()
+        {
+            var target = new GameObject("Target");
+            var runner = Make<JalvirelStandaloneAction>("Secret Action", a =>
+            {
+                a.runAutomatically = false;
+                a.actions = new JalvirelActionCollection { Toggle(target) };
+            });
+            Make<SecretMenu>("Secret Menu", m => m.action = runner);
+
+            EngineHost.SetKey(KeyCode.LeftControl, true);
+            EngineHost.SetKey(KeyCode.U, true);
+            EngineHost.Step();
+            Assert.True(target.activeSelf);
+            EngineHost.SetKey(KeyCode.F1, true);
+            EngineHost.Step(30);
+            Assert.False(target.activeSelf);
+            EngineHost.Step(40);
+            Assert.True(target.activeSelf);
+        }
+
+        // ---------------------------------------------------------------- ms J20 loading screen
+
+        [Fact]
+        public void TheLoadingScreenReplacesTheSceneWithTheCreator()
+        {
+            EngineHost.RegisterScene("JalvirelCreator", () => new GameObject("Creator"));
+            Make<LoadSceneAdditive>("Loading", l => l.progressBar = l.gameObject.AddComponent<Image>());
+
+            StepUntil(() => SceneManager.GetActiveScene().name == "JalvirelCreator", "the creator scene");
+            Assert.NotNull(GameObject.Find("Creator"));
+            Assert.Null(GameObject.Find("Loading"));
+        }
+
+        // ---------------------------------------------------------------- ms J21 video tour sequence
+
+        static JalvirelActionSequence Sequence(string name, params JalvirelAction[] actions) => Make<JalvirelActionSequence>(name, q =>
+        {
+            foreach (var a in actions)
+                q.actionInstructions.Add(new JalvirelActionSequence.ActionInstruction { action = a, waitType = JalvirelActionSequence.ActionInstruction.WaitBehaviour.ContinueImmediately });
+        });
+
+        static Animator Animator(string name, params string[] states)
+        {
+            var animator = new GameObject(name).AddComponent<Animator>();
+            foreach (var st in states) animator.AddState(st, 100);
+            return animator;
+        }
+
+        [Fact]
+        public void TheVideoTourPausesWhenThePlayerLooksAwayAndStopsWhenTheyWalkAway()
+        {
+            var player = MainCamera();
+            var pauseMarker = new GameObject("Pause Marker");
+            var outro = new GameObject("Outro");
+            outro.SetActive(false);
+            var videoAnimator = Animator("Video Animation", "Base State", "Playing");
+            videoAnimator.AddParameter("Reset", AnimatorControllerParameterType.Trigger);
+            videoAnimator.AddTransition(null, "Base State", "Reset");
+            var video = new MovieTexture(60);
+            var root = new GameObject("Video Stuff");
+            var controller = Make<Briralio.VideoController>("Video Controller", v =>
+            {
+                v.MainTourAnimationSequence = Animator("Tour Animation", "Waiting at Beginning");
+                v.VideoAnimationSequence = videoAnimator;
+                v.VideoActionSequence = Sequence("Video Sequence", Toggle(new GameObject("A")), Toggle(new GameObject("B")),
+                    new JalvirelAction(new JalvirelAction.ToggleObject { targetType = JalvirelAction.TargetType.SingleObject, visibilityObject = outro, toggleType = JalvirelAction.ToggleType.SetOn }));
+                v.PauseActionSequence = Sequence("Pause Sequence", Toggle(pauseMarker));
+                v.Video = video;
+                v.VideoStuffRoot = root;
+                v.VideoScreen = new GameObject("Screen").transform;
+                v.VideoScreen.position = new Vector3(0, 0, 5);
+            });
+            videoAnimator.Play("Playing");
+            video.Play();
+            EngineHost.Step(2);
+            Assert.True(pauseMarker.activeSelf);
+
+            player.transform.rotation = Quaternion.Euler(0, 180, 0);
+            EngineHost.Step(2);
+            Assert.False(pauseMarker.activeSelf);
+            player.transform.rotation = Quaternion.identity;
+            EngineHost.Step(2);
+            Assert.True(pauseMarker.activeSelf);
+            Assert.True(video.isPlaying);
+
+            player.transform.position = new Vector3(0, 0, -20);
+            EngineHost.Step(3);
+            Assert.False(video.isPlaying);
+            Assert.True(videoAnimator.GetCurrentAnimatorStateInfo(0).IsName("Base State"));
+            Assert.True(outro.activeSelf);
+
+            Press(KeyCode.V);
+            Assert.False(root.activeSelf);
+        }
+
+        // ---------------------------------------------------------------- ms J22 localised text
+
+        [Fact]
+        public void LocalisedTextShowsTheStringOfTheLanguageAndFollowsALanguageChange()
+        {
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "Localization.json"),
+                "{\"English\": {\"welcome\": \"Welcome\"}, \"French\": {\"welcome\": \"Bienvenue\"}}");
+            var text = Make<FensaBex.Text.SetTextFromLocalization>("Title", t =>
+            {
+                t.id = "welcome";
+                t.toUpper = true;
+            }).GetComponent<Text>();
+            Assert.Equal("WELCOME", text.text);
+            try
+            {
+                FensaBex.Localization.Language = "French";
+                Assert.Equal("BIENVENUE", text.text);
+            }
+            finally { FensaBex.Localization.Language = "English"; }
+        }
+
+        // ---------------------------------------------------------------- ms J24 physics raycaster by event mask
+
+        [Fact]
+        public void ThePointerRaycastUsesOnlyTheEventMaskAndSortsNearestFirst()
+        {
+            var cam = MainCamera();
+            cam.cullingMask = 0;
+            var far = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            far.transform.position = new Vector3(0, 0, 6);
+            var near = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            near.transform.position = new Vector3(0, 0, 3);
+            var masked = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            masked.transform.position = new Vector3(0, 0, 1.5f);
+            masked.layer = 8;
+            var es = new GameObject("EventSystem").AddComponent<EventSystem>();
+            cam.gameObject.AddComponent<UnityEngine.EventSystems.PhysicsRaycasterMod>().eventMask = ~(1 << 8);
+            EngineHost.Step();
+
+            var results = new List<RaycastResult>();
+            es.RaycastAll(new PointerEventData(es) { position = new Vector2(Screen.width / 2f, Screen.height / 2f) }, results);
+            Assert.Equal(new[] { near, far }, results.Select(r => r.gameObject));
+            Assert.Equal(new Vector3(0, 0, 2.5f), results[0].worldPosition);
+        }
+
+        // ---------------------------------------------------------------- top J1 asset store
+
+        [Fact]
+        public void TheStoreListsTheServersPacksAndConfirmingOneAcquiresIt()
+        {
+            Transform content = null;
+            AssetWidgetUIConfirmPanel confirm = null;
+            Start(() =>
+            {
+                new GameObject("Asset Bundles").AddComponent<ICAssetBundleManager>();
+                new GameObject("Assets Widget").AddComponent<Jalvirel.VR.Tools.JalvirelAssetsWidget>();
+                confirm = Make<AssetWidgetUIConfirmPanel>("Confirm Panel", c =>
+                {
+                    c.packName = new GameObject("Name").AddComponent<Text>();
+                    c.price = new GameObject("Price").AddComponent<Text>();
+                    c.notes = new GameObject("Notes").AddComponent<Text>();
+                    c.confirmButton = UIButton(c.transform, "Confirm");
+                });
+                var item = EngineHost.CreatePrefab("Pack Item").AddComponent<AssetWidgetStoreBundlePackItem>();
+                item.packName_Text = item.gameObject.AddComponent<Text>();
+                item.packAmount_Text = new GameObject("Amount").AddComponent<Text>();
+                item.price_Text = new GameObject("Price").AddComponent<Text>();
+                item.packAmount_Text.transform.SetParent(item.transform);
+                item.price_Text.transform.SetParent(item.transform);
+                item.aquirePack_Button = UIButton(item.transform, "Get");
+                content = new GameObject("Content").transform;
+                var storeGo = new GameObject("Store Panel");
+                var store = storeGo.AddComponent<AssetWidgetStorePanel>();
+                store.ScrollViewContentRoot = content;
+                store.AssetStoreBundlePackItem_Prefab = item.gameObject;
+                store.ConfirmPanel = confirm;
+                Make<JalvirelAssetsWidgetUI>("Assets Widget UI", u => u.Store_Panel = storeGo.AddComponent<RectTransform>());
+            });
+            StepUntil(() => content.childCount == 3, "the store items");
+            var items = content.GetComponentsInChildren<AssetWidgetStoreBundlePackItem>();
+            Assert.Equal(new[] { "Standard", "Furniture", "Lighting" }, items.Select(i => i.packName_Text.text));
+            var lighting = items[2];
+            Assert.Equal("1 Assets", lighting.packAmount_Text.text);
+
+            lighting.aquirePack_Button.onClick.Invoke();
+            Assert.Equal("Lighting", confirm.packName.text);
+            confirm.confirmButton.onClick.Invoke();
+            Assert.Equal("Aquired", PlayerPrefs.GetString("Lighting"));
+            Assert.False(confirm.gameObject.activeSelf);
+        }
+
+        // ---------------------------------------------------------------- top J21 line helpers and the networked-line test
+
+        [Fact]
+        public void TheLineKeysCreateAndDeleteRoomLinesAndTheTrackerPinsItsLine()
+        {
+            Start(() => new GameObject("Lines Example").AddComponent<LinesExample>());
+            var peer = Join();
+
+            Press(KeyCode.Period);
+            var line = peer.Next("line");
+            Assert.Equal("Test Line 0", (string)line["name"]);
+            Assert.Equal(10, line["pts"].AsArray().Count);
+            StepUntil(() => Log.Contains("Line added (" + (int)line["id"] + "): Test Line 0"), "the line confirmed");
+            Press(KeyCode.Comma);
+            Assert.Null(peer.Next("line")["pts"]);
+            StepUntil(() => Log.Contains("Line deleted (" + (int)line["id"] + ")"), "the deletion confirmed");
+
+            var start = new GameObject("Start").transform;
+            var end = new GameObject("End").transform;
+            start.position = new Vector3(1, 0, 0);
+            end.position = new Vector3(0, 2, 0);
+            var tracker = Make<LineRendererTracker>("Tracker", t =>
+            {
+                t.startPoint = start;
+                t.endPoint = end;
+                t.gameObject.AddComponent<LineRenderer>();
+            });
+            EngineHost.Step();
+            var lr = tracker.GetComponent<LineRenderer>();
+            Assert.Equal(new Vector3(0, 2, 0), lr.GetPosition(1));
+            Assert.False(lr.useWorldSpace);
+        }
+
+        // ---------------------------------------------------------------- top J22 UI button to MS button-action bridge
+
+        [Fact]
+        public void AClickedBridgeButtonHidesItsMenuUntilThePanelCloses()
+        {
+            var menuGo = new GameObject("Menu");
+            menuGo.SetActive(false);
+            menuGo.AddComponent<Canvas>();
+            menuGo.AddComponent<GraphicRaycaster>();
+            var menu = menuGo.AddComponent<JalvirelMenu>();
+            menu.expandedUIRoot = new GameObject("Expanded");
+            menu.expandedUIRoot.transform.SetParent(menuGo.transform);
+            var button = new GameObject("Config Button");
+            button.transform.SetParent(menuGo.transform);
+            button.AddComponent<Image>();
+            button.AddComponent<JalvirelUIButton>();
+            var bridge = button.AddComponent<JalvirelButtonBridge>();
+            menuGo.SetActive(true);
+            EngineHost.Step();
+            var es = new GameObject("EventSystem").AddComponent<EventSystem>();
+
+            ExecuteEvents.Execute(button, new PointerEventData(es), ExecuteEvents.pointerClickHandler);
+            Assert.False(menuGo.activeSelf);
+            bridge.DestroyGameObject(null);
+            Assert.True(menuGo.activeSelf);
+            Assert.True(menu.expandedUIRoot.activeSelf);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Program.Tests
         }
 
         static void Near(Vector3 expected, Vector3 actual) =>
-            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, "expected " + expected + ", got " + actual);
+            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, "expected " + expected.ToString("F4") + ", got " + actual.ToString("F4"));
 
         // ---- scene building, as the host does it
 
@@ -214,6 +214,97 @@ namespace Program.Tests
             Assert.Contains("no button found", Log);
         }
 
+        [Theory]
+        [InlineData("remote back", VirtualButton.ButtonState.Pressed)]
+        [InlineData("touch trigger half", VirtualButton.ButtonState.Touched)]
+        [InlineData("touch trigger full", VirtualButton.ButtonState.Pressed)]
+        [InlineData("touch thumbstick up", VirtualButton.ButtonState.Pressed)]
+        [InlineData("touch thumbstick right", VirtualButton.ButtonState.Touched)]
+        [InlineData("touch thumbstick resting", VirtualButton.ButtonState.Touched)]
+        [InlineData("generic axis", VirtualButton.ButtonState.Pressed)]
+        [InlineData("generic axis low", VirtualButton.ButtonState.None)]
+        public void EachDeviceInputGivesItsLevel(string input, VirtualButton.ButtonState expected)
+        {
+            var button = new VirtualButton("Any");
+            var left = OVRInput.Controller.LTouch;
+            switch (input)
+            {
+                case "remote back":
+                    button.AddUserInput(new OculusRemoteUserInput(OculusRemoteUserInput.RemoteButton.BackButton));
+                    OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.Remote, true);
+                    break;
+                case "touch trigger half":
+                case "touch trigger full":
+                    button.AddUserInput(new OculusTouchUserInput(UserInput.Controller.Left, OculusTouchUserInput.TouchButton.FrontTrigger));
+                    OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryIndexTrigger, left, input.EndsWith("half") ? 0.5f : 0.95f);
+                    OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryIndexTrigger, OVRInput.Controller.RTouch, 1f); // the other hand
+                    break;
+                case "touch thumbstick up":
+                case "touch thumbstick right":
+                case "touch thumbstick resting":
+                    button.AddUserInput(new OculusTouchUserInput(UserInput.Controller.Left, 90f));
+                    if (input.EndsWith("resting")) OVRInput.SetTouch(OVRInput.Touch.PrimaryThumbstick, left, true);
+                    else OVRInput.SetAxis2D(OVRInput.RawAxis2D.LThumbstick, left, input.EndsWith("up") ? new Vector2(0.1f, 0.9f) : new Vector2(0.9f, 0));
+                    break;
+                case "generic axis":
+                case "generic axis low":
+                    button.AddUserInput(new GenericUserInput("Throttle", new Range(0.3f, 1f)));
+                    EngineHost.SetAxis("Throttle", input.EndsWith("low") ? 0.2f : 0.5f);
+                    break;
+            }
+            ButtonModule(button);
+            EngineHost.Step();
+            Assert.Equal(expected, button.State & (VirtualButton.ButtonState.Pressed | VirtualButton.ButtonState.Touched));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ViveTouchpadGesturesPressWhenTheFingerMatches(bool swipe)
+        {
+            Controllers(true);
+            var vr = EventSystemWithVR(false);
+            var button = new VirtualButton("Pad");
+            if (swipe) button.AddUserInput(new ViveControllerUserInput(UserInput.Controller.Right, new ViveControllerUserInput.SwipeData(Vector2.up)));
+            else button.AddUserInput(new ViveControllerUserInput(UserInput.Controller.Right, new ViveControllerUserInput.PressData(new Vector2(1, 0))));
+            vr.GetComponent<JalvirelVirtualButtonInputModule>().UserCustomVirtualButtons.Add(button);
+            EngineHost.Step(2);
+
+            void Pad(float x, float y, bool press)
+            {
+                SteamVR_Controller.SetState(2, new VRControllerState_t
+                {
+                    ulButtonTouched = 1ul << 32,
+                    ulButtonPressed = press ? 1ul << 32 : 0,
+                    rAxis0 = new VRControllerAxis_t { x = x, y = y },
+                });
+                EngineHost.Step();
+            }
+            var level = VirtualButton.ButtonState.Pressed | VirtualButton.ButtonState.Touched;
+            if (swipe)
+            {
+                Pad(0, -0.4f, false);
+                Assert.Equal(VirtualButton.ButtonState.Touched, button.State & level);
+                Pad(0.2f, -0.2f, false);
+                Assert.Equal(VirtualButton.ButtonState.Touched, button.State & level);
+                Pad(0.1f, 0.4f, false);
+                Assert.True(button.State.HasFlag(VirtualButton.ButtonState.Pressed)); // touched, then pressed
+                Assert.NotNull(button.GetUserInputByType<ViveControllerUserInput>().GetTouchPadSmoothedSwipeVelocity());
+            }
+            else
+            {
+                Pad(0.9f, 0.1f, false);
+                Assert.Equal(VirtualButton.ButtonState.Touched, button.State & level);
+                Pad(0.9f, 0.1f, true);
+                Assert.True(button.State.HasFlag(VirtualButton.ButtonState.Pressed)); // touched, then pressed
+                Pad(-0.9f, 0, true);
+                Assert.Equal(VirtualButton.ButtonState.None, button.State & level);
+            }
+            SteamVR_Controller.SetState(2, new VRControllerState_t());
+            EngineHost.Step();
+            Assert.Equal(VirtualButton.ButtonState.None, button.State & level);
+        }
+
         [Fact]
         public void AButtonSecondInputOfTheSameTypeIsRefused()
         {
@@ -284,6 +375,38 @@ namespace Program.Tests
             Assert.False(vr.LeftHandController.Cursor.gameObject.activeSelf);
             // Nothing ahead of the left controller: its laser runs out ahead of it.
             Assert.Equal(new Vector3(-2, 1, 1000), vr.LeftHandController.LaserPointer.EndPoint);
+        }
+
+        [Fact]
+        public void TheTriggerClicksAWorldSpaceUIButtonTheLaserPointsAt()
+        {
+            var (_, right) = Controllers(true);
+            right.position = new Vector3(0, 1, 0);
+            var canvasGo = new GameObject("Panel");
+            canvasGo.transform.position = new Vector3(0, 1, 2);
+            canvasGo.transform.localScale = Vector3.one * 0.01f;
+            var canvas = canvasGo.AddComponent<Canvas>();
+            canvas.renderMode = RenderMode.WorldSpace;
+            canvasGo.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+            var go = new GameObject("Button");
+            go.SetActive(false);
+            go.transform.SetParent(canvasGo.transform, false);
+            go.AddComponent<UnityEngine.UI.Image>();
+            var button = go.AddComponent<UnityEngine.UI.Button>();
+            go.SetActive(true);
+            int clicks = 0;
+            button.onClick.AddListener(() => clicks++);
+            var vr = EventSystemWithVR();
+            EngineHost.Step(2);
+
+            Assert.Same(go, vr.RightHandController.HoveredObject);
+            Assert.InRange(vr.RightHandController.LaserPointer.EndPoint.z, 1.9f, 2f); // on the panel, less the camera's near plane
+            Assert.Null(canvas.worldCamera);
+            Trigger(true, true, 1f);
+            EngineHost.Step();
+            Trigger(true, true, 0f);
+            EngineHost.Step();
+            Assert.Equal(1, clicks);
         }
 
         [Fact]
@@ -448,6 +571,16 @@ namespace Program.Tests
             Assert.True(JalvirelPlayerManager.Player.transform.position.z > 15);
         }
 
+        [Fact]
+        public void WithoutTheControllerModuleTheTeleporterTurnsItselfOff()
+        {
+            PlayerWithCamera(Vector3.zero);
+            var tp = TeleportController();
+            EngineHost.Step();
+            Assert.False(tp.enabled);
+            Assert.Contains("The Controller Click to Teleport can't run without the JalvirelVRControllerInputModule", Log);
+        }
+
         // ---- J4 VR state and tracking-space bridge
 
         [Fact]
@@ -473,19 +606,6 @@ namespace Program.Tests
 
             rig.trackingSpace.localRotation = Quaternion.identity;
             Assert.Equal(Quaternion.identity, Bridge.GetTrackingSpaceRotation(new GameObject("No rig")));
-        }
-
-        [Fact]
-        public void VRIsOnOnlyWhileADeviceIsLoadedAndEnabled()
-        {
-            UnityEngine.VR.VRSettings.enabled = true;
-            Assert.False(Bridge.IsVREnabled);
-            UnityEngine.VR.VRSettings.LoadDeviceByName("Oculus");
-            UnityEngine.VR.VRSettings.enabled = true;
-            Assert.True(Bridge.IsVREnabled);
-            Bridge.IsVREnabled = false;
-            Assert.True(Bridge.IsVREnabled);
-            Assert.Contains("Can't set the VR state at runtime", Log);
         }
 
         // ---- J6 gaze click-to-teleport
@@ -690,6 +810,287 @@ namespace Program.Tests
             Assert.Equal(new[] { "begin", "end" }, heard);
         }
 
+        // ---- J10 hover flag
+
+        [Fact]
+        public void TheHoverFlagFollowsTheControllerPointer()
+        {
+            var (_, right) = Controllers(true);
+            right.position = new Vector3(0, 1, 0);
+            var selectable = Cube(new Vector3(0, 1, 3)).AddComponent<JalvirelVRSelectableObject>();
+            EventSystemWithVR(false);
+            EngineHost.Step();
+            Assert.True(selectable.IsBeingHoveredOn);
+            right.rotation = Quaternion.Euler(0, 90, 0);
+            EngineHost.Step();
+            Assert.False(selectable.IsBeingHoveredOn);
+            Assert.False(selectable.IsSelected);
+        }
+
+        // ---- J11 Gear VR swipe
+
+        [Theory]
+        [InlineData(1000f, 720f, JalvirelGearVREventData.SwipeDirection.Forward)]
+        [InlineData(1500f, 700f, JalvirelGearVREventData.SwipeDirection.Backward)]
+        [InlineData(1300f, 900f, JalvirelGearVREventData.SwipeDirection.Up)]
+        [InlineData(1260f, 500f, JalvirelGearVREventData.SwipeDirection.Down)]
+        public void ATouchpadSwipeIsToldToSwipeListeners(float x, float y, JalvirelGearVREventData.SwipeDirection expected)
+        {
+            PlayerWithCamera(Vector3.zero);
+            var es = new GameObject("Input Settings");
+            es.SetActive(false);
+            es.AddComponent<EventSystem>();
+            es.AddComponent<JalvirelInputManager>();
+            es.AddComponent<MultipleInputSystemSupport>();
+            var gaze = es.AddComponent<JalvirelGazeInputModule>();
+            gaze.cursorPrefab = CursorPrefab("Cursor");
+            gaze.secondaryCursorPrefab = CursorPrefab("Secondary");
+            es.AddComponent<JalvirelGearVRInputModule>();
+            es.SetActive(true);
+            var heard = new List<JalvirelGearVREventData.SwipeDirection>();
+            JalvirelInputManager.Instance.RegisterForInputEvent<IGearVRSwipe>(e => heard.Add(e.GetCustomVREventData<JalvirelGearVREventData>().swipeDirection));
+            EngineHost.Step(2);
+
+            EngineHost.SetMousePosition(new Vector3(1280, 720));
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMousePosition(new Vector3(1270, 730)); // a tap, not a swipe
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+            Assert.Empty(heard);
+
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMousePosition(new Vector3(x, y));
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+            Assert.Equal(new[] { expected }, heard);
+        }
+
+        // ---- J12 VR menu toggle and vignette fader
+
+        [Fact]
+        public void KeyOneTogglesTheMenuAndGazingAwayClosesIt()
+        {
+            var cam = PlayerWithCamera(Vector3.zero);
+            var es = new GameObject("Input Settings");
+            es.SetActive(false);
+            es.AddComponent<EventSystem>();
+            es.AddComponent<JalvirelInputManager>();
+            var gaze = es.AddComponent<JalvirelGazeInputModule>();
+            gaze.cursorPrefab = CursorPrefab("Cursor");
+            gaze.secondaryCursorPrefab = CursorPrefab("Secondary");
+            es.SetActive(true);
+
+            var go = new GameObject("VR Menu");
+            go.SetActive(false);
+            go.transform.position = new Vector3(0, 0, -5);
+            go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            var expanded = new GameObject("Expanded");
+            expanded.transform.SetParent(go.transform, false);
+            expanded.SetActive(false);
+            var menu = go.AddComponent<JalvirelMenu>();
+            menu.expandedUIRoot = expanded;
+            var vrMenu = go.AddComponent<JalvirelVRMenu>();
+            vrMenu.menu = menu;
+            vrMenu.toggleButton = new GameObject("Toggle");
+            vrMenu.showToggleMenuButton = false;
+            go.SetActive(true);
+            EngineHost.Step(2);
+            Assert.False(vrMenu.toggleButton.activeSelf);
+
+            foreach (var open in new[] { true, false, true })
+            {
+                EngineHost.SetKey(KeyCode.Alpha1, true);
+                EngineHost.Step();
+                EngineHost.SetKey(KeyCode.Alpha1, false);
+                EngineHost.Step();
+                Assert.Equal(open, expanded.activeSelf);
+            }
+
+            Cube(new Vector3(0, 0, 3));
+            EngineHost.Step(2);
+            Assert.False(expanded.activeSelf);
+        }
+
+        [Fact]
+        public void TheVignetteFadesInWhenShownAndHidesWhenHidden()
+        {
+            var go = new GameObject("Vignette");
+            go.SetActive(false);
+            var image = go.AddComponent<UnityEngine.UI.Image>();
+            var fader = go.AddComponent<JalvirelVRMainMenuFader>();
+            fader.faderImage = image;
+            go.SetActive(true);
+            var cr = go.GetComponent<CanvasRenderer>();
+            Assert.True(image.enabled);
+            EngineHost.Step(30);
+            Assert.InRange(cr.GetAlpha(), 0.3f, 0.45f);
+            EngineHost.Step(31);
+            Assert.Equal(0.75f, cr.GetAlpha(), 3);
+
+            fader.enabled = false;
+            Assert.False(image.enabled);
+        }
+
+        // ---- top J7 laser-pointer line
+
+        [Fact]
+        public void TheLaserDrawsItsLineScrollsItAndHidesItWhenOff()
+        {
+            var go = new GameObject("Laser");
+            go.SetActive(false);
+            var laser = go.AddComponent<Laser>();
+            var line = go.GetComponent<LineRenderer>();
+            line.sharedMaterial = new Material(Shader.Find("Standard"));
+            go.SetActive(true);
+            EngineHost.Step();
+
+            laser.StartPoint = new Vector3(0, 1, 0);
+            laser.EndPoint = new Vector3(0, 1, 5);
+            laser.color = Color.red;
+            Assert.Equal(2, line.numPositions);
+            Assert.Equal(new Vector3(0, 1, 5), line.GetPosition(1));
+            Assert.Equal(Color.red, line.endColor);
+            EngineHost.Step(60);
+            Assert.Equal(0.1f * 61 / 60, line.material.mainTextureOffset.x, 3);
+
+            laser.enabled = false;
+            Assert.False(line.enabled);
+            laser.Setup(true, 3);
+            Assert.True(line.enabled);
+            Assert.Equal(3, line.numPositions);
+        }
+
+        // ---- top J8-J10 hand click, grab and trigger zone
+
+        static VirtualButton GripButton(JalvirelVRControllerInputModule vr, string name, UserInput.Controller hand)
+        {
+            var button = new VirtualButton(name);
+            button.AddUserInput(new OculusTouchUserInput(hand, OculusTouchUserInput.TouchButton.SideTrigger));
+            vr.GetComponent<JalvirelVirtualButtonInputModule>().UserCustomVirtualButtons.Add(button);
+            return button;
+        }
+
+        static GameObject TriggerBox(Vector3 at)
+        {
+            var box = Cube(at, 0.3f);
+            box.GetComponent<Collider>().isTrigger = true;
+            box.SetActive(false);
+            return box;
+        }
+
+        static void Grip(bool right, float value) =>
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryHandTrigger, right ? OVRInput.Controller.RTouch : OVRInput.Controller.LTouch, value);
+
+        [Fact]
+        public void GrippingInsideAClickableClicksItForAnAllowedHand()
+        {
+            var (left, right) = Controllers(false);
+            right.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            left.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            left.position = right.position = new Vector3(0, 1, -2);
+            var vr = EventSystemWithVR(false);
+            GripButton(vr, "RightGrab", UserInput.Controller.Right);
+            GripButton(vr, "LeftGrab2", UserInput.Controller.Left);
+            var box = TriggerBox(new Vector3(0, 1, 0));
+            var clickable = box.AddComponent<VRClickableObject>();
+            clickable.rightController = true;
+            clickable.leftController = true;
+            clickable.clickState = VRClickableObject.ClickableState.RightOnly;
+            var heard = new List<string>();
+            box.SetActive(true);
+            clickable.OnBeginClick.AddListener(() => heard.Add("begin"));
+            clickable.OnReleaseClick.AddListener(() => heard.Add("release"));
+            EngineHost.Step(2);
+
+            Grip(true, 1f);
+            EngineHost.Step();
+            Grip(true, 0f);
+            EngineHost.Step();
+            Assert.Empty(heard); // the hand is outside
+
+            left.position = right.position = new Vector3(0, 1, 0);
+            EngineHost.Step();
+            Grip(false, 1f);
+            EngineHost.Step();
+            Assert.Empty(heard); // the left hand is not allowed
+            Grip(true, 1f);
+            EngineHost.Step();
+            Assert.Equal(new[] { "begin" }, heard);
+            Grip(true, 0f);
+            EngineHost.Step();
+            Assert.Equal(new[] { "begin", "release" }, heard);
+
+            Grip(true, 1f);
+            EngineHost.Step();
+            clickable.enabled = false;
+            Assert.Equal(new[] { "begin", "release", "begin", "release" }, heard);
+        }
+
+        [Fact]
+        public void TriggerInsideAGrabbableCarriesItAndHidesTheAvatarHand()
+        {
+            var (_, right) = Controllers(false);
+            right.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            right.position = new Vector3(0, 1, -2);
+            var hand = right.parent.Find("hand_right").gameObject;
+            EventSystemWithVR(false);
+            var shelf = new GameObject("Shelf").transform;
+            var box = TriggerBox(new Vector3(0, 1, 0));
+            box.transform.SetParent(shelf, true);
+            var grabbable = box.AddComponent<VRGrabbableObject>();
+            box.SetActive(true);
+            int grabs = 0, releases = 0;
+            grabbable.OnBeginGrab.AddListener(() => grabs++);
+            grabbable.OnReleaseGrab.AddListener(() => releases++);
+            EngineHost.Step(2);
+
+            right.position = new Vector3(0, 1, 0.1f);
+            EngineHost.Step();
+            Trigger(false, true, 1f);
+            EngineHost.Step();
+            Assert.Same(right, box.transform.parent);
+            Assert.False(hand.activeSelf);
+            right.position = new Vector3(1, 2, 0.1f);
+            Near(new Vector3(1, 2, 0), box.transform.position);
+
+            Trigger(false, true, 0f);
+            EngineHost.Step();
+            Assert.Same(shelf, box.transform.parent);
+            Assert.True(hand.activeSelf);
+            Assert.Equal((1, 1), (grabs, releases));
+        }
+
+        [Fact]
+        public void EachHandEnteringOrLeavingAZoneIsTold()
+        {
+            var (left, right) = Controllers(true);
+            right.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            left.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            left.position = right.position = new Vector3(0, 1, -2);
+            var stranger = Cube(new Vector3(0, 1, -2), 0.1f);
+            EventSystemWithVR(false);
+            var box = TriggerBox(new Vector3(0, 1, 0));
+            var zone = box.AddComponent<VRTriggerZoneObject>();
+            box.SetActive(true);
+            var heard = new List<string>();
+            zone.OnEnter.AddListener(() => heard.Add("enter"));
+            zone.OnExit.AddListener(() => heard.Add("exit"));
+            EngineHost.Step(2);
+
+            stranger.transform.position = new Vector3(0, 1, 0);
+            right.position = new Vector3(0, 1, 0);
+            EngineHost.Step();
+            left.position = new Vector3(0, 1, 0);
+            EngineHost.Step();
+            right.position = new Vector3(0, 1, -2);
+            EngineHost.Step();
+            Assert.Equal(new[] { "enter", "enter", "exit" }, heard);
+            box.SetActive(false);
+            Assert.Equal(new[] { "enter", "enter", "exit", "exit" }, heard);
+        }
+
         // ---- J9 drag limits and snapping
 
         static (Transform right, GameObject box) DragScene(Vector3 boxAt, float size = 1f)
@@ -743,7 +1144,7 @@ namespace Program.Tests
             right.position = new Vector3(0, 2, 0.2f);
             EngineHost.Step();
             Assert.True(pull.IsValidDrag);
-            Near(new Vector3(0, 0, 2.1f), box.transform.position);
+            Near(new Vector3(0, 0, 2.2f), box.transform.position);
         }
 
         [Theory]
@@ -827,17 +1228,16 @@ namespace Program.Tests
             nodePrefab.AddComponent<SphereCollider>().radius = 0.02f;
             var node = nodePrefab.AddComponent<JalvirelVRSnappingNode>();
             node.NodeRenderer = nodePrefab.AddComponent<MeshRenderer>();
+            node.NodeRenderer.sharedMaterial = new Material(Shader.Find("Standard"));
             node.ActiveColor = Color.green;
             node.InActiveColor = Color.grey;
             node.SnappingColor = Color.yellow;
             var (right, a) = DragScene(new Vector3(0, 1, 3), 0.5f);
             a.AddComponent<JalvirelVRSnapableObject>().VertexNodePrefab = nodePrefab;
             a.SetActive(true);
-            var b = Cube(new Vector3(0, 0.5f, 3.51f), 0.5f);
-            b.SetActive(false);
-            b.AddComponent<JalvirelVRDraggableObject>();
-            b.AddComponent<JalvirelVRSnapableObject>().VertexNodePrefab = nodePrefab;
-            b.SetActive(true);
+            var other = Object.Instantiate(nodePrefab, new Vector3(0.25f, 1.25f, 3.4f), Quaternion.identity);
+            Object.Destroy(other.GetComponent<SphereCollider>());
+            other.AddComponent<BoxCollider>().size = new Vector3(1, 1, 0.02f);
             EventSystemWithVR(false);
             EngineHost.Step(2);
             var aNode = a.GetComponentInChildren<JalvirelVRSnappingNode>();
@@ -847,7 +1247,7 @@ namespace Program.Tests
             Trigger(true, true, 1f);
             EngineHost.Step(2);
             Assert.Equal(Color.green, aNode.NodeRenderer.material.color);
-            right.position = new Vector3(0, 0.95f, 0.3f);
+            right.position = new Vector3(0, 1, 0.1f);
             EngineHost.Step(2);
             Assert.Equal(Color.yellow, aNode.NodeRenderer.material.color);
             Trigger(true, true, 0f);

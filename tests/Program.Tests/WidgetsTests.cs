@@ -129,9 +129,17 @@ namespace Program.Tests
             root.SetActive(true);
             EngineHost.Step(2);
 
-            // The hue image is 100x100 around its pivot: a press 25 px below the centre is a quarter of its height.
-            var hueScreen = (Vector2)hue.transform.position + new Vector2(0, -25);
-            widget.OnPointerClick(new PointerEventData(null) { rawPointerPress = hue, position = hueScreen });
+            // A mouse click on the overlay hue image (100x100 around (300,300)), a quarter of its height up.
+            hue.transform.position = new Vector3(300, 300, 0);
+            var es = Active("EventSystem");
+            es.AddComponent<EventSystem>();
+            es.AddComponent<StandaloneInputModule>();
+            EngineHost.SetMousePosition(new Vector3(300, 275, 0));
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
             Color expected = Utils.HSV2RGB(new Vector3(0.75f, 1, 1));
             Assert.Equal(expected, rend.sharedMaterial.color);
             Assert.Equal(expected, svImage.color);
@@ -673,6 +681,46 @@ namespace Program.Tests
             Assert.Equal(0, GameObject.Find("Hover Reticles").transform.childCount);
         }
 
+        [Fact]
+        public void CrosshairLookingBackAtTheSelectionDropsTheOldHover()
+        {
+            var cam = MainCamera(Vector3.zero);
+            var reticle = EngineHost.CreatePrefab("Reticle");
+            reticle.AddComponent<MeshFilter>();
+            reticle.AddComponent<MeshRenderer>().material = Mat("reticle", Color.white);
+            GameObject Box(string name, Vector3 at)
+            {
+                var b = Active(name);
+                b.transform.position = at;
+                b.AddComponent<BoxCollider>();
+                return b;
+            }
+            var a = Box("A", new Vector3(0, 0, 2));
+            var b = Box("B", new Vector3(2, 0, 0));
+            var go = Inactive("Crosshair");
+            var ch = go.AddComponent<Crosshair>();
+            ch.reticle = reticle;
+            ch.selectableLayer = ~0;
+            ch.tagsToIgnore = new string[0];
+            go.SetActive(true);
+            EngineHost.Step(2);
+            EngineHost.SetKey(KeyCode.E, true);
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.E, false);
+            Assert.Same(a, ch.Selected);
+
+            cam.transform.rotation = Quaternion.Euler(0, 90, 0);
+            EngineHost.Step();
+            Assert.Same(b, ch.Hovered);
+            cam.transform.rotation = Quaternion.identity;
+            EngineHost.Step();
+            Assert.Null(ch.Hovered);
+            Assert.Equal(0, GameObject.Find("Hover Reticles").transform.childCount);
+            EngineHost.SetKey(KeyCode.E, true);
+            EngineHost.Step();
+            Assert.NotSame(b, ch.Selected);
+        }
+
         // ---- top J13: sliding doors ----
 
         [Fact]
@@ -826,46 +874,6 @@ namespace Program.Tests
             EngineHost.Step();
             Assert.False(sparks.activeSelf);
         }
-        [Fact]
-        public void CrosshairLookingBackAtTheSelectionDropsTheOldHover()
-        {
-            var cam = MainCamera(Vector3.zero);
-            var reticle = EngineHost.CreatePrefab("Reticle");
-            reticle.AddComponent<MeshFilter>();
-            reticle.AddComponent<MeshRenderer>().material = Mat("reticle", Color.white);
-            GameObject Box(string name, Vector3 at)
-            {
-                var b = Active(name);
-                b.transform.position = at;
-                b.AddComponent<BoxCollider>();
-                return b;
-            }
-            var a = Box("A", new Vector3(0, 0, 2));
-            var b = Box("B", new Vector3(2, 0, 0));
-            var go = Inactive("Crosshair");
-            var ch = go.AddComponent<Crosshair>();
-            ch.reticle = reticle;
-            ch.selectableLayer = ~0;
-            ch.tagsToIgnore = new string[0];
-            go.SetActive(true);
-            EngineHost.Step(2);
-            EngineHost.SetKey(KeyCode.E, true);
-            EngineHost.Step();
-            EngineHost.SetKey(KeyCode.E, false);
-            Assert.Same(a, ch.Selected);
-
-            cam.transform.rotation = Quaternion.Euler(0, 90, 0);
-            EngineHost.Step();
-            Assert.Same(b, ch.Hovered);
-            cam.transform.rotation = Quaternion.identity;
-            EngineHost.Step();
-            Assert.Null(ch.Hovered);
-            Assert.Equal(0, GameObject.Find("Hover Reticles").transform.childCount);
-            EngineHost.SetKey(KeyCode.E, true);
-            EngineHost.Step();
-            Assert.NotSame(b, ch.Selected);
-        }
-
         // ---- top J16: continuous visual effects ----
 
         [Fact]

@@ -1257,9 +1257,10 @@ namespace Jalvirel
 
             public override void PerformAction(GenericCallbackHolder OnActionFinishedCallback)
             {
-                // PlayOnceOnly returns without ever firing the finished callback on later calls.
+                // PlayOnceOnly plays nothing on later calls, so it finishes at once.
                 if (audioMode == AudioMode.PlayOnceOnly && hasPlayedAudio)
                 {
+                    GenericCallbackHolder.DoCallback(OnActionFinishedCallback);
                     return;
                 }
 
@@ -1292,6 +1293,11 @@ namespace Jalvirel
                     JalvirelAudioManager.PlayAudio2D(audioClip, audioClipVolume, fadeAudioInOut ? fadeAudioTime : 0, loop, new GenericCallbackHolder(OnPlayAudioFinished));
                     hasPlayedAudio = true;
                 }                
+                else
+                {
+                    // Modes that only stop or pause finish at once.
+                    GenericCallbackHolder.DoCallback(OnActionFinishedCallback);
+                }
 
                 // Pausing uses the state read earlier, so the pause or toggle is not thrown off by
                 // a play call just above it.

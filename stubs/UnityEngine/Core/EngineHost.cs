@@ -13,7 +13,7 @@
 //  - feeds device input: what is held is set here; Input reads a snapshot taken at the start of each frame, so a key set
 //    between two Steps is "down" in the next frame and "up" in the frame after it is released. Scroll is a one-frame delta;
 //  - Reset(): destroys every object now (with OnDisable/OnDestroy), forgets scenes (registrations included), scene events,
-//    time, input, screen size, cursor and the in-memory PlayerPrefs (re-read from disk on next use);
+//    time (FrameDelta back to 1/60 s; Time.frameCount only goes up, as in Unity), input, screen size, cursor and the in-memory PlayerPrefs (re-read from disk on next use);
 //  - CreatePrefab(name) (addition beyond the contract): a GameObject in no scene, as a prefab asset is in Unity.
 using System;
 using System.IO;
@@ -43,7 +43,11 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Native.Frame();
         }
 
-        public static void Reset() => Native.ResetAll();
+        public static void Reset()
+        {
+            FrameDelta = 1f / 60f;
+            Native.ResetAll();
+        }
 
         public static void SetKey(KeyCode key, bool held) => Input.SetKey(key, held);
         public static void SetMouseButton(int button, bool held) => Input.SetKey(KeyCode.Mouse0 + button, held);

@@ -35,7 +35,8 @@ namespace UnityEngine
             s_Time = s_Delta = s_UnscaledTime = s_UnscaledDelta = s_LevelLoadTime = 0f;
             s_FixedDelta = 0.02f;
             s_TimeScale = 1f;
-            s_FrameCount = 0;
+            // frameCount keeps counting, as in Unity within one process: the program's per-frame caches compare it with
+            // the last frame they saw, so a count that went back would hand a reset engine a stale cache.
             s_InFixed = false;
         }
     }

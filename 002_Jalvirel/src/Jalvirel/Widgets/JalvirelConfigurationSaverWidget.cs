@@ -684,7 +684,7 @@ namespace Jalvirel.Widgets
                     GameObject loadButton = Instantiate(LoadFileButtonPrefab) as GameObject;
                     // If LoadFileButtonsRoot is null the button is left at the scene root.
                     loadButton.transform.SetParent(LoadFileButtonsRoot, false);
-                    JalvirelConfigurationLoadButton button = loadButton.GetComponentInChildren<JalvirelConfigurationLoadButton>();
+                    JalvirelConfigurationLoadButton button = loadButton.GetComponentInChildren<JalvirelConfigurationLoadButton>(true);
                     if (button == null)
                     {
                         JalvirelDebug.LogWarning("Couldn't find the configuration saver button script to set things up!  You may not be able to load files.");
@@ -709,7 +709,7 @@ namespace Jalvirel.Widgets
 
                         GameObject loadButton = Instantiate(LoadFileButtonPrefab_Online) as GameObject;
                         loadButton.transform.SetParent(LoadFileButtonsRoot_Online, false);
-                        JalvirelConfigurationLoadButton button = loadButton.GetComponentInChildren<JalvirelConfigurationLoadButton>();
+                        JalvirelConfigurationLoadButton button = loadButton.GetComponentInChildren<JalvirelConfigurationLoadButton>(true);
                         if (button == null)
                         {
                             JalvirelDebug.LogWarning("Couldn't find the configuration saver button script to set things up!  You may not be able to load files.");

@@ -62,10 +62,7 @@ namespace Jalvirel.VR.Tools
                 baseMaterial = new Material(paintBrush.material);
                 materialsPainter_UI.paintBrush = paintBrush;
             }
-            // Both a click and a pointer-down run the same paint or grab path, so a single press
-            // can trigger it twice.
             JalvirelInputManager.Instance.RegisterForInputEvent<IPointerClickHandler>(OnClick);
-            JalvirelInputManager.Instance.RegisterForInputEvent<IPointerDownHandler>(OnPointerDown);
         }
         /// <summary>
         /// Each frame, the palette slot chosen in the UI takes on whatever material the brush
