@@ -135,13 +135,14 @@ namespace Host
             var containersGo = Canvas(root.transform, "Containers");
             var containers = containersGo.AddComponent<JalvirelCreatorUIContainers>();
             containers.ContainersBackground = Child(containersGo.transform, "Background").AddComponent<Image>();
-            containers.ContainersBackground.rectTransform.anchoredPosition = new Vector2(0, -250);
+            containers.ContainersBackground.rectTransform.anchoredPosition = new Vector2(600, 0);
             containers.ContainersBackground.rectTransform.sizeDelta = new Vector2(300, 60);
             containers.ContainerUIParent = Rect(containersGo.transform, "Container List");
             containers.ContainerUIPrefab = ContainerUIPrefab();
-            Button(containersGo.transform, "Add Container", new Vector2(-100, -250), containers.AddContainer);
-            Button(containersGo.transform, "Duplicate Container", new Vector2(0, -250), containers.DuplicateContainer);
-            Button(containersGo.transform, "Remove Container", new Vector2(100, -250), containers.RemoveSelectedContainer);
+            // To the right of the menu, on the container list's background (whose height the list sets).
+            Button(containersGo.transform, "Add Container", new Vector2(500, -250), containers.AddContainer);
+            Button(containersGo.transform, "Duplicate Container", new Vector2(600, -250), containers.DuplicateContainer);
+            Button(containersGo.transform, "Remove Container", new Vector2(700, -250), containers.RemoveSelectedContainer);
             ui.Containers = containers;
 
             var selectedGo = Canvas(root.transform, "Selected Object");
@@ -305,6 +306,7 @@ namespace Host
                     g.transform.SetParent(box.Gizmos, false);
                     g.transform.localScale = Vector3.one * 0.02f;
                     f.SetValue(box, g.AddComponent<Gizmo>());
+                    g.AddComponent<JalvirelVRDraggableObject>(); // the handle follows the controller while dragged
                 }
             }
             return box;
@@ -377,7 +379,8 @@ namespace Host
             brush.transform.SetParent(root.transform, false);
             UnityEngine.Object.DestroyImmediate(brush.GetComponent<Collider>());
             brush.GetComponent<Renderer>().material.color = Color.red;
-            w.paintBrush = brush.GetComponent<Renderer>();
+            brush.transform.localScale = Vector3.one * 0.03f;
+            w.paintBrush = brush.AddComponent<JalvirelPaintBrushOrb>().ren = brush.GetComponent<Renderer>();
             var panel = w.mainMenuUIPanels[0].transform;
             var ui = Child(panel, "Materials Painter UI").AddComponent<JalvirelMaterialsPainterUI>();
             ui.grabSetSwitch = Child(ui.transform, "Grab Set Switch").AddComponent<Image>();
@@ -444,9 +447,18 @@ namespace Host
                 Set(w, f, Child(w.mainUIPanels[0].transform, f));
             w.micStatusTexture = Child(w.mainUIPanels[0].transform, "Mic Status").AddComponent<Image>();
             w.avatarBodies = new GameObject[0];
-            w.bodyPositionMarkers = new Transform[0];
-            w.avatarMaterialDemos = new GameObject[0];
-            w.materialPositionMarkers = new Transform[0];
+            // One marker per avatar body of the scene controller (TourScene.SceneController has three), and the three finish demos.
+            w.bodyPositionMarkers = new Transform[3];
+            w.avatarMaterialDemos = new GameObject[3];
+            w.materialPositionMarkers = new Transform[3];
+            for (int i = 0; i < 3; i++)
+            {
+                w.bodyPositionMarkers[i] = Child(root.transform, "Body Marker " + i).transform;
+                w.avatarMaterialDemos[i] = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+                w.avatarMaterialDemos[i].name = "Finish Demo " + i;
+                w.avatarMaterialDemos[i].transform.SetParent(root.transform, false);
+                w.materialPositionMarkers[i] = Child(root.transform, "Finish Marker " + i).transform;
+            }
             w.colorChoiceBlocks = new Transform[0];
             w.selectedAvatarPosition = Child(root.transform, "Selected Avatar").transform;
             w.selectedFinishPosition = Child(root.transform, "Selected Finish").transform;

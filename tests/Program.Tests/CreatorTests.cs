@@ -78,6 +78,8 @@ namespace Program.Tests
 
         static bool Active(string name) => GameObject.Find(name) != null;
 
+        static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
+
         // ---- vr J13, J13b, tools J1
 
         [Fact]
@@ -143,17 +145,36 @@ namespace Program.Tests
         public void SelectedObjectPanelDuplicatesThenDeletesTheSelection()
         {
             var piece = PlaceCube();
-            Click(-0.4f, 0.9f); // Duplicate
+            Click(-0.4f, 0.85f); // Duplicate
             var copy = Creator.SelectionManager.selectedObject;
             Assert.NotSame(piece, copy);
             Assert.Same(Container, copy.transform.parent);
             Assert.Equal(piece.GetComponent<CreationPriority>().priority + 1, copy.GetComponent<CreationPriority>().priority);
             Assert.NotSame(piece.GetComponent<Renderer>().sharedMaterial, copy.GetComponent<Renderer>().sharedMaterial);
 
-            Click(-0.2f, 0.9f); // Delete
+            Click(-0.2f, 0.85f); // Delete
             EngineHost.Step();
             Assert.True(copy == null);
             Assert.Single(Container.GetComponentsInChildren<ShapableObject>());
+        }
+
+        // ---- tools J5
+
+        [Fact]
+        public void DraggingAPositionHandleMovesTheShapeAlongItsAxis()
+        {
+            var piece = PlaceCube();
+            Track("controller_left", -2, 1.2f, 0);
+            EngineHost.Step();
+            var handle = Creator.ShapesTool.ShapesTransformBox.PositionGizmoXRight.transform;
+            var start = handle.position;
+            Track("controller_right", start.x, start.y, start.z - 0.5f);
+            EngineHost.Step(2);
+            Trigger(true);
+            Track("controller_right", start.x + 0.1f, start.y + 0.05f, start.z - 0.5f);
+            EngineHost.Step(3);
+            Trigger(false);
+            Near(new Vector3(-0.2f, 1.2f, 0.35f), piece.transform.position);
         }
 
         // ---- tools J2 (selector)
@@ -164,7 +185,7 @@ namespace Program.Tests
             var piece = PlaceCube();
             Menu(Shapes); // close the panel: the selector is equipped again
             Creator.SelectionManager.UnSelect();
-            Track("controller_left", -1, 1.2f, 0); // the menu moves away with the left hand
+            Track("controller_left", -2, 1.2f, 0); // the menus move away with the left hand
             Click(-0.3f, 1.2f);
             Assert.Same(piece, Creator.SelectionManager.selectedObject);
 
@@ -202,7 +223,7 @@ namespace Program.Tests
             Menu(Tags);
             Click(-0.3f, 1.2f); // Create Note
             var note = Assert.Single(Container.GetComponentsInChildren<TaggerNote>());
-            Track("controller_left", -1, 1.2f, 0);
+            Track("controller_left", -2, 1.2f, 0);
             Click(-0.3f, 1.2f); // the note itself
             var hud = GameObject.Find("Note Canvas");
             Assert.NotNull(hud);
@@ -223,16 +244,16 @@ namespace Program.Tests
         {
             Menu(Utilities);
             Click(-0.4f, 1.2f); // New Measurement
-            Click(0, 1, 0, 90);
-            Track("controller_right", 0.5f, 1, 0.2f, 90);
+            Click(1, 1, 1, 90);
+            Track("controller_right", 1.5f, 1, 1.2f, 90);
             EngineHost.Step(3);
             var utility = Creator.UtilitiesTool;
             Assert.Equal("Length:  0.54 m", utility.lengthDisplayMetric.text);
             Assert.Equal("Length: 1.77 ft", utility.lengthDisplayImperial.text);
-            Click(0.5f, 1, 0.2f, 90);
+            Click(1.5f, 1, 1.2f, 90);
 
             var line = Object.FindObjectOfType<TapeMeasureLine>();
-            Assert.True((new Vector3(0.5f, 0, 0.2f) - line.rend.GetPosition(1)).magnitude < 1e-4f);
+            Near(new Vector3(1.5f, 0, 1.2f), line.rend.GetPosition(1));
             Assert.Equal("0.54m", line.lengthTextMetric.text);
             Assert.True(line.endPointIndicator.activeSelf);
             Assert.False(utility.hitIndicator.activeSelf);
@@ -246,14 +267,18 @@ namespace Program.Tests
             var piece = PlaceCube();
             var renderer = piece.GetComponent<Renderer>();
             Menu(Materials);
-            Track("controller_left", -1, 1.2f, 0);
+            Track("controller_left", -2, 1.2f, 0);
             Click(-0.3f, 1.2f); // the cube
             Assert.Equal(Color.red, renderer.sharedMaterial.color);
             Assert.Single(Recorded<MaterialState>());
 
-            Click(-1.05f, 1.2f); // Undo
+            var orb = Object.FindObjectOfType<JalvirelPaintBrushOrb>().transform; // the brush rides on the right hand
+            Assert.Equal("controller_right", orb.parent.name);
+            Near(new Vector3(0, 0.02f, 0), orb.localPosition);
+
+            Click(-2.05f, 1.2f); // Undo
             Assert.Equal(Color.white, renderer.sharedMaterial.color);
-            Click(-0.95f, 1.2f); // Redo
+            Click(-1.95f, 1.2f); // Redo
             Assert.Equal(Color.red, renderer.sharedMaterial.color);
         }
 
@@ -290,7 +315,7 @@ namespace Program.Tests
         public void ContainerButtonsAddDuplicateAndRemoveContainers()
         {
             PlaceCube();
-            Click(-0.4f, 0.95f); // Add Container
+            Click(0.2f, 0.95f); // Add Container
             EngineHost.Step(2);
             Assert.Equal(2, Creator.ContainerManager.Containers.Count);
             Assert.Equal("Container 0002", Container.name);
@@ -298,13 +323,13 @@ namespace Program.Tests
             Assert.Equal(2, Creator.UI.Containers.ContainerUIParent.childCount);
 
             Creator.ContainerManager.SetSelectedContainer(Creator.ContainerManager.Containers[0].ContainerId, true);
-            Click(-0.3f, 0.95f); // Duplicate Container
+            Click(0.3f, 0.95f); // Duplicate Container
             EngineHost.Step(2);
             Assert.Equal(3, Creator.ContainerManager.Containers.Count);
             Assert.Single(Container.GetComponentsInChildren<ShapableObject>());
 
             var removed = Container.gameObject;
-            Click(-0.2f, 0.95f); // Remove Container
+            Click(0.4f, 0.95f); // Remove Container
             EngineHost.Step(3);
             Assert.Equal(2, Creator.ContainerManager.Containers.Count);
             Assert.True(removed == null);

@@ -48,6 +48,7 @@ namespace Program.Tests
             ResetStatics();
             GamePad.ResetState();
             OVRManager.isHmdPresent = false;
+            UnityEngine.VR.VRSettings.LoadDeviceByName("");
             Environment.SetEnvironmentVariable("MS_SERVER", null);
         }
 
@@ -190,14 +191,13 @@ namespace Program.Tests
         sealed class Peer
         {
             public RoomServer.Client Client;
-            public int Id;
             readonly ConcurrentQueue<JsonObject> inbox = new ConcurrentQueue<JsonObject>();
 
             public Peer(RoomServer server, string name, ulong oculus, string room)
             {
                 Client = server.Connect(line => inbox.Enqueue(JsonNode.Parse(line).AsObject()));
                 Send(new JsonObject { ["t"] = "hello", ["name"] = name, ["oculus"] = oculus });
-                Id = (int)Next("welcome")["id"];
+                Next("welcome");
                 Send(new JsonObject { ["t"] = "join", ["room"] = room, ["scene"] = Tour });
                 Next("joined");
             }
@@ -717,16 +717,31 @@ namespace Program.Tests
         // ---------------------------------------------------------------- ms J17 rig selection and headset-off screen
 
         [Fact]
-        public void SwitchingToTheDesktopRigAndTakingTheHeadsetOffShowTheRightObjects()
+        public void TheRigFollowsTheDeviceThenTheDesktopSwitchAndTheHeadsetOffScreenFollowTheHeadset()
         {
+            // With the Oculus runtime on, the chooser brings up the Oculus rig.
+            UnityEngine.VR.VRSettings.LoadDeviceByName("Oculus");
+            UnityEngine.VR.VRSettings.enabled = true;
+            var rift = new GameObject("Rift");
+            var vive = new GameObject("Vive");
+            rift.SetActive(false);
+            vive.SetActive(false);
+            Make<PlatformChooser>("Chooser", c =>
+            {
+                c.OVRCameraRig = rift;
+                c.CameraRig = vive;
+            });
+            Assert.True(rift.activeSelf);
+            Assert.False(vive.activeSelf);
+
             var modules = new GameObject("VR Input");
             modules.SetActive(false);
             var switcher = Make<PlatformSwitcher>("Platform Switcher", p =>
             {
                 p.FPC = new GameObject("FPC");
                 p.FPC.SetActive(false);
-                p.RIFT = new GameObject("Rift");
-                p.VIVE = new GameObject("Vive");
+                p.RIFT = rift;
+                p.VIVE = vive;
                 p.NonVRMenu = new GameObject("Desktop Menu");
                 p.NonVRMenu.SetActive(false);
                 p.PlatformChooser = new GameObject("Platform Chooser");
@@ -743,7 +758,7 @@ namespace Program.Tests
             Assert.False(switcher.VRModule.enabled || switcher.ControllerModule.enabled);
             Assert.Equal(PlatformSwitcher.PlatformMode.NonVR, switcher.platformMode);
 
-            UnityEngine.VR.VRSettings.LoadDeviceByName("Oculus");
+            UnityEngine.VR.VRSettings.enabled = false;
             OVRManager.isHmdPresent = true;
             Assert.False(offline.offlineCanvas.activeSelf);
             Assert.True(UnityEngine.VR.VRSettings.enabled);
