@@ -456,7 +456,7 @@ namespace Host
                 w.bodyPositionMarkers[i] = Child(root.transform, "Body Marker " + i).transform;
                 w.avatarMaterialDemos[i] = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                 w.avatarMaterialDemos[i].name = "Finish Demo " + i;
-                w.avatarMaterialDemos[i].transform.SetParent(root.transform, false);
+                w.avatarMaterialDemos[i].transform.SetParent(w.avatarTab.transform, false);
                 w.materialPositionMarkers[i] = Child(root.transform, "Finish Marker " + i).transform;
             }
             w.colorChoiceBlocks = new Transform[0];

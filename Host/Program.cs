@@ -108,6 +108,11 @@ namespace Host
                             }
                         SteamVR_Controller.SetState(int.Parse(w[1]), vs);
                         break;
+                    case "track": // a tracked device moves: track <object> <x> <y> <z> [<pitch> <yaw> <roll>]
+                        var tracked = GameObject.Find(w[1]) ?? throw new ArgumentException("no object " + w[1]);
+                        tracked.transform.position = new Vector3(F(w[2]), F(w[3]), F(w[4]));
+                        if (w.Length > 7) tracked.transform.eulerAngles = new Vector3(F(w[5]), F(w[6]), F(w[7]));
+                        break;
                     default:
                         Console.WriteLine("unknown command: " + line);
                         break;

@@ -124,6 +124,24 @@ namespace Program.Tests
             Assert.True(Creator.SelectorTool.ToolEquipped);
         }
 
+        [Theory]
+        [InlineData(Lines, "Lines Menu Panel", Shapes)]
+        [InlineData(Shapes, "Shapes Menu Panel", Tags)]
+        [InlineData(Tags, "Tags Menu Panel", Shapes)]
+        [InlineData(3, "Item Panel", Shapes)]           // Assets: the inventory view
+        [InlineData(Materials, "Paint Brush", Shapes)]
+        [InlineData(Saver, "Saver UI", Shapes)]
+        [InlineData(6, "enterTab", Shapes)]             // Multiplayer, offline: the tab to enter a room
+        [InlineData(Utilities, "Utilities Menu Panel", Shapes)]
+        public void EachMenuButtonShowsItsOwnToolAndHidesTheOneBefore(int tool, string shown, int before)
+        {
+            Menu(before);
+            Menu(tool);
+            Assert.True(Active(shown));
+            Assert.False(Active(before == Shapes ? "Shapes Menu Panel" : "Tags Menu Panel"));
+            Assert.False(Creator.SelectorTool.ToolEquipped);
+        }
+
         // ---- tools J4, vr J13d
 
         [Fact]
@@ -201,14 +219,17 @@ namespace Program.Tests
             Menu(Lines);
             Track("controller_right", 0.3f, 1.2f, 0);
             Trigger(true);
+            var line = Assert.Single(Container.GetComponentsInChildren<LineRenderer>());
+            EngineHost.Step(5); // a pen held still adds no points
+            Assert.Equal(1, line.positionCount);
             Track("controller_right", 0.4f, 1.2f, 0);
-            EngineHost.Step(2);
+            EngineHost.Step(5);
+            Assert.Equal(2, line.positionCount);
             Track("controller_right", 0.5f, 1.3f, 0);
             EngineHost.Step(2);
             Trigger(false);
 
-            var line = Assert.Single(Container.GetComponentsInChildren<LineRenderer>());
-            Assert.True(line.positionCount >= 3);
+            Assert.Equal(3, line.positionCount);
             Assert.Equal(new Vector3(0.5f, 1.3f, 0.05f), line.transform.TransformPoint(line.GetPosition(line.positionCount - 1)));
             Assert.Equal(Color.blue, line.startColor);
             Assert.Single(Recorded<LineState>());
@@ -244,6 +265,14 @@ namespace Program.Tests
         {
             Menu(Utilities);
             Click(-0.4f, 1.2f); // New Measurement
+            Track("controller_left", 1, 1, 1, 90); // the left hand's trigger on the floor is not the tape's
+            EngineHost.Step(2);
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryIndexTrigger, OVRInput.Controller.LTouch, 1);
+            EngineHost.Step(2);
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryIndexTrigger, OVRInput.Controller.LTouch, 0);
+            EngineHost.Step(2);
+            Assert.Null(Object.FindObjectOfType<TapeMeasureLine>());
+            Track("controller_left", -0.3f, 1.2f, 0);
             Click(1, 1, 1, 90);
             Track("controller_right", 1.5f, 1, 1.2f, 90);
             EngineHost.Step(3);
@@ -253,6 +282,7 @@ namespace Program.Tests
             Click(1.5f, 1, 1.2f, 90);
 
             var line = Object.FindObjectOfType<TapeMeasureLine>();
+            Assert.Single(Object.FindObjectsOfType<TapeMeasureLine>());
             Near(new Vector3(1.5f, 0, 1.2f), line.rend.GetPosition(1));
             Assert.Equal("0.54m", line.lengthTextMetric.text);
             Assert.True(line.endPointIndicator.activeSelf);
@@ -306,6 +336,7 @@ namespace Program.Tests
 
             var pieces = Object.FindObjectsOfType<ShapableObject>();
             Assert.Equal(saved, Assert.Single(pieces).gameObject.GetUniqueId());
+            Assert.Equal(Vector3.one * 0.2f, pieces[0].transform.localScale);
             Assert.Contains("successfully applied", Log);
         }
 
@@ -335,6 +366,16 @@ namespace Program.Tests
             Assert.True(removed == null);
         }
 
+        [Fact]
+        public void TheLastContainerIsNotRemoved()
+        {
+            var only = Container.gameObject;
+            Click(0.4f, 0.95f); // Remove Container
+            EngineHost.Step(3);
+            Assert.Single(Creator.ContainerManager.Containers);
+            Assert.True(only != null);
+        }
+
         // ---- vr J13e
 
         [Fact]
@@ -359,11 +400,14 @@ namespace Program.Tests
         [Fact]
         public void LeftGripDragsTheContainerThreeTimesTheHandMotion()
         {
+            bool taken = false;
+            Container.GetComponent<JalvirelCreatorContainer>().OnControlTaken += () => taken = true;
             OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryHandTrigger, OVRInput.Controller.LTouch, 1);
             EngineHost.Step(2);
             Track("controller_left", -0.2f, 1.2f, 0);
             EngineHost.Step(2);
-            Assert.Equal(new Vector3(0.3f, 0, 0), Container.position);
+            Near(new Vector3(0.3f, 0, 0), Container.position);
+            Assert.True(taken); // the grab takes control of the container (for the shared room)
         }
     }
 }

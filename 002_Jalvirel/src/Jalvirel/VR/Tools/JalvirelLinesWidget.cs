@@ -218,9 +218,9 @@ namespace Jalvirel.VR.Tools
 						lr.numPositions = vertexCount;
 						lastPos = drawTarget.position;
 						lastPos = new Vector3(lastPos.x, lastPos.y, lastPos.z);
-						lastPos = currentLine.transform.InverseTransformPoint(lastPos);
-						lr.SetPosition(vertexCount - 1, lastPos);
-						vertices.Add(lastPos);
+						Vector3 localPos = currentLine.transform.InverseTransformPoint(lastPos);
+						lr.SetPosition(vertexCount - 1, localPos);
+						vertices.Add(localPos);
 					}
 				}
 				break;

@@ -405,6 +405,7 @@ namespace Jalvirel.VR.Tools
                 go.transform.localScale = Vector3.one * defaultPieceScale;
 
             }
+            SerializationUtils.RecordTransformState(go.transform);
             // SetupPiece selects the new piece, which deselects the previous one, when the widget
             // is equipped.
             int shapeID = SetupPiece(go);
