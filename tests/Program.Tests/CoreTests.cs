@@ -870,7 +870,6 @@ namespace Program.Tests
         [Fact]
         public void TheFirstPersonControllerWalksForwardOnTheFloor()
         {
-            Time.fixedDeltaTime = EngineHost.FrameDelta;  // the stand-in runs one fixed step a frame
             var floor = Cube(new Vector3(0, -0.5f, 0));
             floor.transform.localScale = new Vector3(100, 1, 100);
             var player = new GameObject("Player");

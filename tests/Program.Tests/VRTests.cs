@@ -1081,11 +1081,11 @@ namespace Program.Tests
 
             stranger.transform.position = new Vector3(0, 1, 0);
             right.position = new Vector3(0, 1, 0);
-            EngineHost.Step();
+            EngineHost.Step(2);
             left.position = new Vector3(0, 1, 0);
-            EngineHost.Step();
+            EngineHost.Step(2);
             right.position = new Vector3(0, 1, -2);
-            EngineHost.Step();
+            EngineHost.Step(2);
             Assert.Equal(new[] { "enter", "enter", "exit" }, heard);
             box.SetActive(false);
             Assert.Equal(new[] { "enter", "enter", "exit", "exit" }, heard);

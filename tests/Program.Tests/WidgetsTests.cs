@@ -865,13 +865,13 @@ namespace Program.Tests
             tank.transform.position = new Vector3(5, 0, 0);
             tank.AddComponent<SphereCollider>().radius = 0.2f;
             tank.AddComponent<Rigidbody>().isKinematic = true;
-            EngineHost.Step();
+            EngineHost.Step(2);
             Assert.False(sparks.activeSelf);
             tank.transform.position = Vector3.zero;
-            EngineHost.Step();
+            EngineHost.Step(2);
             Assert.True(sparks.activeSelf);
             tank.transform.position = new Vector3(5, 0, 0);
-            EngineHost.Step();
+            EngineHost.Step(2);
             Assert.False(sparks.activeSelf);
         }
         // ---- top J16: continuous visual effects ----

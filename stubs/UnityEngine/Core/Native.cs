@@ -389,6 +389,8 @@ namespace UnityEngine
             }
         }
 
+        static float s_FixedTimeDue;
+
         internal static void Frame()
         {
             if (s_InFrame) throw new InvalidOperationException("EngineHost.Step called from inside a frame.");
@@ -399,8 +401,11 @@ namespace UnityEngine
                 SceneManager.ProcessPendingLoads();
                 Time.Advance(EngineHost.FrameDelta);
                 RunStarts();
-                if (Time.s_TimeScale > 0f)
+                // Fixed steps as Unity takes them: as many as fit into the game time gone by.
+                s_FixedTimeDue += Time.deltaTime;
+                while (Time.s_TimeScale > 0f && s_FixedTimeDue >= Time.fixedDeltaTime)
                 {
+                    s_FixedTimeDue -= Time.fixedDeltaTime;
                     Time.s_InFixed = true;
                     try
                     {
@@ -439,6 +444,7 @@ namespace UnityEngine
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
             s_Suspend = 0;
+            s_FixedTimeDue = 0;
             SceneManager.ResetScenes();
             Time.ResetTime();
             Input.ResetInput();
