@@ -24,6 +24,7 @@ namespace Host
 
         public static void Build()
         {
+            RegisterStandardAssets();
             Core();
             var cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
@@ -363,10 +364,77 @@ namespace Host
             store.ScrollViewContentRoot = Rect(ui.Store_Panel, "Content");
             ui.Tab_Panel = Rect(uiGo.transform, "Tab Panel");
             w.Asset_UI = ui;
+            w.ItemButtonSize = 60;
             w.ItemPanelController = Child(root.transform, "Item Panel Controller").AddComponent<AssetsWidgetItemPanelController>();
-            w.GroupPanelController = Child(root.transform, "Group Panel Controller").AddComponent<AssetsWidgetGroupNavigationController>();
+            // The item buttons' root, turned to face the user (the code turns each button round), and the item button prefab.
+            var items = Child(ui.Item_Panel, "Items").AddComponent<AssetsWidgetItemPanel>();
+            items.rootPanel = Rect(items.transform, "Item Buttons").gameObject;
+            items.rootPanel.transform.localRotation = Quaternion.Euler(0, 180, 0);
+            w.ItemPanelController.rootPanel = items;
+            w.ItemPanelController.button_Prefab = ItemButtonPrefab();
+            // The group panels and buttons sit on the group panel, each level's buttons a row below its parent's.
+            var groups = Rect(ui.Group_Panel, "Group Panel Controller");
+            groups.anchoredPosition = new Vector2(-200, 100);
+            w.GroupPanelController = groups.gameObject.AddComponent<AssetsWidgetGroupNavigationController>();
             w.GroupPanelController.ItemsPanelController = w.ItemPanelController;
+            var panel = EngineHost.CreatePrefab("Group Panel");
+            var buttonsRoot = Rect(panel.transform, "Buttons");
+            panel.AddComponent<RectTransform>().anchoredPosition = new Vector2(0, -50);
+            panel.AddComponent<AssetWidgetGroupPanel>().ButtonsRoot = buttonsRoot.gameObject;
+            w.GroupPanelController.groupChildPanel_Prefab = panel;
+            var groupButton = EngineHost.CreatePrefab("Group Button");
+            var arrow = Child(groupButton.transform, "Arrow");
+            var label = Text(groupButton.transform, "Label");
+            groupButton.AddComponent<RectTransform>().sizeDelta = new Vector2(60, 40);
+            groupButton.AddComponent<Image>();
+            var gb = groupButton.AddComponent<AssetsWidgetGroupButton>();
+            gb.button = groupButton.AddComponent<Button>();
+            gb.buttonText = label;
+            gb.arrow = arrow;
+            w.GroupPanelController.groupChildButton_Prefab = groupButton;
             return root;
+        }
+
+        /// <summary>An item button: clicking it places the item (its inspector event), a highlight cube shown on hover.</summary>
+        static GameObject ItemButtonPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Item Button");
+            var label = Text(root.transform, "Label");
+            var cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.name = "Highlight Cube";
+            cube.transform.SetParent(root.transform, false);
+            UnityEngine.Object.DestroyImmediate(cube.GetComponent<Collider>());
+            root.AddComponent<RectTransform>().sizeDelta = new Vector2(80, 80);
+            root.AddComponent<Image>();
+            var it = root.AddComponent<AssetsWidgetItemInstantiator>();
+            it.ButtonText = label;
+            it.HighlightCube = cube;
+            it.HighlightCubeRenderer = cube.GetComponent<Renderer>();
+            it.HighlightCubeRenderer.enabled = false;
+            UnityEventTools.AddPersistentListener(root.AddComponent<Button>().onClick, it.Instantiate);
+            return root;
+        }
+
+        /// <summary>
+        /// The "standard" bundle's assets (Data/StreamingAssets/standard lists them by name): placeholder furniture, each a
+        /// primitive's mesh scaled to size, in its groups, with the UniqueId the saved scenes know it by.
+        /// </summary>
+        static void RegisterStandardAssets()
+        {
+            AssetBundle.RegisterAssetFactory("Chair", () => Asset("Chair", PrimitiveType.Cube, new Vector3(0.5f, 0.9f, 0.5f), "Furniture/Chairs"));
+            AssetBundle.RegisterAssetFactory("Table", () => Asset("Table", PrimitiveType.Cube, new Vector3(1.2f, 0.75f, 0.8f), "Furniture"));
+        }
+
+        static GameObject Asset(string name, PrimitiveType shape, Vector3 size, string group)
+        {
+            var primitive = GameObject.CreatePrimitive(shape);
+            var asset = EngineHost.CreatePrefab(name);
+            asset.AddComponent<MeshFilter>().sharedMesh = primitive.GetComponent<MeshFilter>().sharedMesh;
+            asset.AddComponent<MeshRenderer>().sharedMaterial = new Material(primitive.GetComponent<Renderer>().sharedMaterial);
+            UnityEngine.Object.DestroyImmediate(primitive);
+            asset.transform.localScale = size;
+            asset.AddComponent<Jalvirel.Assets.JalvirelGroup>().AddGroupName(group);
+            return Id(asset);
         }
 
         static GameObject MaterialsPrefab()
@@ -446,24 +514,75 @@ namespace Host
             foreach (var f in new[] { "avatarTab", "visitorsTab", "settingsTab", "enterTab", "exitTab" })
                 Set(w, f, Child(w.mainUIPanels[0].transform, f));
             w.micStatusTexture = Child(w.mainUIPanels[0].transform, "Mic Status").AddComponent<Image>();
+            w.micStatusTexture.rectTransform.sizeDelta = new Vector2(20, 20);
+            w.micStatusTexture.rectTransform.anchoredPosition = new Vector2(0, -60);
             w.avatarBodies = new GameObject[0];
-            // One marker per avatar body of the scene controller (TourScene.SceneController has three), and the three finish demos.
+            // One marker per avatar body of the scene controller (TourScene.SceneController has three), and the three finish demos,
+            // in a row on the avatar tab.
             w.bodyPositionMarkers = new Transform[3];
             w.avatarMaterialDemos = new GameObject[3];
             w.materialPositionMarkers = new Transform[3];
             for (int i = 0; i < 3; i++)
             {
-                w.bodyPositionMarkers[i] = Child(root.transform, "Body Marker " + i).transform;
+                w.bodyPositionMarkers[i] = Child(w.avatarTab.transform, "Body Marker " + i).transform;
+                w.bodyPositionMarkers[i].localPosition = new Vector3(-60 + 60 * i, -160, 0);
                 w.avatarMaterialDemos[i] = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                 w.avatarMaterialDemos[i].name = "Finish Demo " + i;
                 w.avatarMaterialDemos[i].transform.SetParent(w.avatarTab.transform, false);
-                w.materialPositionMarkers[i] = Child(root.transform, "Finish Marker " + i).transform;
+                w.materialPositionMarkers[i] = Child(w.avatarTab.transform, "Finish Marker " + i).transform;
+                w.materialPositionMarkers[i].localPosition = new Vector3(-60 + 60 * i, -220, 0);
             }
             w.colorChoiceBlocks = new Transform[0];
-            w.selectedAvatarPosition = Child(root.transform, "Selected Avatar").transform;
-            w.selectedFinishPosition = Child(root.transform, "Selected Finish").transform;
+            w.selectedAvatarPosition = Child(w.avatarTab.transform, "Selected Avatar").transform;
+            w.selectedAvatarPosition.localPosition = new Vector3(180, -160, 0);
+            w.selectedFinishPosition = Child(w.avatarTab.transform, "Selected Finish").transform;
+            w.selectedFinishPosition.localPosition = new Vector3(180, -220, 0);
             w.selectedColorPosition = Child(root.transform, "Selected Colour").transform;
+
+            // The tab buttons, each showing its own tab (inspector events); the avatar tab's body and colour steps; the visitors
+            // tab's row that each visitor's row is copied from; the settings tab's microphone and admin buttons.
+            var panel = w.mainUIPanels[0].transform;
+            var tabs = new[] { w.avatarTab, w.visitorsTab, w.settingsTab };
+            for (int t = 0; t < tabs.Length; t++)
+            {
+                var b = Button(panel, tabs[t].name + " Button", new Vector2(-60 + 60 * t, 60), null);
+                foreach (var tab in tabs) UnityEventTools.AddBoolPersistentListener(b.onClick, tab.SetActive, tab == tabs[t]);
+            }
+            Button(w.avatarTab.transform, "Previous Body", new Vector2(-60, -60), w.DecrementModelBody);
+            Button(w.avatarTab.transform, "Next Body", new Vector2(60, -60), w.IncrementModelBody);
+            Button(w.avatarTab.transform, "Previous Colour", new Vector2(-60, -110), w.DecrementColor);
+            Button(w.avatarTab.transform, "Next Colour", new Vector2(60, -110), w.IncrementColor);
+            var list = w.visitorsTab.transform;
+            foreach (var n in new[] { "Visitor List", "Scroll View", "Viewport", "List Contents" }) list = Child(list, n).transform;
+            // The template row stays active (the widget reads its copies' labels before showing them), blank until copied.
+            var row = Child(list, "Visitor Definition");
+            Button(row.transform, "Button Name", new Vector2(-60, 0), null).GetComponentInChildren<Text>().text = "";
+            Button(row.transform, "Button Mute", new Vector2(0, 0), null).GetComponentInChildren<Text>().text = "M";
+            Button(row.transform, "Button Kick", new Vector2(60, 0), null).GetComponentInChildren<Text>().text = "K";
+            Button(w.settingsTab.transform, "Microphone", new Vector2(-60, -60), w.ToggleMicrophone);
+            Button(w.settingsTab.transform, "Admin", new Vector2(60, -60), w.InvokePasscodeEntry);
+            w.passcodeEntry = Keypad(root.transform);
             return root;
+        }
+
+        /// <summary>The passcode keypad the admin button opens: digits, Submit and Reset on its canvas.</summary>
+        static PasscodeEntry Keypad(Transform parent)
+        {
+            var go = Child(parent, "Passcode Entry");
+            go.SetActive(false);
+            var canvas = Canvas(go.transform, "Keypad");
+            var keypad = go.AddComponent<PasscodeEntry>();
+            keypad.passcode = Text(canvas.transform, "Passcode");
+            keypad.statusText = Text(canvas.transform, "Status");
+            for (int d = 0; d < 10; d++)
+            {
+                string digit = d.ToString();
+                UnityEventTools.AddStringPersistentListener(Button(canvas.transform, "Digit " + digit, new Vector2(-225 + 50 * d, -60), null).onClick, keypad.NumberEntry, digit);
+            }
+            Button(canvas.transform, "Submit", new Vector2(-50, -110), keypad.SubmitPasscode);
+            Button(canvas.transform, "Reset", new Vector2(50, -110), keypad.ResetPasscode);
+            go.SetActive(true);
+            return keypad;
         }
 
         static GameObject SaverPrefab()

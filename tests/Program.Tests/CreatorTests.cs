@@ -20,7 +20,7 @@ namespace Program.Tests
         // Utilities, Settings, 0.075 m apart; a tool's own buttons sit in the row through the hand.
         const float MenuY = 1.4f;
         static float MenuX(int i) => -0.6f + 0.075f * i;
-        const int Lines = 0, Shapes = 1, Tags = 2, Materials = 4, Saver = 5, Utilities = 7, Settings = 8;
+        const int Lines = 0, Shapes = 1, Tags = 2, Assets = 3, Materials = 4, Saver = 5, Multiplayer = 6, Utilities = 7, Settings = 8;
 
         public CreatorTests()
         {
@@ -29,15 +29,77 @@ namespace Program.Tests
             // scene reload in one process. Each test is a fresh start of the program.
             typeof(ShapableObject).GetField("OnSelected", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(null, (SelectedEventHandler)delegate { });
+            Directory.CreateDirectory(Path.Combine(DataPath, "StreamingAssets"));
+            File.Copy(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets", "standard"), Path.Combine(DataPath, "StreamingAssets", "standard"));
             EngineHost.RegisterScene(CreatorScene.Name, CreatorScene.Build);
             SceneManager.LoadScene(CreatorScene.Name);
             EngineHost.Step(5);
         }
 
+        MSServer.RoomServer server;
+        MSServer.RoomServer.Client peer;
+
         public override void Dispose()
         {
             OVRInput.ResetState();
+            peer?.Disconnect();
+            server?.Stop();
             base.Dispose();
+            if (server == null) return;
+            System.Environment.SetEnvironmentVariable("MS_SERVER", null);
+            // The static hooks the collaboration controller and the program keep between scenes, as a fresh run has them.
+            foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher),
+                typeof(MS_Interfaces.MSClientConfiguration), typeof(MS_Client.MSBootstrap), typeof(MS_Interfaces.RoomData), typeof(JalvirelScreenFadeManager) })
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    if (f.IsLiteral) continue;
+                    var v = f.GetValue(null);
+                    if (v is System.Collections.IList l && !(v is System.Array)) l.Clear();
+                    else if (v is System.Collections.IDictionary d) d.Clear();
+                    else if (!f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? System.Activator.CreateInstance(f.FieldType) : null);
+                }
+        }
+
+        /// <summary>Logs in to a room server on this machine through the collaboration controller, whose room scene is the creator.</summary>
+        void GoOnline()
+        {
+            server = new MSServer.RoomServer();
+            System.Environment.SetEnvironmentVariable("MS_SERVER", "127.0.0.1:" + server.Start(0));
+            string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
+            Directory.CreateDirectory(plugins);
+            string built = System.Reflection.CustomAttributeExtensions.GetCustomAttributes<System.Reflection.AssemblyMetadataAttribute>(typeof(CreatorTests).Assembly)
+                .First(a => a.Key == "MSPluginDir").Value;
+            foreach (var ext in new[] { ".bytes", ".pdb" })
+                File.Copy(Path.Combine(built, "MS_ClassLibrary" + ext), Path.Combine(plugins, "MS_ClassLibrary" + ext));
+            EngineHost.RegisterScene("Boot", () =>
+            {
+                var root = new GameObject("MSBootstrap");
+                root.SetActive(false);
+                var def = root.AddComponent<MS_Interfaces.MSSceneConfiguration>();
+                def.sceneName = CreatorScene.Name;
+                def.chatroomName = "creator";
+                var boot = root.AddComponent<MS_Client.MSBootstrap>();
+                boot.sceneDefinitions = new[] { def };
+                boot.sceneToLoadAfterLogin = def;
+                var controller = EngineHost.CreatePrefab("Scene Controller").AddComponent<MSSceneControllerStub>();
+                controller.avatarPrefabs = new[] { EngineHost.CreatePrefab("Body 0"), EngineHost.CreatePrefab("Body 1") };
+                boot.sceneControllerPrefab = controller;
+                root.SetActive(true);
+            });
+            SceneManager.LoadScene("Boot");
+            StepUntil(() => SceneManager.GetActiveScene().name == CreatorScene.Name && MSNetwork.avatarList != null);
+            EngineHost.Step(5);
+        }
+
+        void StepUntil(System.Func<bool> done)
+        {
+            var until = System.DateTime.UtcNow.AddSeconds(5);
+            while (!done() && System.DateTime.UtcNow < until)
+            {
+                EngineHost.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(done(), Log);
         }
 
         static JalvirelCreator Creator => JalvirelCreator.Instance;
@@ -310,6 +372,120 @@ namespace Program.Tests
             Assert.Equal(Color.white, renderer.sharedMaterial.color);
             Click(-1.95f, 1.2f); // Redo
             Assert.Equal(Color.red, renderer.sharedMaterial.color);
+        }
+
+        // ---- tools J11, top J2
+
+        [Fact]
+        public void GroupButtonFiltersTheBundleItemsAndTheClickedItemIsPlacedInTheContainer()
+        {
+            Menu(Assets);
+            var buttons = Creator.AssetsTool.ItemPanelController.rootPanel.rootPanel.transform;
+            string[] Shown() => buttons.Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.name).OrderBy(n => n).ToArray();
+            Assert.Equal(new[] { "Chair", "Table" }, Shown()); // "Show All"
+            Click(-0.5f, 1.25f); // the "Furniture" group button opens its panel with "Chairs"
+            Click(-0.5f, 1.2f); // the "Chairs" group button, under "Furniture"
+            Assert.Equal(new[] { "Chair" }, Shown());
+            var groupButtons = Creator.AssetsTool.GroupPanelController.GroupButtons;
+            Assert.Equal(new[] { "Furniture", "Furniture/Chairs" }, groupButtons.Where(b => b.Value.arrow.activeSelf).Select(b => b.Key).OrderBy(k => k));
+            Assert.Equal(Color.red, groupButtons["Furniture/Chairs"].button.colors.normalColor);
+
+            Click(-0.3f, 1.2f); // the chair's button
+            var chair = Assert.Single(Container.GetComponentsInChildren<ShapableAsset>()).gameObject;
+            Assert.Equal(new Vector3(0.5f, 0.9f, 0.5f), chair.transform.localScale);
+            Assert.Same(chair, Creator.SelectionManager.selectedObject);
+            Assert.Contains(Recorded<CreateDestroyState>(), s => s.guid == chair.GetUniqueId());
+        }
+
+        // ---- tools J3: a component the scene author places, its Select and UnSelect wired to buttons' inspector events
+
+        [Fact]
+        public void SelectionBoxMovesItsOutlineOntoTheSelectedObjectAndTakesItBack()
+        {
+            var cube = GameObject.CreatePrimitive(PrimitiveType.Cube).transform;
+            cube.position = new Vector3(1, 2, 3);
+            cube.eulerAngles = new Vector3(0, 45, 0);
+            var boxGo = new GameObject("Selection Box");
+            boxGo.SetActive(false);
+            var outline = new GameObject("Outline").transform;
+            outline.SetParent(boxGo.transform, false);
+            var box = boxGo.AddComponent<SelectionBox>();
+            box.Outline = outline;
+            boxGo.SetActive(true);
+            Assert.False(outline.gameObject.activeSelf);
+            var select = new GameObject("Select").AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Transform>(select.onClick, box.Select, cube);
+            var unselect = new GameObject("UnSelect").AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(unselect.onClick, box.UnSelect);
+
+            select.onClick.Invoke();
+            outline.localPosition = Vector3.one; // the box puts it back each frame
+            EngineHost.Step();
+            Assert.Same(cube, outline.parent);
+            Assert.True(outline.gameObject.activeSelf);
+            Near(cube.position, outline.position);
+            Assert.Equal(Vector3.one * 1.01f, outline.localScale);
+
+            unselect.onClick.Invoke();
+            Assert.Same(boxGo.transform, outline.parent);
+            Assert.False(outline.gameObject.activeSelf);
+            Assert.Equal(Quaternion.identity, outline.rotation);
+        }
+
+        // ---- top J5: placed by a scene author with its sibling set in the inspector. Only following the sibling runs: the
+        // tinting needs Setup(GameObject, Vector3), which nothing calls and an inspector event cannot (two arguments).
+
+        [Fact]
+        public void PlacementIndicatorFollowsItsSiblingEveryFrame()
+        {
+            var sibling = GameObject.CreatePrimitive(PrimitiveType.Cube).transform;
+            var go = new GameObject("Indicator");
+            go.SetActive(false);
+            var indicator = go.AddComponent<JalvirelVRVisualIndicator>();
+            typeof(JalvirelVRVisualIndicator).GetField("siblingGameObject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(indicator, sibling.gameObject);
+            go.SetActive(true);
+            sibling.position = new Vector3(1, 0, 2);
+            sibling.eulerAngles = new Vector3(0, 90, 0);
+            EngineHost.Step();
+            Near(sibling.position, go.transform.position);
+            Assert.Equal(sibling.rotation, go.transform.rotation);
+        }
+
+        // ---- tools J12 (online)
+
+        [Fact]
+        public void OnlineMultiplayerToolChoosesTheBodyListsAndMutesVisitorsAndTheMicrophone()
+        {
+            GoOnline();
+            Assert.Equal(2, Creator.AssetsTool.ItemPanelController.rootPanel.rootPanel.transform.childCount); // listed before the room's first container
+            Menu(Multiplayer);
+            var w = Object.FindObjectOfType<JalvirelMultiplayerWidget>();
+            Assert.True(w.avatarTab.activeSelf && w.exitTab.activeSelf);
+            Assert.False(w.enterTab.activeSelf);
+            Assert.Equal(new[] { "Body 0(Clone)", "Body 1(Clone)" }, w.avatarBodies.Select(b => b.name));
+            Click(1.48f, 1.02f); // Next Body
+            Assert.Equal(1, MSNetwork.LocalAvatar.ModelIndex);
+            EngineHost.Step(60);
+            var selected = w.selectedAvatarPosition.position;
+            Assert.True((w.avatarBodies[1].transform.position - selected).magnitude < 0.2f * (w.bodyPositionMarkers[1].position - selected).magnitude);
+
+            peer = server.Connect(_ => { });
+            peer.Receive("{\"t\":\"hello\",\"name\":\"Ada\",\"oculus\":0}");
+            peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+            StepUntil(() => MSNetwork.avatarList.Count == 2);
+            Click(1.3f, 1.38f); // the visitors tab
+            var rows = w.visitorsTab.GetComponentsInChildren<Button>().Where(b => b.name == "Button Name").Skip(1) // after the blank template row
+               .Select(b => b.GetComponentInChildren<Text>().text);
+            Assert.Equal(new[] { MSNetwork.LocalAvatar.UserName, "Ada" }, rows);
+            Click(1.3f, 1.2f); // Mute, on Ada's row (the last row made lies on top)
+            Assert.True(MSNetwork.avatarList.Single(a => !a.IsLocal).Muted);
+            Assert.Equal("U", w.visitorsTab.transform.GetComponentsInChildren<Button>().Last(b => b.name == "Button Mute").GetComponentInChildren<Text>().text);
+
+            Click(1.48f, 1.38f); // the settings tab
+            Click(1.12f, 1.02f); // Microphone: off
+            Assert.True(MSNetwork.LocalAvatar.Muted);
+            Assert.Equal(w.micOffColor, w.micStatusTexture.color);
         }
 
         // ---- tools J13, top J3

@@ -110,7 +110,8 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) { Check(); return m_Components.Where(type.IsInstanceOfType).ToArray(); }
 
-        // Depth-first: this object, then its children; inactive objects (and their children) only when asked.
+        // Depth-first: this object, then its children; inactive objects (and their children) only when asked. In a prefab
+        // asset (in no scene) an object counts as active by its own flag, as Unity lists a loaded prefab's renderers.
         internal IEnumerable<Component> ComponentsInChildren(bool includeInactive)
         {
             Check();
@@ -120,7 +121,7 @@ namespace UnityEngine
             {
                 var t = stack.Pop();
                 var go = t.m_GameObject;
-                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (!includeInactive && !(go.IsAsset ? go.m_Active : go.activeInHierarchy)) continue;
                 foreach (var c in go.m_Components.ToArray()) yield return c;
                 for (int i = t.m_Children.Count - 1; i >= 0; i--) stack.Push(t.m_Children[i]);
             }

@@ -973,6 +973,8 @@ namespace Jalvirel.VR
         /// </summary>
         private void AssetsUpdated()
         {
+            // Online the containers come after the avatar list, which can be after the bundles; adding them updates the tools.
+            if (ContainerManager.Containers.Count == 0) return;
             UpdateContainers(true);
             SelectionManager.JalvirelCreatorContainer = ContainerManager.CurrentContainer.transform;
         }

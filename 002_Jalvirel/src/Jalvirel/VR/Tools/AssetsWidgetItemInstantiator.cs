@@ -67,8 +67,8 @@ namespace Jalvirel.VR.Tools
             ButtonText.text = itemName;
             gameObject.name = itemName;
             // OnEnable has already run for an enabled button before Setup set the prefab, so it is
-            // called again here to build the preview.
-            if (enabled)
+            // called again here to build the preview; a button in a hidden panel builds it when shown.
+            if (isActiveAndEnabled)
             {
                 OnEnable();
             }

@@ -53,6 +53,7 @@ namespace Jalvirel.VR.Tools
 
                 var itemInstantiator = itemButton.GetComponent<AssetsWidgetItemInstantiator>();
                 itemInstantiator.Setup(item, buttonSize, item.name);
+                itemInstantiator.ItemParent = ItemParent;
 
                 // Keyed by the group collection object itself, so two items return separate keys
                 // only if GetGroups yields distinct instances; a shared instance overwrites the
@@ -75,6 +76,8 @@ namespace Jalvirel.VR.Tools
 
         public void SetItemButtonsIntantiatorParent(Transform itemParent)
         {
+            // Kept for the buttons made by later loads.
+            ItemParent = itemParent;
             if (rootPanel)
             {
                 // The true argument also reaches inactive buttons, which is most of them because

@@ -80,7 +80,7 @@ namespace Jalvirel.VR.Tools
 
             // Waits only for the "standard" bundle; LoadAllLocalAssetBundles starts the saved
             // bundles without waiting for them, so "Show All" may not list them yet.
-            yield return new Task(LoadAllLocalAssetBundles());
+            yield return LoadAllLocalAssetBundles();
             ItemPanelController.ToggleOnItemsForGroup("Show All");
 
             yield return null;
@@ -136,7 +136,7 @@ namespace Jalvirel.VR.Tools
         IEnumerator LoadAllLocalAssetBundles()
         {
             Debug.Log("Loading Standard Asset Bundle");
-            yield return new Task(LoadAssetBundleFromStreamingAssetsFolder("standard"));
+            yield return LoadAssetBundleFromStreamingAssetsFolder("standard");
             Debug.Log("Loading Local Asset Bundles");
             var savedNames = SavedAssetBundleNames;
             // Each bundle is started as its own Task and is not awaited, so they finish in no set
