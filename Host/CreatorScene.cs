@@ -350,6 +350,19 @@ namespace Host
             return root;
         }
 
+        /// <summary>A store row: the pack's name, amount and price, and its Get button.</summary>
+        static GameObject StorePackItemPrefab()
+        {
+            var root = EngineHost.CreatePrefab("Store Pack Item");
+            var name = Text(root.transform, "Name");
+            var amount = Text(root.transform, "Amount");
+            var price = Text(root.transform, "Price");
+            var get = Button(root.transform, "Get", new Vector2(150, 0), null);
+            var item = root.AddComponent<AssetWidgetStoreBundlePackItem>();
+            (item.packName_Text, item.packAmount_Text, item.price_Text, item.aquirePack_Button) = (name, amount, price, get);
+            return root;
+        }
+
         static GameObject AssetsPrefab()
         {
             var root = EngineHost.CreatePrefab("Assets");
@@ -362,6 +375,13 @@ namespace Host
             ui.Store_Panel = Rect(uiGo.transform, "Store Panel");
             var store = ui.Store_Panel.gameObject.AddComponent<AssetWidgetStorePanel>();
             store.ScrollViewContentRoot = Rect(ui.Store_Panel, "Content");
+            store.AssetStoreBundlePackItem_Prefab = StorePackItemPrefab();
+            var confirm = Rect(ui.Store_Panel, "Confirm Panel");
+            var texts = new[] { Text(confirm, "Pack Name"), Text(confirm, "Price"), Text(confirm, "Notes") };
+            var confirmButton = Button(confirm, "Confirm", new Vector2(0, -60), null);
+            store.ConfirmPanel = confirm.gameObject.AddComponent<AssetWidgetUIConfirmPanel>();
+            (store.ConfirmPanel.packName, store.ConfirmPanel.price, store.ConfirmPanel.notes) = (texts[0], texts[1], texts[2]);
+            store.ConfirmPanel.confirmButton = confirmButton;
             ui.Tab_Panel = Rect(uiGo.transform, "Tab Panel");
             w.Asset_UI = ui;
             w.ItemButtonSize = 60;
