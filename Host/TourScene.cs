@@ -25,6 +25,17 @@ namespace Host
         {
             Core();
 
+            // The Jalvirel menu's toggle button, which the bootstrap makes a HUD button on a flat screen.
+            var toggle = new GameObject("Toggle Button");
+            toggle.SetActive(false);
+            toggle.transform.SetParent(new GameObject("Jalvirel Menu").transform, false);
+            toggle.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            toggle.AddComponent<GraphicRaycaster>();
+            new GameObject("Image").AddComponent<Image>().transform.SetParent(toggle.transform, false);
+            new GameObject("Text").AddComponent<Text>().transform.SetParent(toggle.transform, false);
+            toggle.AddComponent<JalvirelSceneButton>();
+            toggle.SetActive(true);
+
             // A lamp the T key toggles; its fixed id makes it the same object in every client.
             var lamp = GameObject.CreatePrimitive(PrimitiveType.Cube);
             lamp.name = "Lamp";
