@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.SceneParts;
 
 namespace Host
 {
@@ -25,7 +26,16 @@ namespace Host
         public static void Build()
         {
             RegisterStandardAssets();
-            Core();
+            // The core systems with the VR modules on the EventSystem.
+            var core = SceneParts.Core(es =>
+            {
+                es.AddComponent<MultipleInputSystemSupport>();
+                var vr = es.AddComponent<JalvirelVRControllerInputModule>();
+                Set(vr, "showLaserPointerVisuals", false);
+                vr.usePrimaryCursor = false;
+                vr.useSecondaryCursor = false;
+            });
+            core.SceneManager.DialogBoxPrefab = DialogBoxPrefab();
             var cam = new GameObject("Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
@@ -61,33 +71,6 @@ namespace Host
             creator.UtilitiesToolPrefab = UtilitiesPrefab();
             creator.SaverToolPrefab = SaverPrefab();
             creatorGo.SetActive(true);
-        }
-
-        // ---- scene objects
-
-        /// <summary>The core systems, as JalvirelCoreSystems sets them up in the editor, with the VR modules on the EventSystem.</summary>
-        static void Core()
-        {
-            var core = new GameObject("Jalvirel Core Systems");
-            var cs = core.AddComponent<JalvirelCoreSystems>();
-            core.AddComponent<JalvirelFinder>();
-            cs.ProjectManager = Child(core.transform, "Project Settings").AddComponent<JalvirelProjectManager>();
-            cs.SceneManager = Child(core.transform, "Scene Settings").AddComponent<JalvirelSceneManager>();
-            cs.SceneManager.DialogBoxPrefab = DialogBoxPrefab();
-            cs.PlayerManager = Child(core.transform, "Player Settings").AddComponent<JalvirelPlayerManager>();
-            cs.ModuleManager = Child(core.transform, "Module Settings").AddComponent<JalvirelModuleManager>();
-            cs.SerializationManager = Child(core.transform, "Serialization Settings").AddComponent<JalvirelSerializationManager>();
-            var es = Child(core.transform, "Input Settings");
-            es.SetActive(false);
-            es.AddComponent<EventSystem>();
-            cs.InputManager = es.AddComponent<JalvirelInputManager>();
-            es.AddComponent<MultipleInputSystemSupport>();
-            var vr = es.AddComponent<JalvirelVRControllerInputModule>();
-            Set(vr, "showLaserPointerVisuals", false);
-            vr.usePrimaryCursor = false;
-            vr.useSecondaryCursor = false;
-            es.SetActive(true);
-            cs.EventSystem = es;
         }
 
         // ---- prefabs
@@ -664,14 +647,6 @@ namespace Host
         {
             var go = EngineHost.CreatePrefab(name);
             foreach (var t in components) go.AddComponent(t);
-            return go;
-        }
-
-        /// <summary>A child made under its parent before any component is added (so a prefab's child stays part of the asset).</summary>
-        static GameObject Child(Transform parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
             return go;
         }
 

@@ -16,6 +16,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.SceneParts;
 
 namespace Host
 {
@@ -23,7 +24,7 @@ namespace Host
     {
         public static void Build()
         {
-            Core();
+            SceneParts.Core(es => es.AddComponent<StandaloneInputModule>());
 
             // The Jalvirel menu's toggle button, which the bootstrap makes a HUD button on a flat screen.
             var toggle = new GameObject("Toggle Button");
@@ -130,33 +131,6 @@ namespace Host
             laser.transform.SetParent(root.transform);
             stub.laserPrefab = laser.AddComponent<LaserPoint>();
             return stub;
-        }
-
-        /// <summary>The core systems, as JalvirelCoreSystems sets them up in the editor, with the desktop input module.</summary>
-        static void Core()
-        {
-            var core = new GameObject("Jalvirel Core Systems");
-            var cs = core.AddComponent<JalvirelCoreSystems>();
-            core.AddComponent<JalvirelFinder>();
-            cs.ProjectManager = Child(core.transform, "Project Settings").AddComponent<JalvirelProjectManager>();
-            cs.SceneManager = Child(core.transform, "Scene Settings").AddComponent<JalvirelSceneManager>();
-            cs.PlayerManager = Child(core.transform, "Player Settings").AddComponent<JalvirelPlayerManager>();
-            cs.ModuleManager = Child(core.transform, "Module Settings").AddComponent<JalvirelModuleManager>();
-            cs.SerializationManager = Child(core.transform, "Serialization Settings").AddComponent<JalvirelSerializationManager>();
-            var es = Child(core.transform, "Input Settings");
-            es.SetActive(false);
-            es.AddComponent<EventSystem>();
-            cs.InputManager = es.AddComponent<JalvirelInputManager>();
-            es.AddComponent<StandaloneInputModule>();
-            es.SetActive(true);
-            cs.EventSystem = es;
-        }
-
-        static GameObject Child(Transform parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go;
         }
 
         static void KeyAction(KeyCode key, JalvirelAction action)
