@@ -721,6 +721,49 @@ namespace Program.Tests
             Assert.NotSame(b, ch.Selected);
         }
 
+        [Fact]
+        public void ControlWindowClicksSwitchLightsCameraAndTexture()
+        {
+            var cameras = new[] { MainCamera(Vector3.zero).gameObject, Active("Camera B") };
+            cameras[1].AddComponent<Camera>();
+            var lights = new[] { Active("Lamp A"), Active("Lamp B") }.Select(g => { g.tag = "light"; return g.AddComponent<Light>(); }).ToArray();
+            var crosshair = Active("Crosshair");
+            crosshair.tag = "crosshair";
+            var box = Active("Box");
+            box.AddComponent<MeshRenderer>().material = Mat("box", Color.white);
+            crosshair.AddComponent<Crosshair>().Selected = box;
+            var textures = new Texture[] { new Texture2D(2, 2) { name = "a" }, new Texture2D(2, 2) { name = "b" } };
+            var go = Inactive("Control GUI");
+            var gui = go.AddComponent<ControlGUI>();
+            gui.cameras = cameras;
+            gui.textures = textures;
+            go.SetActive(true);
+            EngineHost.SetKey(KeyCode.L, true);   // unlocks the cursor, as a user does to reach the window
+            EngineHost.Step(2);
+            // GUI y runs down from the top; the window opens at (20, 20): title bar, "Light Switch", camera rows, "Change Texture".
+            void Mouse(float x, float y, bool held)
+            {
+                EngineHost.SetMousePosition(new Vector3(x, Screen.height - y));
+                EngineHost.SetMouseButton(0, held);
+                EngineHost.Step();
+            }
+            void Click(float x, float y) { Mouse(x, y, true); Mouse(x, y, false); }
+            Click(50, 50);
+            Assert.All(lights, l => Assert.False(l.enabled));
+            Click(50, 90);
+            Assert.Same(cameras[1], Camera.main.gameObject);
+            Assert.False(cameras[0].activeSelf);
+            Click(50, 130);
+            Assert.Same(textures[0], box.GetComponent<Renderer>().material.GetTexture("_MainTex"));
+
+            // Dragging the title bar moves the window: "Light Switch" follows it.
+            Mouse(50, 30, true);
+            Mouse(150, 130, true);
+            Mouse(150, 130, false);
+            Click(150, 150);
+            Assert.All(lights, l => Assert.True(l.enabled));
+        }
+
         // ---- top J13: sliding doors ----
 
         [Fact]

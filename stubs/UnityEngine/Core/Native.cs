@@ -1,4 +1,4 @@
-// Stand-in for Unity's native engine core: object registry, message dispatch by reflection, activation (Awake/OnEnable/OnDisable), destroy queue and the frame loop.
+// Stand-in for Unity's native engine core: object registry, message dispatch by reflection, activation (Awake/OnEnable/OnDisable), destroy queue and the frame loop (OnGUI once a frame, after LateUpdate).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -422,6 +422,8 @@ namespace UnityEngine
                 RunInvokes();
                 Animator.UpdateAll();
                 Broadcast("LateUpdate");
+                GUI.BeginFrame();
+                Broadcast("OnGUI");
                 ResumeCoroutines(Phase.EndOfFrame);
                 ProcessDestroys();
                 s_All.RemoveAll(o => o.m_Destroyed);
