@@ -67,6 +67,7 @@ namespace Host
                         EngineHost.SetKey(Enum.Parse<KeyCode>(w[1], true), true);
                         EngineHost.Step();
                         EngineHost.SetKey(Enum.Parse<KeyCode>(w[1], true), false);
+                        EngineHost.Step();
                         break;
                     case "mouse":
                         EngineHost.SetMousePosition(new Vector3(F(w[1]), F(w[2]), 0));
@@ -79,6 +80,7 @@ namespace Host
                         EngineHost.SetMouseButton(b, true);
                         EngineHost.Step();
                         EngineHost.SetMouseButton(b, false);
+                        EngineHost.Step();
                         break;
                     case "scroll":
                         EngineHost.SetScroll(new Vector2(0, F(w[1])));
