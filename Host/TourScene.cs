@@ -5,8 +5,9 @@
 //   Period, Comma, M  networked lines: create, delete the last, delete "Test Line 0"
 //   Keypad4/6         previous/next avatar body
 //   L                 the tour panel (after 0.5 s the first time); its buttons, clicked with the mouse (screen pixels):
-//                     "Room open/closed" (760,540), "Set room passcode" (960,540), "Admin" (1160,540); beside it the room
-//                     button "Creator room" (960,640), which asks for the room's passcode if it has one
+//                     "Room open/closed" (760,540), "Admin" (1160,540), "Set room passcode" (960,740) (the screen centre
+//                     holds the Jalvirel menu's toggle button); beside them the room button "Creator room" (960,640), which
+//                     asks for the room's passcode if it has one
 //   the passcode keypad (shown when asked): digits 0-9 at (760+50*d, 340), Submit (860,290), Reset (960,290)
 //   PageDown/PageUp   the next/previous station (the first jump goes to the fourth)
 //   LeftControl+U+F1  (held together) the loading screen, which takes the visitor on to "JalvirelCreator"
@@ -79,7 +80,7 @@ namespace Host
             tour.tourPanel = panel;
             tour.toggleCurrentRoomButton = Button(panel.transform, "Room open/closed", new Vector2(-200, 0), tour.ToggleCurrentRoomState);
             Button(panel.transform, "Admin", new Vector2(200, 0), () => passcode.PasscodeForRoom("--admin--"));
-            Button(panel.transform, "Set room passcode", new Vector2(0, 0), () => passcode.ModifyPasscodeForRoom(CreatorScene.Name));
+            Button(panel.transform, "Set room passcode", new Vector2(0, 200), () => passcode.ModifyPasscodeForRoom(CreatorScene.Name));
             // The room's load-scene button stands outside the panel (the panel starts hidden).
             var creatorButton = Button(Canvas(tourGo.transform, "Room Buttons").transform, "Creator room", new Vector2(0, 100), () => passcode.PasscodeForRoom(CreatorScene.Name));
             var creatorConfig = tourGo.AddComponent<MS_Interfaces.MSSceneConfiguration>();

@@ -657,6 +657,28 @@ namespace Program.Tests
             Assert.True(Controller.UserIsAdmin());
         }
 
+        [Fact]
+        public void TheAdminSetsTheCreatorRoomsPasscodeWithTheTourPanelsButtons()
+        {
+            Start(Host.TourScene.Build);
+            Press(KeyCode.L);
+            EngineHost.Step(30);
+            // Admin, 1 2 3 4, Submit; then Set room passcode, Reset, 5 6 7, Submit (the places listed in TourScene.cs).
+            foreach (var (x, y) in new[] { (1160, 540), (810, 340), (860, 340), (910, 340), (960, 340), (860, 290) }) ClickAt(x, y);
+            StepUntil(() => Controller.UserIsAdmin(), "admin rights");
+            foreach (var (x, y) in new[] { (960, 740), (960, 290), (1010, 340), (1060, 340), (1110, 340), (860, 290) }) ClickAt(x, y);
+            StepUntil(() => Log.Contains("Passcode modified to 567"), "the creator room's passcode set");
+        }
+
+        static void ClickAt(float x, float y)
+        {
+            EngineHost.SetMousePosition(new Vector3(x, y, 0));
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+        }
+
         // ---------------------------------------------------------------- ms J15 tour panel and room toggle
 
         [Fact]
