@@ -3,6 +3,7 @@
 using MS_Client;
 using MS_Interfaces;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Host
 {
@@ -36,6 +37,7 @@ namespace Host
             boot.sceneDefinitions = new[] { tour };
             boot.sceneToLoadAfterLogin = tour;
             boot.sceneControllerPrefab = TourScene.SceneController();
+            SceneParts.Core(es => es.AddComponent<StandaloneInputModule>());
             MainCamera();
             root.SetActive(true);
         }

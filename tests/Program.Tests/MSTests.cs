@@ -78,11 +78,7 @@ namespace Program.Tests
                 Environment.SetEnvironmentVariable("MS_SERVER", "127.0.0.1:" + server.Start(0));
             }
             else Environment.SetEnvironmentVariable("MS_SERVER", "off");
-            string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
-            Directory.CreateDirectory(plugins);
-            string built = typeof(MSTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MSPluginDir").Value;
-            foreach (var ext in new[] { ".bytes", ".pdb" })
-                File.Copy(Path.Combine(built, "MS_ClassLibrary" + ext), Path.Combine(plugins, "MS_ClassLibrary" + ext));
+            CopyController();
 
             EngineHost.RegisterScene(Tour, () => { MainCamera(); tour?.Invoke(); });
             EngineHost.RegisterScene(Boot, () =>
@@ -101,6 +97,16 @@ namespace Program.Tests
             SceneManager.LoadScene(Boot);
             StepUntil(() => SceneManager.GetActiveScene().name == Tour && MSNetwork.avatarList != null, "in the tour's room");
             EngineHost.Step(2);
+        }
+
+        /// <summary>The controller's plugin file the build makes, in the data path where MSClientConfiguration looks for it.</summary>
+        void CopyController()
+        {
+            string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
+            Directory.CreateDirectory(plugins);
+            string built = typeof(MSTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MSPluginDir").Value;
+            foreach (var ext in new[] { ".bytes", ".pdb" })
+                File.Copy(Path.Combine(built, "MS_ClassLibrary" + ext), Path.Combine(plugins, "MS_ClassLibrary" + ext));
         }
 
         static Camera MainCamera()
@@ -243,6 +249,19 @@ namespace Program.Tests
             Assert.True(MSNetwork.IsOnline);
             Assert.Equal(Tour, SceneManager.GetActiveScene().name);
             Assert.Contains("Collaborative controller found", Log);
+        }
+
+        [Fact]
+        public void TheHostsStartLogsNoErrorButTheEnginesAssetBundleMessage()
+        {
+            Environment.SetEnvironmentVariable("MS_SERVER", "off");
+            CopyController();
+            Host.Scenes.Register();
+            SceneManager.LoadScene(Host.Scenes.Bootstrap);
+            StepUntil(() => SceneManager.GetActiveScene().name == Tour && MSNetwork.avatarList != null, "in the tour's room");
+            Assert.All(Log.Split('\n').Where(l => l.StartsWith("[Error]")), l => Assert.StartsWith("[Error] The AssetBundle", l));
+            // OnLevelWasLoaded comes for the tour, not for the bootstrap the player starts with.
+            Assert.Single(Regex.Matches(Log, "Re-register for jalvirel scene changes"));
         }
 
         [Fact]

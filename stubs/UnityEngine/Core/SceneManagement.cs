@@ -189,7 +189,8 @@ namespace UnityEngine.SceneManagement
             {
                 Time.s_LevelLoadTime = Time.s_Time;
                 Raise(activeSceneChanged, h => h(old, scene));
-                Native.SendToAll("OnLevelWasLoaded", true, index);
+                // As in Unity, not for the first scene the player starts with (it replaces the untitled scene 2).
+                if (old.m_Handle != 2) Native.SendToAll("OnLevelWasLoaded", true, index);
             }
             Raise(sceneLoaded, h => h(scene, mode));
         }
