@@ -1,5 +1,7 @@
 // The host's scenes, built in code (the scene files of the Unity project are not here): each is
 // registered under the name the program loads it by.
+using Jalvirel;
+using Jalvirel.Serialization;
 using MS_Client;
 using MS_Interfaces;
 using UnityEngine;
@@ -19,10 +21,22 @@ namespace Host
             EngineHost.RegisterScene(CreatorScene.Name, WithIds(CreatorScene.Build));
         }
 
-        /// <summary>The scene's objects get their UniqueIds before they wake, as the editor gives them when the scene is saved.</summary>
+        /// <summary>The scene's objects get their UniqueIds before they wake, as the editor gives them when the scene is saved:
+        /// the same in every run and process, made from each object's scene and place in it.</summary>
         static System.Action WithIds(System.Action build) => () =>
         {
             build();
+            var seen = new System.Collections.Generic.Dictionary<string, int>();
+            foreach (var go in Resources.FindObjectsOfTypeAll<GameObject>())
+            {
+                if (go.IsPrefab() || go.GetComponent<UniqueId>() != null) continue;
+                string place = go.name;
+                for (var parent = go.transform.parent; parent != null; parent = parent.parent) place = parent.name + "/" + place;
+                place = go.scene.name + "/" + place;
+                seen[place] = seen.TryGetValue(place, out int count) ? count + 1 : 0;
+                var hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(place + "#" + seen[place]));
+                go.AddComponent<UniqueId>().Setup(new System.Guid(hash).ToString());
+            }
             Jalvirel.JalvirelSerializationManager.CheckUniqueIdsOnAllObjectsInScene();
         };
 

@@ -334,6 +334,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheTourScenesObjectsHaveTheSameIdsInEveryProcess()
+        {
+            string[] Ids()
+            {
+                Host.Scenes.Register();
+                SceneManager.LoadScene(Host.Scenes.Tour);
+                return Resources.FindObjectsOfTypeAll<UniqueId>().Select(u => u.GUID).ToArray();
+            }
+            var first = Ids();
+            EngineHost.Reset();   // another run of the program
+            Assert.Equal(first, Ids());
+        }
+
+        [Fact]
         public void SceneButtonsThatLoadAScenePutTheSceneExitCallOnTheTourDispatcher()
         {
             JalvirelSceneButton button = null;
