@@ -78,11 +78,7 @@ namespace Program.Tests
                 Environment.SetEnvironmentVariable("MS_SERVER", "127.0.0.1:" + server.Start(0));
             }
             else Environment.SetEnvironmentVariable("MS_SERVER", "off");
-            string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
-            Directory.CreateDirectory(plugins);
-            string built = typeof(MSTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MSPluginDir").Value;
-            foreach (var ext in new[] { ".bytes", ".pdb" })
-                File.Copy(Path.Combine(built, "MS_ClassLibrary" + ext), Path.Combine(plugins, "MS_ClassLibrary" + ext));
+            CopyController();
 
             EngineHost.RegisterScene(Tour, () => { MainCamera(); tour?.Invoke(); });
             EngineHost.RegisterScene(Boot, () =>
@@ -101,6 +97,16 @@ namespace Program.Tests
             SceneManager.LoadScene(Boot);
             StepUntil(() => SceneManager.GetActiveScene().name == Tour && MSNetwork.avatarList != null, "in the tour's room");
             EngineHost.Step(2);
+        }
+
+        /// <summary>The controller's plugin file the build makes, in the data path where MSClientConfiguration looks for it.</summary>
+        void CopyController()
+        {
+            string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
+            Directory.CreateDirectory(plugins);
+            string built = typeof(MSTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MSPluginDir").Value;
+            foreach (var ext in new[] { ".bytes", ".pdb" })
+                File.Copy(Path.Combine(built, "MS_ClassLibrary" + ext), Path.Combine(plugins, "MS_ClassLibrary" + ext));
         }
 
         static Camera MainCamera()
@@ -246,6 +252,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheHostsStartLogsNoErrorButTheEnginesAssetBundleMessage()
+        {
+            Environment.SetEnvironmentVariable("MS_SERVER", "off");
+            CopyController();
+            Host.Scenes.Register();
+            SceneManager.LoadScene(Host.Scenes.Bootstrap);
+            StepUntil(() => SceneManager.GetActiveScene().name == Tour && MSNetwork.avatarList != null, "in the tour's room");
+            Assert.All(Log.Split('\n').Where(l => l.StartsWith("[Error]")), l => Assert.StartsWith("[Error] The AssetBundle", l));
+            // OnLevelWasLoaded comes for the tour, not for the bootstrap the player starts with.
+            Assert.Single(Regex.Matches(Log, "Re-register for jalvirel scene changes"));
+        }
+
+        [Fact]
         public void BootstrapWithAnUnregisteredSceneAfterLoginStopsBeforeLoadingTheController()
         {
             Environment.SetEnvironmentVariable("MS_SERVER", "off");
@@ -312,6 +331,20 @@ namespace Program.Tests
             on = Regex.Replace(on, "\"sender\":\"[^\"]*\"", "\"sender\":\"" + Guid.NewGuid() + "\"");
             peer.Send(new JsonObject { ["t"] = "scene", ["id"] = "tour-lamp", ["data"] = on });
             StepUntil(() => lamp.activeSelf, "the lamp switched on by the room");
+        }
+
+        [Fact]
+        public void TheTourScenesObjectsHaveTheSameIdsInEveryProcess()
+        {
+            string[] Ids()
+            {
+                Host.Scenes.Register();
+                SceneManager.LoadScene(Host.Scenes.Tour);
+                return Resources.FindObjectsOfTypeAll<UniqueId>().Select(u => u.GUID).ToArray();
+            }
+            var first = Ids();
+            EngineHost.Reset();   // another run of the program
+            Assert.Equal(first, Ids());
         }
 
         [Fact]
@@ -655,6 +688,28 @@ namespace Program.Tests
             Enter(keypad, "1234");
             StepUntil(() => !keypad.gameObject.activeSelf, "the keypad closed");
             Assert.True(Controller.UserIsAdmin());
+        }
+
+        [Fact]
+        public void TheAdminSetsTheCreatorRoomsPasscodeWithTheTourPanelsButtons()
+        {
+            Start(Host.TourScene.Build);
+            Press(KeyCode.L);
+            EngineHost.Step(30);
+            // Admin, 1 2 3 4, Submit; then Set room passcode, Reset, 5 6 7, Submit (the places listed in TourScene.cs).
+            foreach (var (x, y) in new[] { (1160, 540), (810, 340), (860, 340), (910, 340), (960, 340), (860, 290) }) ClickAt(x, y);
+            StepUntil(() => Controller.UserIsAdmin(), "admin rights");
+            foreach (var (x, y) in new[] { (960, 740), (960, 290), (1010, 340), (1060, 340), (1110, 340), (860, 290) }) ClickAt(x, y);
+            StepUntil(() => Log.Contains("Passcode modified to 567"), "the creator room's passcode set");
+        }
+
+        static void ClickAt(float x, float y)
+        {
+            EngineHost.SetMousePosition(new Vector3(x, y, 0));
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
         }
 
         // ---------------------------------------------------------------- ms J15 tour panel and room toggle
