@@ -194,6 +194,22 @@ namespace Program.Tests
             Assert.True(!Log.Contains("Exception"), Log);
         }
 
+        [Fact]
+        public void ActivatingADifferentPlayerPutsItAtTheTarget()
+        {
+            var player = Make("Player", setup: go => go.tag = "Player");
+            Make("Main Camera", player.transform, setup: go => { go.tag = "MainCamera"; go.AddComponent<Camera>(); });
+            var other = Make("Other Player", active: false);
+            var target = Make("Spot").transform;
+            target.position = new Vector3(1, 0, 2);
+            new JalvirelAction(new JalvirelAction.JumpToTarget
+            {
+                jumpType = JalvirelAction.JumpToTarget.JumpType.ActivateDifferentPlayer, playerToActivate = other, jumpTarget = target, fadeBeforeJump = false
+            }).PerformAction();
+            Assert.False(player.activeSelf);
+            Assert.Equal(new Vector3(1, 0, 2), other.transform.position);
+        }
+
         // The saved configuration the saver widget carries for a new file, read from the widget as the program holds it.
         static Dictionary<string, object> SavedConfiguration()
         {
@@ -529,6 +545,19 @@ namespace Program.Tests
             EngineHost.Step(20);
             Assert.True(lamp == null);
             Assert.Null(SerializationUtils.FindInSceneById(id));
+        }
+
+        [Fact]
+        public void ADelayedDestroyReceivedElsewhereWaitsItsDelay()
+        {
+            var lamp = WithId(Make("Lamp"));
+            var destroy = new JalvirelAction.CreateOrDestroy { Type = JalvirelAction.CreateOrDestroy.CreateOrDestroyType.Destroy, delayToDestroy = 3 };
+            destroy.ToDestroyCollection.SingleObject = lamp;
+            new JalvirelAction(destroy).PerformAction();
+
+            JsonReader.Deserialize<CreateDestroyState>(Mods.OfType<CreateDestroyState>().Single().Serialize()).ApplyModificationBackToTarget();
+            EngineHost.Step(60);
+            Assert.True(lamp != null);
         }
 
         [Fact]

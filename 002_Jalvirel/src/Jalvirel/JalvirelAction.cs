@@ -799,7 +799,7 @@ namespace Jalvirel
                             playerToActivate.SetActive(true);
                             player = playerToActivate;
                         }
-                        else
+                        // The player, or the one just activated, is put at the target.
                         {
                             JalvirelDebug.LogVerbose("Jumping '" + player.name + "' to target '" + (jumpTarget != null ? jumpTarget.name : string.Empty) + "'");
 

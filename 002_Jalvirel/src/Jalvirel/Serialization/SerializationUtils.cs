@@ -191,7 +191,7 @@ namespace Jalvirel.Serialization
             // destroy time, e.g. 63800000000 + 2.5 = 63800000002.5.
             long time = System.DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
 
-            double final = time + delaySeconds;
+            double final = time + (double)delaySeconds;
             JalvirelSceneManager.Instance.AddModification(new CreateDestroyState(gameObjects, final));
             JalvirelSceneManager.Instance.RemoveNonSerializedCreatedGameObjects(gameObjects.ToList());
             // Earlier modifications recorded for the destroyed objects and their descendants are
