@@ -21,6 +21,7 @@ namespace Host
         {
             EngineHost.DataPath = args.Length > 0 ? args[0] : typeof(Program).Assembly
                 .GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "DataPath").Value;
+            SceneParts.MaterialsDatabase();
             Scenes.Register();
             SceneManager.LoadScene(Scenes.Bootstrap);
 

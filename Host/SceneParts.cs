@@ -1,6 +1,7 @@
-// Parts the host's scenes share: children made under their parent, and the core systems as JalvirelCoreSystems sets
-// them up in the editor.
+// Parts the host's scenes share: children made under their parent, the core systems as JalvirelCoreSystems sets
+// them up in the editor, and the Materials Database asset the host loads at start.
 using System;
+using System.Reflection;
 using Jalvirel;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,6 +37,16 @@ namespace Host
             es.SetActive(true);
             cs.EventSystem = es;
             return cs;
+        }
+
+        /// <summary>The "Materials Database" asset that Resources.Load finds in every scene: its serialized table (the data
+        /// folder's Resources/Materials Database.json) set and handed to its own deserialization, as Unity loads the asset.</summary>
+        public static void MaterialsDatabase()
+        {
+            var db = ScriptableObject.CreateInstance<Jalvirel.Serialization.MaterialsDatabase>();
+            db.name = "Materials Database";
+            db.GetType().GetField("serializedDict", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(db, Resources.Load<TextAsset>("Materials Database").text);
+            db.OnAfterDeserialize();
         }
     }
 }

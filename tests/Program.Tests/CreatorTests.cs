@@ -31,6 +31,9 @@ namespace Program.Tests
                 .SetValue(null, (SelectedEventHandler)delegate { });
             Directory.CreateDirectory(Path.Combine(DataPath, "StreamingAssets"));
             File.Copy(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets", "standard"), Path.Combine(DataPath, "StreamingAssets", "standard"));
+            Directory.CreateDirectory(Path.Combine(DataPath, "Resources"));
+            File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Materials Database.json"), Path.Combine(DataPath, "Resources", "Materials Database.json"));
+            SceneParts.MaterialsDatabase(); // as the host makes it at start
             EngineHost.RegisterScene(CreatorScene.Name, CreatorScene.Build);
             SceneManager.LoadScene(CreatorScene.Name);
             EngineHost.Step(5);
@@ -134,6 +137,28 @@ namespace Program.Tests
             Menu(Shapes);
             Click(-0.4f, 1.2f);
             return Container.GetComponentsInChildren<ShapableObject>().Last().gameObject;
+        }
+
+        /// <summary>Creates a note with the tags tool and opens it (the left hand moved out of the way).</summary>
+        static void OpenNewNote()
+        {
+            Menu(Tags);
+            Click(-0.3f, 1.2f); // Create Note
+            Track("controller_left", -2, 1.2f, 0);
+            Click(-0.3f, 1.2f); // the note itself
+        }
+
+        /// <summary>Saves the configuration as "My Scene" with the saver tool and loads it back.</summary>
+        static void SaveAndLoad()
+        {
+            Track("controller_left", -0.3f, 1.2f, 0);
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.3f, 1.1f); // Save
+            Click(-0.2f, 1.1f); // Back
+            Click(-0.2f, 1.2f); // Open Load
+            Click(-0.3f, 1.2f); // the file's button
+            EngineHost.Step(150);
         }
 
         static T[] Recorded<T>() where T : ItemState => JalvirelSceneManager.Instance.GetSceneModifications().OfType<T>().ToArray();
@@ -320,6 +345,25 @@ namespace Program.Tests
             Assert.Single(Recorded<TextState>());
         }
 
+        [Fact]
+        public void ADeletedNoteStaysDeletedWhenTheConfigurationLoads()
+        {
+            OpenNewNote();
+            Click(0.1f, 1.4f, -1.5f); // Delete
+            SaveAndLoad();
+            Assert.Empty(Object.FindObjectsOfType<TaggerNote>());
+        }
+
+        [Fact]
+        public void ASavedEmptyNoteLoadsBack()
+        {
+            OpenNewNote();
+            Click(-0.1f, 1.4f, -1.5f); // Close
+            SaveAndLoad();
+            Assert.Equal("", Assert.Single(Object.FindObjectsOfType<TaggerNote>()).NoteText);
+            Assert.False(JalvirelSceneManager.IsLoadingScene);
+        }
+
         // ---- tools J9
 
         [Fact]
@@ -372,6 +416,17 @@ namespace Program.Tests
             Assert.Equal(Color.white, renderer.sharedMaterial.color);
             Click(-1.95f, 1.2f); // Redo
             Assert.Equal(Color.red, renderer.sharedMaterial.color);
+        }
+
+        [Fact]
+        public void APaintedPieceComesBackPaintedWhenTheConfigurationLoads()
+        {
+            PlaceCube();
+            Menu(Materials);
+            Track("controller_left", -2, 1.2f, 0);
+            Click(-0.3f, 1.2f); // the cube
+            SaveAndLoad();
+            Assert.Equal(Color.red, Object.FindObjectOfType<ShapableObject>().GetComponent<Renderer>().sharedMaterial.color);
         }
 
         // ---- tools J11, top J2

@@ -17,7 +17,7 @@ namespace Jalvirel.Serialization
 		public GameObject gameObject;
 
 		[DefaultValue("")]
-		public string text;
+		public string text = "";
 
 		public TextState () {}
 

@@ -66,7 +66,8 @@ namespace Jalvirel.VR.Tools
         {
             // Destroy takes effect at the end of the frame, so CloseNote below still finds the
             // note and records its text.
-            Destroy(currentNote);
+            new JalvirelAction.CreateOrDestroy { Type = JalvirelAction.CreateOrDestroy.CreateOrDestroyType.Destroy,
+                ToDestroyCollection = new GameObjectCollection { SingleObject = currentNote } }.PerformAction();
             CloseNote();
         }
     }
