@@ -250,6 +250,21 @@ namespace Program.Tests
             Assert.Equal(1, rec.events.Count(e => e == "click"));
         }
 
+        [Fact]
+        public void AGazePressThatDoesNotMoveClicksA3DObjectButtonAndAnOrbitSurface()
+        {
+            var cam = OrbitCamera(new GameObject("Point").AddComponent<JalvirelCameraOrbitPoint>(), 20);
+            var cube = Cube(Vector3.zero);
+            cube.AddComponent<JalvirelCameraOrbitSurface>();
+            var target = new GameObject("3D target");
+            cube.AddComponent<JalvirelObjectButton>().clickActions.Add(Toggle(target));
+            Gaze(false);
+            EngineHost.Step(2);
+            Click();
+            Assert.False(target.activeSelf);
+            Assert.False(cam.userInputEnabled); // the camera is on its way to the gazed spot
+        }
+
         class DragRecorder : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
         {
             public List<string> events = new List<string>();

@@ -170,6 +170,7 @@ namespace Jalvirel
                 {
                     lookData.pointerPressRaycast = lookData.pointerCurrentRaycast;
                     lookData.pointerPress = lookData.pointerPressRaycast.gameObject;
+                    lookData.pressPosition = lookData.position;
                     if (lookData.pointerPressRaycast.isValid)
                         lookData.previousPressRelativePosition = JalvirelPlayerManager.MainCamera.WorldToScreenPoint(lookData.pressWorldPosition.Value);
                     OnPointerDown(startDrag:true);
@@ -186,6 +187,7 @@ namespace Jalvirel
                         if (lookData.previousPressRelativePosition != newPos)
                         {
                             lookData.delta = newPos - lookData.previousPressRelativePosition;
+                            lookData.dragging = true;
                             JalvirelInputManager.ExecuteHierarchyAndSendInputEventToListeners(lookData.pointerPress, lookData, ExecuteEvents.dragHandler);
                         }
                         //This is needed so that we don't spam with drag events only every time we are actually dragging!
@@ -234,7 +236,6 @@ namespace Jalvirel
 
             if (lookData.pointerPress != null && startDrag)
             {
-                lookData.dragging = true;
                 JalvirelInputManager.ExecuteHierarchyAndSendInputEventToListeners(lookData.pointerPress, lookData, ExecuteEvents.beginDragHandler);
             }
         }
@@ -271,7 +272,7 @@ namespace Jalvirel
         {
             JalvirelInputManager.ExecuteHierarchyAndSendInputEventToListeners(lookData.pointerPress, lookData, ExecuteEvents.pointerUpHandler);
 
-            // End drag is only sent when a drag was started, and dragging is cleared so it is not
+            // End drag is only sent when the press moved, and dragging is cleared so it is not
             // sent twice.
             if (lookData.pointerPress != null && lookData.dragging)
             {
