@@ -1222,7 +1222,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void SnappingNodesLightUpWhileDraggedAndNearAnotherNode()
+        public void SnappingNodesLightUpWhileDraggedAndHoldTheObjectAtAnotherNode()
         {
             var nodePrefab = EngineHost.CreatePrefab("Node");
             nodePrefab.AddComponent<SphereCollider>().radius = 0.02f;
@@ -1250,6 +1250,9 @@ namespace Program.Tests
             right.position = new Vector3(0, 1, 0.1f);
             EngineHost.Step(2);
             Assert.Equal(Color.yellow, aNode.NodeRenderer.material.color);
+            right.position = new Vector3(0, 1, 1);
+            EngineHost.Step(2);
+            Near(new Vector3(0, 1, 3.15f), a.transform.position); // held with its node on the other node
             Trigger(true, true, 0f);
             EngineHost.Step(2);
             Assert.False(aNode.Activated);

@@ -52,6 +52,7 @@ namespace Jalvirel.VR
                         if (snapNode != null)
                         {
                             isSnapped = true;
+                            OnSnap(transform.position, snapNode.transform.position - transform.position);
 
                             break;
                         }
