@@ -148,10 +148,11 @@ namespace Program.Tests
             Click(-0.3f, 1.2f); // the note itself
         }
 
-        /// <summary>Saves the configuration as "My Scene" with the saver tool and loads it back.</summary>
+        /// <summary>Saves the configuration as "My Scene" with the saver tool and loads it back (the menu held in front of
+        /// what was placed at the hand's row).</summary>
         static void SaveAndLoad()
         {
-            Track("controller_left", -0.3f, 1.2f, 0);
+            Track("controller_left", -0.3f, 1.2f, -0.2f);
             Menu(Saver);
             Click(-0.4f, 1.2f); // Open Save
             Click(-0.3f, 1.1f); // Save
