@@ -2,6 +2,7 @@
 // would hold it, and the scene-controller prefab the bootstrap hands to the collaboration controller. Typed input:
 //   T                 toggles the lamp (a Jalvirel scene change, shared with the room)
 //   O, KeypadPlus/Minus, K   the networked cube: take/give control, its synced scale, its colour channel
+//   Y, U              the cube's test object: network-instantiate one, destroy it (for everyone in the room)
 //   Period, Comma, M  networked lines: create, delete the last, delete "Test Line 0"
 //   Keypad4/6         previous/next avatar body
 //   L                 the tour panel (after 0.5 s the first time); its buttons, clicked with the mouse (screen pixels):
@@ -50,7 +51,13 @@ namespace Host
             cube.transform.position = new Vector3(0, 0, 4);
             cube.AddComponent<Jalvirel.Serialization.UniqueId>().Setup("tour-cube");
             cube.AddComponent<MSNetworkDesignator>();
-            cube.AddComponent<SimpleNetworkCube>().changeColor = KeyCode.K;
+            var cubeScript = cube.AddComponent<SimpleNetworkCube>();
+            cubeScript.changeColor = KeyCode.K;
+            // Its test object, network-instantiated from a prefab (Y) and destroyed (U).
+            cubeScript.instantiateMethod = SimpleNetworkCube.InstantiateMethod.PREFAB;
+            cubeScript.testObjectPrefab = EngineHost.CreatePrefab("Test Object");
+            cubeScript.instantiateTestObject = KeyCode.Y;
+            cubeScript.destroyTestObject = KeyCode.U;
             cube.SetActive(true);
 
             new GameObject("Lines Example").AddComponent<LinesExample>();

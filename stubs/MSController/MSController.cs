@@ -208,6 +208,7 @@ namespace JalvirelCollaborative
             }
             SyncObjects();
             PollInput();
+            Walk();
             DeliverAvatarOptions();
             roomData.Deliver();
         }

@@ -1,8 +1,9 @@
-// Stand-in for the collaboration controller plugin, its networked-object part: MSNetwork/MSNetworkDesignator hooks, control, custom floats, data channels, lines, avatars, OVR packets, device input.
+// Stand-in for the collaboration controller plugin, its networked-object part: MSNetwork/MSNetworkDesignator hooks, control, custom floats, data channels, lines, avatars, OVR packets, device input and flat-screen walking.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Jalvirel.Serialization;
 using MS_Interfaces;
 using UnityEngine;
 using static MS_Interfaces.MSInterfaceTypes;
@@ -61,6 +62,10 @@ namespace JalvirelCollaborative
         static MSNetworkDesignator Spawn(GameObject prefab, string alias, Vector3 pos, Quaternion rot, string sid)
         {
             var go = Instantiate(prefab, pos, rot);
+            // The copy's UniqueId carries the scene id, the same in every client (SimpleNetworkCube takes its sceneId from it).
+            var id = go.GetComponent<UniqueId>();
+            if (id == null) id = go.AddComponent<UniqueId>();
+            id.Setup(sid);
             var des = go.GetComponent<MSNetworkDesignator>();
             if (des == null) des = go.AddComponent<MSNetworkDesignator>();
             des.PrefabAlias = alias;
@@ -451,6 +456,21 @@ namespace JalvirelCollaborative
                 Debug.LogError("MSController: input failed: " + e);
                 buttonDelegate = null;
             }
+        }
+
+        const float WalkSpeed = 1.5f, TurnSpeed = 90f;   // metres and degrees a second at full stick
+
+        /// <summary>
+        /// Flat-screen mode (MSBootstrap's Set2DModeDelegate): the traditional first-person controller. The left stick (W/S)
+        /// walks the player, the main camera, along the ground where it looks; the right stick (A/D) turns it.
+        /// </summary>
+        void Walk()
+        {
+            var player = Camera.main;
+            if (twoDDelegate == null || axisDelegate == null || player == null) return;
+            var t = player.transform;
+            t.position += Vector3.ProjectOnPlane(t.forward, Vector3.up).normalized * axisDelegate(Axes.LeftStickY) * WalkSpeed * Time.deltaTime;
+            t.rotation = Quaternion.AngleAxis(axisDelegate(Axes.RightStickX) * TurnSpeed * Time.deltaTime, Vector3.up) * t.rotation;
         }
 
         void ToggleLaser(int i, Transform hand)

@@ -408,7 +408,7 @@ namespace MSServer
 
         /// <summary>
         /// Relayed requests with a reply (args as sent by the program):
-        ///   verify_passcode_required [scene]      -> ["valid"] | ["passcode_required", scene]
+        ///   verify_passcode_required [scene]      -> ["valid", scene] (no passcode, admin, or already validated) | ["passcode_required", scene]
         ///   validate_passcode [code, scene]       -> ["valid", scene] | ["invalid"]; scene "--admin--": ["valid"] and admin rights
         ///   modify_passcode [code, scene]         -> ["passcode_modified", code or null (empty code removes it)] | ["modify_failed"] (not admin)
         ///   set_room_passcode [code]              -> no reply; the others in the room get room_passcode {code}
@@ -426,7 +426,7 @@ namespace MSServer
             {
                 case "verify_passcode_required":
                     reply = !passcodes.TryGetValue(A(0) ?? "", out _) || c.admin || c.validated.Contains(A(0))
-                        ? new[] { "valid" } : new[] { "passcode_required", A(0) };
+                        ? new[] { "valid", A(0) } : new[] { "passcode_required", A(0) };
                     break;
                 case "validate_passcode":
                     if (A(1) == AdminScene)

@@ -289,6 +289,21 @@ namespace Program.Tests
             Assert.Equal(colour + 1, MSNetwork.LocalAvatar.ColorIndex);
         }
 
+        [Fact]
+        public void OnAFlatScreenTheKeysTurnAndWalkThePlayer()
+        {
+            Start(online: false);
+            var player = Camera.main.transform;
+            foreach (var key in new[] { KeyCode.D, KeyCode.W })
+            {
+                EngineHost.SetKey(key, true);
+                EngineHost.Step(60);
+                EngineHost.SetKey(key, false);
+            }
+            Assert.Equal(90f, player.eulerAngles.y, 1);
+            Assert.True((player.position - new Vector3(1.5f, 0, 0)).magnitude < 0.05f, player.position.ToString());
+        }
+
         // ---------------------------------------------------------------- ms J3 scene-state sync and the scene_exit hook
 
         [Fact]
@@ -534,6 +549,25 @@ namespace Program.Tests
             StepUntil(() => cube.GetComponent<Renderer>().material.color == Color.green, "the room's colour");
         }
 
+        [Fact]
+        public void TheCubesTestObjectCopyCarriesItsSceneIdSoItsDestroyReachesTheRoom()
+        {
+            Start(() => Make<SimpleNetworkCube>("Network Cube", c =>
+            {
+                c.instantiateMethod = SimpleNetworkCube.InstantiateMethod.PREFAB;
+                c.testObjectPrefab = EngineHost.CreatePrefab("Test Object");
+                c.instantiateTestObject = KeyCode.Y;
+                c.destroyTestObject = KeyCode.U;
+            }));
+            var peer = Join();
+
+            Press(KeyCode.Y);
+            string sid = (string)peer.Next("spawn")["sid"];
+            EngineHost.Step(60);
+            Press(KeyCode.U);
+            Assert.Equal(sid, (string)peer.Next("destroyed")["sid"]);
+        }
+
         // ---------------------------------------------------------------- ms J12 room saves
 
         [Fact]
@@ -638,6 +672,17 @@ namespace Program.Tests
             Enter(keypad, "42");
             Assert.Equal("42", (string)peer.Next("room_passcode")["code"]);
             StepUntil(() => SceneManager.GetActiveScene().name == "Vault", "the room loaded");
+        }
+
+        [Fact]
+        public void ARoomWithoutAPasscodeFadesIntoTheRoomAtOnce()
+        {
+            PasscodeEntry keypad = null;
+            Start(() => keypad = Keypad());
+            EngineHost.RegisterScene("Gallery", () => MainCamera());
+
+            keypad.PasscodeForRoom("Gallery");
+            StepUntil(() => SceneManager.GetActiveScene().name == "Gallery", "the open room loaded");
         }
 
         [Fact]
