@@ -302,6 +302,7 @@ namespace JalvirelCollaborative
         };
 
         NetAvatar localAvatar;
+        Material[] finishes;   // the avatar finishes: blank placeholder materials (the plugin's art is not here)
         readonly List<MSAvatarInterface> avatars = new List<MSAvatarInterface>();
         readonly Dictionary<int, NetAvatar> remoteAvatars = new Dictionary<int, NetAvatar>();
         readonly Dictionary<int, GameObject> ovrAvatars = new Dictionary<int, GameObject>();
@@ -311,10 +312,11 @@ namespace JalvirelCollaborative
 
         internal int BodyCount => sceneController != null && sceneController.avatarPrefabs != null ? sceneController.avatarPrefabs.Length : 0;
         internal int ColorCount => palette.Length;
-        internal int FinishCount => 0;
+        internal int FinishCount => finishes.Length;
 
         void SetupAvatars()
         {
+            finishes = Enumerable.Range(0, 3).Select(i => new Material(Shader.Find("Standard")) { name = "Finish " + i }).ToArray();
             localAvatar = new NetAvatar(this, true);
             avatars.Clear();
             avatars.Add(localAvatar);
@@ -357,7 +359,7 @@ namespace JalvirelCollaborative
             a.Set(J.I(u, "model"), J.I(u, "color"), J.I(u, "finish"), J.B(u, "muted"));
             a.IsAdmin = J.B(u, "admin");
             a.OculusId = J.U(u, "oculus");
-            Debug.Log("MSController: user " + a + ": body " + a.ModelIndex + ", colour " + a.ColorIndex + (a.Muted ? ", muted" : ""));
+            Debug.Log("MSController: user " + a + ": body " + a.ModelIndex + ", colour " + a.ColorIndex + ", finish " + a.FinishIndex + (a.Muted ? ", muted" : ""));
             if (inRoom) RebuildAvatarList();
         }
 
@@ -403,7 +405,7 @@ namespace JalvirelCollaborative
             if (materials != null && !ReferenceEquals(materials, sentMaterials))
             {
                 sentMaterials = materials;
-                Safe(() => materials(new Material[0], localAvatar.FinishIndex), "avatar finishes");
+                Safe(() => materials((Material[])finishes.Clone(), localAvatar.FinishIndex), "avatar finishes");
             }
             var mic = MSNetwork.DeliverMicStatus;
             if (mic != null && !ReferenceEquals(mic, sentMic))

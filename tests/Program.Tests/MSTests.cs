@@ -430,6 +430,19 @@ namespace Program.Tests
             Assert.True((bool)peer.Next("user", m => (bool)m["user"]["muted"])["user"]["muted"]);
         }
 
+        [Fact]
+        public void TheControllerOffersFinishesAndTheOneChosenReachesTheOtherUser()
+        {
+            Start();
+            Material[] finishes = null;
+            MSNetwork.RequestAvatarFinishOptions((materials, current) => finishes = materials);
+            var peer = Join();
+            StepUntil(() => finishes != null, "the finishes");
+
+            MSNetwork.LocalAvatar.FinishIndex--;
+            Assert.Equal(finishes.Length - 1, (int)peer.Next("user", m => (int)m["user"]["finish"] != 0)["user"]["finish"]);
+        }
+
         // ---------------------------------------------------------------- ms J8 Oculus avatar packets
 
         [Fact]
