@@ -289,6 +289,8 @@ namespace JalvirelCollaborative
             MSNetwork.avatarList = avatars;
             RebuildAvatarList();
             JoinedObjects(m);
+            // The changes made in the room before this user came, taken as the others' changes are.
+            foreach (var data in J.Strings(m["scene"])) Safe(() => remoteSceneChanged?.Invoke(data), "remote scene change");
             roomData.SetNames(J.Strings(m["saves"]));
             if (m["autoload"] is JsonObject a) roomData.SetAutoload(J.S(a, "name"), J.S(a, "data"));
             SendUser();

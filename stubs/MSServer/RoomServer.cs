@@ -3,9 +3,10 @@
 // Protocol: one JSON object per line (UTF-8, '\n'), over TCP on 127.0.0.1, or in-process through Connect().
 // Every message has "t" (its type). Client -> server:
 //   hello {name, customer, oculus}            -> welcome {id}
-//   join {room, scene} / leave {}             -> joined {room, open, users[], owners{}, floats{}, channels{}, lines[], saves[], autoload}
+//   join {room, scene} / leave {}             -> joined {room, open, users[], owners{}, floats{}, channels{}, lines[], scene[], saves[], autoload}
 //   user {name, model, color, finish, muted, oculus}           (others get user {user})
-//   scene {id, data}, ovr {data, oculus}, spawn {...}          (relayed to the others in the room, with "from")
+//   scene {id, data}, ovr {data, oculus}, spawn {...}          (relayed to the others in the room, with "from"; scene data kept for
+//                                                               later joiners while anyone is in the room)
 //   control {obj, on}                          -> owner {obj, id} to the room (id 0: nobody); "on" moves control to the asker
 //   floats {obj, v[]}, chan {obj, ch, items[]} (relayed to the others; kept for later joiners)
 //   custom {def, pos, rot, sid, prio}          -> custom {..., nid, from} to everyone in the room, sender included
@@ -181,6 +182,7 @@ namespace MSServer
             public readonly Dictionary<string, JsonNode> Floats = new Dictionary<string, JsonNode>();
             public readonly Dictionary<string, Dictionary<string, List<string>>> Channels = new Dictionary<string, Dictionary<string, List<string>>>();
             public readonly SortedDictionary<int, JsonObject> Lines = new SortedDictionary<int, JsonObject>();
+            public readonly List<string> Scene = new List<string>();   // the scene changes made in the room, in order
             public readonly Dictionary<string, string> Saves = new Dictionary<string, string>();
             public string Autoload, ResetData;
         }
@@ -208,6 +210,8 @@ namespace MSServer
                 ToRoom(room, new JsonObject { ["t"] = "owner", ["obj"] = obj, ["id"] = 0 });
             }
             ToRoom(room, new JsonObject { ["t"] = "left", ["id"] = c.Id });
+            // The scene lives in its users' programs: who enters an empty room builds it anew (JalvirelCreator adds its container).
+            if (room.Members.Count == 0) room.Scene.Clear();
             Log($"client {c.Id} left room '{room.Name}'");
         }
 
@@ -279,6 +283,9 @@ namespace MSServer
             switch (t)
             {
                 case "scene":
+                    room.Scene.Add(S(m, "data"));
+                    ToRoom(room, m, c);
+                    break;
                 case "ovr":
                 case "spawn":
                     ToRoom(room, m, c);
@@ -399,6 +406,7 @@ namespace MSServer
                 ["floats"] = new JsonObject(room.Floats.Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.DeepClone()))),
                 ["channels"] = channels,
                 ["lines"] = new JsonArray(room.Lines.Values.Select(l => l.DeepClone()).ToArray()),
+                ["scene"] = new JsonArray(room.Scene.Select(d => (JsonNode)d).ToArray()),
                 ["saves"] = Saves(room)["names"].DeepClone(),
                 ["autoload"] = room.Autoload != null && room.Saves.TryGetValue(room.Autoload, out string data)
                     ? new JsonObject { ["name"] = room.Autoload, ["data"] = data } : null,

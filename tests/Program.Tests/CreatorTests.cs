@@ -60,11 +60,13 @@ namespace Program.Tests
                 }
         }
 
-        /// <summary>Logs in to a room server on this machine through the collaboration controller, whose room scene is the creator.</summary>
-        void GoOnline()
+        /// <summary>Logs in to a room server on this machine through the collaboration controller, whose room scene is the creator;
+        /// inRoom runs before, when the server has started.</summary>
+        void GoOnline(System.Action inRoom = null)
         {
             server = new MSServer.RoomServer();
             System.Environment.SetEnvironmentVariable("MS_SERVER", "127.0.0.1:" + server.Start(0));
+            inRoom?.Invoke();
             string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
             Directory.CreateDirectory(plugins);
             string built = System.Reflection.CustomAttributeExtensions.GetCustomAttributes<System.Reflection.AssemblyMetadataAttribute>(typeof(CreatorTests).Assembly)
@@ -486,6 +488,29 @@ namespace Program.Tests
             Click(1.12f, 1.02f); // Microphone: off
             Assert.True(MSNetwork.LocalAvatar.Muted);
             Assert.Equal(w.micOffColor, w.micStatusTexture.color);
+        }
+
+        // ---- vr J13 online: a later visitor
+
+        [Fact]
+        public void AVisitorJoiningLaterGetsTheRoomsContainerAndTheToolsWorkOnIt()
+        {
+            // The container made here offline stands for the one Ada's program made and sent to the room before this one came.
+            string id = Creator.ContainerManager.CurrentContainer.ContainerId;
+            var changes = JalvirelSceneManager.Instance.GetSceneModifications()
+                .Select(s => System.Text.RegularExpressions.Regex.Replace(new StateContainer(s).Serialize(), "\"sender\":\"[^\"]*\"", "\"sender\":\"ada\"")).ToList();
+            GoOnline(() =>
+            {
+                peer = server.Connect(_ => { });
+                peer.Receive("{\"t\":\"hello\",\"name\":\"Ada\",\"oculus\":0}");
+                peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+                foreach (var data in changes) peer.Receive(new System.Text.Json.Nodes.JsonObject { ["t"] = "scene", ["data"] = data }.ToJsonString());
+            });
+
+            StepUntil(() => Creator.ContainerManager.CurrentContainer != null);
+            Assert.Equal(id, Assert.Single(Creator.ContainerManager.Containers).ContainerId);
+            Assert.Same(Container, Creator.ShapesTool.JalvirelCreatorContainer);
+            Assert.Same(Container, Creator.ContainerGrabber.GrabbedTransform);
         }
 
         // ---- tools J13, top J3
