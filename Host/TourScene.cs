@@ -9,6 +9,10 @@
 //                     "Room open/closed" (760,540), "Set room passcode" (960,540), "Admin" (1160,540); beside it the room
 //                     button "Creator room" (960,640), which asks for the room's passcode if it has one
 //   the passcode keypad (shown when asked): digits 0-9 at (760+50*d, 340), Submit (860,290), Reset (960,290)
+//   the collaboration menu (its actions are the collaboration controller's), clicked with the mouse: "Settings" (710,840),
+//                     "Voice" (810,840), "FPS" (910,840), "Ping" (1010,840), "Colour" (1110,840), "TestObject" (1210,840: network-
+//                     instantiates the cube's test object); a panel they open has "Close" at (1210,740), the palette its colours at
+//                     (760+100*i, 740)
 //   PageDown/PageUp   the next/previous station (the first jump goes to the fourth)
 //   LeftControl+U+F1  (held together) the loading screen, which takes the visitor on to "JalvirelCreator"
 using Jalvirel;
@@ -95,6 +99,13 @@ namespace Host
             tour.toggleableLoadSceneButtons = new[] { new TourDispatcher.ButtonToSceneMap { buttonGO = creatorButton.gameObject, sceneConfig = creatorConfig } };
             tourGo.SetActive(true);
 
+            // The collaboration menu: JalvirelButtonBridge buttons, whose clicks the collaboration controller takes.
+            var collaboration = Menu(null, "Collaboration Menu");
+            var names = new[] { "Settings", "Voice", "FPS", "Ping", "Colour", "TestObject" };
+            var actions = new[] { MSButtonActionsStub.Actions.GeneralConfigPanel, MSButtonActionsStub.Actions.VoiceConfigPanel, MSButtonActionsStub.Actions.FPSToggle,
+                MSButtonActionsStub.Actions.PingToggle, MSButtonActionsStub.Actions.AvatarColorPicker, MSButtonActionsStub.Actions.InstantiateRemoteObject };
+            for (int i = 0; i < names.Length; i++) ActionButton(collaboration, names[i], new Vector2(-250 + 100 * i, 300), actions[i]);
+
             // Stations along the tour, which the jumps move the player to.
             var stationsGo = new GameObject("Stations");
             var stations = new Transform[5];
@@ -123,7 +134,7 @@ namespace Host
             secret.SetActive(true);
         }
 
-        /// <summary>The scene-controller prefab the bootstrap hands on: avatar bodies and the laser pointer.</summary>
+        /// <summary>The scene-controller prefab the bootstrap hands on: avatar bodies, the laser pointer and the collaboration menu's panels.</summary>
         public static MSSceneControllerStub SceneController()
         {
             var root = EngineHost.CreatePrefab("Scene Controller");
@@ -137,8 +148,38 @@ namespace Host
             var laser = new GameObject("Laser");
             laser.transform.SetParent(root.transform);
             stub.laserPrefab = laser.AddComponent<LaserPoint>();
+            stub.configPanelPrefab = Panel(root.transform, "General Config Panel");
+            stub.voiceConfigPrefab = Panel(root.transform, "Voice Config Panel");
+            stub.statsHUDPrefab = Panel(root.transform, "Stats HUD", p => Label(p, "Stats", new Vector2(0, 200), ""));
+            stub.avatarColorPalettePrefab = Panel(root.transform, "Avatar Colour Palette", p =>
+            {
+                for (int i = 0; i < 4; i++) ActionButton(p, "Colour " + i, new Vector2(-200 + 100 * i, 200), MSButtonActionsStub.Actions.ChooseAvatarColor);
+            });
             return stub;
         }
+
+        /// <summary>A panel prefab of the collaboration controller: a menu with its content and the button that closes it.</summary>
+        static GameObject Panel(Transform prefabs, string name, System.Action<Transform> content = null)
+        {
+            var panel = Menu(prefabs, name);
+            content?.Invoke(panel);
+            ActionButton(panel, "Close", new Vector2(250, 200), MSButtonActionsStub.Actions.CLOSE_PARENT_PANEL);
+            return panel.parent.gameObject;
+        }
+
+        /// <summary>A JalvirelMenu on a screen canvas; its buttons go on the expanded root it returns.</summary>
+        static Transform Menu(Transform parent, string name)
+        {
+            var canvas = Canvas(parent, name);
+            var expanded = Child(canvas.transform, "Expanded");
+            expanded.AddComponent<RectTransform>();
+            canvas.AddComponent<JalvirelMenu>().expandedUIRoot = expanded;
+            return expanded.transform;
+        }
+
+        /// <summary>A Jalvirel UI button whose bridge hands its clicks (and its action) to the collaboration controller.</summary>
+        static void ActionButton(Transform parent, string name, Vector2 position, MSButtonActionsStub.Actions action) =>
+            Button<JalvirelUIButton>(parent, name, position).gameObject.AddComponent<JalvirelButtonBridge>().buttonAction = action;
 
         static void KeyAction(KeyCode key, JalvirelAction action)
         {
@@ -182,14 +223,20 @@ namespace Host
 
         static Button Button(Transform parent, string name, Vector2 position, UnityAction onClick)
         {
+            var b = Button<Button>(parent, name, position);
+            b.onClick.AddListener(onClick);
+            return b;
+        }
+
+        static T Button<T>(Transform parent, string name, Vector2 position) where T : Button
+        {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
             var rt = go.AddComponent<RectTransform>();
             rt.sizeDelta = new Vector2(40, 40);
             rt.anchoredPosition = position;
             go.AddComponent<Image>();
-            var b = go.AddComponent<Button>();
-            b.onClick.AddListener(onClick);
+            var b = go.AddComponent<T>();
             Label(go.transform, "Label", Vector2.zero, name);
             return b;
         }

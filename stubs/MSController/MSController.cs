@@ -20,6 +20,7 @@ using MS_Interfaces;
 using MSServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using static MS_Interfaces.MSInterfaceTypes;
 
 namespace JalvirelCollaborative
@@ -209,6 +210,7 @@ namespace JalvirelCollaborative
             SyncObjects();
             PollInput();
             Walk();
+            ButtonActionsUpdate();
             DeliverAvatarOptions();
             roomData.Deliver();
         }
@@ -295,6 +297,7 @@ namespace JalvirelCollaborative
             if (m["autoload"] is JsonObject a) roomData.SetAutoload(J.S(a, "name"), J.S(a, "data"));
             SendUser();
             PrepareTourDispatchers();
+            PrepareButtonActions(null, null);
         }
 
         void ForgetRoom()
@@ -381,6 +384,111 @@ namespace JalvirelCollaborative
                     if (map.text != null && map.originalButtonText != null) map.text.text = map.originalButtonText;
                 }
             }
+        }
+
+        // ---------------------------------------------------------------- button actions (JalvirelButtonBridge's ButtonClicked, PanelClosed)
+
+        readonly List<MSButtonActions> handBack = new List<MSButtonActions>();
+        Text fpsText, pingText;
+        float nextPing;
+
+        /// <summary>Gives each object holding an MSButtonActionsStub (in the scene, or on a panel that opener opened) its receiver.</summary>
+        void PrepareButtonActions(GameObject panel, MSButtonActions opener)
+        {
+            var stubs = panel == null ? FindObjectsOfType<MSButtonActionsStub>() : panel.GetComponentsInChildren<MSButtonActionsStub>(true);
+            foreach (var stub in stubs)
+                if (stub.GetComponent<MSButtonActions>() == null)
+                {
+                    var receiver = stub.gameObject.AddComponent<MSButtonActions>();
+                    receiver.controller = this;
+                    receiver.opener = opener;
+                }
+        }
+
+        /// <summary>
+        /// A click: the panels come from the prefabs the scene controller names; a panel's close button (CLOSE_PARENT_PANEL)
+        /// closes it, and so does an action done on it.
+        /// </summary>
+        internal void ButtonAction(MSButtonActions receiver, MSButtonActionsStub stub)
+        {
+            switch (stub.buttonAction)
+            {
+                case MSButtonActionsStub.Actions.GeneralConfigPanel:
+                    OpenPanel(receiver, s => s.configPanelPrefab);
+                    break;
+                case MSButtonActionsStub.Actions.VoiceConfigPanel:
+                    OpenPanel(receiver, s => s.voiceConfigPrefab);
+                    break;
+                case MSButtonActionsStub.Actions.AvatarColorPicker:
+                    OpenPanel(receiver, s => s.avatarColorPalettePrefab);
+                    break;
+                case MSButtonActionsStub.Actions.FPSToggle:
+                case MSButtonActionsStub.Actions.PingToggle:
+                    // The stats HUD shows the frame rate or the round trip to the room server until it is closed.
+                    OpenPanel(receiver, s => s.statsHUDPrefab);
+                    var text = receiver.panel != null ? receiver.panel.GetComponentInChildren<Text>(true) : null;
+                    if (stub.buttonAction == MSButtonActionsStub.Actions.FPSToggle) fpsText = text;
+                    else pingText = text;
+                    break;
+                case MSButtonActionsStub.Actions.ChooseAvatarColor:
+                    // The colour of the button's place among the palette's colour buttons (OpenPanel gave them the colours).
+                    localAvatar.ColorIndex = Array.IndexOf(ColorChoices(receiver.opener != null ? receiver.opener.panel : receiver.transform.parent.gameObject), stub);
+                    Done(receiver);
+                    break;
+                case MSButtonActionsStub.Actions.InstantiateRemoteObject:
+                    // The networked prefab registered under the button's name, in front of the player.
+                    var player = Camera.main != null ? Camera.main.transform : receiver.transform;
+                    MSNetwork.Instantiate(receiver.name, player.position + Vector3.ProjectOnPlane(player.forward, Vector3.up).normalized * 2f, Quaternion.identity);
+                    Done(receiver);
+                    break;
+                case MSButtonActionsStub.Actions.CLOSE_PARENT_PANEL:
+                    if (receiver.opener != null) Done(receiver);
+                    break;
+            }
+        }
+
+        void OpenPanel(MSButtonActions opener, Func<MSSceneControllerStub, GameObject> prefabOf)
+        {
+            var prefab = sceneController != null ? prefabOf(sceneController) : null;
+            if (prefab == null)
+            {
+                Debug.LogWarning("MSController: the scene controller has no panel for " + opener.GetComponent<MSButtonActionsStub>().buttonAction);
+                Done(opener);
+                return;
+            }
+            if (opener.panel == null) opener.panel = Instantiate(prefab);
+            PrepareButtonActions(opener.panel, opener);
+            var choices = ColorChoices(opener.panel);
+            for (int i = 0; i < choices.Length; i++)
+                if (choices[i].GetComponent<Graphic>() != null) choices[i].GetComponent<Graphic>().color = palette[i % palette.Length];
+        }
+
+        static MSButtonActionsStub[] ColorChoices(GameObject root) =>
+            root.GetComponentsInChildren<MSButtonActionsStub>(true).Where(s => s.buttonAction == MSButtonActionsStub.Actions.ChooseAvatarColor).ToArray();
+
+        /// <summary>
+        /// An action done: on a panel, closes it (the opener's bridge, in DestroyGameObject, gives back the menu it hid and sends
+        /// PanelClosed, whose receiver destroys the panel); off a panel, gives back the menu the bridge hides after the click.
+        /// </summary>
+        void Done(MSButtonActions receiver)
+        {
+            if (receiver.opener != null) Bridge(receiver.opener)?.DestroyGameObject(receiver.opener.panel);
+            else handBack.Add(receiver);
+        }
+
+        static JalvirelButtonBridge Bridge(MSButtonActions receiver) => receiver.GetComponent<MSButtonActionsStub>() as JalvirelButtonBridge;
+
+        /// <summary>Each frame: the menus of actions done at once come back (a frame after the bridge hid them); the stats HUD's figures.</summary>
+        void ButtonActionsUpdate()
+        {
+            foreach (var receiver in handBack)
+                if (receiver != null) Bridge(receiver)?.DestroyGameObject(null);
+            handBack.Clear();
+            if (fpsText != null) fpsText.text = "FPS " + Mathf.RoundToInt(1f / Time.smoothDeltaTime);
+            if (pingText == null || Time.unscaledTime < nextPing) return;
+            nextPing = Time.unscaledTime + 1f;
+            var sent = DateTime.UtcNow;
+            Request("ping", null, _ => { if (pingText != null) pingText.text = "Ping " + (int)(DateTime.UtcNow - sent).TotalMilliseconds + " ms"; });
         }
 
         // ---------------------------------------------------------------- messages sent by MSBootstrap

@@ -1,4 +1,4 @@
-// Stand-in for the collaboration controller plugin, its small parts: the links to the room server, the avatars (MSAvatarInterface), room saves (RoomData), the tour's scene_exit receiver, JSON helpers.
+// Stand-in for the collaboration controller plugin, its small parts: the links to the room server, the avatars (MSAvatarInterface), room saves (RoomData), the tour's scene_exit receiver, the button-action receiver, JSON helpers.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -216,6 +216,22 @@ namespace JalvirelCollaborative
         void scene_exit()
         {
             Debug.Log("MSController: tour scene exit");
+        }
+    }
+
+    /// <summary>Receiver of the messages JalvirelButtonBridge sends to its own object: ButtonClicked does the MSButtonActionsStub's action.</summary>
+    public class MSButtonActions : MonoBehaviour
+    {
+        internal MSController controller;
+        internal MSButtonActions opener;   // for a button on a panel: the button that opened the panel
+        internal GameObject panel;         // the panel this button opened, until it closes
+
+        void ButtonClicked() => controller.ButtonAction(this, GetComponent<MSButtonActionsStub>());
+
+        void PanelClosed()
+        {
+            if (panel != null) Destroy(panel);
+            panel = null;
         }
     }
 

@@ -423,6 +423,7 @@ namespace MSServer
         ///   asset_bundles []                      -> [catalogue JSON]
         ///   save_data [name]                      -> [name, data or null]
         ///   reset_data []                         -> ["NewFile", reset data or null]
+        ///   ping []                               -> [] (the stats HUD's round trip)
         /// </summary>
         void Request(Client c, JsonObject m)
         {
@@ -467,6 +468,9 @@ namespace MSServer
                     break;
                 case "reset_data":
                     reply = new[] { "NewFile", c.room?.ResetData };
+                    break;
+                case "ping":
+                    reply = new string[0];
                     break;
                 default:
                     Log($"client {c.Id}: unknown request '{msg}'");

@@ -443,6 +443,25 @@ namespace Program.Tests
             Assert.Equal(finishes.Length - 1, (int)peer.Next("user", m => (int)m["user"]["finish"] != 0)["user"]["finish"]);
         }
 
+        [Fact]
+        public void TheTourMenusColourButtonOpensTheScenesPaletteAndTheColourChosenReachesTheRoom()
+        {
+            Start(Host.TourScene.Build, setup: boot => boot.sceneControllerPrefab = Host.TourScene.SceneController());
+            var peer = Join();
+            void Click(string name)
+            {
+                ExecuteEvents.Execute(GameObject.Find(name), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                EngineHost.Step(2);
+            }
+
+            Click("Colour");
+            Assert.Null(GameObject.Find("Collaboration Menu"));
+            Click("Colour 2");
+            Assert.Equal(2, (int)peer.Next("user", m => (int)m["user"]["color"] != 0)["user"]["color"]);
+            Assert.NotNull(GameObject.Find("Collaboration Menu"));
+            Assert.Null(GameObject.Find("Avatar Colour Palette(Clone)"));
+        }
+
         // ---------------------------------------------------------------- ms J8 Oculus avatar packets
 
         [Fact]
