@@ -3,9 +3,10 @@
 // Protocol: one JSON object per line (UTF-8, '\n'), over TCP on 127.0.0.1, or in-process through Connect().
 // Every message has "t" (its type). Client -> server:
 //   hello {name, customer, oculus}            -> welcome {id}
-//   join {room, scene} / leave {}             -> joined {room, open, users[], owners{}, floats{}, channels{}, lines[], saves[], autoload}
+//   join {room, scene} / leave {}             -> joined {room, open, users[], owners{}, floats{}, channels{}, lines[], scene[], saves[], autoload}
 //   user {name, model, color, finish, muted, oculus}           (others get user {user})
-//   scene {id, data}, ovr {data, oculus}, spawn {...}          (relayed to the others in the room, with "from")
+//   scene {id, data}, ovr {data, oculus}, spawn {...}          (relayed to the others in the room, with "from"; scene data kept for
+//                                                               later joiners while anyone is in the room)
 //   control {obj, on}                          -> owner {obj, id} to the room (id 0: nobody); "on" moves control to the asker
 //   floats {obj, v[]}, chan {obj, ch, items[]} (relayed to the others; kept for later joiners)
 //   custom {def, pos, rot, sid, prio}          -> custom {..., nid, from} to everyone in the room, sender included
@@ -181,6 +182,7 @@ namespace MSServer
             public readonly Dictionary<string, JsonNode> Floats = new Dictionary<string, JsonNode>();
             public readonly Dictionary<string, Dictionary<string, List<string>>> Channels = new Dictionary<string, Dictionary<string, List<string>>>();
             public readonly SortedDictionary<int, JsonObject> Lines = new SortedDictionary<int, JsonObject>();
+            public readonly List<string> Scene = new List<string>();   // the scene changes made in the room, in order
             public readonly Dictionary<string, string> Saves = new Dictionary<string, string>();
             public string Autoload, ResetData;
         }
@@ -208,6 +210,8 @@ namespace MSServer
                 ToRoom(room, new JsonObject { ["t"] = "owner", ["obj"] = obj, ["id"] = 0 });
             }
             ToRoom(room, new JsonObject { ["t"] = "left", ["id"] = c.Id });
+            // The scene lives in its users' programs: who enters an empty room builds it anew (JalvirelCreator adds its container).
+            if (room.Members.Count == 0) room.Scene.Clear();
             Log($"client {c.Id} left room '{room.Name}'");
         }
 
@@ -279,6 +283,9 @@ namespace MSServer
             switch (t)
             {
                 case "scene":
+                    room.Scene.Add(S(m, "data"));
+                    ToRoom(room, m, c);
+                    break;
                 case "ovr":
                 case "spawn":
                     ToRoom(room, m, c);
@@ -399,6 +406,7 @@ namespace MSServer
                 ["floats"] = new JsonObject(room.Floats.Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.DeepClone()))),
                 ["channels"] = channels,
                 ["lines"] = new JsonArray(room.Lines.Values.Select(l => l.DeepClone()).ToArray()),
+                ["scene"] = new JsonArray(room.Scene.Select(d => (JsonNode)d).ToArray()),
                 ["saves"] = Saves(room)["names"].DeepClone(),
                 ["autoload"] = room.Autoload != null && room.Saves.TryGetValue(room.Autoload, out string data)
                     ? new JsonObject { ["name"] = room.Autoload, ["data"] = data } : null,
@@ -408,13 +416,14 @@ namespace MSServer
 
         /// <summary>
         /// Relayed requests with a reply (args as sent by the program):
-        ///   verify_passcode_required [scene]      -> ["valid"] | ["passcode_required", scene]
+        ///   verify_passcode_required [scene]      -> ["valid", scene] (no passcode, admin, or already validated) | ["passcode_required", scene]
         ///   validate_passcode [code, scene]       -> ["valid", scene] | ["invalid"]; scene "--admin--": ["valid"] and admin rights
         ///   modify_passcode [code, scene]         -> ["passcode_modified", code or null (empty code removes it)] | ["modify_failed"] (not admin)
         ///   set_room_passcode [code]              -> no reply; the others in the room get room_passcode {code}
         ///   asset_bundles []                      -> [catalogue JSON]
         ///   save_data [name]                      -> [name, data or null]
         ///   reset_data []                         -> ["NewFile", reset data or null]
+        ///   ping []                               -> [] (the stats HUD's round trip)
         /// </summary>
         void Request(Client c, JsonObject m)
         {
@@ -426,7 +435,7 @@ namespace MSServer
             {
                 case "verify_passcode_required":
                     reply = !passcodes.TryGetValue(A(0) ?? "", out _) || c.admin || c.validated.Contains(A(0))
-                        ? new[] { "valid" } : new[] { "passcode_required", A(0) };
+                        ? new[] { "valid", A(0) } : new[] { "passcode_required", A(0) };
                     break;
                 case "validate_passcode":
                     if (A(1) == AdminScene)
@@ -459,6 +468,9 @@ namespace MSServer
                     break;
                 case "reset_data":
                     reply = new[] { "NewFile", c.room?.ResetData };
+                    break;
+                case "ping":
+                    reply = new string[0];
                     break;
                 default:
                     Log($"client {c.Id}: unknown request '{msg}'");

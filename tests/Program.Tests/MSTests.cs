@@ -308,6 +308,21 @@ namespace Program.Tests
             Assert.Equal(colour + 1, MSNetwork.LocalAvatar.ColorIndex);
         }
 
+        [Fact]
+        public void OnAFlatScreenTheKeysTurnAndWalkThePlayer()
+        {
+            Start(online: false);
+            var player = Camera.main.transform;
+            foreach (var key in new[] { KeyCode.D, KeyCode.W })
+            {
+                EngineHost.SetKey(key, true);
+                EngineHost.Step(60);
+                EngineHost.SetKey(key, false);
+            }
+            Assert.Equal(90f, player.eulerAngles.y, 1);
+            Assert.True((player.position - new Vector3(1.5f, 0, 0)).magnitude < 0.05f, player.position.ToString());
+        }
+
         // ---------------------------------------------------------------- ms J3 scene-state sync and the scene_exit hook
 
         [Fact]
@@ -448,6 +463,38 @@ namespace Program.Tests
             Assert.True((bool)peer.Next("user", m => (bool)m["user"]["muted"])["user"]["muted"]);
         }
 
+        [Fact]
+        public void TheControllerOffersFinishesAndTheOneChosenReachesTheOtherUser()
+        {
+            Start();
+            Material[] finishes = null;
+            MSNetwork.RequestAvatarFinishOptions((materials, current) => finishes = materials);
+            var peer = Join();
+            StepUntil(() => finishes != null, "the finishes");
+
+            MSNetwork.LocalAvatar.FinishIndex--;
+            Assert.Equal(finishes.Length - 1, (int)peer.Next("user", m => (int)m["user"]["finish"] != 0)["user"]["finish"]);
+        }
+
+        [Fact]
+        public void TheTourMenusColourButtonOpensTheScenesPaletteAndTheColourChosenReachesTheRoom()
+        {
+            Start(Host.TourScene.Build, setup: boot => boot.sceneControllerPrefab = Host.TourScene.SceneController());
+            var peer = Join();
+            void Click(string name)
+            {
+                ExecuteEvents.Execute(GameObject.Find(name), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                EngineHost.Step(2);
+            }
+
+            Click("Colour");
+            Assert.Null(GameObject.Find("Collaboration Menu"));
+            Click("Colour 2");
+            Assert.Equal(2, (int)peer.Next("user", m => (int)m["user"]["color"] != 0)["user"]["color"]);
+            Assert.NotNull(GameObject.Find("Collaboration Menu"));
+            Assert.Null(GameObject.Find("Avatar Colour Palette(Clone)"));
+        }
+
         // ---------------------------------------------------------------- ms J8 Oculus avatar packets
 
         [Fact]
@@ -567,6 +614,25 @@ namespace Program.Tests
             StepUntil(() => cube.GetComponent<Renderer>().material.color == Color.green, "the room's colour");
         }
 
+        [Fact]
+        public void TheCubesTestObjectCopyCarriesItsSceneIdSoItsDestroyReachesTheRoom()
+        {
+            Start(() => Make<SimpleNetworkCube>("Network Cube", c =>
+            {
+                c.instantiateMethod = SimpleNetworkCube.InstantiateMethod.PREFAB;
+                c.testObjectPrefab = EngineHost.CreatePrefab("Test Object");
+                c.instantiateTestObject = KeyCode.Y;
+                c.destroyTestObject = KeyCode.U;
+            }));
+            var peer = Join();
+
+            Press(KeyCode.Y);
+            string sid = (string)peer.Next("spawn")["sid"];
+            EngineHost.Step(60);
+            Press(KeyCode.U);
+            Assert.Equal(sid, (string)peer.Next("destroyed")["sid"]);
+        }
+
         // ---------------------------------------------------------------- ms J12 room saves
 
         [Fact]
@@ -671,6 +737,17 @@ namespace Program.Tests
             Enter(keypad, "42");
             Assert.Equal("42", (string)peer.Next("room_passcode")["code"]);
             StepUntil(() => SceneManager.GetActiveScene().name == "Vault", "the room loaded");
+        }
+
+        [Fact]
+        public void ARoomWithoutAPasscodeFadesIntoTheRoomAtOnce()
+        {
+            PasscodeEntry keypad = null;
+            Start(() => keypad = Keypad());
+            EngineHost.RegisterScene("Gallery", () => MainCamera());
+
+            keypad.PasscodeForRoom("Gallery");
+            StepUntil(() => SceneManager.GetActiveScene().name == "Gallery", "the open room loaded");
         }
 
         [Fact]
