@@ -31,8 +31,12 @@ namespace Host
             {
                 es.AddComponent<MultipleInputSystemSupport>();
                 var vr = es.AddComponent<JalvirelVRControllerInputModule>();
-                Set(vr, "showLaserPointerVisuals", false);
-                vr.usePrimaryCursor = false;
+                // The rig's laser pointer (a Laser, its LineRenderer and the line's material) and hover cursor (its visual the
+                // first child), one of each made per hand.
+                vr.LaserPointerPrefab = Prefab("Laser Pointer", typeof(Laser));
+                vr.LaserPointerPrefab.GetComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                vr.cursorPrefab = Prefab("Cursor", typeof(RectTransform), typeof(JalvirelHoverCursor));
+                Child(vr.cursorPrefab.transform, "Cursor Visual");
                 vr.useSecondaryCursor = false;
             });
             core.SceneManager.DialogBoxPrefab = DialogBoxPrefab();

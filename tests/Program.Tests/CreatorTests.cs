@@ -571,6 +571,24 @@ namespace Program.Tests
             Assert.Equal(0.3f, limits.PositionGridSize, 3);
         }
 
+        // ---- vr J2, top J7
+
+        [Fact]
+        public void RightLaserShowsWhereItPointsAndItsToggleButtonTurnsItOff()
+        {
+            var laser = GameObject.Find("controller_right").GetComponentInChildren<Laser>();
+            Track("controller_right", MenuX(Shapes), MenuY, -0.5f);
+            EngineHost.Step(2);
+            Assert.True((laser.EndPoint - new Vector3(MenuX(Shapes), MenuY, 0)).magnitude < 0.15f); // on the button it points at
+            Assert.True(Active("Vive Primary Cursor (Right)"));
+            OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.RTouch, true); // B
+            EngineHost.Step(2);
+            OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.RTouch, false);
+            EngineHost.Step(2);
+            Assert.False(laser.enabled);
+            Assert.False(laser.GetComponent<LineRenderer>().enabled);
+        }
+
         // ---- tools J6
 
         [Fact]
