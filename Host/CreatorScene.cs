@@ -297,6 +297,8 @@ namespace Host
                     g.AddComponent<JalvirelVRDraggableObject>(); // the handle follows the controller while dragged
                 }
             }
+            // The +X/+Y/+Z scale handles shift the centre the other way, so the face opposite the dragged one stays put.
+            box.ScaleGizmoXRight.Direction = box.ScaleGizmoYUp.Direction = box.ScaleGizmoZForward.Direction = -1;
             return box;
         }
 

@@ -105,11 +105,11 @@ namespace Program.Tests
         static JalvirelCreator Creator => JalvirelCreator.Instance;
         static Transform Container => Creator.ContainerManager.CurrentContainer.transform;
 
-        static void Track(string controller, float x, float y, float z, float pitch = 0)
+        static void Track(string controller, float x, float y, float z, float pitch = 0, float yaw = 0)
         {
             var t = GameObject.Find(controller).transform;
             t.position = new Vector3(x, y, z);
-            t.eulerAngles = new Vector3(pitch, 0, 0);
+            t.eulerAngles = new Vector3(pitch, yaw, 0);
         }
 
         static void Trigger(bool held)
@@ -255,6 +255,23 @@ namespace Program.Tests
             EngineHost.Step(3);
             Trigger(false);
             Near(new Vector3(-0.2f, 1.2f, 0.35f), piece.transform.position);
+        }
+
+        [Fact]
+        public void DraggingTheRightScaleHandleOutwardsGrowsTheShapeOnItsRightSide()
+        {
+            var piece = PlaceCube();
+            Track("controller_left", -2, 1.2f, 0);
+            EngineHost.Step();
+            var start = Creator.ShapesTool.ShapesTransformBox.ScaleGizmoXRight.transform.position;
+            Track("controller_right", start.x + 0.35f, start.y, start.z - 0.35f, 0, -45); // past the other handles on its axes
+            EngineHost.Step(2);
+            Trigger(true);
+            Track("controller_right", start.x + 0.45f, start.y, start.z - 0.35f, 0, -45);
+            EngineHost.Step(5);
+            Trigger(false);
+            Near(new Vector3(0.3f, 0.2f, 0.2f), piece.transform.localScale);
+            Near(new Vector3(-0.25f, 1.2f, 0.35f), piece.transform.position); // the left face stays at -0.4
         }
 
         // ---- tools J2 (selector)
