@@ -212,11 +212,21 @@ namespace Host
             w.colorTarget = color;
             var eraser = Child(w.RightControllerItems.transform, "Eraser");
             w.eraser = eraser.AddComponent<LinesEraser>();
+            TouchCollider(eraser);
+            TouchCollider(Child(w.RightControllerItems.transform, "Right Hand"));
             var rui = Child(w.RightControllerItems.transform, "Right Controller UI").AddComponent<LinesRightControllerUI>();
             foreach (var f in new[] { "Draw", "StraightEdge", "StraightEdgeLocked", "StraightEdgeUnlocked", "Eraser" })
                 Set(rui, f, Child(rui.transform, f));
             w.RightControllerUI = rui;
             w.LeftControllerUI = Child(root.transform, "Left Controller UI");
+            // The right hand's touch on a zone over the menu (in front of it, on the left hand) gives the right click back to the
+            // menu while there, and the trigger back to the pen on leaving it.
+            var zone = Child(w.LeftControllerUI.transform, "Menu Zone").AddComponent<UICollider>();
+            var box = zone.gameObject.AddComponent<BoxCollider>();
+            (box.isTrigger, box.size, box.center) = (true, new Vector3(0.8f, 0.8f, 0.6f), new Vector3(0, 0, -0.3f));
+            zone.colliderName = "Right Hand";
+            UnityEventTools.AddPersistentListener(zone.OnNamedCollision = new UICollider.NamedCollisionEvent(), w.EnableUIInteraction);
+            UnityEventTools.AddPersistentListener(zone.OnNamedExit = new UICollider.NamedCollisionEvent(), w.DisableUIInteraction);
             w.MainMenuUI = Child(root.transform, "Main Menu UI");
             var panel = w.mainMenuUIPanels[0].transform;
             Button(panel, "Draw", new Vector2(-100, 0), w.SetToDraw);
@@ -224,12 +234,21 @@ namespace Host
             Button(panel, "Eraser", new Vector2(100, 0), w.SetToEraser);
 
             var line = EngineHost.CreatePrefab("Line");
+            line.tag = "MarkupLine"; // what the eraser erases
             line.AddComponent<LineRenderer>();
             line.AddComponent<TaggerMarkupLineCollider>();
             line.AddComponent<MeshCollider>();
             Id(line);
             w.linePrefab = line;
             return root;
+        }
+
+        /// <summary>A small trigger sphere on a kinematic Rigidbody, touching what the hand it rides on reaches.</summary>
+        static void TouchCollider(GameObject go)
+        {
+            var sphere = go.AddComponent<SphereCollider>();
+            (sphere.isTrigger, sphere.radius) = (true, 0.02f);
+            go.AddComponent<Rigidbody>().isKinematic = true;
         }
 
         static GameObject ShapesPrefab()

@@ -315,6 +315,28 @@ namespace Program.Tests
             Assert.NotNull(line.GetComponent<MeshCollider>().sharedMesh);
         }
 
+        [Fact]
+        public void EraserErasesTheTouchedLineAndTheMenuChoosesAnotherTool()
+        {
+            Menu(Lines);
+            Track("controller_right", 0.3f, 1.2f, 0); // out of the zone over the menu: the trigger draws
+            Trigger(true);
+            Track("controller_right", 0.5f, 1.2f, 0);
+            EngineHost.Step(3);
+            Trigger(false);
+            var line = Assert.Single(Container.GetComponentsInChildren<LineRenderer>());
+            Click(-0.2f, 1.2f); // Eraser, in the zone: the trigger clicks the menu
+            Track("controller_right", 0.4f, 1.2f, 0.05f); // the eraser on the line
+            EngineHost.Step(2);
+            Trigger(true);
+            Trigger(false);
+            Assert.True(line == null);
+
+            Menu(Shapes);
+            Assert.True(Active("Shapes Menu Panel"));
+            Assert.Empty(Container.GetComponentsInChildren<LineRenderer>());
+        }
+
         // ---- tools J8
 
         [Fact]
