@@ -126,6 +126,10 @@ namespace Host
             containers.ContainersBackground.rectTransform.anchoredPosition = new Vector2(600, 0);
             containers.ContainersBackground.rectTransform.sizeDelta = new Vector2(300, 60);
             containers.ContainerUIParent = Rect(containersGo.transform, "Container List");
+            // The list's entries in rows of three (100 by 100 cells) at the top of the background.
+            ((RectTransform)containers.ContainerUIParent).anchoredPosition = new Vector2(600, 200);
+            ((RectTransform)containers.ContainerUIParent).sizeDelta = new Vector2(300, 100);
+            containers.ContainerUIParent.gameObject.AddComponent<GridLayoutGroup>();
             containers.ContainerUIPrefab = ContainerUIPrefab();
             // To the right of the menu, on the container list's background (whose height the list sets).
             Button(containersGo.transform, "Add Container", new Vector2(500, -250), containers.AddContainer);
@@ -225,8 +229,8 @@ namespace Host
             var box = zone.gameObject.AddComponent<BoxCollider>();
             (box.isTrigger, box.size, box.center) = (true, new Vector3(0.8f, 0.8f, 0.6f), new Vector3(0, 0, -0.3f));
             zone.colliderName = "Right Hand";
-            UnityEventTools.AddPersistentListener(zone.OnNamedCollision = new UICollider.NamedCollisionEvent(), w.EnableUIInteraction);
-            UnityEventTools.AddPersistentListener(zone.OnNamedExit = new UICollider.NamedCollisionEvent(), w.DisableUIInteraction);
+            UnityEventTools.AddPersistentListener(zone.OnNamedCollision, w.EnableUIInteraction);
+            UnityEventTools.AddPersistentListener(zone.OnNamedExit, w.DisableUIInteraction);
             w.MainMenuUI = Child(root.transform, "Main Menu UI");
             var panel = w.mainMenuUIPanels[0].transform;
             Button(panel, "Draw", new Vector2(-100, 0), w.SetToDraw);
@@ -398,6 +402,11 @@ namespace Host
             var items = Child(ui.Item_Panel, "Items").AddComponent<AssetsWidgetItemPanel>();
             items.rootPanel = Rect(items.transform, "Item Buttons").gameObject;
             items.rootPanel.transform.localRotation = Quaternion.Euler(0, 180, 0);
+            // Six to a row from its upper right corner (the user's upper left), the first at the hand.
+            var grid = items.rootPanel.AddComponent<GridLayoutGroup>();
+            (grid.startCorner, grid.childAlignment, grid.cellSize) = (GridLayoutGroup.Corner.UpperRight, TextAnchor.UpperRight, new Vector2(80, 80));
+            ((RectTransform)grid.transform).anchoredPosition = new Vector2(200, -80);
+            ((RectTransform)grid.transform).sizeDelta = new Vector2(480, 240);
             w.ItemPanelController.rootPanel = items;
             w.ItemPanelController.button_Prefab = ItemButtonPrefab();
             // The group panels and buttons sit on the group panel, each level's buttons a row below its parent's.
@@ -582,8 +591,15 @@ namespace Host
             Button(w.avatarTab.transform, "Next Colour", new Vector2(60, -110), w.IncrementColor);
             var list = w.visitorsTab.transform;
             foreach (var n in new[] { "Visitor List", "Scroll View", "Viewport", "List Contents" }) list = Child(list, n).transform;
+            // One row under another (a grid one row wide), the first in line with the tab's buttons.
+            var rows = list.gameObject.AddComponent<GridLayoutGroup>();
+            list = rows.transform;
+            rows.cellSize = new Vector2(180, 50);
+            ((RectTransform)list).anchoredPosition = new Vector2(0, -50);
+            ((RectTransform)list).sizeDelta = new Vector2(180, 150);
             // The template row stays active (the widget reads its copies' labels before showing them), blank until copied.
             var row = Child(list, "Visitor Definition");
+            row.AddComponent<RectTransform>();
             Button(row.transform, "Button Name", new Vector2(-60, 0), null).GetComponentInChildren<Text>().text = "";
             Button(row.transform, "Button Mute", new Vector2(0, 0), null).GetComponentInChildren<Text>().text = "M";
             Button(row.transform, "Button Kick", new Vector2(60, 0), null).GetComponentInChildren<Text>().text = "K";

@@ -517,7 +517,7 @@ namespace Program.Tests
             var rows = w.visitorsTab.GetComponentsInChildren<Button>().Where(b => b.name == "Button Name").Skip(1) // after the blank template row
                .Select(b => b.GetComponentInChildren<Text>().text);
             Assert.Equal(new[] { MSNetwork.LocalAvatar.UserName, "Ada" }, rows);
-            Click(1.3f, 1.2f); // Mute, on Ada's row (the last row made lies on top)
+            Click(1.3f, 0.9f); // Mute, on Ada's row (the third, under the template's and the local user's)
             Assert.True(MSNetwork.avatarList.Single(a => !a.IsLocal).Muted);
             Assert.Equal("U", w.visitorsTab.transform.GetComponentsInChildren<Button>().Last(b => b.name == "Button Mute").GetComponentInChildren<Text>().text);
 
@@ -579,6 +579,17 @@ namespace Program.Tests
             EngineHost.Step(3);
             Assert.Equal(2, Creator.ContainerManager.Containers.Count);
             Assert.True(removed == null);
+        }
+
+        [Fact]
+        public void EachEntryOfTheContainerListChoosesItsContainer()
+        {
+            Click(0.2f, 0.95f); // Add Container: "Container 0002", listed first, above the buttons
+            EngineHost.Step(2);
+            Click(0.3f, 1.4f); // the second entry
+            Assert.Equal("Container 0001", Container.name);
+            Click(0.2f, 1.4f); // the first
+            Assert.Equal("Container 0002", Container.name);
         }
 
         [Fact]

@@ -10,7 +10,7 @@
 //  - steps frames: each Step(1) runs one frame of FrameDelta game seconds: input edges, pending scene loads, Time, Start,
 //    FixedUpdate, Physics.Simulate(Time.fixedDeltaTime) and WaitForFixedUpdate coroutines once for each fixedDeltaTime of game
 //    time gone by (none, one or more a frame, as in Unity), Start, Update, coroutines, Invoke timers,
-//    LateUpdate, WaitForEndOfFrame coroutines, end-of-frame Destroy;
+//    LateUpdate, layout groups, WaitForEndOfFrame coroutines, end-of-frame Destroy;
 //  - feeds device input: what is held is set here; Input reads a snapshot taken at the start of each frame, so a key set
 //    between two Steps is "down" in the next frame and "up" in the frame after it is released. Scroll is a one-frame delta;
 //  - Reset(): destroys every object now (with OnDisable/OnDestroy), forgets scenes (registrations included), scene events,

@@ -422,6 +422,7 @@ namespace UnityEngine
                 RunInvokes();
                 Animator.UpdateAll();
                 Broadcast("LateUpdate");
+                UI.LayoutGroup.LayoutAll();
                 ResumeCoroutines(Phase.EndOfFrame);
                 ProcessDestroys();
                 s_All.RemoveAll(o => o.m_Destroyed);
