@@ -174,20 +174,29 @@ namespace Host
             var dm = root.AddComponent<JalvirelCreatorDragManager>();
             dm.DragManagerMenuPanel = Rect(root.transform, "Drag Settings Panel");
             var p = dm.DragManagerMenuPanel.transform;
+            int i = 0; // the toggles in two rows of six under the menu's buttons, the sliders under them
             foreach (var f in new[] { "LimitUseLocalAxis", "LimitPositionToGrid", "LimitPositionUseLocalGrid", "LimitPositionFreezeX", "LimitPositionFreezeY",
                 "LimitPositionFreezeZ", "LimitRotationToGrid", "LimitRotationUseLocalGrid", "LimitRotationFreezeX", "LimitRotationFreezeY", "LimitRotationFreezeZ",
                 "LimitPositionToRaycast" })
             {
-                var toggle = Child(p, f).AddComponent<Toggle>();
+                var toggle = Control<Toggle>(p, f, new Vector2(-300 + 75 * (i % 6), 100 - 50 * (i++ / 6)), new Vector2(60, 40));
                 UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, Delegate<UnityAction>(dm, "Toggle" + f));
                 Set(dm, f + "Toggle", toggle);
             }
-            foreach (var f in new[] { "LimitPositionGridSize", "LimitRotationGridSize" })
+            // Each slider's range as the grid it sets is used: a position grid of 0.1 to 1 m (rounded to 0.1), a rotation grid of
+            // 1 to 90 degrees (rounded to whole ones); pressed or dragged along its fill's container (the slider itself).
+            foreach (var (f, min, max, y) in new[] { ("LimitPositionGridSize", 0.1f, 1f, -50), ("LimitRotationGridSize", 1f, 90f, -100) })
             {
-                var slider = Child(p, f).AddComponent<Slider>();
+                var slider = Control<Slider>(p, f, new Vector2(0, y), new Vector2(300, 20));
+                (slider.minValue, slider.maxValue) = (min, max);
+                slider.fillRect = Rect(slider.transform, "Fill");
+                slider.fillRect.sizeDelta = Vector2.zero;
+                slider.fillRect.gameObject.AddComponent<Image>();
                 UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, Delegate<UnityAction>(dm, f + "Changed"));
                 Set(dm, f + "Slider", slider);
-                Set(dm, f + "Value", Text(p, f + " Value"));
+                var value = Text(p, f + " Value");
+                value.rectTransform.anchoredPosition = new Vector2(200, y);
+                Set(dm, f + "Value", value);
             }
             return root;
         }
@@ -717,17 +726,24 @@ namespace Host
 
         static Button Button(Transform parent, string name, Vector2 position, UnityAction onClick)
         {
+            var b = Control<Button>(parent, name, position, new Vector2(60, 40));
+            if (onClick != null) UnityEventTools.AddPersistentListener(b.onClick, onClick);
+            return b;
+        }
+
+        /// <summary>A control as the menus' buttons are built: sized and placed, an Image to press, and its label.</summary>
+        static T Control<T>(Transform parent, string name, Vector2 position, Vector2 size) where T : Selectable
+        {
             var go = Child(parent, name);
             var rt = go.AddComponent<RectTransform>();
-            rt.sizeDelta = new Vector2(60, 40);
+            rt.sizeDelta = size;
             rt.anchoredPosition = position;
             go.AddComponent<Image>();
-            var b = go.AddComponent<Button>();
-            if (onClick != null) UnityEventTools.AddPersistentListener(b.onClick, onClick);
+            var control = go.AddComponent<T>();
             var label = Text(go.transform, "Label");
             label.text = name;
             label.rectTransform.sizeDelta = rt.sizeDelta;
-            return b;
+            return control;
         }
 
         static void Set(object target, string field, object value)

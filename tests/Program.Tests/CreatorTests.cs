@@ -608,17 +608,22 @@ namespace Program.Tests
         public void DragSettingsAreCopiedToTheNextSelectedObject()
         {
             Menu(Settings);
+            Click(-0.375f, 1.3f); // the LimitPositionFreezeX toggle
+            Track("controller_right", -0.39f, 1.15f, -0.5f); // the position grid's slider (0.1 to 1), a fifth along: 0.28
+            EngineHost.Step(2);
+            Trigger(true);
+            Track("controller_right", -0.21f, 1.15f, -0.5f); // dragged to four fifths: 0.82
+            EngineHost.Step(2);
+            Trigger(false);
             var dm = Creator.DragManager;
-            dm.LimitPositionFreezeXToggle.isOn = true;
-            dm.LimitPositionGridSizeSlider.value = 0.26f;
             Assert.True(dm.LimitPositionFreezeX);
-            Assert.Equal(0.3f, dm.LimitPositionGridSize, 3);
+            Assert.Equal("0.8", dm.LimitPositionGridSizeValue.text);
             Menu(Settings);
 
             var limits = PlaceCube().GetComponent<JalvirelVRDraggableLimits>();
             Assert.Equal(JalvirelVRDraggableLimits.AxisMode.Freeze, limits.XAxisMoveMode);
             Assert.Equal(JalvirelVRDraggableLimits.AxisMode.Unlimited, limits.YAxisMoveMode);
-            Assert.Equal(0.3f, limits.PositionGridSize, 3);
+            Assert.Equal(0.8f, limits.PositionGridSize, 3);
         }
 
         // ---- vr J2, top J7

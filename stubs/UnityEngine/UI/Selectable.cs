@@ -1,4 +1,4 @@
-// Stand-in for Unity's Selectable, Button, Toggle, Slider and ColorBlock: interactable state, colour-tint transitions on the target graphic, and their UnityEvents.
+// Stand-in for Unity's Selectable, Button, Toggle, Slider and ColorBlock: interactable state, colour-tint transitions on the target graphic, and their UnityEvents; a Slider takes its value from where a pointer presses or drags along its fill's container.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -324,13 +324,14 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
+        [SerializeField] private RectTransform m_FillRect;
         [SerializeField] private Direction m_Direction = Direction.LeftToRight;
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
@@ -340,7 +341,8 @@ namespace UnityEngine.UI
 
         protected Slider() { }
 
-        public Direction direction { get => m_Direction; set => m_Direction = value; }
+        public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
+        public Direction direction { get => m_Direction; set { m_Direction = value; UpdateVisuals(); } }
         public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); } }
@@ -370,7 +372,49 @@ namespace UnityEngine.UI
             float newValue = ClampValue(input);
             if (m_Value == newValue) return;
             m_Value = newValue;
+            UpdateVisuals();
             if (sendCallback) m_OnValueChanged.Invoke(newValue);
         }
+
+        private int axis => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1;
+        private bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
+
+        // The fill spans its container from the start edge to the value.
+        private void UpdateVisuals()
+        {
+            if (m_FillRect == null) return;
+            Vector2 anchorMin = Vector2.zero, anchorMax = Vector2.one;
+            if (reverseValue) anchorMin[axis] = 1f - normalizedValue;
+            else anchorMax[axis] = normalizedValue;
+            (m_FillRect.anchorMin, m_FillRect.anchorMax) = (anchorMin, anchorMax);
+        }
+
+        private bool MayDrag(PointerEventData eventData) => IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left;
+
+        // The point where the pointer's ray meets the fill's container, as a fraction of its length, sets the value.
+        private void UpdateDrag(PointerEventData eventData, Camera cam)
+        {
+            var clickRect = m_FillRect != null ? m_FillRect.parent as RectTransform : null;
+            if (clickRect == null || clickRect.rect.size[axis] <= 0f) return;
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(clickRect, eventData.position, cam, out Vector2 localCursor)) return;
+            localCursor -= clickRect.rect.position;
+            float val = Mathf.Clamp01(localCursor[axis] / clickRect.rect.size[axis]);
+            normalizedValue = reverseValue ? 1f - val : val;
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData)) return;
+            base.OnPointerDown(eventData);
+            UpdateDrag(eventData, eventData.pressEventCamera);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (!MayDrag(eventData)) return;
+            UpdateDrag(eventData, eventData.pressEventCamera);
+        }
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => eventData.useDragThreshold = false;
     }
 }
