@@ -375,6 +375,7 @@ namespace Host
         static GameObject StorePackItemPrefab()
         {
             var root = EngineHost.CreatePrefab("Store Pack Item");
+            root.AddComponent<RectTransform>();
             var name = Text(root.transform, "Name");
             var amount = Text(root.transform, "Amount");
             var price = Text(root.transform, "Price");
@@ -396,6 +397,9 @@ namespace Host
             ui.Store_Panel = Rect(uiGo.transform, "Store Panel");
             var store = ui.Store_Panel.gameObject.AddComponent<AssetWidgetStorePanel>();
             store.ScrollViewContentRoot = Rect(ui.Store_Panel, "Content");
+            // The packs one under another (a grid one row wide), from under the tab buttons.
+            ((RectTransform)store.ScrollViewContentRoot).sizeDelta = new Vector2(360, 200);
+            store.ScrollViewContentRoot.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(360, 50);
             store.AssetStoreBundlePackItem_Prefab = StorePackItemPrefab();
             var confirm = Rect(ui.Store_Panel, "Confirm Panel");
             var texts = new[] { Text(confirm, "Pack Name"), Text(confirm, "Price"), Text(confirm, "Notes") };
@@ -404,6 +408,8 @@ namespace Host
             (store.ConfirmPanel.packName, store.ConfirmPanel.price, store.ConfirmPanel.notes) = (texts[0], texts[1], texts[2]);
             store.ConfirmPanel.confirmButton = confirmButton;
             ui.Tab_Panel = Rect(uiGo.transform, "Tab Panel");
+            Button(ui.Tab_Panel, "Inventory", new Vector2(100, 150), ui.OpenInventoryPanel);
+            Button(ui.Tab_Panel, "Store", new Vector2(175, 150), ui.OpenStorePanel);
             w.Asset_UI = ui;
             w.ItemButtonSize = 60;
             w.ItemPanelController = Child(root.transform, "Item Panel Controller").AddComponent<AssetsWidgetItemPanelController>();

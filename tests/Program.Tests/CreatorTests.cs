@@ -61,9 +61,9 @@ namespace Program.Tests
         }
 
         /// <summary>Logs in to a room server on this machine through the collaboration controller, whose room scene is the creator.</summary>
-        void GoOnline()
+        void GoOnline(string catalogue = null)
         {
-            server = new MSServer.RoomServer();
+            server = new MSServer.RoomServer(catalogue);
             System.Environment.SetEnvironmentVariable("MS_SERVER", "127.0.0.1:" + server.Start(0));
             string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
             Directory.CreateDirectory(plugins);
@@ -434,6 +434,22 @@ namespace Program.Tests
             Assert.Equal(new Vector3(0.5f, 0.9f, 0.5f), chair.transform.localScale);
             Assert.Same(chair, Creator.SelectionManager.selectedObject);
             Assert.Contains(Recorded<CreateDestroyState>(), s => s.guid == chair.GetUniqueId());
+        }
+
+        // ---- top J1, top J2
+
+        [Fact]
+        public void StoreTabShowsTheServersPacksAndTheInventoryTabTheItems()
+        {
+            GoOnline(MSServer.RoomServer.DefaultCataloguePath);
+            Menu(Assets);
+            Click(-0.125f, 1.35f); // Store
+            Assert.False(Active("Item Panel"));
+            Click(-0.15f, 1.225f); // Get, on the second row: the catalogue's "Furniture" after "Standard"
+            Assert.Equal("Furniture", Object.FindObjectOfType<AssetWidgetUIConfirmPanel>().packName.text);
+            Click(-0.2f, 1.35f); // Inventory
+            Assert.True(Active("Item Panel"));
+            Assert.False(Active("Store Panel"));
         }
 
         // ---- tools J3: a component the scene author places, its Select and UnSelect wired to buttons' inspector events
