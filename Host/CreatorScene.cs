@@ -31,8 +31,12 @@ namespace Host
             {
                 es.AddComponent<MultipleInputSystemSupport>();
                 var vr = es.AddComponent<JalvirelVRControllerInputModule>();
-                Set(vr, "showLaserPointerVisuals", false);
-                vr.usePrimaryCursor = false;
+                // The rig's laser pointer (a Laser, its LineRenderer and the line's material) and hover cursor (its visual the
+                // first child), one of each made per hand.
+                vr.LaserPointerPrefab = Prefab("Laser Pointer", typeof(Laser));
+                vr.LaserPointerPrefab.GetComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                vr.cursorPrefab = Prefab("Cursor", typeof(RectTransform), typeof(JalvirelHoverCursor));
+                Child(vr.cursorPrefab.transform, "Cursor Visual");
                 vr.useSecondaryCursor = false;
             });
             core.SceneManager.DialogBoxPrefab = DialogBoxPrefab();
@@ -122,6 +126,10 @@ namespace Host
             containers.ContainersBackground.rectTransform.anchoredPosition = new Vector2(600, 0);
             containers.ContainersBackground.rectTransform.sizeDelta = new Vector2(300, 60);
             containers.ContainerUIParent = Rect(containersGo.transform, "Container List");
+            // The list's entries in rows of three (100 by 100 cells) at the top of the background.
+            ((RectTransform)containers.ContainerUIParent).anchoredPosition = new Vector2(600, 200);
+            ((RectTransform)containers.ContainerUIParent).sizeDelta = new Vector2(300, 100);
+            containers.ContainerUIParent.gameObject.AddComponent<GridLayoutGroup>();
             containers.ContainerUIPrefab = ContainerUIPrefab();
             // To the right of the menu, on the container list's background (whose height the list sets).
             Button(containersGo.transform, "Add Container", new Vector2(500, -250), containers.AddContainer);
@@ -166,20 +174,29 @@ namespace Host
             var dm = root.AddComponent<JalvirelCreatorDragManager>();
             dm.DragManagerMenuPanel = Rect(root.transform, "Drag Settings Panel");
             var p = dm.DragManagerMenuPanel.transform;
+            int i = 0; // the toggles in two rows of six under the menu's buttons, the sliders under them
             foreach (var f in new[] { "LimitUseLocalAxis", "LimitPositionToGrid", "LimitPositionUseLocalGrid", "LimitPositionFreezeX", "LimitPositionFreezeY",
                 "LimitPositionFreezeZ", "LimitRotationToGrid", "LimitRotationUseLocalGrid", "LimitRotationFreezeX", "LimitRotationFreezeY", "LimitRotationFreezeZ",
                 "LimitPositionToRaycast" })
             {
-                var toggle = Child(p, f).AddComponent<Toggle>();
+                var toggle = Control<Toggle>(p, f, new Vector2(-300 + 75 * (i % 6), 100 - 50 * (i++ / 6)), new Vector2(60, 40));
                 UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, Delegate<UnityAction>(dm, "Toggle" + f));
                 Set(dm, f + "Toggle", toggle);
             }
-            foreach (var f in new[] { "LimitPositionGridSize", "LimitRotationGridSize" })
+            // Each slider's range as the grid it sets is used: a position grid of 0.1 to 1 m (rounded to 0.1), a rotation grid of
+            // 1 to 90 degrees (rounded to whole ones); pressed or dragged along its fill's container (the slider itself).
+            foreach (var (f, min, max, y) in new[] { ("LimitPositionGridSize", 0.1f, 1f, -50), ("LimitRotationGridSize", 1f, 90f, -100) })
             {
-                var slider = Child(p, f).AddComponent<Slider>();
+                var slider = Control<Slider>(p, f, new Vector2(0, y), new Vector2(300, 20));
+                (slider.minValue, slider.maxValue) = (min, max);
+                slider.fillRect = Rect(slider.transform, "Fill");
+                slider.fillRect.sizeDelta = Vector2.zero;
+                slider.fillRect.gameObject.AddComponent<Image>();
                 UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, Delegate<UnityAction>(dm, f + "Changed"));
                 Set(dm, f + "Slider", slider);
-                Set(dm, f + "Value", Text(p, f + " Value"));
+                var value = Text(p, f + " Value");
+                value.rectTransform.anchoredPosition = new Vector2(200, y);
+                Set(dm, f + "Value", value);
             }
             return root;
         }
@@ -208,11 +225,21 @@ namespace Host
             w.colorTarget = color;
             var eraser = Child(w.RightControllerItems.transform, "Eraser");
             w.eraser = eraser.AddComponent<LinesEraser>();
+            TouchCollider(eraser);
+            TouchCollider(Child(w.RightControllerItems.transform, "Right Hand"));
             var rui = Child(w.RightControllerItems.transform, "Right Controller UI").AddComponent<LinesRightControllerUI>();
             foreach (var f in new[] { "Draw", "StraightEdge", "StraightEdgeLocked", "StraightEdgeUnlocked", "Eraser" })
                 Set(rui, f, Child(rui.transform, f));
             w.RightControllerUI = rui;
             w.LeftControllerUI = Child(root.transform, "Left Controller UI");
+            // The right hand's touch on a zone over the menu (in front of it, on the left hand) gives the right click back to the
+            // menu while there, and the trigger back to the pen on leaving it.
+            var zone = Child(w.LeftControllerUI.transform, "Menu Zone").AddComponent<UICollider>();
+            var box = zone.gameObject.AddComponent<BoxCollider>();
+            (box.isTrigger, box.size, box.center) = (true, new Vector3(0.8f, 0.8f, 0.6f), new Vector3(0, 0, -0.3f));
+            zone.colliderName = "Right Hand";
+            UnityEventTools.AddPersistentListener(zone.OnNamedCollision, w.EnableUIInteraction);
+            UnityEventTools.AddPersistentListener(zone.OnNamedExit, w.DisableUIInteraction);
             w.MainMenuUI = Child(root.transform, "Main Menu UI");
             var panel = w.mainMenuUIPanels[0].transform;
             Button(panel, "Draw", new Vector2(-100, 0), w.SetToDraw);
@@ -220,12 +247,21 @@ namespace Host
             Button(panel, "Eraser", new Vector2(100, 0), w.SetToEraser);
 
             var line = EngineHost.CreatePrefab("Line");
+            line.tag = "MarkupLine"; // what the eraser erases
             line.AddComponent<LineRenderer>();
             line.AddComponent<TaggerMarkupLineCollider>();
             line.AddComponent<MeshCollider>();
             Id(line);
             w.linePrefab = line;
             return root;
+        }
+
+        /// <summary>A small trigger sphere on a kinematic Rigidbody, touching what the hand it rides on reaches.</summary>
+        static void TouchCollider(GameObject go)
+        {
+            var sphere = go.AddComponent<SphereCollider>();
+            (sphere.isTrigger, sphere.radius) = (true, 0.02f);
+            go.AddComponent<Rigidbody>().isKinematic = true;
         }
 
         static GameObject ShapesPrefab()
@@ -293,6 +329,8 @@ namespace Host
                     g.AddComponent<JalvirelVRDraggableObject>(); // the handle follows the controller while dragged
                 }
             }
+            // The +X/+Y/+Z scale handles shift the centre the other way, so the face opposite the dragged one stays put.
+            box.ScaleGizmoXRight.Direction = box.ScaleGizmoYUp.Direction = box.ScaleGizmoZForward.Direction = -1;
             return box;
         }
 
@@ -337,6 +375,7 @@ namespace Host
         static GameObject StorePackItemPrefab()
         {
             var root = EngineHost.CreatePrefab("Store Pack Item");
+            root.AddComponent<RectTransform>();
             var name = Text(root.transform, "Name");
             var amount = Text(root.transform, "Amount");
             var price = Text(root.transform, "Price");
@@ -358,6 +397,9 @@ namespace Host
             ui.Store_Panel = Rect(uiGo.transform, "Store Panel");
             var store = ui.Store_Panel.gameObject.AddComponent<AssetWidgetStorePanel>();
             store.ScrollViewContentRoot = Rect(ui.Store_Panel, "Content");
+            // The packs one under another (a grid one row wide), from under the tab buttons.
+            ((RectTransform)store.ScrollViewContentRoot).sizeDelta = new Vector2(360, 200);
+            store.ScrollViewContentRoot.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(360, 50);
             store.AssetStoreBundlePackItem_Prefab = StorePackItemPrefab();
             var confirm = Rect(ui.Store_Panel, "Confirm Panel");
             var texts = new[] { Text(confirm, "Pack Name"), Text(confirm, "Price"), Text(confirm, "Notes") };
@@ -366,6 +408,8 @@ namespace Host
             (store.ConfirmPanel.packName, store.ConfirmPanel.price, store.ConfirmPanel.notes) = (texts[0], texts[1], texts[2]);
             store.ConfirmPanel.confirmButton = confirmButton;
             ui.Tab_Panel = Rect(uiGo.transform, "Tab Panel");
+            Button(ui.Tab_Panel, "Inventory", new Vector2(100, 150), ui.OpenInventoryPanel);
+            Button(ui.Tab_Panel, "Store", new Vector2(175, 150), ui.OpenStorePanel);
             w.Asset_UI = ui;
             w.ItemButtonSize = 60;
             w.ItemPanelController = Child(root.transform, "Item Panel Controller").AddComponent<AssetsWidgetItemPanelController>();
@@ -373,6 +417,11 @@ namespace Host
             var items = Child(ui.Item_Panel, "Items").AddComponent<AssetsWidgetItemPanel>();
             items.rootPanel = Rect(items.transform, "Item Buttons").gameObject;
             items.rootPanel.transform.localRotation = Quaternion.Euler(0, 180, 0);
+            // Six to a row from its upper right corner (the user's upper left), the first at the hand.
+            var grid = items.rootPanel.AddComponent<GridLayoutGroup>();
+            (grid.startCorner, grid.childAlignment, grid.cellSize) = (GridLayoutGroup.Corner.UpperRight, TextAnchor.UpperRight, new Vector2(80, 80));
+            ((RectTransform)grid.transform).anchoredPosition = new Vector2(200, -80);
+            ((RectTransform)grid.transform).sizeDelta = new Vector2(480, 240);
             w.ItemPanelController.rootPanel = items;
             w.ItemPanelController.button_Prefab = ItemButtonPrefab();
             // The group panels and buttons sit on the group panel, each level's buttons a row below its parent's.
@@ -557,8 +606,15 @@ namespace Host
             Button(w.avatarTab.transform, "Next Colour", new Vector2(60, -110), w.IncrementColor);
             var list = w.visitorsTab.transform;
             foreach (var n in new[] { "Visitor List", "Scroll View", "Viewport", "List Contents" }) list = Child(list, n).transform;
+            // One row under another (a grid one row wide), the first in line with the tab's buttons.
+            var rows = list.gameObject.AddComponent<GridLayoutGroup>();
+            list = rows.transform;
+            rows.cellSize = new Vector2(180, 50);
+            ((RectTransform)list).anchoredPosition = new Vector2(0, -50);
+            ((RectTransform)list).sizeDelta = new Vector2(180, 150);
             // The template row stays active (the widget reads its copies' labels before showing them), blank until copied.
             var row = Child(list, "Visitor Definition");
+            row.AddComponent<RectTransform>();
             Button(row.transform, "Button Name", new Vector2(-60, 0), null).GetComponentInChildren<Text>().text = "";
             Button(row.transform, "Button Mute", new Vector2(0, 0), null).GetComponentInChildren<Text>().text = "M";
             Button(row.transform, "Button Kick", new Vector2(60, 0), null).GetComponentInChildren<Text>().text = "K";
@@ -676,17 +732,24 @@ namespace Host
 
         static Button Button(Transform parent, string name, Vector2 position, UnityAction onClick)
         {
+            var b = Control<Button>(parent, name, position, new Vector2(60, 40));
+            if (onClick != null) UnityEventTools.AddPersistentListener(b.onClick, onClick);
+            return b;
+        }
+
+        /// <summary>A control as the menus' buttons are built: sized and placed, an Image to press, and its label.</summary>
+        static T Control<T>(Transform parent, string name, Vector2 position, Vector2 size) where T : Selectable
+        {
             var go = Child(parent, name);
             var rt = go.AddComponent<RectTransform>();
-            rt.sizeDelta = new Vector2(60, 40);
+            rt.sizeDelta = size;
             rt.anchoredPosition = position;
             go.AddComponent<Image>();
-            var b = go.AddComponent<Button>();
-            if (onClick != null) UnityEventTools.AddPersistentListener(b.onClick, onClick);
+            var control = go.AddComponent<T>();
             var label = Text(go.transform, "Label");
             label.text = name;
             label.rectTransform.sizeDelta = rt.sizeDelta;
-            return b;
+            return control;
         }
 
         static void Set(object target, string field, object value)

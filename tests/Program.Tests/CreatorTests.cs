@@ -65,9 +65,9 @@ namespace Program.Tests
 
         /// <summary>Logs in to a room server on this machine through the collaboration controller, whose room scene is the creator;
         /// inRoom runs before, when the server has started.</summary>
-        void GoOnline(System.Action inRoom = null)
+        void GoOnline(string catalogue = null, System.Action inRoom = null)
         {
-            server = new MSServer.RoomServer();
+            server = new MSServer.RoomServer(catalogue);
             System.Environment.SetEnvironmentVariable("MS_SERVER", "127.0.0.1:" + server.Start(0));
             inRoom?.Invoke();
             string plugins = Path.Combine(DataPath, "Jalvirel", "Jalvirel Collaborative", "Plugins");
@@ -110,11 +110,11 @@ namespace Program.Tests
         static JalvirelCreator Creator => JalvirelCreator.Instance;
         static Transform Container => Creator.ContainerManager.CurrentContainer.transform;
 
-        static void Track(string controller, float x, float y, float z, float pitch = 0)
+        static void Track(string controller, float x, float y, float z, float pitch = 0, float yaw = 0)
         {
             var t = GameObject.Find(controller).transform;
             t.position = new Vector3(x, y, z);
-            t.eulerAngles = new Vector3(pitch, 0, 0);
+            t.eulerAngles = new Vector3(pitch, yaw, 0);
         }
 
         static void Trigger(bool held)
@@ -285,6 +285,23 @@ namespace Program.Tests
             Near(new Vector3(-0.2f, 1.2f, 0.35f), piece.transform.position);
         }
 
+        [Fact]
+        public void DraggingTheRightScaleHandleOutwardsGrowsTheShapeOnItsRightSide()
+        {
+            var piece = PlaceCube();
+            Track("controller_left", -2, 1.2f, 0);
+            EngineHost.Step();
+            var start = Creator.ShapesTool.ShapesTransformBox.ScaleGizmoXRight.transform.position;
+            Track("controller_right", start.x + 0.35f, start.y, start.z - 0.35f, 0, -45); // past the other handles on its axes
+            EngineHost.Step(2);
+            Trigger(true);
+            Track("controller_right", start.x + 0.45f, start.y, start.z - 0.35f, 0, -45);
+            EngineHost.Step(5);
+            Trigger(false);
+            Near(new Vector3(0.3f, 0.2f, 0.2f), piece.transform.localScale);
+            Near(new Vector3(-0.25f, 1.2f, 0.35f), piece.transform.position); // the left face stays at -0.4
+        }
+
         // ---- tools J2 (selector)
 
         [Fact]
@@ -324,6 +341,28 @@ namespace Program.Tests
             Assert.Equal(Color.blue, line.startColor);
             Assert.Single(Recorded<LineState>());
             Assert.NotNull(line.GetComponent<MeshCollider>().sharedMesh);
+        }
+
+        [Fact]
+        public void EraserErasesTheTouchedLineAndTheMenuChoosesAnotherTool()
+        {
+            Menu(Lines);
+            Track("controller_right", 0.3f, 1.2f, 0); // out of the zone over the menu: the trigger draws
+            Trigger(true);
+            Track("controller_right", 0.5f, 1.2f, 0);
+            EngineHost.Step(3);
+            Trigger(false);
+            var line = Assert.Single(Container.GetComponentsInChildren<LineRenderer>());
+            Click(-0.2f, 1.2f); // Eraser, in the zone: the trigger clicks the menu
+            Track("controller_right", 0.4f, 1.2f, 0.05f); // the eraser on the line
+            EngineHost.Step(2);
+            Trigger(true);
+            Trigger(false);
+            Assert.True(line == null);
+
+            Menu(Shapes);
+            Assert.True(Active("Shapes Menu Panel"));
+            Assert.Empty(Container.GetComponentsInChildren<LineRenderer>());
         }
 
         // ---- tools J8
@@ -455,6 +494,22 @@ namespace Program.Tests
             Assert.Contains(Recorded<CreateDestroyState>(), s => s.guid == chair.GetUniqueId());
         }
 
+        // ---- top J1, top J2
+
+        [Fact]
+        public void StoreTabShowsTheServersPacksAndTheInventoryTabTheItems()
+        {
+            GoOnline(MSServer.RoomServer.DefaultCataloguePath);
+            Menu(Assets);
+            Click(-0.125f, 1.35f); // Store
+            Assert.False(Active("Item Panel"));
+            Click(-0.15f, 1.225f); // Get, on the second row: the catalogue's "Furniture" after "Standard"
+            Assert.Equal("Furniture", Object.FindObjectOfType<AssetWidgetUIConfirmPanel>().packName.text);
+            Click(-0.2f, 1.35f); // Inventory
+            Assert.True(Active("Item Panel"));
+            Assert.False(Active("Store Panel"));
+        }
+
         // ---- tools J3: a component the scene author places, its Select and UnSelect wired to buttons' inspector events
 
         [Fact]
@@ -536,7 +591,7 @@ namespace Program.Tests
             var rows = w.visitorsTab.GetComponentsInChildren<Button>().Where(b => b.name == "Button Name").Skip(1) // after the blank template row
                .Select(b => b.GetComponentInChildren<Text>().text);
             Assert.Equal(new[] { MSNetwork.LocalAvatar.UserName, "Ada" }, rows);
-            Click(1.3f, 1.2f); // Mute, on Ada's row (the last row made lies on top)
+            Click(1.3f, 0.9f); // Mute, on Ada's row (the third, under the template's and the local user's)
             Assert.True(MSNetwork.avatarList.Single(a => !a.IsLocal).Muted);
             Assert.Equal("U", w.visitorsTab.transform.GetComponentsInChildren<Button>().Last(b => b.name == "Button Mute").GetComponentInChildren<Text>().text);
 
@@ -555,7 +610,7 @@ namespace Program.Tests
             string id = Creator.ContainerManager.CurrentContainer.ContainerId;
             var changes = JalvirelSceneManager.Instance.GetSceneModifications()
                 .Select(s => System.Text.RegularExpressions.Regex.Replace(new StateContainer(s).Serialize(), "\"sender\":\"[^\"]*\"", "\"sender\":\"ada\"")).ToList();
-            GoOnline(() =>
+            GoOnline(inRoom: () =>
             {
                 peer = server.Connect(_ => { });
                 peer.Receive("{\"t\":\"hello\",\"name\":\"Ada\",\"oculus\":0}");
@@ -624,6 +679,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void EachEntryOfTheContainerListChoosesItsContainer()
+        {
+            Click(0.2f, 0.95f); // Add Container: "Container 0002", listed first, above the buttons
+            EngineHost.Step(2);
+            Click(0.3f, 1.4f); // the second entry
+            Assert.Equal("Container 0001", Container.name);
+            Click(0.2f, 1.4f); // the first
+            Assert.Equal("Container 0002", Container.name);
+        }
+
+        [Fact]
         public void TheLastContainerIsNotRemoved()
         {
             var only = Container.gameObject;
@@ -639,17 +705,40 @@ namespace Program.Tests
         public void DragSettingsAreCopiedToTheNextSelectedObject()
         {
             Menu(Settings);
+            Click(-0.375f, 1.3f); // the LimitPositionFreezeX toggle
+            Track("controller_right", -0.39f, 1.15f, -0.5f); // the position grid's slider (0.1 to 1), a fifth along: 0.28
+            EngineHost.Step(2);
+            Trigger(true);
+            Track("controller_right", -0.21f, 1.15f, -0.5f); // dragged to four fifths: 0.82
+            EngineHost.Step(2);
+            Trigger(false);
             var dm = Creator.DragManager;
-            dm.LimitPositionFreezeXToggle.isOn = true;
-            dm.LimitPositionGridSizeSlider.value = 0.26f;
             Assert.True(dm.LimitPositionFreezeX);
-            Assert.Equal(0.3f, dm.LimitPositionGridSize, 3);
+            Assert.Equal("0.8", dm.LimitPositionGridSizeValue.text);
             Menu(Settings);
 
             var limits = PlaceCube().GetComponent<JalvirelVRDraggableLimits>();
             Assert.Equal(JalvirelVRDraggableLimits.AxisMode.Freeze, limits.XAxisMoveMode);
             Assert.Equal(JalvirelVRDraggableLimits.AxisMode.Unlimited, limits.YAxisMoveMode);
-            Assert.Equal(0.3f, limits.PositionGridSize, 3);
+            Assert.Equal(0.8f, limits.PositionGridSize, 3);
+        }
+
+        // ---- vr J2, top J7
+
+        [Fact]
+        public void RightLaserShowsWhereItPointsAndItsToggleButtonTurnsItOff()
+        {
+            var laser = GameObject.Find("controller_right").GetComponentInChildren<Laser>();
+            Track("controller_right", MenuX(Shapes), MenuY, -0.5f);
+            EngineHost.Step(2);
+            Assert.True((laser.EndPoint - new Vector3(MenuX(Shapes), MenuY, 0)).magnitude < 0.15f); // on the button it points at
+            Assert.True(Active("Vive Primary Cursor (Right)"));
+            OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.RTouch, true); // B
+            EngineHost.Step(2);
+            OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.RTouch, false);
+            EngineHost.Step(2);
+            Assert.False(laser.enabled);
+            Assert.False(laser.GetComponent<LineRenderer>().enabled);
         }
 
         // ---- tools J6

@@ -422,6 +422,7 @@ namespace UnityEngine
                 RunInvokes();
                 Animator.UpdateAll();
                 Broadcast("LateUpdate");
+                UI.LayoutGroup.LayoutAll();
                 GUI.BeginFrame();
                 Broadcast("OnGUI");
                 ResumeCoroutines(Phase.EndOfFrame);
