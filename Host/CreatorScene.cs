@@ -52,7 +52,8 @@ namespace Host
             floor.name = "Floor";
             floor.transform.localScale = new Vector3(2, 1, 2);
 
-            Id(new GameObject("Jalvirel Creator Containers(Clone)"));
+            // The containers root and the container prefab carry the ids that the saver's blank scene (New File) names.
+            Id(new GameObject("Jalvirel Creator Containers(Clone)"), "7d7d51e2-aa51-4753-95e7-b7cfc3ad1d75");
 
             var creatorGo = new GameObject("Jalvirel Creator Root");
             creatorGo.SetActive(false);
@@ -60,7 +61,7 @@ namespace Host
             creator.JalvirelCreatorUIPrefab = UIPrefab();
             creator.JalvirelCreatorSelectionManagerPrefab = SelectionManagerPrefab();
             creator.JalvirelCreatorDragManagerPrefab = DragManagerPrefab();
-            creator.JalvirelCreatorContainerPrefab = Id(Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer)));
+            creator.JalvirelCreatorContainerPrefab = Id(Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer)), "b40322f1-1431-4752-a358-2aa83448e546");
             creator.MultiplayerToolPrefab = MultiplayerPrefab();
             creator.SelectorToolPrefab = SelectorPrefab();
             creator.LinesToolPrefab = LinesPrefab();
@@ -635,11 +636,11 @@ namespace Host
 
         // ---- helpers
 
-        /// <summary>A UniqueId kept from run to run (as the scene and prefab files keep it), made from the object's name.</summary>
-        static GameObject Id(GameObject go)
+        /// <summary>A UniqueId kept from run to run (as the scene and prefab files keep it): the one given, or one made from the object's name.</summary>
+        static GameObject Id(GameObject go, string id = null)
         {
             var hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("JalvirelCreator/" + go.name));
-            go.AddComponent<UniqueId>().Setup(new Guid(hash).ToString());
+            go.AddComponent<UniqueId>().Setup(id ?? new Guid(hash).ToString());
             return go;
         }
 

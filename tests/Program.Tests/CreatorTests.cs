@@ -516,6 +516,18 @@ namespace Program.Tests
             Assert.Contains("successfully applied", Log);
         }
 
+        [Fact]
+        public void NewFileLeavesTheBlankScenesOneEmptyContainer()
+        {
+            PlaceCube();
+            Menu(Saver);
+            Click(-0.4f, 1.1f); // New File
+            EngineHost.Step(150);
+            var container = Assert.Single(Creator.ContainerManager.Containers);
+            Assert.Equal("3c4ba454-7718-4074-a5c5-dd3f2b703184", container.gameObject.GetUniqueId());
+            Assert.Empty(container.GetComponentsInChildren<ShapableObject>());
+        }
+
         // ---- vr J13c
 
         [Fact]
