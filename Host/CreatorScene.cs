@@ -618,8 +618,10 @@ namespace Host
             Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
             Button(uiGo.transform, "New File", new Vector2(-100, -100), w.NewFile);
 
-            var dialog = Child(root.transform, "Delete Dialog");
-            Child(dialog.transform, "DeleteButton").AddComponent<Image>().gameObject.AddComponent<Button>();
+            // The delete confirmation on the saver UI, above its buttons: its "DeleteButton" gets the file's Delete when opened.
+            var dialog = Rect(uiGo.transform, "Delete Dialog").gameObject;
+            Button(dialog.transform, "DeleteButton", new Vector2(-50, 100), null);
+            UnityEventTools.AddBoolPersistentListener(Button(dialog.transform, "Cancel", new Vector2(50, 100), null).onClick, dialog.SetActive, false);
             dialog.SetActive(false);
             w.deleteDialogBox = dialog;
 

@@ -517,6 +517,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASaveIsDeletedOnceTheDialogConfirmsIt()
+        {
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.3f, 1.1f); // Save
+            Click(-0.2f, 1.1f); // Back
+            Click(-0.2f, 1.2f); // Open Load
+            Click(-0.2f, 1.2f); // the file's Delete
+            Assert.True(Active("Delete Dialog"));
+            Click(-0.35f, 1.3f); // DeleteButton
+            Assert.False(File.Exists(Path.Combine(DataPath, "Scene Configurations", "My Scene.ims")));
+            Assert.False(Active("Delete Dialog"));
+            Assert.Null(Object.FindObjectOfType<Jalvirel.Widgets.JalvirelConfigurationLoadButton>());
+        }
+
+        [Fact]
         public void NewFileLeavesTheBlankScenesOneEmptyContainer()
         {
             PlaceCube();
