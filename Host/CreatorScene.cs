@@ -308,7 +308,7 @@ namespace Host
             hudGo.SetActive(false);
             var hud = hudGo.AddComponent<TaggerHUD>();
             hud.noteCanvas = Canvas(hudGo.transform, "Note Canvas").GetComponent<Canvas>();
-            hud.displayText = Text(hud.noteCanvas.transform, "Display Text");
+            hud.displayText = TypedText(hud.noteCanvas.transform, "Display Text", Vector2.zero, new Vector2(0, -300));
             Button(hud.noteCanvas.transform, "Close", new Vector2(-100, -200), hud.CloseNote);
             Button(hud.noteCanvas.transform, "Delete", new Vector2(100, -200), hud.DeleteNote);
             hudGo.SetActive(true);
@@ -603,7 +603,7 @@ namespace Host
                 p.SetActive(f == "MainPanel");
                 Set(ui, f, p);
             }
-            ui.saveFileNameField = Text(ui.SavePanel.transform, "File Name");
+            ui.saveFileNameField = TypedText(ui.SavePanel.transform, "File Name", new Vector2(-200, 0), new Vector2(0, -210));
             ui.saveFileNameField.text = "My Scene";
             ui.loadFileButtonsRoot = Rect(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
             ui.loadFileButtonsRoot_Online = Rect(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
@@ -675,6 +675,35 @@ namespace Host
             var t = Child(parent, name).AddComponent<Text>();
             t.raycastTarget = false;
             return t;
+        }
+
+        /// <summary>A text the user types: pressing it opens the keyboard beside it on the text.</summary>
+        static Text TypedText(Transform parent, string name, Vector2 position, Vector2 keyboardPosition)
+        {
+            var field = Button(parent, name, position, null);
+            var text = field.GetComponentInChildren<Text>();
+            UnityEventTools.AddObjectPersistentListener<Text>(field.onClick, Keyboard(parent, keyboardPosition).OpenKeyboard, text);
+            return text;
+        }
+
+        /// <summary>The project's keyboard, hidden until opened, kept on its panel: a key a letter and the space bar, Delete, Clear, Submit.</summary>
+        static Keyboard Keyboard(Transform parent, Vector2 position)
+        {
+            var rt = Rect(parent, "Keyboard");
+            rt.anchoredPosition = position;
+            var keyboard = rt.gameObject.AddComponent<Keyboard>();
+            keyboard.SnapKeyboardToController = false;
+            keyboard.userInputText = Text(rt, "Typed Text");
+            // Three rows of ten keys, 65 apart.
+            Vector2 Key(int i) => new Vector2(65 * (i % 10 - 4.5f), 50 - 50 * (i / 10));
+            const string keys = "QWERTYUIOPASDFGHJKL ZXCVBNM";
+            for (int i = 0; i < keys.Length; i++)
+                UnityEventTools.AddStringPersistentListener(Button(rt, keys[i].ToString(), Key(i), null).onClick, keyboard.CharEntry, keys[i].ToString());
+            Button(rt, "Delete", Key(27), keyboard.Delete);
+            Button(rt, "Clear", Key(28), keyboard.ClearAll);
+            Button(rt, "Submit", Key(29), keyboard.SubmitEntry);
+            rt.gameObject.SetActive(false);
+            return keyboard;
         }
 
         static Button Button(Transform parent, string name, Vector2 position, UnityAction onClick)

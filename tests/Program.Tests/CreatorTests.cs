@@ -320,6 +320,25 @@ namespace Program.Tests
             Assert.Single(Recorded<TextState>());
         }
 
+        [Fact]
+        public void TheKeyboardTypesTheSaveNameAndTheNote()
+        {
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.5f, 1.2f); // the file name: the keyboard opens below
+            foreach (var (x, y) in new[] { (-0.0725f, 0.94f), (-0.5925f, 0.99f), (-0.3325f, 0.94f), (-0.0075f, 0.94f) }) Click(x, y); // Clear, A, B, Submit
+            Click(-0.3f, 1.1f); // Save
+            Assert.True(File.Exists(Path.Combine(DataPath, "Scene Configurations", "AB.ims")));
+
+            Menu(Tags);
+            Click(-0.3f, 1.2f); // Create Note
+            var note = Container.GetComponentInChildren<TaggerNote>();
+            Track("controller_left", -2, 1.2f, 0);
+            Click(-0.3f, 1.2f); // the note
+            foreach (var (x, y) in new[] { (0f, 1.6f), (0.0325f, 1.3f), (0.1625f, 1.35f), (0.2925f, 1.25f), (-0.1f, 1.4f) }) Click(x, y, -1.5f); // its text, H, I, Submit, Close
+            Assert.Equal("HI", note.NoteText);
+        }
+
         // ---- tools J9
 
         [Fact]
