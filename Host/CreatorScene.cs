@@ -72,6 +72,11 @@ namespace Host
             creator.UtilitiesToolPrefab = UtilitiesPrefab();
             creator.SaverToolPrefab = SaverPrefab();
             creatorGo.SetActive(true);
+
+            // Opened as a shared room (online), the scene's collaborative part: the communicator that shares the creator's changes
+            // with the room and hands its containers' control to the network (ICNetworkedContainer).
+            if (MSNetwork.IsOnline)
+                Id(new GameObject("Item State Communicator")).AddComponent<MSNetworkDesignator>().gameObject.AddComponent<ICNetworkItemStateCommunicator>();
         }
 
         // ---- prefabs
@@ -593,6 +598,9 @@ namespace Host
         {
             var root = EngineHost.CreatePrefab("Saver");
             var w = root.AddComponent<JalvirelConfigurationSaverWidget>();
+            // In a shared room, the client of the room's saves (it turns the saver online), after the widget on its object: it starts
+            // once the widget has set up its UI.
+            if (MSNetwork.IsOnline) root.AddComponent<ICRoomDataClient>();
             // No menu panel of its own: GetPanels hands out the saver UI.
             var uiGo = Rect(root.transform, "Saver UI").gameObject;
             var ui = uiGo.AddComponent<ConfigurationSaverUI>();
@@ -607,6 +615,7 @@ namespace Host
             ui.saveFileNameField.text = "My Scene";
             ui.loadFileButtonsRoot = Rect(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
             ui.loadFileButtonsRoot_Online = Rect(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
+            ui.loadFileButtonsRoot_Online.localPosition = new Vector3(-200, 0, 0); // beside the local files' list, shown with it
             w.saverUI = uiGo;
             w.saveFileNameField = ui.saveFileNameField;
             w.LoadFileButtonsRoot = ui.loadFileButtonsRoot;
@@ -614,6 +623,7 @@ namespace Host
             Button(ui.MainPanel.transform, "Open Save", new Vector2(-100, 0), ui.OpenSavePanel);
             Button(ui.MainPanel.transform, "Open Load", new Vector2(100, 0), ui.OpenLoadPanel);
             UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Offline.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveFile, false);
+            UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Online.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveWithDialog, true);
             Button(ui.SavePanel.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
             Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
             Button(uiGo.transform, "New File", new Vector2(-100, -100), w.NewFile);
@@ -625,15 +635,23 @@ namespace Host
             dialog.SetActive(false);
             w.deleteDialogBox = dialog;
 
-            var load = EngineHost.CreatePrefab("Load File Button");
+            w.LoadFileButtonPrefab = LoadFileButtonPrefab("Load File Button", false);
+            w.LoadFileButtonPrefab_Online = LoadFileButtonPrefab("Load File Button Online", true);
+            return root;
+        }
+
+        /// <summary>A saved file's button: its name, pressed to load it, and its Delete; online, the room's file.</summary>
+        static GameObject LoadFileButtonPrefab(string name, bool online)
+        {
+            var load = EngineHost.CreatePrefab(name);
             load.AddComponent<RectTransform>().sizeDelta = new Vector2(60, 40);
             var lb = load.AddComponent<JalvirelConfigurationLoadButton>();
             lb.LoadFileName = Text(load.transform, "File Name");
             load.AddComponent<Image>();
             lb.button = load.AddComponent<Button>();
             lb.deleteButton = Button(load.transform, "Delete", new Vector2(100, 0), null);
-            w.LoadFileButtonPrefab = load;
-            return root;
+            lb.onlineButton = online;
+            return load;
         }
 
         // ---- helpers

@@ -507,6 +507,39 @@ namespace Program.Tests
             Assert.Equal(w.micOffColor, w.micStatusTexture.color);
         }
 
+        // ---- ms J12, top J4 (online)
+
+        [Fact]
+        public void OnlineTheGrabbedContainerIsTakenBackForTheRoomAndTheSaverKeepsItsSavesInTheRoom()
+        {
+            GoOnline();
+            StepUntil(() => Container.GetComponent<ICNetworkedContainer>() != null);
+            var shared = Container.GetComponent<ICNetworkedContainer>();
+            string id = Container.gameObject.GetUniqueId(), held = id + "\"(,\"id\")?:" + MSNetwork.LocalAvatar.UserId + "\\b"; // as the room's owners list it
+            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            peer = server.Connect(heard.Enqueue);
+            peer.Receive("{\"t\":\"hello\",\"name\":\"Ada\",\"oculus\":0}");
+            peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+            StepUntil(() => heard.Any(l => System.Text.RegularExpressions.Regex.IsMatch(l, held))); // taken for the room when it was made
+            peer.Receive("{\"t\":\"user\",\"name\":\"Bea\"}"); // reaches this program after that
+            StepUntil(() => MSNetwork.avatarList.Any(a => a.UserName == "Bea"));
+            peer.Receive("{\"t\":\"control\",\"obj\":\"" + id + "\",\"on\":true}"); // the other user takes it
+            StepUntil(() => shared.controlState == ICNetworkedObject.ControlState.Remote);
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryHandTrigger, OVRInput.Controller.LTouch, 1);
+            StepUntil(() => shared.controlState == ICNetworkedObject.ControlState.Local); // the grab takes it back
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryHandTrigger, OVRInput.Controller.LTouch, 0);
+
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.3f, 1.1f); // Save, to the room
+            StepUntil(() => Creator.SaverTool.LoadFileButtonsRoot_Online.childCount == 1);
+            Click(-0.2f, 1.1f); // Back
+            Click(-0.2f, 1.2f); // Open Load
+            Click(-0.5f, 1.2f); // the room's file: loaded by everyone in the room
+            StepUntil(() => Log.Contains("Received autoload data for named save: My Scene"));
+            Assert.DoesNotContain("NullReferenceException", Log);
+        }
+
         // ---- tools J13, top J3
 
         [Fact]
