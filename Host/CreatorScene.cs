@@ -468,6 +468,10 @@ namespace Host
             ui.paletteTwo = Palette(ui.transform, "Palette Two", 0);
             ui.paletteThree = Palette(ui.transform, "Palette Three", 100);
             ui.paletteFour = Palette(ui.transform, "Palette Four", 200);
+            // Each palette is chosen by pressing it (its inspector event, with the palette's number).
+            int number = 1;
+            foreach (var palette in new[] { ui.paletteOne, ui.paletteTwo, ui.paletteThree, ui.paletteFour })
+                UnityEventTools.AddIntPersistentListener(palette.gameObject.AddComponent<Button>().onClick, ui.ChangePalette, number++);
             w.materialsPainter_UI = ui;
             Button(panel, "Grab Or Set", new Vector2(-150, 0), ui.ToggleGrabbingAndSetting);
             Button(panel, "Undo", new Vector2(-50, 0), w.Undo);
@@ -498,6 +502,8 @@ namespace Host
             var panel = w.mainMenuUIPanels[0].transform;
             Button(panel, "New Measurement", new Vector2(-100, 0), w.CreateNewMeasurement);
             Button(panel, "Change Units", new Vector2(100, 0), w.ChangeUnits);
+            UnityEventTools.AddBoolPersistentListener(Button(panel, "Snap To Vertices", new Vector2(-100, -60), null).onClick, w.SetVertexSnapping, true);
+            UnityEventTools.AddBoolPersistentListener(Button(panel, "Free Points", new Vector2(100, -60), null).onClick, w.SetVertexSnapping, false);
 
             var line = EngineHost.CreatePrefab("Measurement");
             line.SetActive(false);
@@ -509,6 +515,13 @@ namespace Host
             tml.lengthTextImperial = Text(tml.measurementUI.transform, "Imperial");
             tml.startPointIndicator = Child(line.transform, "Start");
             tml.endPointIndicator = Child(line.transform, "End");
+            // Pressing an end point moves that end again (its inspector event, with the point's index).
+            int index = 0;
+            foreach (var end in new[] { tml.startPointIndicator, tml.endPointIndicator })
+            {
+                end.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+                UnityEventTools.AddIntPersistentListener(end.AddComponent<Button>().onClick, tml.BeginMeasurementEdit, index++);
+            }
             line.SetActive(true);
             w.linePrefab = line;
             return root;
@@ -541,7 +554,17 @@ namespace Host
                 w.materialPositionMarkers[i] = Child(w.avatarTab.transform, "Finish Marker " + i).transform;
                 w.materialPositionMarkers[i].localPosition = new Vector3(-60 + 60 * i, -220, 0);
             }
-            w.colorChoiceBlocks = new Transform[0];
+            // One colour block per colour the collaboration controller offers (eight), in a row beside the colour steps.
+            w.colorChoiceBlocks = new Transform[8];
+            for (int i = 0; i < w.colorChoiceBlocks.Length; i++)
+            {
+                var block = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                block.name = "Colour Block " + i;
+                UnityEngine.Object.DestroyImmediate(block.GetComponent<Collider>());
+                block.transform.SetParent(w.avatarTab.transform, false);
+                block.transform.localPosition = new Vector3(130 + 35 * i, -110, 0);
+                w.colorChoiceBlocks[i] = block.transform;
+            }
             w.selectedAvatarPosition = Child(w.avatarTab.transform, "Selected Avatar").transform;
             w.selectedAvatarPosition.localPosition = new Vector3(180, -160, 0);
             w.selectedFinishPosition = Child(w.avatarTab.transform, "Selected Finish").transform;
@@ -561,6 +584,8 @@ namespace Host
             Button(w.avatarTab.transform, "Next Body", new Vector2(60, -60), w.IncrementModelBody);
             Button(w.avatarTab.transform, "Previous Colour", new Vector2(-60, -110), w.DecrementColor);
             Button(w.avatarTab.transform, "Next Colour", new Vector2(60, -110), w.IncrementColor);
+            Button(w.avatarTab.transform, "Previous Finish", new Vector2(-60, -270), w.DecrementFinish);
+            Button(w.avatarTab.transform, "Next Finish", new Vector2(60, -270), w.IncrementFinish);
             var list = w.visitorsTab.transform;
             foreach (var n in new[] { "Visitor List", "Scroll View", "Viewport", "List Contents" }) list = Child(list, n).transform;
             // The template row stays active (the widget reads its copies' labels before showing them), blank until copied.
@@ -626,6 +651,10 @@ namespace Host
             UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Online.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveWithDialog, true);
             Button(ui.SavePanel.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
             Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            // The room's load view: back, the room's new file set to this scene, and no more loading of a save on entering.
+            Button(ui.LoadPanel_Online.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            Button(ui.LoadPanel_Online.transform, "Set New File", new Vector2(0, -100), w.SetNewFile);
+            Button(ui.LoadPanel_Online.transform, "Remove Auto Load", new Vector2(-200, -100), w.RemoveAutoLoad);
             Button(uiGo.transform, "New File", new Vector2(-100, -100), w.NewFile);
 
             // The delete confirmation on the saver UI, above its buttons: its "DeleteButton" gets the file's Delete when opened.

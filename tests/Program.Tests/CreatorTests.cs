@@ -370,6 +370,24 @@ namespace Program.Tests
             Assert.False(utility.hitIndicator.activeSelf);
         }
 
+        [Fact]
+        public void TapeMeasureSnapsToVerticesAndAPressedEndMovesAgain()
+        {
+            Menu(Utilities);
+            Click(-0.4f, 1.14f); // Snap To Vertices
+            Click(-0.4f, 1.2f); // New Measurement
+            Click(2, 1, 2, 90); // the floor, nearest its corner (10, 0, 10)
+            Click(-2, 1, 2, 90); // nearest (-10, 0, 10)
+            var line = Object.FindObjectOfType<TapeMeasureLine>();
+            Near(new Vector3(10, 0, 10), line.rend.GetPosition(0));
+            Near(new Vector3(-10, 0, 10), line.rend.GetPosition(1));
+
+            Click(-10, 1, 10, 90); // the end point: it follows the pointer again
+            Click(-2, 1, -2, 90); // nearest (-10, 0, -10)
+            Near(new Vector3(-10, 0, -10), line.rend.GetPosition(1));
+            Assert.Equal("28.28m", line.lengthTextMetric.text);
+        }
+
         // ---- tools J10
 
         [Fact]
@@ -391,6 +409,19 @@ namespace Program.Tests
             Assert.Equal(Color.white, renderer.sharedMaterial.color);
             Click(-1.95f, 1.2f); // Redo
             Assert.Equal(Color.red, renderer.sharedMaterial.color);
+        }
+
+        [Fact]
+        public void PressingAPaletteGivesTheBrushItsMaterial()
+        {
+            Menu(Materials);
+            var ui = Object.FindObjectOfType<JalvirelMaterialsPainterUI>();
+            var brush = Object.FindObjectOfType<JalvirelPaintBrushOrb>().ren;
+            Click(-0.3f, 1.3f); // palette two, blank
+            Assert.Equal(Color.white, brush.sharedMaterial.color);
+            Assert.Equal(Color.green, ui.paletteTwo.GetComponentInChildren<RawImage>().color);
+            Click(-0.4f, 1.3f); // palette one, which kept the brush's red
+            Assert.Equal(Color.red, brush.sharedMaterial.color);
         }
 
         // ---- tools J11, top J2
@@ -507,6 +538,20 @@ namespace Program.Tests
             Assert.Equal(w.micOffColor, w.micStatusTexture.color);
         }
 
+        [Fact]
+        public void OnlineTheColourBlocksShowTheRoomsColoursTheChosenOneLarger()
+        {
+            GoOnline();
+            Menu(Multiplayer);
+            var blocks = Object.FindObjectOfType<JalvirelMultiplayerWidget>().colorChoiceBlocks;
+            EngineHost.Step();
+            Assert.Equal(new Color(0.9f, 0.2f, 0.2f, 1f), blocks[0].GetComponent<Renderer>().material.color);
+            Assert.Equal(Vector3.one * 30, blocks[0].localScale);
+            Click(1.48f, 0.87f); // Next Colour
+            Assert.Equal(Vector3.one * 20, blocks[0].localScale);
+            Assert.Equal(Vector3.one * 30, blocks[1].localScale);
+        }
+
         // ---- ms J12, top J4 (online)
 
         [Fact]
@@ -538,6 +583,30 @@ namespace Program.Tests
             Click(-0.5f, 1.2f); // the room's file: loaded by everyone in the room
             StepUntil(() => Log.Contains("Received autoload data for named save: My Scene"));
             Assert.DoesNotContain("NullReferenceException", Log);
+        }
+
+        [Fact]
+        public void OnlineTheRoomsLoadViewSetsTheRoomsNewFileAndEndsItsAutoload()
+        {
+            GoOnline();
+            Menu(Saver);
+            Click(-0.2f, 1.2f); // Open Load: the room's view
+            Click(-0.3f, 1.1f); // Set New File: this scene
+            Click(-0.4f, 1.1f); // New File: the room's, loaded here and sent to the room as its autoload
+            StepUntil(() => Log.Contains("Received data load for"));
+            EngineHost.Step(150);
+            Menu(Saver); // the load put the tools away, the menu still showing the saver: closed,
+            Menu(Saver); // then opened again
+            Click(-0.5f, 1.1f); // Remove Auto Load
+            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            peer = server.Connect(heard.Enqueue);
+            StepUntil(() =>
+            {
+                peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+                return heard.Last(l => l.Contains("\"joined\"")).Contains("\"autoload\":null");
+            });
+            Click(-0.2f, 1.1f); // Back
+            Assert.True(Active("MainPanel"));
         }
 
         // ---- tools J13, top J3
