@@ -56,7 +56,8 @@ namespace Host
             floor.name = "Floor";
             floor.transform.localScale = new Vector3(2, 1, 2);
 
-            Id(new GameObject("Jalvirel Creator Containers(Clone)"));
+            // The containers root and the container prefab carry the ids that the saver's blank scene (New File) names.
+            Id(new GameObject("Jalvirel Creator Containers(Clone)"), "7d7d51e2-aa51-4753-95e7-b7cfc3ad1d75");
 
             var creatorGo = new GameObject("Jalvirel Creator Root");
             creatorGo.SetActive(false);
@@ -64,7 +65,7 @@ namespace Host
             creator.JalvirelCreatorUIPrefab = UIPrefab();
             creator.JalvirelCreatorSelectionManagerPrefab = SelectionManagerPrefab();
             creator.JalvirelCreatorDragManagerPrefab = DragManagerPrefab();
-            creator.JalvirelCreatorContainerPrefab = Id(Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer)));
+            creator.JalvirelCreatorContainerPrefab = Id(Prefab("Jalvirel Creator Container", typeof(JalvirelCreatorContainer)), "b40322f1-1431-4752-a358-2aa83448e546");
             creator.MultiplayerToolPrefab = MultiplayerPrefab();
             creator.SelectorToolPrefab = SelectorPrefab();
             creator.LinesToolPrefab = LinesPrefab();
@@ -75,6 +76,11 @@ namespace Host
             creator.UtilitiesToolPrefab = UtilitiesPrefab();
             creator.SaverToolPrefab = SaverPrefab();
             creatorGo.SetActive(true);
+
+            // Opened as a shared room (online), the scene's collaborative part: the communicator that shares the creator's changes
+            // with the room and hands its containers' control to the network (ICNetworkedContainer).
+            if (MSNetwork.IsOnline)
+                Id(new GameObject("Item State Communicator")).AddComponent<MSNetworkDesignator>().gameObject.AddComponent<ICNetworkItemStateCommunicator>();
         }
 
         // ---- prefabs
@@ -345,7 +351,7 @@ namespace Host
             hudGo.SetActive(false);
             var hud = hudGo.AddComponent<TaggerHUD>();
             hud.noteCanvas = Canvas(hudGo.transform, "Note Canvas").GetComponent<Canvas>();
-            hud.displayText = Text(hud.noteCanvas.transform, "Display Text");
+            hud.displayText = TypedText(hud.noteCanvas.transform, "Display Text", Vector2.zero, new Vector2(0, -300));
             Button(hud.noteCanvas.transform, "Close", new Vector2(-100, -200), hud.CloseNote);
             Button(hud.noteCanvas.transform, "Delete", new Vector2(100, -200), hud.DeleteNote);
             hudGo.SetActive(true);
@@ -511,6 +517,10 @@ namespace Host
             ui.paletteTwo = Palette(ui.transform, "Palette Two", 0);
             ui.paletteThree = Palette(ui.transform, "Palette Three", 100);
             ui.paletteFour = Palette(ui.transform, "Palette Four", 200);
+            // Each palette is chosen by pressing it (its inspector event, with the palette's number).
+            int number = 1;
+            foreach (var palette in new[] { ui.paletteOne, ui.paletteTwo, ui.paletteThree, ui.paletteFour })
+                UnityEventTools.AddIntPersistentListener(palette.gameObject.AddComponent<Button>().onClick, ui.ChangePalette, number++);
             w.materialsPainter_UI = ui;
             Button(panel, "Grab Or Set", new Vector2(-150, 0), ui.ToggleGrabbingAndSetting);
             Button(panel, "Undo", new Vector2(-50, 0), w.Undo);
@@ -541,6 +551,8 @@ namespace Host
             var panel = w.mainMenuUIPanels[0].transform;
             Button(panel, "New Measurement", new Vector2(-100, 0), w.CreateNewMeasurement);
             Button(panel, "Change Units", new Vector2(100, 0), w.ChangeUnits);
+            UnityEventTools.AddBoolPersistentListener(Button(panel, "Snap To Vertices", new Vector2(-100, -60), null).onClick, w.SetVertexSnapping, true);
+            UnityEventTools.AddBoolPersistentListener(Button(panel, "Free Points", new Vector2(100, -60), null).onClick, w.SetVertexSnapping, false);
 
             var line = EngineHost.CreatePrefab("Measurement");
             line.SetActive(false);
@@ -552,6 +564,13 @@ namespace Host
             tml.lengthTextImperial = Text(tml.measurementUI.transform, "Imperial");
             tml.startPointIndicator = Child(line.transform, "Start");
             tml.endPointIndicator = Child(line.transform, "End");
+            // Pressing an end point moves that end again (its inspector event, with the point's index).
+            int index = 0;
+            foreach (var end in new[] { tml.startPointIndicator, tml.endPointIndicator })
+            {
+                end.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+                UnityEventTools.AddIntPersistentListener(end.AddComponent<Button>().onClick, tml.BeginMeasurementEdit, index++);
+            }
             line.SetActive(true);
             w.linePrefab = line;
             return root;
@@ -584,7 +603,17 @@ namespace Host
                 w.materialPositionMarkers[i] = Child(w.avatarTab.transform, "Finish Marker " + i).transform;
                 w.materialPositionMarkers[i].localPosition = new Vector3(-60 + 60 * i, -220, 0);
             }
-            w.colorChoiceBlocks = new Transform[0];
+            // One colour block per colour the collaboration controller offers (eight), in a row beside the colour steps.
+            w.colorChoiceBlocks = new Transform[8];
+            for (int i = 0; i < w.colorChoiceBlocks.Length; i++)
+            {
+                var block = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                block.name = "Colour Block " + i;
+                UnityEngine.Object.DestroyImmediate(block.GetComponent<Collider>());
+                block.transform.SetParent(w.avatarTab.transform, false);
+                block.transform.localPosition = new Vector3(130 + 35 * i, -110, 0);
+                w.colorChoiceBlocks[i] = block.transform;
+            }
             w.selectedAvatarPosition = Child(w.avatarTab.transform, "Selected Avatar").transform;
             w.selectedAvatarPosition.localPosition = new Vector3(180, -160, 0);
             w.selectedFinishPosition = Child(w.avatarTab.transform, "Selected Finish").transform;
@@ -604,6 +633,8 @@ namespace Host
             Button(w.avatarTab.transform, "Next Body", new Vector2(60, -60), w.IncrementModelBody);
             Button(w.avatarTab.transform, "Previous Colour", new Vector2(-60, -110), w.DecrementColor);
             Button(w.avatarTab.transform, "Next Colour", new Vector2(60, -110), w.IncrementColor);
+            Button(w.avatarTab.transform, "Previous Finish", new Vector2(-60, -270), w.DecrementFinish);
+            Button(w.avatarTab.transform, "Next Finish", new Vector2(60, -270), w.IncrementFinish);
             var list = w.visitorsTab.transform;
             foreach (var n in new[] { "Visitor List", "Scroll View", "Viewport", "List Contents" }) list = Child(list, n).transform;
             // One row under another (a grid one row wide), the first in line with the tab's buttons.
@@ -648,6 +679,9 @@ namespace Host
         {
             var root = EngineHost.CreatePrefab("Saver");
             var w = root.AddComponent<JalvirelConfigurationSaverWidget>();
+            // In a shared room, the client of the room's saves (it turns the saver online), after the widget on its object: it starts
+            // once the widget has set up its UI.
+            if (MSNetwork.IsOnline) root.AddComponent<ICRoomDataClient>();
             // No menu panel of its own: GetPanels hands out the saver UI.
             var uiGo = Rect(root.transform, "Saver UI").gameObject;
             var ui = uiGo.AddComponent<ConfigurationSaverUI>();
@@ -658,10 +692,11 @@ namespace Host
                 p.SetActive(f == "MainPanel");
                 Set(ui, f, p);
             }
-            ui.saveFileNameField = Text(ui.SavePanel.transform, "File Name");
+            ui.saveFileNameField = TypedText(ui.SavePanel.transform, "File Name", new Vector2(-200, 0), new Vector2(0, -210));
             ui.saveFileNameField.text = "My Scene";
             ui.loadFileButtonsRoot = Rect(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
             ui.loadFileButtonsRoot_Online = Rect(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
+            ui.loadFileButtonsRoot_Online.localPosition = new Vector3(-200, 0, 0); // beside the local files' list, shown with it
             w.saverUI = uiGo;
             w.saveFileNameField = ui.saveFileNameField;
             w.LoadFileButtonsRoot = ui.loadFileButtonsRoot;
@@ -669,33 +704,48 @@ namespace Host
             Button(ui.MainPanel.transform, "Open Save", new Vector2(-100, 0), ui.OpenSavePanel);
             Button(ui.MainPanel.transform, "Open Load", new Vector2(100, 0), ui.OpenLoadPanel);
             UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Offline.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveFile, false);
+            UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Online.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveWithDialog, true);
             Button(ui.SavePanel.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
             Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            // The room's load view: back, the room's new file set to this scene, and no more loading of a save on entering.
+            Button(ui.LoadPanel_Online.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            Button(ui.LoadPanel_Online.transform, "Set New File", new Vector2(0, -100), w.SetNewFile);
+            Button(ui.LoadPanel_Online.transform, "Remove Auto Load", new Vector2(-200, -100), w.RemoveAutoLoad);
             Button(uiGo.transform, "New File", new Vector2(-100, -100), w.NewFile);
 
-            var dialog = Child(root.transform, "Delete Dialog");
-            Child(dialog.transform, "DeleteButton").AddComponent<Image>().gameObject.AddComponent<Button>();
+            // The delete confirmation on the saver UI, above its buttons: its "DeleteButton" gets the file's Delete when opened.
+            var dialog = Rect(uiGo.transform, "Delete Dialog").gameObject;
+            Button(dialog.transform, "DeleteButton", new Vector2(-50, 100), null);
+            UnityEventTools.AddBoolPersistentListener(Button(dialog.transform, "Cancel", new Vector2(50, 100), null).onClick, dialog.SetActive, false);
             dialog.SetActive(false);
             w.deleteDialogBox = dialog;
 
-            var load = EngineHost.CreatePrefab("Load File Button");
+            w.LoadFileButtonPrefab = LoadFileButtonPrefab("Load File Button", false);
+            w.LoadFileButtonPrefab_Online = LoadFileButtonPrefab("Load File Button Online", true);
+            return root;
+        }
+
+        /// <summary>A saved file's button: its name, pressed to load it, and its Delete; online, the room's file.</summary>
+        static GameObject LoadFileButtonPrefab(string name, bool online)
+        {
+            var load = EngineHost.CreatePrefab(name);
             load.AddComponent<RectTransform>().sizeDelta = new Vector2(60, 40);
             var lb = load.AddComponent<JalvirelConfigurationLoadButton>();
             lb.LoadFileName = Text(load.transform, "File Name");
             load.AddComponent<Image>();
             lb.button = load.AddComponent<Button>();
             lb.deleteButton = Button(load.transform, "Delete", new Vector2(100, 0), null);
-            w.LoadFileButtonPrefab = load;
-            return root;
+            lb.onlineButton = online;
+            return load;
         }
 
         // ---- helpers
 
-        /// <summary>A UniqueId kept from run to run (as the scene and prefab files keep it), made from the object's name.</summary>
-        static GameObject Id(GameObject go)
+        /// <summary>A UniqueId kept from run to run (as the scene and prefab files keep it): the one given, or one made from the object's name.</summary>
+        static GameObject Id(GameObject go, string id = null)
         {
             var hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("JalvirelCreator/" + go.name));
-            go.AddComponent<UniqueId>().Setup(new Guid(hash).ToString());
+            go.AddComponent<UniqueId>().Setup(id ?? new Guid(hash).ToString());
             return go;
         }
 
@@ -728,6 +778,35 @@ namespace Host
             var t = Child(parent, name).AddComponent<Text>();
             t.raycastTarget = false;
             return t;
+        }
+
+        /// <summary>A text the user types: pressing it opens the keyboard beside it on the text.</summary>
+        static Text TypedText(Transform parent, string name, Vector2 position, Vector2 keyboardPosition)
+        {
+            var field = Button(parent, name, position, null);
+            var text = field.GetComponentInChildren<Text>();
+            UnityEventTools.AddObjectPersistentListener<Text>(field.onClick, Keyboard(parent, keyboardPosition).OpenKeyboard, text);
+            return text;
+        }
+
+        /// <summary>The project's keyboard, hidden until opened, kept on its panel: a key a letter and the space bar, Delete, Clear, Submit.</summary>
+        static Keyboard Keyboard(Transform parent, Vector2 position)
+        {
+            var rt = Rect(parent, "Keyboard");
+            rt.anchoredPosition = position;
+            var keyboard = rt.gameObject.AddComponent<Keyboard>();
+            keyboard.SnapKeyboardToController = false;
+            keyboard.userInputText = Text(rt, "Typed Text");
+            // Three rows of ten keys, 65 apart.
+            Vector2 Key(int i) => new Vector2(65 * (i % 10 - 4.5f), 50 - 50 * (i / 10));
+            const string keys = "QWERTYUIOPASDFGHJKL ZXCVBNM";
+            for (int i = 0; i < keys.Length; i++)
+                UnityEventTools.AddStringPersistentListener(Button(rt, keys[i].ToString(), Key(i), null).onClick, keyboard.CharEntry, keys[i].ToString());
+            Button(rt, "Delete", Key(27), keyboard.Delete);
+            Button(rt, "Clear", Key(28), keyboard.ClearAll);
+            Button(rt, "Submit", Key(29), keyboard.SubmitEntry);
+            rt.gameObject.SetActive(false);
+            return keyboard;
         }
 
         static Button Button(Transform parent, string name, Vector2 position, UnityAction onClick)

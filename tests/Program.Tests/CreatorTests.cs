@@ -52,7 +52,7 @@ namespace Program.Tests
             System.Environment.SetEnvironmentVariable("MS_SERVER", null);
             // The static hooks the collaboration controller and the program keep between scenes, as a fresh run has them.
             foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher),
-                typeof(MS_Interfaces.MSClientConfiguration), typeof(MS_Client.MSBootstrap), typeof(MS_Interfaces.RoomData), typeof(JalvirelScreenFadeManager) })
+                typeof(MS_Interfaces.MSClientConfiguration), typeof(MS_Client.MSBootstrap), typeof(MS_Interfaces.RoomData), typeof(JalvirelScreenFadeManager), typeof(JalvirelSceneManager) })
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                 {
                     if (f.IsLiteral) continue;
@@ -406,6 +406,25 @@ namespace Program.Tests
             Assert.False(JalvirelSceneManager.IsLoadingScene);
         }
 
+        [Fact]
+        public void TheKeyboardTypesTheSaveNameAndTheNote()
+        {
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.5f, 1.2f); // the file name: the keyboard opens below
+            foreach (var (x, y) in new[] { (-0.0725f, 0.94f), (-0.5925f, 0.99f), (-0.3325f, 0.94f), (-0.0075f, 0.94f) }) Click(x, y); // Clear, A, B, Submit
+            Click(-0.3f, 1.1f); // Save
+            Assert.True(File.Exists(Path.Combine(DataPath, "Scene Configurations", "AB.ims")));
+
+            Menu(Tags);
+            Click(-0.3f, 1.2f); // Create Note
+            var note = Container.GetComponentInChildren<TaggerNote>();
+            Track("controller_left", -2, 1.2f, 0);
+            Click(-0.3f, 1.2f); // the note
+            foreach (var (x, y) in new[] { (0f, 1.6f), (0.0325f, 1.3f), (0.1625f, 1.35f), (0.2925f, 1.25f), (-0.1f, 1.4f) }) Click(x, y, -1.5f); // its text, H, I, Submit, Close
+            Assert.Equal("HI", note.NoteText);
+        }
+
         // ---- tools J9
 
         [Fact]
@@ -435,6 +454,24 @@ namespace Program.Tests
             Assert.Equal("0.54m", line.lengthTextMetric.text);
             Assert.True(line.endPointIndicator.activeSelf);
             Assert.False(utility.hitIndicator.activeSelf);
+        }
+
+        [Fact]
+        public void TapeMeasureSnapsToVerticesAndAPressedEndMovesAgain()
+        {
+            Menu(Utilities);
+            Click(-0.4f, 1.14f); // Snap To Vertices
+            Click(-0.4f, 1.2f); // New Measurement
+            Click(2, 1, 2, 90); // the floor, nearest its corner (10, 0, 10)
+            Click(-2, 1, 2, 90); // nearest (-10, 0, 10)
+            var line = Object.FindObjectOfType<TapeMeasureLine>();
+            Near(new Vector3(10, 0, 10), line.rend.GetPosition(0));
+            Near(new Vector3(-10, 0, 10), line.rend.GetPosition(1));
+
+            Click(-10, 1, 10, 90); // the end point: it follows the pointer again
+            Click(-2, 1, -2, 90); // nearest (-10, 0, -10)
+            Near(new Vector3(-10, 0, -10), line.rend.GetPosition(1));
+            Assert.Equal("28.28m", line.lengthTextMetric.text);
         }
 
         // ---- tools J10
@@ -469,6 +506,19 @@ namespace Program.Tests
             Click(-0.3f, 1.2f); // the cube
             SaveAndLoad();
             Assert.Equal(Color.red, Object.FindObjectOfType<ShapableObject>().GetComponent<Renderer>().sharedMaterial.color);
+        }
+
+        [Fact]
+        public void PressingAPaletteGivesTheBrushItsMaterial()
+        {
+            Menu(Materials);
+            var ui = Object.FindObjectOfType<JalvirelMaterialsPainterUI>();
+            var brush = Object.FindObjectOfType<JalvirelPaintBrushOrb>().ren;
+            Click(-0.3f, 1.3f); // palette two, blank
+            Assert.Equal(Color.white, brush.sharedMaterial.color);
+            Assert.Equal(Color.green, ui.paletteTwo.GetComponentInChildren<RawImage>().color);
+            Click(-0.4f, 1.3f); // palette one, which kept the brush's red
+            Assert.Equal(Color.red, brush.sharedMaterial.color);
         }
 
         // ---- tools J11, top J2
@@ -624,6 +674,77 @@ namespace Program.Tests
             Assert.Same(Container, Creator.ContainerGrabber.GrabbedTransform);
         }
 
+        [Fact]
+        public void OnlineTheColourBlocksShowTheRoomsColoursTheChosenOneLarger()
+        {
+            GoOnline();
+            Menu(Multiplayer);
+            var blocks = Object.FindObjectOfType<JalvirelMultiplayerWidget>().colorChoiceBlocks;
+            EngineHost.Step();
+            Assert.Equal(new Color(0.9f, 0.2f, 0.2f, 1f), blocks[0].GetComponent<Renderer>().material.color);
+            Assert.Equal(Vector3.one * 30, blocks[0].localScale);
+            Click(1.48f, 0.87f); // Next Colour
+            Assert.Equal(Vector3.one * 20, blocks[0].localScale);
+            Assert.Equal(Vector3.one * 30, blocks[1].localScale);
+        }
+
+        // ---- ms J12, top J4 (online)
+
+        [Fact]
+        public void OnlineTheGrabbedContainerIsTakenBackForTheRoomAndTheSaverKeepsItsSavesInTheRoom()
+        {
+            GoOnline();
+            StepUntil(() => Container.GetComponent<ICNetworkedContainer>() != null);
+            var shared = Container.GetComponent<ICNetworkedContainer>();
+            string id = Container.gameObject.GetUniqueId(), held = id + "\"(,\"id\")?:" + MSNetwork.LocalAvatar.UserId + "\\b"; // as the room's owners list it
+            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            peer = server.Connect(heard.Enqueue);
+            peer.Receive("{\"t\":\"hello\",\"name\":\"Ada\",\"oculus\":0}");
+            peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+            StepUntil(() => heard.Any(l => System.Text.RegularExpressions.Regex.IsMatch(l, held))); // taken for the room when it was made
+            peer.Receive("{\"t\":\"user\",\"name\":\"Bea\"}"); // reaches this program after that
+            StepUntil(() => MSNetwork.avatarList.Any(a => a.UserName == "Bea"));
+            peer.Receive("{\"t\":\"control\",\"obj\":\"" + id + "\",\"on\":true}"); // the other user takes it
+            StepUntil(() => shared.controlState == ICNetworkedObject.ControlState.Remote);
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryHandTrigger, OVRInput.Controller.LTouch, 1);
+            StepUntil(() => shared.controlState == ICNetworkedObject.ControlState.Local); // the grab takes it back
+            OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryHandTrigger, OVRInput.Controller.LTouch, 0);
+
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.3f, 1.1f); // Save, to the room
+            StepUntil(() => Creator.SaverTool.LoadFileButtonsRoot_Online.childCount == 1);
+            Click(-0.2f, 1.1f); // Back
+            Click(-0.2f, 1.2f); // Open Load
+            Click(-0.5f, 1.2f); // the room's file: loaded by everyone in the room
+            StepUntil(() => Log.Contains("Received autoload data for named save: My Scene"));
+            Assert.DoesNotContain("NullReferenceException", Log);
+        }
+
+        [Fact]
+        public void OnlineTheRoomsLoadViewSetsTheRoomsNewFileAndEndsItsAutoload()
+        {
+            GoOnline();
+            Menu(Saver);
+            Click(-0.2f, 1.2f); // Open Load: the room's view
+            Click(-0.3f, 1.1f); // Set New File: this scene
+            Click(-0.4f, 1.1f); // New File: the room's, loaded here and sent to the room as its autoload
+            StepUntil(() => Log.Contains("Received data load for"));
+            EngineHost.Step(150);
+            Menu(Saver); // the load put the tools away, the menu still showing the saver: closed,
+            Menu(Saver); // then opened again
+            Click(-0.5f, 1.1f); // Remove Auto Load
+            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            peer = server.Connect(heard.Enqueue);
+            StepUntil(() =>
+            {
+                peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+                return heard.Last(l => l.Contains("\"joined\"")).Contains("\"autoload\":null");
+            });
+            Click(-0.2f, 1.1f); // Back
+            Assert.True(Active("MainPanel"));
+        }
+
         // ---- tools J13, top J3
 
         [Fact]
@@ -650,6 +771,34 @@ namespace Program.Tests
             Assert.Equal(saved, Assert.Single(pieces).gameObject.GetUniqueId());
             Assert.Equal(Vector3.one * 0.2f, pieces[0].transform.localScale);
             Assert.Contains("successfully applied", Log);
+        }
+
+        [Fact]
+        public void ASaveIsDeletedOnceTheDialogConfirmsIt()
+        {
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.3f, 1.1f); // Save
+            Click(-0.2f, 1.1f); // Back
+            Click(-0.2f, 1.2f); // Open Load
+            Click(-0.2f, 1.2f); // the file's Delete
+            Assert.True(Active("Delete Dialog"));
+            Click(-0.35f, 1.3f); // DeleteButton
+            Assert.False(File.Exists(Path.Combine(DataPath, "Scene Configurations", "My Scene.ims")));
+            Assert.False(Active("Delete Dialog"));
+            Assert.Null(Object.FindObjectOfType<Jalvirel.Widgets.JalvirelConfigurationLoadButton>());
+        }
+
+        [Fact]
+        public void NewFileLeavesTheBlankScenesOneEmptyContainer()
+        {
+            PlaceCube();
+            Menu(Saver);
+            Click(-0.4f, 1.1f); // New File
+            EngineHost.Step(150);
+            var container = Assert.Single(Creator.ContainerManager.Containers);
+            Assert.Equal("3c4ba454-7718-4074-a5c5-dd3f2b703184", container.gameObject.GetUniqueId());
+            Assert.Empty(container.GetComponentsInChildren<ShapableObject>());
         }
 
         // ---- vr J13c
