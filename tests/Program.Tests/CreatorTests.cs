@@ -651,6 +651,20 @@ namespace Program.Tests
             Assert.Equal(w.micOffColor, w.micStatusTexture.color);
         }
 
+        [Fact]
+        public void OnlineTheFinishChosenWithTheMultiplayerToolReachesTheRoom()
+        {
+            GoOnline();
+            var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            peer = server.Connect(heard.Enqueue);
+            peer.Receive("{\"t\":\"hello\",\"name\":\"Ada\",\"oculus\":0}");
+            peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
+            Menu(Multiplayer);
+            Click(1.48f, 1.02f); // Next Body: the bodies after the first take the controller's finishes
+            Click(1.48f, 0.39f); // Next Finish
+            StepUntil(() => heard.Any(l => l.Contains("\"finish\":1")));
+        }
+
         // ---- vr J13 online: a later visitor
 
         [Fact]

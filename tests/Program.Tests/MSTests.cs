@@ -464,19 +464,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheControllerOffersFinishesAndTheOneChosenReachesTheOtherUser()
-        {
-            Start();
-            Material[] finishes = null;
-            MSNetwork.RequestAvatarFinishOptions((materials, current) => finishes = materials);
-            var peer = Join();
-            StepUntil(() => finishes != null, "the finishes");
-
-            MSNetwork.LocalAvatar.FinishIndex--;
-            Assert.Equal(finishes.Length - 1, (int)peer.Next("user", m => (int)m["user"]["finish"] != 0)["user"]["finish"]);
-        }
-
-        [Fact]
         public void TheTourMenusColourButtonOpensTheScenesPaletteAndTheColourChosenReachesTheRoom()
         {
             Start(Host.TourScene.Build, setup: boot => boot.sceneControllerPrefab = Host.TourScene.SceneController());
