@@ -149,15 +149,7 @@ namespace JalvirelCollaborative
                     foreach (var (ch, items) in waiting) DeliverChannel(des, st, ch, items);
                 }
 
-                if (des.LocalToggleCallback != null)
-                {
-                    bool local = Local(sid);
-                    if (st.told != local)
-                    {
-                        st.told = local;
-                        Safe(() => des.LocalToggleCallback(local), "control callback");
-                    }
-                }
+                TellControl(des, st);
 
                 if (des.customFloats != null && !SameFloats(des.customFloats, st.lastFloats) && (!owners.TryGetValue(sid, out int o) || o == myId))
                 {
@@ -168,6 +160,15 @@ namespace JalvirelCollaborative
             }
 
             SendOvrPackets();
+        }
+
+        /// <summary>Tells the designator's LocalToggleCallback whether this user holds it now, once for each change.</summary>
+        void TellControl(MSNetworkDesignator des, DesignatorState st)
+        {
+            bool local = Local(des.sceneId);
+            if (des.LocalToggleCallback == null || st.told == local) return;
+            st.told = local;
+            Safe(() => des.LocalToggleCallback(local), "control callback");
         }
 
         void FlushChannel(MSNetworkDesignator des, DesignatorState st, string ch)
@@ -246,6 +247,7 @@ namespace JalvirelCollaborative
                     int id = J.I(m, "id");
                     if (id == 0) owners.Remove(sid);
                     else owners[sid] = id;
+                    foreach (var des in DesignatorsOf(sid)) TellControl(des, StateOf(des));   // each change of hands, as it comes
                     break;
                 case "floats":
                     ReceiveFloats(sid, J.FloatArray(m["v"]));
