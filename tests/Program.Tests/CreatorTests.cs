@@ -155,13 +155,19 @@ namespace Program.Tests
         static void SaveAndLoad()
         {
             Track("controller_left", -0.3f, 1.2f, -0.2f);
+            SaveThenOpenLoad();
+            Click(-0.3f, 1.2f); // the file's button
+            EngineHost.Step(150);
+        }
+
+        /// <summary>Saves the configuration as "My Scene" with the saver tool, then opens its load view.</summary>
+        static void SaveThenOpenLoad()
+        {
             Menu(Saver);
             Click(-0.4f, 1.2f); // Open Save
             Click(-0.3f, 1.1f); // Save
             Click(-0.2f, 1.1f); // Back
             Click(-0.2f, 1.2f); // Open Load
-            Click(-0.3f, 1.2f); // the file's button
-            EngineHost.Step(150);
         }
 
         static T[] Recorded<T>() where T : ItemState => JalvirelSceneManager.Instance.GetSceneModifications().OfType<T>().ToArray();
@@ -790,11 +796,7 @@ namespace Program.Tests
         [Fact]
         public void ASaveIsDeletedOnceTheDialogConfirmsIt()
         {
-            Menu(Saver);
-            Click(-0.4f, 1.2f); // Open Save
-            Click(-0.3f, 1.1f); // Save
-            Click(-0.2f, 1.1f); // Back
-            Click(-0.2f, 1.2f); // Open Load
+            SaveThenOpenLoad();
             Click(-0.2f, 1.2f); // the file's Delete
             Assert.True(Active("Delete Dialog"));
             Click(-0.35f, 1.3f); // DeleteButton
