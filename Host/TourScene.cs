@@ -131,6 +131,7 @@ namespace Host
             secret.AddComponent<SecretMenu>().action = Standalone(secret, new JalvirelAction(new JalvirelAction.ToggleObject
             {
                 targetType = JalvirelAction.TargetType.SingleObject, visibilityObject = loader, toggleType = JalvirelAction.ToggleType.SetOn,
+                IsSerialized = false, // the presser's own loading screen: not a scene change, so not sent to the room
             }));
             secret.SetActive(true);
         }

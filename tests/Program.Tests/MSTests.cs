@@ -197,6 +197,7 @@ namespace Program.Tests
         sealed class Peer
         {
             public RoomServer.Client Client;
+            public JsonObject Joined;
             readonly ConcurrentQueue<JsonObject> inbox = new ConcurrentQueue<JsonObject>();
 
             public Peer(RoomServer server, string name, ulong oculus, string room)
@@ -205,7 +206,7 @@ namespace Program.Tests
                 Send(new JsonObject { ["t"] = "hello", ["name"] = name, ["oculus"] = oculus });
                 Next("welcome");
                 Send(new JsonObject { ["t"] = "join", ["room"] = room, ["scene"] = Tour });
-                Next("joined");
+                Joined = Next("joined");
             }
 
             public void Send(JsonObject m) => Client.Receive(m.ToJsonString());
@@ -945,6 +946,18 @@ namespace Program.Tests
             StepUntil(() => SceneManager.GetActiveScene().name == "JalvirelCreator", "the creator scene");
             Assert.NotNull(GameObject.Find("Creator"));
             Assert.Null(GameObject.Find("Loading"));
+        }
+
+        [Fact]
+        public void TheSecretCombinationTakesOnlyThePresserToTheCreator()
+        {
+            EngineHost.RegisterScene("JalvirelCreator", () => new GameObject("Creator"));
+            Start(Host.TourScene.Build);
+            Join(); // another visitor, who stays in the tour
+            foreach (var key in new[] { KeyCode.LeftControl, KeyCode.U, KeyCode.F1 }) EngineHost.SetKey(key, true);
+            StepUntil(() => SceneManager.GetActiveScene().name == "JalvirelCreator", "the creator scene");
+            // A visitor joining the tour now gets the room's scene changes: the presser's loading screen is none of them.
+            Assert.Empty(new Peer(server, "late", 0, "tour").Joined["scene"].AsArray());
         }
 
         // ---------------------------------------------------------------- ms J21 video tour sequence
