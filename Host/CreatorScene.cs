@@ -694,8 +694,8 @@ namespace Host
             }
             ui.saveFileNameField = TypedText(ui.SavePanel.transform, "File Name", new Vector2(-200, 0), new Vector2(0, -210));
             ui.saveFileNameField.text = "My Scene";
-            ui.loadFileButtonsRoot = Rect(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
-            ui.loadFileButtonsRoot_Online = Rect(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
+            ui.loadFileButtonsRoot = FileRows(ui.ButtonViewPanel_Offline.transform, "Load Buttons");
+            ui.loadFileButtonsRoot_Online = FileRows(ui.ButtonViewPanel_Online.transform, "Load Buttons Online");
             ui.loadFileButtonsRoot_Online.localPosition = new Vector3(-200, 0, 0); // beside the local files' list, shown with it
             w.saverUI = uiGo;
             w.saveFileNameField = ui.saveFileNameField;
@@ -723,6 +723,15 @@ namespace Host
             w.LoadFileButtonPrefab = LoadFileButtonPrefab("Load File Button", false);
             w.LoadFileButtonPrefab_Online = LoadFileButtonPrefab("Load File Button Online", true);
             return root;
+        }
+
+        /// <summary>A load list: one file a row, from 60 above the panel's middle down (four rows above its Back and New File).</summary>
+        static RectTransform FileRows(Transform parent, string name)
+        {
+            var rows = Rect(parent, name);
+            rows.sizeDelta = new Vector2(60, 160);
+            rows.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(60, 40);
+            return rows;
         }
 
         /// <summary>A saved file's button: its name, pressed to load it, and its Delete; online, the room's file.</summary>

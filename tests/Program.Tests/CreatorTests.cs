@@ -156,7 +156,7 @@ namespace Program.Tests
         {
             Track("controller_left", -0.3f, 1.2f, -0.2f);
             SaveThenOpenLoad();
-            Click(-0.3f, 1.2f); // the file's button
+            Click(-0.3f, 1.26f); // the file's button (the first row)
             EngineHost.Step(150);
         }
 
@@ -736,7 +736,7 @@ namespace Program.Tests
             StepUntil(() => Creator.SaverTool.LoadFileButtonsRoot_Online.childCount == 1);
             Click(-0.2f, 1.1f); // Back
             Click(-0.2f, 1.2f); // Open Load
-            Click(-0.5f, 1.2f); // the room's file: loaded by everyone in the room
+            Click(-0.5f, 1.26f); // the room's file: loaded by everyone in the room
             StepUntil(() => Log.Contains("Received autoload data for named save: My Scene"));
             Assert.DoesNotContain("NullReferenceException", Log);
         }
@@ -784,7 +784,7 @@ namespace Program.Tests
             Click(-0.2f, 1.2f); // Open Load
             var button = Assert.Single(Object.FindObjectsOfType<Jalvirel.Widgets.JalvirelConfigurationLoadButton>());
             Assert.Equal("My Scene", button.LoadFileName.text);
-            Click(-0.3f, 1.2f); // the file's button
+            Click(-0.3f, 1.26f); // the file's button (the first row)
             EngineHost.Step(150);
 
             var pieces = Object.FindObjectsOfType<ShapableObject>();
@@ -794,10 +794,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void EachSavedFileHasItsOwnRowInTheLoadList()
+        {
+            Menu(Saver);
+            Click(-0.4f, 1.2f); // Open Save
+            Click(-0.3f, 1.1f); // Save: "My Scene"
+            Click(-0.5f, 1.2f); // the file name
+            foreach (var (x, y) in new[] { (-0.0725f, 0.94f), (-0.5925f, 0.99f), (-0.3325f, 0.94f), (-0.0075f, 0.94f) }) Click(x, y); // Clear, A, B, Submit
+            Click(-0.3f, 1.1f); // Save: "AB"
+            Click(-0.2f, 1.1f); // Back
+            Click(-0.2f, 1.2f); // Open Load
+            var rows = Creator.SaverTool.LoadFileButtonsRoot;
+            Assert.Equal(2, rows.childCount);
+            var second = rows.GetChild(1).GetComponent<Jalvirel.Widgets.JalvirelConfigurationLoadButton>().LoadFileName.text;
+            Click(-0.3f, 1.23f); // the second row's file
+            Assert.Contains("Loading saved scene configuration: " + Path.Combine(DataPath, "Scene Configurations", second + ".ims"), Log);
+        }
+
+        [Fact]
         public void ASaveIsDeletedOnceTheDialogConfirmsIt()
         {
             SaveThenOpenLoad();
-            Click(-0.2f, 1.2f); // the file's Delete
+            Click(-0.2f, 1.26f); // the file's Delete
             Assert.True(Active("Delete Dialog"));
             Click(-0.35f, 1.3f); // DeleteButton
             Assert.False(File.Exists(Path.Combine(DataPath, "Scene Configurations", "My Scene.ims")));
