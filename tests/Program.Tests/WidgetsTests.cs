@@ -755,6 +755,11 @@ namespace Program.Tests
             Assert.False(cameras[0].activeSelf);
             Click(50, 130);
             Assert.Same(textures[0], box.GetComponent<Renderer>().material.GetTexture("_MainTex"));
+            // Below it the texture list, 100 px of a 290 px grid: the wheel over it scrolls down to the second texture.
+            EngineHost.SetScroll(new Vector2(0, -10));
+            Mouse(50, 150, false);
+            Click(50, 150);
+            Assert.Same(textures[1], box.GetComponent<Renderer>().material.GetTexture("_MainTex"));
 
             // Dragging the title bar moves the window: "Light Switch" follows it.
             Mouse(50, 30, true);

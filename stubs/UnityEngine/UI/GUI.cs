@@ -1,6 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUILayoutOption): nothing is drawn. Native.Frame calls OnGUI once a
 // frame with that frame's left-mouse event; GUILayout lays controls out top to bottom in the window below its title bar, and
-// a control reacts when the left button goes down inside its rect (GUI y runs down from the top of the screen).
+// a control reacts when the left button goes down inside its rect (GUI y runs down from the top of the screen); the mouse wheel
+// scrolls the scroll view under the mouse within what was laid out in it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,6 +26,7 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
+            GUILayout.BeginFrame();
             var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
             s_MouseMove = mouse - s_Mouse;
             s_Mouse = mouse;
@@ -43,12 +45,20 @@ namespace UnityEngine
 
     public class GUILayout
     {
-        const float kTitleBarHeight = 20f, kDefaultHeight = 20f;
+        const float kTitleBarHeight = 20f, kDefaultHeight = 20f, kScrollStep = 20f;
 
         // The layout cursor (left, next top, width of the area) and the visible part, in screen coordinates; s_Right is the window content's right edge.
         static float s_Left, s_Top, s_Width, s_Right;
         static Rect s_Clip;
-        static readonly Stack<(float left, float top, float width, Rect clip)> s_ScrollViews = new Stack<(float, float, float, Rect)>();
+        static readonly Stack<(float left, float top, float width, Rect clip, Rect view, Vector2 position, int index)> s_ScrollViews =
+            new Stack<(float, float, float, Rect, Rect, Vector2, int)>();
+        // Scroll views are told apart by their order in the frame; the wheel scrolls the innermost one under the mouse once its content
+        // is laid out, and the view returns its new position the next frame.
+        static int s_ViewCount;
+        static bool s_WheelUsed;
+        static readonly Dictionary<int, Vector2> s_Scrolled = new Dictionary<int, Vector2>();
+
+        internal static void BeginFrame() => (s_ViewCount, s_WheelUsed) = (0, false);
 
         public static GUILayoutOption Width(float width) => new GUILayoutOption(GUILayoutOption.Type.fixedWidth, width);
         public static GUILayoutOption Height(float height) => new GUILayoutOption(GUILayoutOption.Type.fixedHeight, height);
@@ -101,7 +111,9 @@ namespace UnityEngine
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
         {
             var view = NextRect(kDefaultHeight, options);
-            s_ScrollViews.Push((s_Left, s_Top, s_Width, s_Clip));
+            int index = s_ViewCount++;
+            if (s_Scrolled.Remove(index, out var scrolled)) scrollPosition = scrolled;
+            s_ScrollViews.Push((s_Left, s_Top, s_Width, s_Clip, view, scrollPosition, index));
             s_Left = view.x - scrollPosition.x;
             s_Top = view.y - scrollPosition.y;
             s_Width = view.width;
@@ -109,7 +121,19 @@ namespace UnityEngine
             return scrollPosition;
         }
 
-        public static void EndScrollView() => (s_Left, s_Top, s_Width, s_Clip) = s_ScrollViews.Pop();
+        public static void EndScrollView()
+        {
+            var (left, top, width, clip, view, position, index) = s_ScrollViews.Pop();
+            float wheel = Input.mouseScrollDelta.y;   // up (away from the user) is positive: the content moves down
+            if (wheel != 0 && !s_WheelUsed && clip.Contains(GUI.s_Mouse) && view.Contains(GUI.s_Mouse))
+            {
+                float contentHeight = s_Top - (view.y - position.y);
+                position.y = Mathf.Clamp(position.y - wheel * kScrollStep, 0, Mathf.Max(0, contentHeight - view.height));
+                s_Scrolled[index] = position;
+                s_WheelUsed = true;
+            }
+            (s_Left, s_Top, s_Width, s_Clip) = (left, top, width, clip);
+        }
 
         public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) => SelectionGrid(selected, texts.Length, xCount, options);
         public static int SelectionGrid(int selected, Texture[] images, int xCount, params GUILayoutOption[] options) => SelectionGrid(selected, images.Length, xCount, options);
