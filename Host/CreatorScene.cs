@@ -706,12 +706,13 @@ namespace Host
             UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Offline.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveFile, false);
             UnityEventTools.AddBoolPersistentListener(Button(ui.SaveButtons_Online.transform, "Save", new Vector2(0, -100), null).onClick, w.SaveWithDialog, true);
             Button(ui.SavePanel.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
-            Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
+            // The load views' buttons stand beside the lists (whose rows go down as far as there are files), not under them.
+            Button(ui.LoadPanel_Offline.transform, "Back", new Vector2(200, -100), ui.ClosePanelBackToMain);
             // The room's load view: back, the room's new file set to this scene, and no more loading of a save on entering.
-            Button(ui.LoadPanel_Online.transform, "Back", new Vector2(100, -100), ui.ClosePanelBackToMain);
-            Button(ui.LoadPanel_Online.transform, "Set New File", new Vector2(0, -100), w.SetNewFile);
-            Button(ui.LoadPanel_Online.transform, "Remove Auto Load", new Vector2(-200, -100), w.RemoveAutoLoad);
-            Button(uiGo.transform, "New File", new Vector2(-100, -100), w.NewFile);
+            Button(ui.LoadPanel_Online.transform, "Back", new Vector2(200, -100), ui.ClosePanelBackToMain);
+            Button(ui.LoadPanel_Online.transform, "Set New File", new Vector2(200, -20), w.SetNewFile);
+            Button(ui.LoadPanel_Online.transform, "Remove Auto Load", new Vector2(200, 20), w.RemoveAutoLoad);
+            Button(uiGo.transform, "New File", new Vector2(200, -60), w.NewFile);
 
             // The delete confirmation on the saver UI, above its buttons: its "DeleteButton" gets the file's Delete when opened.
             var dialog = Rect(uiGo.transform, "Delete Dialog").gameObject;
@@ -725,7 +726,7 @@ namespace Host
             return root;
         }
 
-        /// <summary>A load list: one file a row, from 60 above the panel's middle down (four rows above its Back and New File).</summary>
+        /// <summary>A load list: one file a row, from 60 above the panel's middle down.</summary>
         static RectTransform FileRows(Transform parent, string name)
         {
             var rows = Rect(parent, name);

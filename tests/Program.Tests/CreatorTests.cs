@@ -747,13 +747,13 @@ namespace Program.Tests
             GoOnline();
             Menu(Saver);
             Click(-0.2f, 1.2f); // Open Load: the room's view
-            Click(-0.3f, 1.1f); // Set New File: this scene
-            Click(-0.4f, 1.1f); // New File: the room's, loaded here and sent to the room as its autoload
+            Click(-0.1f, 1.18f); // Set New File: this scene
+            Click(-0.1f, 1.14f); // New File: the room's, loaded here and sent to the room as its autoload
             StepUntil(() => Log.Contains("Received data load for"));
             EngineHost.Step(150);
             Menu(Saver); // the load put the tools away, the menu still showing the saver: closed,
             Menu(Saver); // then opened again
-            Click(-0.5f, 1.1f); // Remove Auto Load
+            Click(-0.1f, 1.22f); // Remove Auto Load
             var heard = new System.Collections.Concurrent.ConcurrentQueue<string>();
             peer = server.Connect(heard.Enqueue);
             StepUntil(() =>
@@ -761,7 +761,7 @@ namespace Program.Tests
                 peer.Receive("{\"t\":\"join\",\"room\":\"creator\",\"scene\":\"" + CreatorScene.Name + "\"}");
                 return heard.Last(l => l.Contains("\"joined\"")).Contains("\"autoload\":null");
             });
-            Click(-0.2f, 1.1f); // Back
+            Click(-0.1f, 1.1f); // Back
             Assert.True(Active("MainPanel"));
         }
 
@@ -801,14 +801,19 @@ namespace Program.Tests
             Click(-0.3f, 1.1f); // Save: "My Scene"
             Click(-0.5f, 1.2f); // the file name
             foreach (var (x, y) in new[] { (-0.0725f, 0.94f), (-0.5925f, 0.99f), (-0.3325f, 0.94f), (-0.0075f, 0.94f) }) Click(x, y); // Clear, A, B, Submit
-            Click(-0.3f, 1.1f); // Save: "AB"
+            foreach (var name in new[] { "C", "D", "E", "F" }) // more saves, as files in the folder
+                File.Copy(Path.Combine(DataPath, "Scene Configurations", "My Scene.ims"), Path.Combine(DataPath, "Scene Configurations", name + ".ims"));
+            Click(-0.3f, 1.1f); // Save: "AB", the list made again
             Click(-0.2f, 1.1f); // Back
             Click(-0.2f, 1.2f); // Open Load
             var rows = Creator.SaverTool.LoadFileButtonsRoot;
-            Assert.Equal(2, rows.childCount);
-            var second = rows.GetChild(1).GetComponent<Jalvirel.Widgets.JalvirelConfigurationLoadButton>().LoadFileName.text;
-            Click(-0.3f, 1.23f); // the second row's file
-            Assert.Contains("Loading saved scene configuration: " + Path.Combine(DataPath, "Scene Configurations", second + ".ims"), Log);
+            Assert.Equal(6, rows.childCount);
+            Click(-0.1f, 1.1f); // Back, beside the rows
+            Assert.True(Active("MainPanel"));
+            Click(-0.2f, 1.2f); // Open Load
+            var fifth = rows.GetChild(4).GetComponent<Jalvirel.Widgets.JalvirelConfigurationLoadButton>().LoadFileName.text;
+            Click(-0.3f, 1.1f); // the fifth row's file
+            Assert.Contains("Loading saved scene configuration: " + Path.Combine(DataPath, "Scene Configurations", fifth + ".ims"), Log);
         }
 
         [Fact]
@@ -828,7 +833,7 @@ namespace Program.Tests
         {
             PlaceCube();
             Menu(Saver);
-            Click(-0.4f, 1.1f); // New File
+            Click(-0.1f, 1.14f); // New File
             EngineHost.Step(150);
             var container = Assert.Single(Creator.ContainerManager.Containers);
             Assert.Equal("3c4ba454-7718-4074-a5c5-dd3f2b703184", container.gameObject.GetUniqueId());
