@@ -28,6 +28,10 @@ public class Crosshair : MonoBehaviour {
 
     Bounds combinedBounds;
 
+    // The object hovered at the end of the previous frame, so a door is only closed when a
+    // hover begins.
+    private GameObject doorHovered;
+
     public GameObject Hovered
     {
         get
@@ -88,12 +92,12 @@ public class Crosshair : MonoBehaviour {
             {
                 // Doors react to hover alone, with no click. A closed door that is not animating
                 // opens, and an open door that doesn't auto-close and isn't already closing is
-                // closed.
+                // closed. Doors that don't auto-close only react when the hover begins.
                 var bd = hovered.GetComponent<BaseDoor>();
                 if (bd != null)
                 {
-                    if (!bd.Opened && !bd.OpenAnimation) { bd.Open(); }
-                    else if (!bd.autoClose && bd.Opened && !bd.CloseAnimation) { bd.Close(); }
+                    if (!bd.Opened && !bd.OpenAnimation && (bd.autoClose || hovered != doorHovered)) { bd.Open(); }
+                    else if (!bd.autoClose && bd.Opened && !bd.CloseAnimation && hovered != doorHovered) { bd.Close(); }
                 }
             }
             if (Input.GetKeyDown(KeyCode.E) || Input.GetMouseButtonDown(0))
@@ -135,6 +139,7 @@ public class Crosshair : MonoBehaviour {
                 UnHighlight(hovered);
             }
         }
+        doorHovered = hovered;
     }
 
     void CursorHit()
