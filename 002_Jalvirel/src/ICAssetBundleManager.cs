@@ -76,13 +76,18 @@ public class ICAssetBundleManager : MonoBehaviour
             {
                 foreach (AssetBundleDetails d in a.assets)
                 {
+                    if (Enumerable.Range(0, _PlatformManifestURLs.Count).Any(i => _PlatformManifestURLs[i] == d.url && _PlatformManifestNames[i] == d.name))
+                        continue;
                     _PlatformManifestURLs.Add(d.url);
                     _PlatformManifestNames.Add(d.name);
                 }
             }
-            else if (!AssetBundleAssortments.Contains(a))
+            else
             {
-                AssetBundleAssortments.Add(a);
+                // A later response replaces the assortment of the same name.
+                int known = AssetBundleAssortments.FindIndex(x => x.name == a.name);
+                if (known >= 0) AssetBundleAssortments[known] = a;
+                else AssetBundleAssortments.Add(a);
 
                 foreach (AssetBundleDetails d in a.assets)
                 {
