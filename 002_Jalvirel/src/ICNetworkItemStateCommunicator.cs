@@ -248,7 +248,11 @@ public class ICNetworkItemStateCommunicator : MonoBehaviour
             var container = clonedObject.GetComponent<JalvirelCreatorContainer>();
             if (container != null)
             {
-                var icNetCont = clonedObject.AddComponent<ICNetworkedContainer>();
+                var icNetCont = clonedObject.GetComponent<ICNetworkedContainer>();
+                if (icNetCont == null)
+                {
+                    icNetCont = clonedObject.AddComponent<ICNetworkedContainer>();
+                }
                 icNetCont.Init();
                 icNetCont.TakeControl();
             }
@@ -268,7 +272,10 @@ public class ICNetworkItemStateCommunicator : MonoBehaviour
         else
         {
             StateContainer s = JsonReader.Deserialize<StateContainer>(definition);
-            ItemState_Cache.Add(s);
+            if (s != null)
+            {
+                ItemState_Cache.Add(s);
+            }
         }
         return null;
     }
