@@ -15,7 +15,7 @@ public class ICRoomDataClient : UnityEngine.MonoBehaviour
     {
         //Room Data connection
         rd = MS_Interfaces.RoomData.Instance;
-        // Without room data the saver handlers are still attached, but each of them dereferences
+        // Without room data the saver handlers are not attached, since each of them dereferences
         // rd.
         if(rd!=null)
         {
@@ -24,7 +24,10 @@ public class ICRoomDataClient : UnityEngine.MonoBehaviour
             //Find the saver widget for this scene load so we can register with it
         }
         else
+        {
             UnityEngine.Debug.LogWarning("Network saver: Couldn't find Room Data Instance");
+            return;
+        }
 
         // Only the first saver widget found is wired; any others in the scene stay offline.
         saver = UnityEngine.Object.FindObjectOfType<Jalvirel.Widgets.JalvirelConfigurationSaverWidget>();
@@ -63,12 +66,16 @@ public class ICRoomDataClient : UnityEngine.MonoBehaviour
     void AutoloadReceived(string savename, string data)
     {
         UnityEngine.Debug.LogWarning("Received autoload data for named save: " + savename);
-        // Assumes the saver was found at Start; if it was not, this dereferences null.
+        // Ignored when no saver was found at Start.
+        if (saver == null)
+            return;
         saver.Load(savename, data);
     }
 
     void SaveListUpdated(System.Collections.Generic.List <string> filenames)
     {
+        if (saver == null)
+            return;
         // A null list is the request to fetch names directly rather than a pushed update.
         if (filenames == null)
         {
@@ -79,7 +86,7 @@ public class ICRoomDataClient : UnityEngine.MonoBehaviour
             UnityEngine.Debug.Log("SaveListUpdated - delgate()");
 
         // The shared temporary slot used for broadcast loads is never shown as a saved file.
-        filenames.RemoveAll(s => s == "Temp~~~Configuration");
+        filenames?.RemoveAll(s => s == "Temp~~~Configuration");
         UnityEngine.Debug.LogWarning(filenames == null ? "Save list update and get save names are both null" : "Save list update count: " + filenames.Count);
         if (filenames == null)
             return;
