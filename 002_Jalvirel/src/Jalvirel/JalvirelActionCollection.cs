@@ -136,9 +136,9 @@ namespace Jalvirel {
       get {
         return actions[index];
       }
-      // The action being replaced is destroyed, even when the same instance is assigned back.
+      // The action being replaced is destroyed, unless the same instance is assigned back.
       set {
-        if ( actions[index] != null ) {
+        if ( actions[index] != null && actions[index] != value ) {
           actions[index].Destroy();
         }
         actions[index] = value;
