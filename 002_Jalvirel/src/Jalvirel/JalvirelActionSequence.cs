@@ -288,6 +288,7 @@ namespace Jalvirel
 			}
 
 			currentSequence = null;
+			isPaused = false;
 		}
 	}
 }
