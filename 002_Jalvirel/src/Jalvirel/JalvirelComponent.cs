@@ -21,11 +21,11 @@ namespace Jalvirel {
 
     protected virtual void Awake() {
 
-      // DeclaredOnly means only the most derived class's own JalvirelStart is found; an override
-      // inherited from an intermediate class is not registered.
-      MethodInfo method = GetType().GetMethod( "JalvirelStart", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly );
+      // Finds the most derived override of JalvirelStart, including one inherited from an
+      // intermediate class; the empty base implementation is not registered.
+      MethodInfo method = GetType().GetMethod( "JalvirelStart", BindingFlags.NonPublic | BindingFlags.Instance );
 
-      if ( method == null ) {
+      if ( method == null || method.DeclaringType == typeof( JalvirelComponent ) ) {
         return;
       }
 
