@@ -56,7 +56,16 @@ namespace Jalvirel
 
         void OnEnable()
         {
-            if (!gazeToClick) return;
+            if (!gazeToClick)
+            {
+                // A cursor that never clicks by gaze needs no animator.
+                if (animator != null)
+                {
+                    animator.speed = 1f;
+                    animator.SetBool("Gaze To Click", false);
+                }
+                return;
+            }
 
             float clipLength = animationClip.length;
 
