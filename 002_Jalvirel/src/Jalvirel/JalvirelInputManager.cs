@@ -104,8 +104,8 @@ namespace Jalvirel
 
     public static void PopEscapeHandler(GenericDelegate fn)
     {
-      // Always removes the top handler and ignores fn, so pushes and pops must stay balanced.
-      Instance.escapeHandlers.RemoveAt(0);
+      // Removes the topmost occurrence of fn; does nothing if Escape has already used it.
+      Instance.escapeHandlers.Remove(fn);
     }
 
     private void ProcessEscapeHandlers()
