@@ -46,16 +46,18 @@ namespace Jalvirel {
 			character = character ?? this.character;
 			camera = camera ?? this.camera;
 
+			float xSensitivity = XSensitivity;
+			float ySensitivity = YSensitivity;
 			if( DisableMouseLook ) {
-				XSensitivity = 0f;
-				YSensitivity = 0f;
+				xSensitivity = 0f;
+				ySensitivity = 0f;
 			}
 
 			// Looking only happens while the left mouse button is held.
 			bool look = Input.GetMouseButton(0);
 
-			float yRot = (look)? Input.GetAxis("Mouse X") * XSensitivity : 0;
-			float xRot = (look)? Input.GetAxis("Mouse Y") * YSensitivity : 0;
+			float yRot = (look)? Input.GetAxis("Mouse X") * xSensitivity : 0;
+			float xRot = (look)? Input.GetAxis("Mouse Y") * ySensitivity : 0;
 
 			m_CharacterTargetRot *= Quaternion.Euler (0f, yRot, 0f);
 			m_CameraTargetRot *= Quaternion.Euler (-xRot, 0f, 0f);
