@@ -93,7 +93,7 @@ namespace Jalvirel
 
 			// add a fade material to all the cameras in the scene
 			cameraFaders = new List<JalvirelCameraFader>(Camera.allCamerasCount);
-			// Only cameras that exist at this moment get a fader. Cameras that already have one
+			// Cameras that exist at this moment get a fader here. Cameras that already have one
 			// are left out of the list, so the cleanup at the end does not destroy their fader.
 			foreach (Camera camera in Camera.allCameras)
 			{
@@ -119,6 +119,7 @@ namespace Jalvirel
 		/// <param name="fadeTime">Fade time.</param>
 		public static void FadeToScene(int sceneToLoad, float fadeTime)
 		{
+			if (isFading) return;
 			type = Type.SceneChangeNum;
 			JalvirelScreenFade.sceneToLoad = sceneToLoad;
 			Fade(fadeTime);
@@ -131,6 +132,7 @@ namespace Jalvirel
 		/// <param name="fadeTime">Fade time.</param>
 		public static void FadeToScene(string sceneToLoad, float fadeTime)
 		{
+			if (isFading) return;
 			type = Type.SceneChangeName;
 			JalvirelScreenFade.sceneNameToLoad = sceneToLoad;
 			Fade(fadeTime);
@@ -143,6 +145,7 @@ namespace Jalvirel
 		/// <param name="fadeTime">Fade time.</param>
 		public static void FadeToCallback(GenericDelegate callback, float fadeTime)
 		{
+			if (isFading) return;
 			type = Type.Callback;
 			JalvirelScreenFade.callback = callback;
 			Fade(fadeTime);
@@ -217,6 +220,14 @@ namespace Jalvirel
 
 			// allow for the scene to load
 			yield return null;
+			// give the cameras of a newly loaded scene a fader as well
+			foreach (Camera camera in Camera.allCameras)
+			{
+				if (camera.gameObject.GetComponent<JalvirelCameraFader>() == null)
+				{
+					cameraFaders.Add(camera.gameObject.AddComponent<JalvirelCameraFader>());
+				}
+			}
 			// DontDestroyOnLoad keeps this coroutine running through LoadScene. This gives the new
 			// scene a short pause before fading in. For example, fadeTime 0.5 gives 0.02 + 0.005 =
 			// 0.025 s.
@@ -242,7 +253,7 @@ namespace Jalvirel
 			// destroy all the fading apparatuses
 			foreach (JalvirelCameraFader cameraFader in cameraFaders)
 			{
-				// Destroys only the faders this instance added in Awake.
+				// Destroys only the faders this instance added, in Awake and after the scene load.
 				Destroy(cameraFader);
 			}
 
