@@ -24,6 +24,7 @@ namespace Jalvirel
         static Color fadeColor = new Color(0, 0, 0, 0);
         static GenericDelegate callback = null;
         static Task FadeTask;  // Fading routine object
+        static int activeFades = 0;  // Number of fade routines currently running
 
         static public bool isFading
         {
@@ -66,7 +67,9 @@ namespace Jalvirel
 
             // Cameras that already have a fader are skipped, so one camera never draws the overlay
             // twice.
-            cameraFaders = new List<JalvirelCameraFader>(Camera.allCamerasCount);
+            activeFades++;
+            if(cameraFaders == null)
+                cameraFaders = new List<JalvirelCameraFader>(Camera.allCamerasCount);
 
             foreach(var camera in Camera.allCameras)
             {
@@ -114,6 +117,10 @@ namespace Jalvirel
                     amount = (Time.time - startTime) / fadeTime;
                 }
                 fadeColor.a = 0;
+
+            activeFades--;
+            if(activeFades > 0)
+                yield break;
 
             if(cameraFaders != null)
             {
