@@ -161,7 +161,7 @@ namespace Jalvirel {
 
 			// pick & play a random footstep sound from the array,
 			// excluding sound at index 0
-			int n = UnityEngine.Random.Range(1, m_FootstepSounds.Length);
+			int n = m_FootstepSounds.Length > 1 ? UnityEngine.Random.Range(1, m_FootstepSounds.Length) : 0;
 			m_AudioSource.clip = m_FootstepSounds[n];
 			m_AudioSource.PlayOneShot(m_AudioSource.clip);
 			// move picked sound to index 0 so it's not picked next time
