@@ -162,7 +162,7 @@ namespace Jalvirel
 			var gearVREventData = eventData.GetCustomVREventData<JalvirelGearVREventData>();
 			// Compared as integers, so the activation values must stay equal to the swipe
 			// direction values; Escape and the taps have none to match.
-			if (gearVREventData != null && (int)gearVREventData.swipeDirection == (int)activationGearVR)
+			if (activationType == ActivationType.GearVR && gearVREventData != null && (int)gearVREventData.swipeDirection == (int)activationGearVR)
 			{
 				PerformAction();
 			}
