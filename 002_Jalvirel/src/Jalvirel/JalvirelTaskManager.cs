@@ -77,6 +77,7 @@ namespace Jalvirel
         public bool Running { get; private set; } // determines if the coroutine is still running
         public bool Paused { get; set; }
         bool manuallyStopped;
+        int runId;
 
         public event GenericDelegate<bool> callback;
 
@@ -134,6 +135,7 @@ namespace Jalvirel
         public void Start()
         {
             Running = true;
+            runId++;
             JalvirelTaskManager.Instance.StartCoroutine(RunTask());
         }
         public void Stop()
@@ -164,6 +166,7 @@ namespace Jalvirel
 
         IEnumerator RunTask()
         {
+            int id = runId;
             manuallyStopped = false;
             // Waiting one frame lets the constructor, including the callback subscription in
             // Task<T>, finish before any step or completion runs.
@@ -171,7 +174,7 @@ namespace Jalvirel
             IEnumerator e = coroutine;
             // Stop only clears Running, so the coroutine exits at its next resume rather than
             // immediately.
-            while (Running)
+            while (Running && id == runId)
             {
                 // While paused, the wrapped enumerator is not advanced and the loop just waits a
                 // frame.
@@ -190,6 +193,8 @@ namespace Jalvirel
                     }
                 }
             }
+            if (id != runId)
+                yield break;
             TaskFinished(manuallyStopped);
         }
 
