@@ -54,9 +54,11 @@ namespace Jalvirel {
               break;
           }
           newTrigger.isTrigger = true;
-          // Outside play mode the old collider is kept, so the object ends up with two colliders.
+          // Outside play mode the old collider is removed immediately, so the object keeps a single collider.
           if ( Application.isPlaying ) {
             Destroy( oldTrigger );
+          } else {
+            DestroyImmediate( oldTrigger );
           }
         }
       }
