@@ -135,9 +135,11 @@ namespace Jalvirel.Serialization
         /// </summary>
         public static void RemoveDestroyedGOFromGatheredIds(GameObject go)
         {
-          // The root needs its own UniqueId here or GetComponent returns null;
+          // The root's own UniqueId, if it has one, is queued here;
           // GetComponentsInChildren below also includes the root, so its id is queued twice.
-          toBeRemovedUniqueIds.Add(go.GetComponent<UniqueId>().ToString());
+          UniqueId rootUid = go.GetComponent<UniqueId>();
+          if(rootUid != null)
+            toBeRemovedUniqueIds.Add(rootUid.ToString());
           UniqueId[] uniqueIdComponents = go.GetComponentsInChildren<UniqueId>(true);
           foreach(UniqueId uid in uniqueIdComponents)
           {
