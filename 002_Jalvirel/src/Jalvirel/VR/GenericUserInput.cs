@@ -125,11 +125,10 @@ namespace Jalvirel.VR
 
         public bool Equals(GenericUserInput other)
         {
-            if (other == null)
+            if (other == null || Mode != other.Mode)
                 return false;
 
-            // Compares by this instance's Mode only, so two inputs with different modes can still
-            // compare equal when the checked field matches.
+            // Both inputs share the same Mode here, so only the field used by that mode is compared.
             switch (Mode)
             {
                 case GenericMode.None:
