@@ -379,6 +379,10 @@ namespace Jalvirel.VR {
 		/// </summary>
 		protected override void Start()
 		{
+			if ( leftHandController != null )
+			{
+				return;
+			}
 			base.Start();
 
 			bool success = false;
@@ -469,6 +473,10 @@ namespace Jalvirel.VR {
 			}
 			if ( useSecondaryCursor )
 			{
+				if ( SecondaryCursor == null )
+				{
+					SecondaryCursor = JalvirelInputManager.CreateCursor( secondaryCursorPrefab, transform, "Vive Secondary Cursor" );
+				}
 				leftHandController.SecondaryCursor = SecondaryCursor;
 			}
 			
@@ -1025,6 +1033,10 @@ namespace Jalvirel.VR {
 		
 		private void ToggleLaserPointer( JalvirelVRControllerData controller, bool? toOn = null )
 		{
+			if ( controller.LaserPointer == null )
+			{
+				return;
+			}
 			if ( toOn == null )
 			{
 				// A null argument flips the current state. This changes the Laser component's
