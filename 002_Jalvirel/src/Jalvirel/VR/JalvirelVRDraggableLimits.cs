@@ -197,13 +197,14 @@ namespace Jalvirel.VR
             if (limitPositionToGrid)
             {
                 Vector3 posTemp = targetPosition;
-                // The local grid is anchored on the world grab position, even when targetPosition
-                // is in parent space.
-                posTemp -= PositionGridOffset + (LimitPositionUseLocalGrid ? originalPosition : Vector3.zero);
+                // The local grid is anchored on the grab position, expressed in the same space as
+                // targetPosition.
+                Vector3 gridOrigin = (useLocalAxes && target.parent != null) ? target.parent.InverseTransformPoint(originalPosition) : originalPosition;
+                posTemp -= PositionGridOffset + (LimitPositionUseLocalGrid ? gridOrigin : Vector3.zero);
                 posTemp /= PositionGridSize;
                 posTemp = new Vector3(Mathf.Round(posTemp.x), Mathf.Round(posTemp.y), Mathf.Round(posTemp.z));
                 posTemp *= PositionGridSize;
-                posTemp += PositionGridOffset + (LimitPositionUseLocalGrid ? originalPosition : Vector3.zero);
+                posTemp += PositionGridOffset + (LimitPositionUseLocalGrid ? gridOrigin : Vector3.zero);
 
 
                 targetPosition = posTemp;
@@ -264,16 +265,17 @@ namespace Jalvirel.VR
 
             // Same round-to-grid scheme as for position, applied to Euler degrees. The default
             // size of 0.1 means a step of a tenth of a degree. The local grid is anchored on the
-            // world Euler angles from the grab.
+            // Euler angles from the grab, expressed in the same space as newEulers.
             if (limitRotationToGrid)
             {
                 Vector3 rotTemp = newEulers;
 
-                rotTemp -= RotationGridOffset + (LimitRotationUseLocalGrid ? originalRotation.eulerAngles : Vector3.zero);
+                Vector3 gridEulers = ((useLocalAxes && target.parent != null) ? Quaternion.Inverse(target.parent.rotation) * originalRotation : originalRotation).eulerAngles;
+                rotTemp -= RotationGridOffset + (LimitRotationUseLocalGrid ? gridEulers : Vector3.zero);
                 rotTemp /= RotationGridSize;
                 rotTemp = new Vector3(Mathf.Round(rotTemp.x), Mathf.Round(rotTemp.y), Mathf.Round(rotTemp.z));
                 rotTemp *= RotationGridSize;
-                rotTemp += RotationGridOffset + (LimitRotationUseLocalGrid ? originalRotation.eulerAngles : Vector3.zero);
+                rotTemp += RotationGridOffset + (LimitRotationUseLocalGrid ? gridEulers : Vector3.zero);
 
                 newEulers = rotTemp;
             }
