@@ -256,7 +256,7 @@ namespace Jalvirel.VR
 
 
             // Figure out where it was before for snapping
-            JalvirelVRControllerEventData controllerData = (eventData as JalvirelEventData).GetCustomVREventData<JalvirelVRControllerEventData>();
+            JalvirelVRControllerEventData controllerData = (eventData is JalvirelEventData) ? (eventData as JalvirelEventData).GetCustomVREventData<JalvirelVRControllerEventData>() : null;
             if (controllerData != null)
             {
                 Transform controller = controllerData.Controller.Transform;
