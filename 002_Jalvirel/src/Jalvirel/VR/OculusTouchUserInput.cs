@@ -160,8 +160,7 @@ namespace Jalvirel.VR
 				case TouchButton.FrontTrigger: return OVRInput.Button.PrimaryIndexTrigger; //-< Not a button, exists only as an axis
 				case TouchButton.SideTrigger: return OVRInput.Button.PrimaryHandTrigger; //-< Not a button, exists only as an axis
 				case TouchButton.Start: return OVRInput.Button.Start;
-				// Returning None here makes getButtonState report None for ThumbRest in button
-				// mode, before its touch is ever read.
+				// ThumbRest has no button; getButtonState still reads its touch state.
 				case TouchButton.ThumbRest: return OVRInput.Button.None; // Only exists as a touch
 				case TouchButton.ThumbstickPress: return OVRInput.Button.PrimaryThumbstick;
 				default:
@@ -248,7 +247,7 @@ namespace Jalvirel.VR
 		private VirtualButton.ButtonState getButtonState(TouchButton Button)
 		{
 			var OVRButton = getButtonAsOVRButton(Button);
-			if (OVRButton == OVRInput.Button.None)
+			if (OVRButton == OVRInput.Button.None && Button != TouchButton.ThumbRest)
 			{
 				return VirtualButton.ButtonState.None;
 			}
