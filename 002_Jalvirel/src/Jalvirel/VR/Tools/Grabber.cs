@@ -279,10 +279,9 @@ namespace Jalvirel.VR.Tools
                 // sensitivity 3 moves it 0.3.
                 Vector3 deltaPosition = grabberPosition - originalGrabberPosition;
 
-                // The original is recorded as a world position but applied to localPosition. The
-                // two match only when GrabbedTransform has no parent, or its parent has an
-                // identity transform.
-                GrabbedTransform.localPosition = originalGrabbedTransformPosition + deltaPosition * PositionSensitivity;
+                // The original is recorded as a world position and applied to the world position,
+                // so a parent that is moved, rotated or scaled does not offset it.
+                GrabbedTransform.position = originalGrabbedTransformPosition + deltaPosition * PositionSensitivity;
             }
             else if (RightGrabberDown)
             {
@@ -299,7 +298,7 @@ namespace Jalvirel.VR.Tools
                 Vector3 deltaPosition = grabberPosition - originalGrabberPosition;
                 lastRightGrabberPosition = RightGrabber.position;
 
-                GrabbedTransform.localPosition = originalGrabbedTransformPosition + deltaPosition * PositionSensitivity;
+                GrabbedTransform.position = originalGrabbedTransformPosition + deltaPosition * PositionSensitivity;
             }
             else
             {
