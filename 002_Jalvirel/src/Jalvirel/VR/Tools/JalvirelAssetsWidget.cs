@@ -93,7 +93,7 @@ namespace Jalvirel.VR.Tools
         /// </summary>
         void VerifyPlatformManifest(List<AssetBundleAssortment> assortments)
         {
-            if (!SavedAssetBundleNames.Contains("Windows"))
+            if (!SavedAssetBundleNames.Any(n => n.Contains("Windows")))
             {
                 for (int i = 0; i < AssetBundleManager.PlatformManifestURLs.Count; i++)
                 {
@@ -268,9 +268,13 @@ namespace Jalvirel.VR.Tools
             using (UnityWebRequest request = UnityWebRequest.Get(url))
             {
                 yield return request.Send();
+                if (request.isError || request.responseCode >= 400)
+                {
+                    Debug.Log("Couldn't download AssetBundle: " + request.error);
+                    yield break;
+                }
 
-                // The error status is not checked, so a failed request writes whatever bytes the
-                // response held. The load below then runs even if the write failed.
+                // The load below runs even if the write failed.
                 try
                 {
                     var bytes = request.downloadHandler.data;
@@ -297,6 +301,11 @@ namespace Jalvirel.VR.Tools
             using (UnityWebRequest request = UnityWebRequest.Get(url))
             {
                 yield return request.Send();
+                if (request.isError || request.responseCode >= 400)
+                {
+                    Debug.Log("Couldn't download file: " + request.error);
+                    yield break;
+                }
 
                 try
                 {
