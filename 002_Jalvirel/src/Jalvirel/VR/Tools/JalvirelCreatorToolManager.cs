@@ -102,8 +102,8 @@ namespace Jalvirel.VR.Tools
 		        }
 		        else
 		        {
-			        // The selector is recorded as equipped even when no selector tool is assigned.
-			        equippedTool = Tool.Selector;
+			        // When the tool is not assigned, the state stays None.
+			        equippedTool = Tool.None;
 		        }
 	        }
         }
