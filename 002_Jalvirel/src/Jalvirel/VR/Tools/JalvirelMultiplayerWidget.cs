@@ -296,10 +296,11 @@ namespace Jalvirel.VR.Tools
         }
 
         /// <summary>
-        /// The indicator shows the local micStatus field, not the value passed in as on.
+        /// The indicator shows the value passed in as on, which is also stored in micStatus.
         /// </summary>
         void SetMicIndicator(bool on)
         {
+            micStatus = on;
             if (micStatus)
             {
                 micStatusTexture.color = micOnColor;
@@ -466,7 +467,7 @@ namespace Jalvirel.VR.Tools
                             Button kickButton = newEntry.transform.Find("Button Kick").GetComponent<Button>();
                             // The local user's own row gets neither a mute nor a kick button. Only
                             // an admin sees the kick button on other users' rows.
-                            if (avatar.UserId != MSNetwork.LocalAvatar.UserId)
+                            if (MSNetwork.LocalAvatar == null || avatar.UserId != MSNetwork.LocalAvatar.UserId)
                             {
                                 muteButton.onClick.AddListener(() => { MuteUser(avatar, muteButton); });
                                 if (MSNetwork.LocalAvatar != null && MSNetwork.LocalAvatar.IsAdmin)
