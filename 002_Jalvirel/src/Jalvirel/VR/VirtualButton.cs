@@ -378,6 +378,8 @@ namespace Jalvirel.VR
 			// json, as written by OnBeforeSerialize.
 			var decodedData = JsonReader.Deserialize<List<KeyValuePair<string, string>>>(serializedJson);
 
+			userInputMappings.Clear();
+
 			// Recreate each user input from its type name, then load its serialized data into it
 			foreach (var kvPair in decodedData)
 			{
@@ -397,7 +399,7 @@ namespace Jalvirel.VR
 					continue;
 				}
 				inputData.Deserialize(value);
-				// New entries are appended, so the list ends up as the existing mappings plus the
+				// New entries are appended to the cleared list, so it ends up holding only the
 				// decoded ones.
 				userInputMappings.Add(inputData);
 			}
