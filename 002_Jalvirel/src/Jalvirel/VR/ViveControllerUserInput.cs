@@ -91,6 +91,9 @@ namespace Jalvirel.VR
         /// <returns></returns>
         public float GetTriggerPressValue()
         {
+            if (JalvirelVRControllerInputModule.Instance == null)
+                return 0.0f;
+
             JalvirelViveControllerData controllerData = ControllerData;
 
             if (controllerData == null || controllerData.Device == null)
@@ -383,10 +386,13 @@ namespace Jalvirel.VR
                 return other.Button == Button;
             else
             {
-                // For two gestures, equality compares only their target position or their
+                // For two gestures of the same type, equality compares only their target position or their
                 // direction, and each side's tolerance is enough on its own. Because of this the
                 // relation is not transitive. Two TouchpadGesture inputs whose GestureType is None
                 // are never equal.
+                if (other.GestureType != GestureType)
+                    return false;
+
                 if (GestureType == TouchpadGestureType.Position)
                 {
                     float difference = Vector2.Distance(other.PressGestureData.position, PressGestureData.position);
