@@ -613,8 +613,14 @@ namespace Jalvirel.Widgets
             JalvirelDialogBox.ShowPopup("Saving the scene...\n\n(This can take several seconds)");
             // Waits one frame so the popup is drawn before the blocking serialize and write.
             yield return null;
-            SaveFile(online);
-            JalvirelDialogBox.Close();
+            try
+            {
+                SaveFile(online);
+            }
+            finally
+            {
+                JalvirelDialogBox.Close();
+            }
         }
 
         /// <summary>
@@ -904,6 +910,7 @@ namespace Jalvirel.Widgets
                     if (!File.Exists(fullPath))
                     {
                         UnityEngine.Debug.LogError("Can't load the saved configuration - the save file wasn't found at " + fullPath);
+                        isLoading = false;
                         return;
                     }
 
