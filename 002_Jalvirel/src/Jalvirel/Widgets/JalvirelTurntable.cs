@@ -167,7 +167,7 @@ namespace Jalvirel.Widgets {
         void Update() {
             if (Input.GetKeyDown(KeyCode.Space)) { ToggleTurntable(); }
 
-            if (isActivated) {
+            if (isActivated && inputMode != InputMode.None && inputMode != InputMode.Mouse) {
                 float moveAmt = Input.GetAxis(inputAxis);
 
                 // Axis values within 0.1 of zero are ignored. Larger input takes over from
