@@ -24,14 +24,13 @@ public class LineRendererTracker : MonoBehaviour
     }
 
     // Match Local Position of the Start and End Points
-    // Changing to world space, setting the position, then setting back to local space
+    // Converting the world positions into the line's local space before setting them
     private void MatchTransform()
     {
-        // SetPosition reads world or local space depending on this flag. Turning it back off
-        // afterwards makes the stored points local, so they follow this transform from then on.
-        line.useWorldSpace = true;
-        line.SetPosition(0, startPoint.transform.position);
-        line.SetPosition(1, endPoint.transform.position);
+        // SetPosition reads world or local space depending on this flag. The points are stored
+        // in local space, so they follow this transform from then on.
         line.useWorldSpace = false;
+        line.SetPosition(0, line.transform.InverseTransformPoint(startPoint.transform.position));
+        line.SetPosition(1, line.transform.InverseTransformPoint(endPoint.transform.position));
     }
 }
