@@ -59,6 +59,10 @@ public class PasscodeEntry : MonoBehaviour {
 	public void ModifyPasscodeForRoom( string sceneName ) {
 		modifyPasscode = true;
 		this.gameObject.SetActive( true );
+		canvas = this.gameObject.GetComponentInChildren<Canvas>();
+		if( canvas!=null ) {
+			canvas.enabled = true;
+		}
 		sceneToCheck = sceneName;
 
 		if( statusText!=null ) {
