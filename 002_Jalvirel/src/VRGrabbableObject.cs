@@ -50,7 +50,7 @@ public class VRGrabbableObject : MonoBehaviour
     {
         Debug.Log("Right is Pressed: " + rightIsEntered + rightIsGrabbed);
 
-        if (rightIsEntered && !rightIsGrabbed)
+        if (rightIsEntered && !rightIsGrabbed && isActiveAndEnabled)
         {
             // The object is attached before the flag is set and the event fires, so listeners see
             // it already parented to the hand.
@@ -70,7 +70,7 @@ public class VRGrabbableObject : MonoBehaviour
     {
         Debug.Log("Left is pressed: " + leftIsEntered + leftIsGrabbed);
 
-        if (leftIsEntered && !leftIsGrabbed)
+        if (leftIsEntered && !leftIsGrabbed && isActiveAndEnabled)
         {
             attachToController(false);
             leftIsGrabbed = true;
@@ -88,8 +88,8 @@ public class VRGrabbableObject : MonoBehaviour
 
         if (rightIsGrabbed)
         {
-            // Restores the parent saved at grab time. If both hands grabbed, the second grab saved
-            // the first hand as the parent.
+            // Restores the parent saved at grab time. If both hands grabbed, the parent saved by
+            // the first grab is kept.
             this.gameObject.transform.SetParent(originalParent);
 
             rightIsGrabbed = false;
@@ -144,7 +144,8 @@ public class VRGrabbableObject : MonoBehaviour
     public void attachToController(bool isRight)
     {
         // Handling Transform
-        originalParent = this.gameObject.transform.parent;
+        if (!rightIsGrabbed && !leftIsGrabbed)
+            originalParent = this.gameObject.transform.parent;
 
         if (isRight)
             this.gameObject.transform.SetParent(Jalvirel.JalvirelInputModule<Jalvirel.VR.JalvirelVRControllerInputModule>.Instance.RightHandController.Transform);
