@@ -83,7 +83,8 @@ public class TourDispatcher : MonoBehaviour
 
 	public void ToggleCurrentRoomState()
 	{
-		controller.ToggleRoomButtonEvent();
+		if (controller != null)
+			controller.ToggleRoomButtonEvent();
 	}
 
 	private void Update()
@@ -100,7 +101,7 @@ public class TourDispatcher : MonoBehaviour
 
 		if (Input.GetKeyDown(tourPanelShortcutKey) || (controller != null && controller.GetInputButton(MSInterfaceTypes.Buttons.Auxiliary)))
 		{
-			if (!controller.UserIsAdmin() && controller.UserIsGuest())
+			if (controller != null && !controller.UserIsAdmin() && controller.UserIsGuest())
 			{
 				return;
 			}
