@@ -346,6 +346,11 @@ namespace Program.Tests
             EngineHost.Step();
             Assert.Null(SerializationUtils.FindInSceneById(ids[1]));
             Assert.Same(lamp, SerializationUtils.FindInSceneById(ids[0]));
+            var box = new GameObject("Box"); // made at run time: no id of its own
+            spare.transform.SetParent(box.transform);
+            JalvirelGameObject.Destroy(box);
+            EngineHost.Step();
+            Assert.Null(SerializationUtils.FindInSceneById(ids[2]));
         }
 
         static JalvirelAction Toggle(GameObject target, JalvirelAction.ToggleType type = JalvirelAction.ToggleType.Toggle)
@@ -421,9 +426,10 @@ namespace Program.Tests
             lampOff.ToggleVisibilityTargets.SingleObject = lamp;
             var fanOff = new JalvirelAction.ToggleObject();
             fanOff.ToggleVisibilityTargets.SingleObject = fan;
+            JalvirelActionSequence show = null;
             Make("Show", setup: go =>
             {
-                var sequence = go.AddComponent<JalvirelActionSequence>();
+                var sequence = show = go.AddComponent<JalvirelActionSequence>();
                 sequence.sequenceName = "Show";
                 sequence.loop = false;
                 sequence.playAutomatically = true;
@@ -440,6 +446,12 @@ namespace Program.Tests
             EngineHost.Step(33);
             Assert.False(fan.activeSelf);
             Assert.Contains("Jalvirel Action Sequence (Show): Finished (Was cancelled: False)", Log);
+
+            // A pause left from the last playback doesn't hold up a new one.
+            show.Pause();
+            show.Play();
+            EngineHost.Step(36);
+            Assert.True(lamp.activeSelf);
         }
 
         [Fact]

@@ -680,6 +680,8 @@ namespace Program.Tests
             Assert.Equal(new[] { "first", "second" }, calls);
             EngineHost.Step(40);
             Assert.Equal(new[] { "first", "second" }, calls);
+            Assert.False(JalvirelScreenFadeManager.isFading);
+            Assert.True(cam.GetComponent("JalvirelCameraFader") == null);
         }
 
         // ---- J9 UI sounds and 2D audio
@@ -909,6 +911,10 @@ namespace Program.Tests
             EngineHost.Step();
             Assert.InRange(player.transform.position.z, 4.5f, 5.5f);
             Assert.InRange(player.transform.position.y, 0.9f, 1.2f);
+            Set("m_FootstepSounds", new[] { step }); // a single footstep sound
+            EngineHost.SetAxis("Vertical", 1f);
+            EngineHost.Step(60);
+            Assert.DoesNotContain("IndexOutOfRange", Log);
         }
 
         [Fact]

@@ -561,6 +561,10 @@ namespace Program.Tests
             Assert.False(Active("Item Panel"));
             Click(-0.15f, 1.225f); // Get, on the second row: the catalogue's "Furniture" after "Standard"
             Assert.Equal("Furniture", Object.FindObjectOfType<AssetWidgetUIConfirmPanel>().packName.text);
+            var confirm = Object.FindObjectOfType<AssetWidgetUIConfirmPanel>().confirmButton.transform.position;
+            Click(confirm.x, confirm.y); // Confirm: no bundle host answers
+            StepUntil(() => Log.Contains("AssetBundle:chairs") || Log.Contains("Couldn't download AssetBundle"));
+            Assert.False(File.Exists(Path.Combine(DataPath, "StreamingAssets", "chairs"))); // nothing saved that would count as downloaded
             Click(-0.2f, 1.35f); // Inventory
             Assert.True(Active("Item Panel"));
             Assert.False(Active("Store Panel"));
@@ -826,6 +830,17 @@ namespace Program.Tests
             Assert.False(File.Exists(Path.Combine(DataPath, "Scene Configurations", "My Scene.ims")));
             Assert.False(Active("Delete Dialog"));
             Assert.Null(Object.FindObjectOfType<Jalvirel.Widgets.JalvirelConfigurationLoadButton>());
+        }
+
+        [Fact]
+        public void ALoadOfAFileGoneFromTheFolderEndsTheLoading()
+        {
+            SaveThenOpenLoad();
+            File.Delete(Path.Combine(DataPath, "Scene Configurations", "My Scene.ims"));
+            Click(-0.3f, 1.26f); // the file's button
+            EngineHost.Step(5);
+            Assert.Contains("the save file wasn't found", Log);
+            Assert.False(JalvirelSceneManager.IsLoadingScene);
         }
 
         [Fact]

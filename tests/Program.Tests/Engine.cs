@@ -29,6 +29,9 @@ namespace Program.Tests
             Console.SetOut(stdout);
             EngineHost.Reset();
             Directory.Delete(DataPath, true);
+            // A fade cut off with the engine leaves its static count behind; a fresh run starts with none.
+            foreach (var f in typeof(Jalvirel.JalvirelScreenFadeManager).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
         }
     }
 }

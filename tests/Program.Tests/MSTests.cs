@@ -558,6 +558,11 @@ namespace Program.Tests
 
             peer.Send(new JsonObject { ["t"] = "chan", ["obj"] = "item-sync", ["ch"] = "T0123456789abcde", ["items"] = new JsonArray(FromOtherUser(new ToggleState(lamp, true))) });
             StepUntil(() => lamp.activeSelf, "the lamp switched on through the channel");
+
+            // A custom object whose definition is blank is dropped; the states after it still apply.
+            peer.Send(new JsonObject { ["t"] = "custom", ["sid"] = "blank-1", ["def"] = "" });
+            peer.Send(new JsonObject { ["t"] = "chan", ["obj"] = "item-sync", ["ch"] = "T0123456789abcde", ["items"] = new JsonArray(FromOtherUser(new ToggleState(lamp, false))) });
+            StepUntil(() => !lamp.activeSelf, "the lamp switched off after a blank custom object");
         }
 
         // ---------------------------------------------------------------- ms J10 networked transform ownership
@@ -778,6 +783,16 @@ namespace Program.Tests
         }
 
         // ---------------------------------------------------------------- ms J15 tour panel and room toggle
+
+        [Fact]
+        public void TheTourKeyShowsThePanelWithNoControllerLoaded()
+        {
+            var panel = new GameObject("Tour Panel");
+            Make<TourDispatcher>("Tour Dispatcher", t => { t.tourPanel = panel; t.toggleableLoadSceneButtons = new TourDispatcher.ButtonToSceneMap[0]; });
+            Press(KeyCode.L);
+            EngineHost.Step(30);
+            Assert.True(panel.activeSelf);
+        }
 
         [Fact]
         public void TheTourKeyShowsAndHidesThePanelAndTheRoomToggleReachesTheRoom()

@@ -441,6 +441,32 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AHandAskedForBeforeTheModuleStartedIsSetUpOnce()
+        {
+            var (left, _) = Controllers(false);
+            var vr = EventSystemWithVR();
+            Assert.NotNull(vr.LeftHandController); // as MSBootstrap's WaitForHand or PasscodeEntry may ask first
+            EngineHost.Step(2);
+            Assert.Single(left.GetComponentsInChildren<Laser>(true));
+            Assert.Single(Object.FindObjectsOfType<Camera>(), c => c.name == "Controller UI Camera");
+        }
+
+        [Fact]
+        public void WithoutLaserVisualsOrPrimaryCursorTheModuleStartsAndYOrBDoesNoHarm()
+        {
+            Controllers(false);
+            var vr = EventSystemWithVR(false);
+            vr.usePrimaryCursor = false;
+            EngineHost.Step();
+            OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.LTouch, true);
+            EngineHost.Step();
+            OVRInput.SetButton(OVRInput.Button.Two, OVRInput.Controller.LTouch, false);
+            EngineHost.Step();
+            Assert.NotNull(vr.RightHandController.SecondaryCursor);
+            Assert.DoesNotContain("at Jalvirel.VR.JalvirelVRControllerInputModule", Log);
+        }
+
+        [Fact]
         public void ObjectsOnInvisibleLayersLetThePointerThrough()
         {
             var (_, right) = Controllers(true);
