@@ -11,7 +11,7 @@ public class AssetWidgetStoreBundlePackItem : MonoBehaviour
 	public Button aquirePack_Button;
 	public Text price_Text;
 
-	string Pname;
+	string packName;
 	string notes;
 	string amount;
 	string price;
@@ -22,7 +22,7 @@ public class AssetWidgetStoreBundlePackItem : MonoBehaviour
 	/// </summary>
 	public void Init(string name, string notes, string amount, string price, AssetWidgetUIConfirmPanel confirmPanel)
 	{
-		packName_Text.text = Pname = name;
+		packName_Text.text = packName = name;
 		this.notes = notes;
 		packAmount_Text.text = this.amount = amount;
 		this.price = price;
@@ -48,8 +48,8 @@ public class AssetWidgetStoreBundlePackItem : MonoBehaviour
 		{
 			confirmPanel.confirmButton.onClick.RemoveAllListeners();
 			// The shared confirm button is rewired to this item each time the panel opens.
-			confirmPanel.confirmButton.onClick.AddListener(() => { Purchase(Pname); });
-			confirmPanel.Init(Pname, notes, price);
+			confirmPanel.confirmButton.onClick.AddListener(() => { Purchase(packName); });
+			confirmPanel.Init(packName, notes, price);
 			confirmPanel.gameObject.SetActive(true);
 		}
 	}

@@ -40,7 +40,7 @@ public class MSNetwork
 
 	public delegate void BodiesDelegate(GameObject[] bodies, int currentIndex);
 	public delegate void ColorsDelegate(Color[] colors, int currentIndex);
-	public delegate void MaterialsDelegate(Material[] materiasl, int currentIndex);
+	public delegate void MaterialsDelegate(Material[] materials, int currentIndex);
 
 	public delegate void MicStatusDelegate(bool status);
 	#endregion
@@ -141,15 +141,15 @@ public class MSNetwork
 		if (result != null)
 		{
 			Debug.Log("Client GO received");
-			var mc = result.GetComponent<MSNetworkDesignator>();
-			if (mc == null)
+			var designator = result.GetComponent<MSNetworkDesignator>();
+			if (designator == null)
 			{
-				mc = result.AddComponent<MSNetworkDesignator>();
+				designator = result.AddComponent<MSNetworkDesignator>();
 			}
-			mc.sceneId = sceneId;
-			mc.tickRate = priority;
-			NewObjectQueue.Add(mc);
-			return mc;
+			designator.sceneId = sceneId;
+			designator.tickRate = priority;
+			NewObjectQueue.Add(designator);
+			return designator;
 		}
 		else
 		{

@@ -216,10 +216,10 @@ namespace Jalvirel.Serialization
 
 					ICAssetBundleManager manager = GameObject.FindObjectOfType<ICAssetBundleManager>();
 					if (manager != null) {
-						string urlFordgeoFile = manager.GetURLFromUniqueID(targetIds[0]);
+						string bundleUrl = manager.GetURLFromUniqueID(targetIds[0]);
 		
-						if (urlFordgeoFile != null)
-							GameObject.FindObjectOfType<JalvirelAssetsWidget>().DownloadAssetBundleWithOutSavingAndLoad(urlFordgeoFile);
+						if (bundleUrl != null)
+							GameObject.FindObjectOfType<JalvirelAssetsWidget>().DownloadAssetBundleWithOutSavingAndLoad(bundleUrl);
 					}
 					return false;
 				}
@@ -236,7 +236,7 @@ namespace Jalvirel.Serialization
 					finalPriority += creationPriority.priority;
 
 				GameObject clone;
-				clone = GameObject.Instantiate(gameObject) as GameObject;
+				clone = GameObject.Instantiate(gameObject);
 				JalvirelVRDraggableObject dragScript = clone.GetComponent<JalvirelVRDraggableObject>();
 				if (dragScript != null)
 					dragScript.IsTracked = true;
@@ -287,11 +287,11 @@ namespace Jalvirel.Serialization
 
                         // Removes the "%" and the guid after it; this works because the guid is
                         // the text that follows the last path part in the key.
-                        string lel = pair.Key.Remove(pair.Key.IndexOf("%"), pair.Value.Length + 1);
+                        string childPath = pair.Key.Remove(pair.Key.IndexOf("%"), pair.Value.Length + 1);
 
                         // Each child gets the same guid it had on the sending side, so later
                         // entries aimed at children can find them.
-                        Utils.GetChildBySiblingIndexPath(clone.transform, lel).GetComponent<UniqueId>().Setup(pair.Value);
+                        Utils.GetChildBySiblingIndexPath(clone.transform, childPath).GetComponent<UniqueId>().Setup(pair.Value);
 
 					}
 

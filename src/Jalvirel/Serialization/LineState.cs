@@ -137,10 +137,10 @@ namespace Jalvirel.Serialization
 
 				// The collider mesh is rebuilt from the same points so hit tests follow the new
 				// line.
-				TaggerMarkupLineCollider tmlc = gameObject.GetComponent<TaggerMarkupLineCollider>();
-				if(tmlc != null)
+				TaggerMarkupLineCollider markupLineCollider = gameObject.GetComponent<TaggerMarkupLineCollider>();
+				if(markupLineCollider != null)
 				{
-					tmlc.CreateMesh(vecs);
+					markupLineCollider.CreateMesh(vecs);
 
 				}
 

@@ -917,34 +917,34 @@ namespace Jalvirel.VR
         /// </summary>
         private void UpdateDragableObject(GameObject go)
         {
-            JalvirelVRDraggableLimits ivrdl = go.GetComponent<JalvirelVRDraggableLimits>();
+            JalvirelVRDraggableLimits draggableLimits = go.GetComponent<JalvirelVRDraggableLimits>();
 
-            if(ivrdl != null)
+            if(draggableLimits != null)
             {
-                ivrdl.useLocalAxes = DragManager.LimitUseLocalAxis;
-                ivrdl.limitPositionToGrid = DragManager.LimitPositionToGrid;
-                ivrdl.PositionGridSize = DragManager.LimitPositionGridSize;
-                ivrdl.LimitPositionUseLocalGrid = DragManager.LimitPositionUseLocalGrid;
+                draggableLimits.useLocalAxes = DragManager.LimitUseLocalAxis;
+                draggableLimits.limitPositionToGrid = DragManager.LimitPositionToGrid;
+                draggableLimits.PositionGridSize = DragManager.LimitPositionGridSize;
+                draggableLimits.LimitPositionUseLocalGrid = DragManager.LimitPositionUseLocalGrid;
                 // A set freeze flag locks that axis. Otherwise the axis is left free, and the same
                 // rule applies to each position and rotation axis.
-                ivrdl.XAxisMoveMode = (DragManager.LimitPositionFreezeX) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
-                ivrdl.YAxisMoveMode = (DragManager.LimitPositionFreezeY) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
-                ivrdl.ZAxisMoveMode = (DragManager.LimitPositionFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                draggableLimits.XAxisMoveMode = (DragManager.LimitPositionFreezeX) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                draggableLimits.YAxisMoveMode = (DragManager.LimitPositionFreezeY) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                draggableLimits.ZAxisMoveMode = (DragManager.LimitPositionFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
 
-                ivrdl.limitRotationToGrid = DragManager.LimitRotationToGrid;
-                ivrdl.RotationGridSize = DragManager.LimitRotationGridSize;
-                ivrdl.LimitRotationUseLocalGrid = DragManager.LimitRotationUseLocalGrid;
-                ivrdl.XAxisRotateMode = (DragManager.LimitRotationFreezeX) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
-                ivrdl.YAxisRotateMode = (DragManager.LimitRotationFreezeY) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
-                ivrdl.ZAxisRotateMode = (DragManager.LimitRotationFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                draggableLimits.limitRotationToGrid = DragManager.LimitRotationToGrid;
+                draggableLimits.RotationGridSize = DragManager.LimitRotationGridSize;
+                draggableLimits.LimitRotationUseLocalGrid = DragManager.LimitRotationUseLocalGrid;
+                draggableLimits.XAxisRotateMode = (DragManager.LimitRotationFreezeX) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                draggableLimits.YAxisRotateMode = (DragManager.LimitRotationFreezeY) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
+                draggableLimits.ZAxisRotateMode = (DragManager.LimitRotationFreezeZ) ? JalvirelVRDraggableLimits.AxisMode.Freeze : JalvirelVRDraggableLimits.AxisMode.Unlimited;
             }
 
-            JalvirelVRDraggableRaycastLimits ivrdrl = go.GetComponent<JalvirelVRDraggableRaycastLimits>();
-            if(ivrdrl != null)
+            JalvirelVRDraggableRaycastLimits raycastLimits = go.GetComponent<JalvirelVRDraggableRaycastLimits>();
+            if(raycastLimits != null)
             {
                 // Raycast placement is switched on or off to match the setting, on objects that
                 // have the component.
-                ivrdrl.enabled = DragManager.LimitPositionToRaycast;
+                raycastLimits.enabled = DragManager.LimitPositionToRaycast;
             }
 
         }

@@ -154,14 +154,14 @@ namespace Jalvirel.VR
             createAction.priority = 2; /*container priority is z alwasy higher than 1 which is reserved for just created objects*/
             // Only the first created object is used; the action is expected to return at least
             // one.
-            var nemContainer = createAction.PerformCreateAction()[0];
-            nemContainer.transform.localScale = containerToClone.transform.localScale; 
-            var creator = nemContainer.GetComponent<JalvirelCreatorContainer>();
+            var newContainer = createAction.PerformCreateAction()[0];
+            newContainer.transform.localScale = containerToClone.transform.localScale; 
+            var creator = newContainer.GetComponent<JalvirelCreatorContainer>();
             creator.ContainerNumber = newContainerNum;
             // The id is taken after creation because it is derived from the new game object.
             creator.ContainerId = SerializationUtils.GetUniqueId(creator.gameObject);
-            SerializationUtils.RecordContainerChange(nemContainer, newContainerNum);
-            nemContainer.name = "Container " + creator.ContainerNumber.ToString("0000");
+            SerializationUtils.RecordContainerChange(newContainer, newContainerNum);
+            newContainer.name = "Container " + creator.ContainerNumber.ToString("0000");
 
             Containers.Add(creator);
             // Selecting the new container clears the object selection.
@@ -177,7 +177,7 @@ namespace Jalvirel.VR
                     createAction.PrefabCollection = new GameObjectCollection {SingleObject = child.gameObject};
                     ContainerTarget.position = spawnPosition;
                     createAction.targetTransform = child;
-                    createAction.parentTransform = nemContainer.transform;
+                    createAction.parentTransform = newContainer.transform;
                     // Children of containers use priorities of 100 and up.
                     createAction.priority = 100;/*container children will have a z value over 100*/
                     var newCreation = createAction.PerformCreateAction()[0];
@@ -349,8 +349,8 @@ namespace Jalvirel.VR
         /// </summary>
         public void RefreshContainers()
         {
-            // The task runs the coroutine on its own; the variable is not used afterwards.
-            var task = new Task(FrameDelayThenRefreshContainer());
+            // The task runs the coroutine on its own.
+            new Task(FrameDelayThenRefreshContainer());
         }
 
         /// <summary>

@@ -160,12 +160,12 @@ namespace Jalvirel.VR
             }
 
             // Otherwise, we just call thedefault drag event
-            JalvirelEventData ied = eventData as JalvirelEventData;
-            if (ied == null)
+            JalvirelEventData jalvirelEventData = eventData as JalvirelEventData;
+            if (jalvirelEventData == null)
             {
                 return;
             }
-            JalvirelVRControllerEventData controllerData = ied.GetCustomVREventData<JalvirelVRControllerEventData>();
+            JalvirelVRControllerEventData controllerData = jalvirelEventData.GetCustomVREventData<JalvirelVRControllerEventData>();
             if (controllerData != null)
             {
                 // We have some VR controller data, so now we can treat this like a VR drag operation

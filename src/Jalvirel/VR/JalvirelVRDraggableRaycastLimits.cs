@@ -56,8 +56,8 @@ namespace Jalvirel.VR
             // Don't do this if the item hasn't traveled 
             if(originPosition != transform.position)
             {
-                JalvirelEventData ed = controllerData.Controller.EventData;
-                foreach (var r in ed.lastRaycastResults)
+                JalvirelEventData eventData = controllerData.Controller.EventData;
+                foreach (var r in eventData.lastRaycastResults)
                 {
                     // Skip things that are further than where we want to pull the enity to
                     // Also, check if this object is part of the hierachy of the thing we are checking against

@@ -230,31 +230,31 @@ namespace Jalvirel.VR.Tools
 				if (currentLine != null)
 				{
 					LineRenderer lr = currentLine.GetComponent<LineRenderer>();
-					Vector3 croTarPosition = drawTarget.position;
+					Vector3 targetPosition = drawTarget.position;
 					// Snapping checks the XY, XZ and YZ planes in that order, so the first match
 					// wins. Example: start (0,0,0), target (0.03,0.02,0.5). The XY distance is
 					// about 0.036, under 0.05, so x and y are reset to 0 and the line runs along
 					// z.
-					if (Mathf.Sqrt(Mathf.Pow(croTarPosition.x - startPos.x, 2) + Mathf.Pow(croTarPosition.y - startPos.y, 2)) < snapDistace)
+					if (Mathf.Sqrt(Mathf.Pow(targetPosition.x - startPos.x, 2) + Mathf.Pow(targetPosition.y - startPos.y, 2)) < snapDistace)
 					{
-						croTarPosition.x = startPos.x;
-						croTarPosition.y = startPos.y;
+						targetPosition.x = startPos.x;
+						targetPosition.y = startPos.y;
 						RightControllerUI.StraightLocked();
-					} else if (Mathf.Sqrt(Mathf.Pow(croTarPosition.x - startPos.x, 2) + Mathf.Pow(croTarPosition.z - startPos.z, 2)) < snapDistace)
+					} else if (Mathf.Sqrt(Mathf.Pow(targetPosition.x - startPos.x, 2) + Mathf.Pow(targetPosition.z - startPos.z, 2)) < snapDistace)
 					{
-						croTarPosition.x = startPos.x;
-						croTarPosition.z = startPos.z;
+						targetPosition.x = startPos.x;
+						targetPosition.z = startPos.z;
 						RightControllerUI.StraightLocked();
-					} else if (Mathf.Sqrt(Mathf.Pow(croTarPosition.y - startPos.y, 2) + Mathf.Pow(croTarPosition.z - startPos.z, 2)) < snapDistace)
+					} else if (Mathf.Sqrt(Mathf.Pow(targetPosition.y - startPos.y, 2) + Mathf.Pow(targetPosition.z - startPos.z, 2)) < snapDistace)
 					{
-						croTarPosition.y = startPos.y;
-						croTarPosition.z = startPos.z;
+						targetPosition.y = startPos.y;
+						targetPosition.z = startPos.z;
 						RightControllerUI.StraightLocked();
 					} else
 					{
 						RightControllerUI.StraightUnlocked();
 					}
-					lastPos = new Vector3(croTarPosition.x, croTarPosition.y, croTarPosition.z);
+					lastPos = new Vector3(targetPosition.x, targetPosition.y, targetPosition.z);
 					lastPos = currentLine.transform.InverseTransformPoint(lastPos);
 					// Only the end point moves. Index 0 stays at the start set on press.
 					lr.SetPosition(1, lastPos);
@@ -274,8 +274,8 @@ namespace Jalvirel.VR.Tools
 			switch (markupState)
 			{
 			case (MarkupState.Draw):
-				Vector3 croTarPosition = drawTarget.position;
-				lastPos = new Vector3(croTarPosition.x, croTarPosition.y, croTarPosition.z);
+				Vector3 targetPosition = drawTarget.position;
+				lastPos = new Vector3(targetPosition.x, targetPosition.y, targetPosition.z);
 				currentLine = CreateLine(linePrefab, new Vector3(lastPos.x, lastPos.y, lastPos.z), Quaternion.identity);
 				vertexCount = 1;
 				LineRenderer lr = currentLine.GetComponent<LineRenderer>();
@@ -293,8 +293,8 @@ namespace Jalvirel.VR.Tools
 				eraser.SetOn();
 				break;
 			case (MarkupState.Straight):
-				croTarPosition = drawTarget.position;
-				lastPos = new Vector3(croTarPosition.x, croTarPosition.y, croTarPosition.z);
+				targetPosition = drawTarget.position;
+				lastPos = new Vector3(targetPosition.x, targetPosition.y, targetPosition.z);
 				currentLine = CreateLine(linePrefab, new Vector3(lastPos.x, lastPos.y, lastPos.z), Quaternion.identity);
 				// Two positions. Update keeps overwriting the second until release.
 				vertexCount = 2;
@@ -366,8 +366,7 @@ namespace Jalvirel.VR.Tools
 			createAction.targetTransform.rotation = new Quaternion(rotation.x, rotation.y, rotation.z, rotation.w);
 
 			// Returns only the first created object.
-			GameObject newLine = createAction.PerformCreateAction()[0];
-			return newLine;
+			return createAction.PerformCreateAction()[0];
 		}
 
 		public void SetToEraser()
