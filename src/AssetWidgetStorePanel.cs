@@ -23,7 +23,7 @@ public class AssetWidgetStorePanel : MonoBehaviour
         ClearStorePanel();
 
         // Make the StandardPack Buy-able (but aquired already because it will be default)
-        GameObject StandardPackItem_GO = GameObject.Instantiate(AssetStoreBundlePackItem_Prefab, ScrollViewContentRoot, false) as GameObject;
+        GameObject StandardPackItem_GO = GameObject.Instantiate(AssetStoreBundlePackItem_Prefab, ScrollViewContentRoot, false);
         AssetWidgetStoreBundlePackItem StandardPackItem = StandardPackItem_GO.GetComponent<AssetWidgetStoreBundlePackItem>();
         // Written before Init so the standard pack always appears as acquired.
         PlayerPrefs.SetString("Standard", "Aquired");
@@ -36,7 +36,7 @@ public class AssetWidgetStorePanel : MonoBehaviour
             {
                 continue;
             }
-            GameObject bundlePackItem_GO = GameObject.Instantiate(AssetStoreBundlePackItem_Prefab, ScrollViewContentRoot, false) as GameObject;
+            GameObject bundlePackItem_GO = GameObject.Instantiate(AssetStoreBundlePackItem_Prefab, ScrollViewContentRoot, false);
             AssetWidgetStoreBundlePackItem bundlePackItem = bundlePackItem_GO.GetComponent<AssetWidgetStoreBundlePackItem>();
             // Every listed pack is shown as "GET", so no dollar sign appears.
             string Price = "GET";

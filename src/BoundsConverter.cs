@@ -82,8 +82,7 @@ public class VectorConverter : JsonFx.Json.JsonConverter
 
         } else if (type == typeof (Vector3)) {
 
-            var v3 = new Vector3 (CastFloat (values ["x"]), CastFloat (values ["y"]), CastFloat (values ["z"]));
-            return v3;
+            return new Vector3 (CastFloat (values ["x"]), CastFloat (values ["y"]), CastFloat (values ["z"]));
 
         } else if (type == typeof (Vector4)){
 

@@ -50,7 +50,7 @@ public class ICAssetBundleManager : MonoBehaviour
 
     public void RequestDetails()
     {
-        Task t = new Task(RequestAssetBundleAssortmentDetails());
+        new Task(RequestAssetBundleAssortmentDetails());
     }
 
     IEnumerator RequestAssetBundleAssortmentDetails()

@@ -225,7 +225,7 @@ public class ICNetworkItemStateCommunicator : MonoBehaviour
 
     public void RunCustomInstantiate(string id)
     {
-        Task t = new Task(FindCloneAndNetwork(id));
+        new Task(FindCloneAndNetwork(id));
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public abstract class ICNetworkedObject : MonoBehaviour
     public void TakeControl()
     {
         // Deferred so that control is requested only after the designator has registered.
-        Task tTask = new Task(TakeControlWhenNDRegistered());
+        new Task(TakeControlWhenNDRegistered());
     }
 
     protected void Start()

@@ -16,7 +16,7 @@ public class MSOVRAvatarBridge : MonoBehaviour
         // Needs a parent: its name and pose are read, and the avatar is placed at the parent's
         // pose under the root.
         Debug.Log("Instantiate and connect OVR Avatar, parent to "+transform.parent.name, transform.parent);
-        remoteAvatar = Instantiate(remoteAvatarPrefab, transform.parent.position, transform.parent.rotation) as OvrAvatarRemoteDriver;
+        remoteAvatar = Instantiate(remoteAvatarPrefab, transform.parent.position, transform.parent.rotation);
         remoteAvatar.transform.SetParent(transform.root);
         MSNetwork.ovrPacketDataReceived += ReceivePacketData;
         remoteAvatar.gameObject.SetActive(false);

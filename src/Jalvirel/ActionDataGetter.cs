@@ -202,8 +202,7 @@ namespace Jalvirel
             get {
                 // Throws KeyNotFoundException for a type not in the catalogue.
                 FieldInfo metadata = actionMetadataByType[key];
-                JalvirelBaseActionType ibat  = metadata.GetValue(action) as JalvirelBaseActionType;
-                return ibat; }
+                return metadata.GetValue(action) as JalvirelBaseActionType; }
         }
         // relies on niceNames being the same across both tables
         public JalvirelBaseActionType this[string key]

@@ -172,8 +172,7 @@ namespace Jalvirel
       var go = new GameObject(name);
       go.transform.parent = instance.transform;
 
-      var manager = go.AddComponent<T>();
-      return manager;
+      return go.AddComponent<T>();
     }
 
     private static void ShowSetupMessage()

@@ -17,7 +17,7 @@ namespace Jalvirel
             {
                 // The Task is started by its constructor here and is not kept; the wait runs as a
                 // coroutine.
-                Task deleteSelf = new Task(WaitThenDestroy(go, delay));
+                new Task(WaitThenDestroy(go, delay));
             }
             else if (go != null && go.Equals(null) == false)
             {

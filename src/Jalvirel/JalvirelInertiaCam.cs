@@ -160,7 +160,7 @@ namespace Jalvirel
 		private void Update()
 		{
 			// Caps the step at 0.1 s so a long frame cannot cause a large jump.
-			float deltaTimeInFrame = Mathf.Min(Time.deltaTime, zoomSpeedMultiplier);;
+			float deltaTimeInFrame = Mathf.Min(Time.deltaTime, zoomSpeedMultiplier);
 			bool mouseDown = Input.GetMouseButton(0);
 			float scroll = Input.GetAxis("Mouse ScrollWheel");
 			// The square root softens large scroll values but keeps their sign, e.g. -0.25 becomes

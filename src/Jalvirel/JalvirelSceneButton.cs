@@ -81,7 +81,7 @@ namespace Jalvirel
 		public override IEnumerable<JalvirelAction> GetActions()
 		{
 			// Adds this button's own actions after those of the base canvas.
-			return base.GetActions().Concat(this.actionCollection as IEnumerable<JalvirelAction>);
+			return base.GetActions().Concat(this.actionCollection);
 		}
 		protected override void Awake()
 		{

@@ -67,8 +67,7 @@ namespace Jalvirel
             var m_SystemInputModulesField = eventSystem.GetType().GetField("m_SystemInputModules", BindingFlags.NonPublic | BindingFlags.Instance);
             // This returns the event system's own list, not a copy, so the reorder edits it in
             // place before it is written back.
-            var systemInputModules = m_SystemInputModulesField.GetValue(eventSystem) as List<BaseInputModule>;
-            return systemInputModules;
+            return m_SystemInputModulesField.GetValue(eventSystem) as List<BaseInputModule>;
         }
 
         private void SetInputModules(List<BaseInputModule> inputModules)

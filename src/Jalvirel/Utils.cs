@@ -333,9 +333,9 @@ namespace Jalvirel
         {
             //Scaling isn't really applied around a pivot by default.  If you want to do it yourself, this method lets you.
             //Use this to scale a transform around a specific pivot.
-            float appliedX = (float)appliedScale.x;
-            float appliedY = (float)appliedScale.y;
-            float appliedZ = (float)appliedScale.z;
+            float appliedX = appliedScale.x;
+            float appliedY = appliedScale.y;
+            float appliedZ = appliedScale.z;
 
             // The offset from the pivot is scaled by the same factors as the object, so the pivot
             // point stays in place; for example, offset (2,0,0) scaled by 2 moves the object to
@@ -358,8 +358,7 @@ namespace Jalvirel
 
         public static Vector3 ClampVector(Vector3 vectorToClamp, float min, float max)
         {
-            Vector3 clampedVector = new Vector3(Mathf.Clamp(vectorToClamp.x, min, max), Mathf.Clamp(vectorToClamp.y, min, max), Mathf.Clamp(vectorToClamp.z, min, max));
-            return clampedVector;
+            return new Vector3(Mathf.Clamp(vectorToClamp.x, min, max), Mathf.Clamp(vectorToClamp.y, min, max), Mathf.Clamp(vectorToClamp.z, min, max));
         }
 
         public static int IndexOf<T>(this T[] array, T value)

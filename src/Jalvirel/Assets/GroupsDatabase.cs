@@ -50,8 +50,7 @@ namespace Jalvirel.Assets
         {
             // Returns the first child with an exactly equal name, so later duplicates are
             // unreachable through this method.
-            var found = children.FirstOrDefault(child => child.Name == childGroupName);
-            return found;
+            return children.FirstOrDefault(child => child.Name == childGroupName);
         }
 
         public override string ToString()

@@ -139,7 +139,7 @@ namespace Jalvirel.VR
             // that as fatal.
             try
             {
-                GameObject c = Instantiate(CursorPrefab) as GameObject;
+                GameObject c = Instantiate(CursorPrefab);
                 c.transform.SetParent(transform);
                 c.SetActive(false);
                 return c.GetComponent<Transform>();
@@ -159,7 +159,7 @@ namespace Jalvirel.VR
         {
             try
             {
-                GameObject c = Instantiate(ArcPrefab) as GameObject;
+                GameObject c = Instantiate(ArcPrefab);
                 c.transform.SetParent(transform);
                 c.SetActive(false);
                 ParabolicLaser p = c.GetComponent<ParabolicLaser>();

@@ -40,7 +40,7 @@ public class JalvirelCreatorUIContainers : MonoBehaviour {
 
         foreach (JalvirelCreatorContainer container in containers) {
             // Every refresh destroys all entries and builds new ones.
-            GameObject containerUi = (GameObject) Object.Instantiate(ContainerUIPrefab, Vector3.zero, Quaternion.identity);
+            GameObject containerUi = Object.Instantiate(ContainerUIPrefab, Vector3.zero, Quaternion.identity);
             containerUi.transform.SetParent(ContainerUIParent);
             // Each entry is moved to the front, so the last container in the list appears first.
             containerUi.transform.SetAsFirstSibling();

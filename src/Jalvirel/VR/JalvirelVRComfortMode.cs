@@ -119,11 +119,11 @@ namespace Jalvirel.VR {
 
 			Behaviour playerController = null;
 			if( JalvirelCompilerUtils.OVRPlayerControllerType != null ) {
-				playerController = ( Component )player.GetComponentInChildren(JalvirelCompilerUtils.OVRPlayerControllerType) as Behaviour;
+				playerController = player.GetComponentInChildren(JalvirelCompilerUtils.OVRPlayerControllerType) as Behaviour;
 			}
 
 			if( playerController == null && JalvirelCompilerUtils.JalvirelSimpleFPCType != null ) {
-				playerController = ( Component )player.GetComponentInChildren(JalvirelCompilerUtils.JalvirelSimpleFPCType) as Behaviour;
+				playerController = player.GetComponentInChildren(JalvirelCompilerUtils.JalvirelSimpleFPCType) as Behaviour;
 			}
 
 			if( playerController != null ) {

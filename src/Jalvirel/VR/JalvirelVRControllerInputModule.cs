@@ -597,7 +597,7 @@ namespace Jalvirel.VR {
 			var eventData = controller.EventData;
 			
 			// reset frame states on EventData
-			( (AbstractEventData)eventData ).Reset();
+			eventData.Reset();
 			eventData.delta = Vector2.zero;
 			// The position is always the screen centre, because the event camera is aimed along
 			// the controller and its centre is the pointing ray.

@@ -121,7 +121,7 @@ namespace Jalvirel.VR
             // Only one node is placed, at the max corner of the renderer bounds. Without a
             // renderer, that corner is the transform position.
             Vector3 pos = new Vector3(e.x, e.y, e.z);
-            GameObject NodeInstance = GameObject.Instantiate(VertexNodePrefab, objectBounds.center + pos, Quaternion.identity) as GameObject;
+            GameObject NodeInstance = GameObject.Instantiate(VertexNodePrefab, objectBounds.center + pos, Quaternion.identity);
             
             NodeInstance.transform.SetParent(snappingRig.transform);
 

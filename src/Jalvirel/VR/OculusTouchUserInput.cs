@@ -136,8 +136,7 @@ namespace Jalvirel.VR
 		{
 			if (trigger == TouchButton.FrontTrigger || trigger == TouchButton.SideTrigger)
 			{
-				var value = OVRInput.Get(getButtonAsAxis(trigger), getController());
-				return value;
+				return OVRInput.Get(getButtonAsAxis(trigger), getController());
 			}
 			else
 			{

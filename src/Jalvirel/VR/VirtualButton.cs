@@ -133,8 +133,7 @@ namespace Jalvirel.VR
 		[CanBeNull] // May return null if there are no input registered of that type
 		public T GetUserInputByType<T>() where T : UserInput
 		{
-			var userInput = userInputMappings.FirstOrDefault(d => d is T) as T;
-			return userInput;
+			return userInputMappings.FirstOrDefault(d => d is T) as T;
 		}
 
 		/// <summary>

@@ -376,7 +376,7 @@ namespace Jalvirel.VR
 
         public bool Equals(ViveControllerUserInput other)
         {
-            if (other as ViveControllerUserInput == null)
+            if (other == null)
                 return false;
 
             if (other.AppliesToController != AppliesToController || other.Mode != Mode)

@@ -687,7 +687,7 @@ namespace Jalvirel.Widgets
                 if (LoadFileButtonPrefab != null)
                 {
 
-                    GameObject loadButton = Instantiate(LoadFileButtonPrefab) as GameObject;
+                    GameObject loadButton = Instantiate(LoadFileButtonPrefab);
                     // If LoadFileButtonsRoot is null the button is left at the scene root.
                     loadButton.transform.SetParent(LoadFileButtonsRoot, false);
                     JalvirelConfigurationLoadButton button = loadButton.GetComponentInChildren<JalvirelConfigurationLoadButton>(true);
@@ -713,7 +713,7 @@ namespace Jalvirel.Widgets
                     if (LoadFileButtonPrefab_Online != null)
                     {
 
-                        GameObject loadButton = Instantiate(LoadFileButtonPrefab_Online) as GameObject;
+                        GameObject loadButton = Instantiate(LoadFileButtonPrefab_Online);
                         loadButton.transform.SetParent(LoadFileButtonsRoot_Online, false);
                         JalvirelConfigurationLoadButton button = loadButton.GetComponentInChildren<JalvirelConfigurationLoadButton>(true);
                         if (button == null)
