@@ -1,4 +1,4 @@
-// Area 2: actions, triggers, sequences, tasks and scene state (analysis/jobs-actions.md, core J19).
+// Actions, triggers, sequences, tasks and scene state.
 using System;
 using System.Collections.Generic;
 using System.Linq;

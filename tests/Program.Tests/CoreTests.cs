@@ -1,4 +1,4 @@
-// Area 3: core systems, input modules, canvases, dialogs, fades and cameras (core J1-J18, J20).
+// Core systems, input modules, canvases, dialogs, fades and cameras.
 using System.Collections.Generic;
 using System.Linq;
 using Jalvirel;
@@ -50,7 +50,7 @@ namespace Program.Tests
             public void OnPointerClick(PointerEventData e) => events.Add("click");
         }
 
-        // ---- J1 core systems bootstrap
+        // ---- core systems bootstrap
 
         [Fact]
         public void FirstUseOfAManagerBringsUpTheCoreSystemsOnce()
@@ -98,7 +98,7 @@ namespace Program.Tests
             Assert.DoesNotContain("Setting up the core systems", Log);
         }
 
-        // ---- J2 main camera and player
+        // ---- main camera and player
 
         [Fact]
         public void PlayerIsTheTaggedRootAndACameraChangeIsAnnounced()
@@ -146,7 +146,7 @@ namespace Program.Tests
             Assert.Equal(1, resets);
         }
 
-        // ---- J3 gaze input module
+        // ---- gaze input module
 
         static GameObject CursorPrefab(string name, bool animated)
         {
@@ -296,7 +296,7 @@ namespace Program.Tests
             Assert.All(pressed.deltas, d => Assert.InRange(d.x, -200f, -10f));
         }
 
-        // ---- J4 several input modules
+        // ---- several input modules
 
         class CountingModule : BaseInputModule
         {
@@ -324,7 +324,7 @@ namespace Program.Tests
             Assert.Contains("Previous primary input module was", Log);
         }
 
-        // ---- J5 escape handlers and scroll
+        // ---- escape handlers and scroll
 
         [Fact]
         public void EscapeRunsTheLastPushedHandlerThenQuits()
@@ -371,7 +371,7 @@ namespace Program.Tests
             Assert.Equal(0.25f, JalvirelInputManager.smoothedScrollDelta(0.5f), 3);
         }
     
-        // ---- J6 canvases
+        // ---- canvases
 
         static JalvirelMenu Menu(Vector3 position, out GameObject expanded, out CanvasGroup fade)
         {
@@ -489,7 +489,7 @@ namespace Program.Tests
             Assert.True(JalvirelAudioManager.IsPlaying(clip));
         }
 
-        // ---- J7 pop-ups
+        // ---- pop-ups
 
         static JalvirelSceneButton PopupButton(float seconds)
         {
@@ -573,7 +573,7 @@ namespace Program.Tests
             Assert.False(popup.gameObject.activeSelf);
         }
 
-        // ---- J8 dialog box, J13 fade to a scene
+        // ---- dialog box, fade to a scene
 
         static GameObject DialogPrefab()
         {
@@ -684,7 +684,7 @@ namespace Program.Tests
             Assert.True(cam.GetComponent("JalvirelCameraFader") == null);
         }
 
-        // ---- J9 UI sounds and 2D audio
+        // ---- UI sounds and 2D audio
 
         [Fact]
         public void A2DClipFadesInPlaysAndIsRemovedWhenStopped()
@@ -733,7 +733,7 @@ namespace Program.Tests
             Assert.True(JalvirelAudioManager.IsPlaying(click));
         }
 
-        // ---- J10 buttons that run actions, clicked with the mouse
+        // ---- buttons that run actions, clicked with the mouse
 
         static JalvirelUIButton OverlayButton(out GameObject canvasGo)
         {
@@ -811,7 +811,7 @@ namespace Program.Tests
             Assert.False(expanded.activeSelf);
         }
 
-        // ---- J11 orbit camera
+        // ---- orbit camera
 
         static JalvirelInertiaCam OrbitCamera(JalvirelCameraOrbitPoint point, float distance)
         {
@@ -882,7 +882,7 @@ namespace Program.Tests
             Assert.Equal(new Vector3(0, 0, -15), cam.transform.position);
         }
 
-        // ---- J12 desktop first-person walking
+        // ---- desktop first-person walking
 
         [Fact]
         public void TheFirstPersonControllerWalksForwardOnTheFloor()
@@ -948,7 +948,7 @@ namespace Program.Tests
             Assert.InRange(player.transform.position.y, 0.9f, 1.2f);
         }
 
-        // ---- J14 module loading
+        // ---- module loading
 
         [Fact]
         public void AModuleLoadedOnTheModuleManagerIsSetUpAndCanBeUnloaded()
@@ -967,7 +967,7 @@ namespace Program.Tests
             Assert.Contains("Can't delete the module", Log);
         }
 
-        // ---- J15 markup-line helpers
+        // ---- markup-line helpers
 
         [Fact]
         public void TheEraserDestroysTheMarkupLineItTouchesOnceTurnedOn()
@@ -1004,7 +1004,7 @@ namespace Program.Tests
             Assert.Equal(new[] { 0, 1, 2 }, collider.sharedMesh.triangles);
         }
 
-        // ---- J16 on-screen keyboard
+        // ---- on-screen keyboard
 
         [Fact]
         public void TheKeyboardTypesIntoItsTargetAndSubmits()
@@ -1036,7 +1036,7 @@ namespace Program.Tests
             Assert.Equal("ax", target.text);
         }
 
-        // ---- J17 parabolic arc
+        // ---- parabolic arc
 
         [Fact]
         public void TheParabolicArcRunsFromStartToEndThroughItsRaisedPoint()
@@ -1053,7 +1053,7 @@ namespace Program.Tests
             Assert.True(peak.y > 0.9f);
         }
 
-        // ---- J18 fit into a bounding box
+        // ---- fit into a bounding box
 
         [Theory]
         [InlineData(ObjectSizer.ScaleMode.FromRootPosition, 0f)]
@@ -1070,7 +1070,7 @@ namespace Program.Tests
             Assert.Equal(1f, ObjectSizer.GetTotalBounds(root).size.z, 3);
         }
 
-        // ---- J20 asset-widget group panel
+        // ---- asset-widget group panel
 
         [Fact]
         public void AGroupPanelKeepsTheGroupItWasSetUpWith()

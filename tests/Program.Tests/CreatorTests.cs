@@ -1,4 +1,4 @@
-// Area 5: the in-VR creator and its tools, driven as the host drives them: the "JalvirelCreator" scene that the host
+// The in-VR creator and its tools, driven as the host drives them: the "JalvirelCreator" scene that the host
 // registers (Host/CreatorScene.cs), frames, and the tracked right controller's pose and front trigger.
 using System.IO;
 using System.Linq;
@@ -176,7 +176,7 @@ namespace Program.Tests
 
         static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
 
-        // ---- vr J13, J13b, tools J1
+        // ---- creator start-up
 
         [Fact]
         public void CreatorBootsWithOneContainerAndTheSelectorEquipped()
@@ -238,7 +238,7 @@ namespace Program.Tests
             Assert.False(Creator.SelectorTool.ToolEquipped);
         }
 
-        // ---- tools J4, vr J13d
+        // ---- shapes tool
 
         [Fact]
         public void ShapeButtonPlacesAPieceInTheContainerAndSelectsIt()
@@ -272,7 +272,7 @@ namespace Program.Tests
             Assert.Single(Container.GetComponentsInChildren<ShapableObject>());
         }
 
-        // ---- tools J5
+        // ---- shape handles
 
         [Fact]
         public void DraggingAPositionHandleMovesTheShapeAlongItsAxis()
@@ -308,7 +308,7 @@ namespace Program.Tests
             Near(new Vector3(-0.25f, 1.2f, 0.35f), piece.transform.position); // the left face stays at -0.4
         }
 
-        // ---- tools J2 (selector)
+        // ---- selector
 
         [Fact]
         public void PressingAPieceWithTheSelectorSelectsIt()
@@ -324,7 +324,7 @@ namespace Program.Tests
             Assert.Null(Creator.SelectionManager.selectedObject);
         }
 
-        // ---- tools J7
+        // ---- lines tool
 
         [Fact]
         public void HoldingTheTriggerDrawsALineInTheContainer()
@@ -371,7 +371,7 @@ namespace Program.Tests
             Assert.Empty(Container.GetComponentsInChildren<LineRenderer>());
         }
 
-        // ---- tools J8
+        // ---- notes
 
         [Fact]
         public void NoteIsCreatedOpenedAndClosedWithItsText()
@@ -431,7 +431,7 @@ namespace Program.Tests
             Assert.Equal("HI", note.NoteText);
         }
 
-        // ---- tools J9
+        // ---- tape measure
 
         [Fact]
         public void TapeMeasureMeasuresBetweenTwoPointsOnTheFloor()
@@ -480,7 +480,7 @@ namespace Program.Tests
             Assert.Equal("28.28m", line.lengthTextMetric.text);
         }
 
-        // ---- tools J10
+        // ---- materials, undo/redo
 
         [Fact]
         public void PaintedShapeIsRestoredByOneUndoAndPaintedAgainByRedo()
@@ -527,7 +527,7 @@ namespace Program.Tests
             Assert.Equal(Color.red, brush.sharedMaterial.color);
         }
 
-        // ---- tools J11, top J2
+        // ---- assets tool
 
         [Fact]
         public void GroupButtonFiltersTheBundleItemsAndTheClickedItemIsPlacedInTheContainer()
@@ -550,7 +550,7 @@ namespace Program.Tests
             Assert.Contains(Recorded<CreateDestroyState>(), s => s.guid == chair.GetUniqueId());
         }
 
-        // ---- top J1, top J2
+        // ---- asset store tabs
 
         [Fact]
         public void StoreTabShowsTheServersPacksAndTheInventoryTabTheItems()
@@ -570,7 +570,7 @@ namespace Program.Tests
             Assert.False(Active("Store Panel"));
         }
 
-        // ---- tools J3: a component the scene author places, its Select and UnSelect wired to buttons' inspector events
+        // ---- a component the scene author places, its Select and UnSelect wired to buttons' inspector events
 
         [Fact]
         public void SelectionBoxMovesItsOutlineOntoTheSelectedObjectAndTakesItBack()
@@ -605,7 +605,7 @@ namespace Program.Tests
             Assert.Equal(Quaternion.identity, outline.rotation);
         }
 
-        // ---- top J5: placed by a scene author with its sibling set in the inspector. Only following the sibling runs: the
+        // ---- placed by a scene author with its sibling set in the inspector. Only following the sibling runs: the
         // tinting needs Setup(GameObject, Vector3), which nothing calls and an inspector event cannot (two arguments).
 
         [Fact]
@@ -625,7 +625,7 @@ namespace Program.Tests
             Assert.Equal(sibling.rotation, go.transform.rotation);
         }
 
-        // ---- tools J12 (online)
+        // ---- multiplayer tool (online)
 
         [Fact]
         public void OnlineMultiplayerToolChoosesTheBodyListsAndMutesVisitorsAndTheMicrophone()
@@ -675,7 +675,7 @@ namespace Program.Tests
             StepUntil(() => heard.Any(l => l.Contains("\"finish\":1")));
         }
 
-        // ---- vr J13 online: a later visitor
+        // ---- online: a later visitor
 
         [Fact]
         public void AVisitorJoiningLaterGetsTheRoomsContainerAndTheToolsWorkOnIt()
@@ -712,7 +712,7 @@ namespace Program.Tests
             Assert.Equal(Vector3.one * 30, blocks[1].localScale);
         }
 
-        // ---- ms J12, top J4 (online)
+        // ---- room container and saves (online)
 
         [Fact]
         public void OnlineTheGrabbedContainerIsTakenBackForTheRoomAndTheSaverKeepsItsSavesInTheRoom()
@@ -769,7 +769,7 @@ namespace Program.Tests
             Assert.True(Active("MainPanel"));
         }
 
-        // ---- tools J13, top J3
+        // ---- saver
 
         [Fact]
         public void SavedConfigurationIsListedAndLoadsBack()
@@ -855,7 +855,7 @@ namespace Program.Tests
             Assert.Empty(container.GetComponentsInChildren<ShapableObject>());
         }
 
-        // ---- vr J13c
+        // ---- container buttons
 
         [Fact]
         public void ContainerButtonsAddDuplicateAndRemoveContainers()
@@ -902,7 +902,7 @@ namespace Program.Tests
             Assert.True(only != null);
         }
 
-        // ---- vr J13e
+        // ---- drag settings
 
         [Fact]
         public void DragSettingsAreCopiedToTheNextSelectedObject()
@@ -926,7 +926,7 @@ namespace Program.Tests
             Assert.Equal(0.8f, limits.PositionGridSize, 3);
         }
 
-        // ---- vr J2, top J7
+        // ---- laser pointer
 
         [Fact]
         public void RightLaserShowsWhereItPointsAndItsToggleButtonTurnsItOff()
@@ -944,7 +944,7 @@ namespace Program.Tests
             Assert.False(laser.GetComponent<LineRenderer>().enabled);
         }
 
-        // ---- tools J6
+        // ---- container grab
 
         [Fact]
         public void LeftGripDragsTheContainerThreeTimesTheHandMotion()

@@ -1,4 +1,4 @@
-// Area 1, the shared-tour client: ms J1-J24, top J1, J21, J22. As the host does it: a bootstrap scene with MSBootstrap,
+// The shared-tour client. As the host does it: a bootstrap scene with MSBootstrap,
 // whose MSClientConfiguration loads the collaboration controller from the MS_ClassLibrary.bytes the build makes (copied
 // into the test's data path), then the tour scene. The room server runs in-process on a free port; a second user of the
 // room is a plain client of that server (Peer), speaking its protocol.
@@ -233,7 +233,7 @@ namespace Program.Tests
             return p;
         }
 
-        // ---------------------------------------------------------------- ms J1 bootstrap and loading the controller
+        // ---------------------------------------------------------------- bootstrap and loading the controller
 
         [Fact]
         public void BootstrapLoadsTheControllerFromThePluginFileAndGoesToTheSceneAfterLogin()
@@ -288,7 +288,7 @@ namespace Program.Tests
             Assert.Null(Controller);
         }
 
-        // ---------------------------------------------------------------- ms J2 input source for the controller
+        // ---------------------------------------------------------------- input source for the controller
 
         [Fact]
         public void GamepadButtonsReachTheControllerAndTheMenuButtonGoesToHudModeOnAFlatScreen()
@@ -324,7 +324,7 @@ namespace Program.Tests
             Assert.True((player.position - new Vector3(1.5f, 0, 0)).magnitude < 0.05f, player.position.ToString());
         }
 
-        // ---------------------------------------------------------------- ms J3 scene-state sync and the scene_exit hook
+        // ---------------------------------------------------------------- scene-state sync and the scene_exit hook
 
         [Fact]
         public void JalvirelSceneChangesGoToTheRoomAndTheRoomsComeBack()
@@ -382,7 +382,7 @@ namespace Program.Tests
             Assert.Contains("tour scene exit", Log);
         }
 
-        // ---------------------------------------------------------------- ms J4 fade relay and fade-then-load
+        // ---------------------------------------------------------------- fade relay and fade-then-load
 
         [Fact]
         public void TheBridgeFadesThenLoadsTheSceneAndTheRoomFollows()
@@ -399,7 +399,7 @@ namespace Program.Tests
             Assert.Equal("peer", MSNetwork.avatarList.Last().UserName);
         }
 
-        // ---------------------------------------------------------------- ms J5 networked objects
+        // ---------------------------------------------------------------- networked objects
 
         [Fact]
         public void NetworkInstantiateKeepsTheSceneIdAndTheRoomsSpawnsAppearHere()
@@ -420,7 +420,7 @@ namespace Program.Tests
             Assert.Equal(new Vector3(4, 0, 0), MSNetworkDesignator.activeDesignators.First(d => d.sceneId == "ball-2").transform.position);
         }
 
-        // ---------------------------------------------------------------- ms J6 networked lines
+        // ---------------------------------------------------------------- networked lines
 
         [Fact]
         public void LinesOfTheRoomReachTheLineListenerAndDeletesComeBackWithoutPoints()
@@ -441,7 +441,7 @@ namespace Program.Tests
             Assert.Null(got[1].points);
         }
 
-        // ---------------------------------------------------------------- ms J7 avatar selection, mic, avatar list
+        // ---------------------------------------------------------------- avatar selection, mic, avatar list
 
         [Fact]
         public void AvatarKeysAndMicChangesReachTheOtherUser()
@@ -483,7 +483,7 @@ namespace Program.Tests
             Assert.Null(GameObject.Find("Avatar Colour Palette(Clone)"));
         }
 
-        // ---------------------------------------------------------------- ms J8 Oculus avatar packets
+        // ---------------------------------------------------------------- Oculus avatar packets
 
         [Fact]
         public void LocalAvatarPacketsGoToTheRoomAndTheRoomsPacketsDriveTheRemoteAvatar()
@@ -536,7 +536,7 @@ namespace Program.Tests
             return go;
         }
 
-        // ---------------------------------------------------------------- ms J9 item states over data channels
+        // ---------------------------------------------------------------- item states over data channels
 
         [Fact]
         public void ItemStateChangesTravelOnDataChannelsAndTheRoomsChannelsAreApplied()
@@ -565,7 +565,7 @@ namespace Program.Tests
             StepUntil(() => !lamp.activeSelf, "the lamp switched off after a blank custom object");
         }
 
-        // ---------------------------------------------------------------- ms J10 networked transform ownership
+        // ---------------------------------------------------------------- networked transform ownership
 
         [Fact]
         public void ANetworkedTransformFollowsTheRoomUntilItTakesControlThenSendsItsOwn()
@@ -587,7 +587,7 @@ namespace Program.Tests
             peer.Next("floats", m => (string)m["obj"] == "box-1" && (float)m["v"][3] == 5f);
         }
 
-        // ---------------------------------------------------------------- ms J11 demo networked cube
+        // ---------------------------------------------------------------- demo networked cube
 
         [Fact]
         public void TheDemoCubeTakesControlThenSharesItsScaleAndTakesTheRoomsColour()
@@ -626,7 +626,7 @@ namespace Program.Tests
             Assert.Equal(sid, (string)peer.Next("destroyed")["sid"]);
         }
 
-        // ---------------------------------------------------------------- ms J12 room saves
+        // ---------------------------------------------------------------- room saves
 
         [Fact]
         public void SavesGoToTheRoomAndTheRoomsSaveListAndAutoloadReachTheSaver()
@@ -658,7 +658,7 @@ namespace Program.Tests
             public static List<string> Strings(JsonNode n) => n.AsArray().Select(x => (string)x).ToList();
         }
 
-        // ---------------------------------------------------------------- ms J13 asset-bundle catalogue
+        // ---------------------------------------------------------------- asset-bundle catalogue
 
         [Fact]
         public void TheCatalogueComesFromTheServerAfterLogin()
@@ -678,7 +678,7 @@ namespace Program.Tests
             Assert.Equal("lamps", bundles.GetAssetBundleNameFromUniqueID("lighting-lamps"));
         }
 
-        // ---------------------------------------------------------------- ms J14 room passcode keypad
+        // ---------------------------------------------------------------- room passcode keypad
 
         static PasscodeEntry Keypad()
         {
@@ -782,7 +782,7 @@ namespace Program.Tests
             EngineHost.Step();
         }
 
-        // ---------------------------------------------------------------- ms J15 tour panel and room toggle
+        // ---------------------------------------------------------------- tour panel and room toggle
 
         [Fact]
         public void TheTourKeyShowsThePanelWithNoControllerLoaded()
@@ -831,7 +831,7 @@ namespace Program.Tests
             StepUntil(() => !Controller.GetRoomStatus(), "the room closed");
         }
 
-        // ---------------------------------------------------------------- ms J16 laser pointer
+        // ---------------------------------------------------------------- laser pointer
 
         [Fact]
         public void TheLaserEndsWhereItsRayHitsAndARemoteLaserDrawsTheEndsItIsGiven()
@@ -849,7 +849,7 @@ namespace Program.Tests
             Assert.Equal(new Vector3(2, 2, 2), line.GetPosition(1));
         }
 
-        // ---------------------------------------------------------------- ms J17 rig selection and headset-off screen
+        // ---------------------------------------------------------------- rig selection and headset-off screen
 
         [Fact]
         public void TheRigFollowsTheDeviceThenTheDesktopSwitchAndTheHeadsetOffScreenFollowTheHeadset()
@@ -901,7 +901,7 @@ namespace Program.Tests
             Assert.True(offline.offlineCanvas.activeSelf);
         }
 
-        // ---------------------------------------------------------------- ms J18 keyboard station jumps
+        // ---------------------------------------------------------------- keyboard station jumps
 
         [Fact]
         public void StationKeysJumpThePlayerFirstToTheFourthStationThenOnAndBack()
@@ -926,7 +926,7 @@ namespace Program.Tests
             Assert.Equal(new Vector3(10, 0, 10), player.transform.position);
         }
 
-        // ---------------------------------------------------------------- ms J19 secret key combination
+        // ---------------------------------------------------------------- secret key combination
 
         [Fact]
         public void TheSecretCombinationRunsItsActionOnceASecond()
@@ -950,7 +950,7 @@ namespace Program.Tests
             Assert.True(target.activeSelf);
         }
 
-        // ---------------------------------------------------------------- ms J20 loading screen
+        // ---------------------------------------------------------------- loading screen
 
         [Fact]
         public void TheLoadingScreenReplacesTheSceneWithTheCreator()
@@ -975,7 +975,7 @@ namespace Program.Tests
             Assert.Empty(new Peer(server, "late", 0, "tour").Joined["scene"].AsArray());
         }
 
-        // ---------------------------------------------------------------- ms J21 video tour sequence
+        // ---------------------------------------------------------------- video tour sequence
 
         static JalvirelActionSequence Sequence(string name, params JalvirelAction[] actions) => Make<JalvirelActionSequence>(name, q =>
         {
@@ -1037,7 +1037,7 @@ namespace Program.Tests
             Assert.False(root.activeSelf);
         }
 
-        // ---------------------------------------------------------------- ms J22 localised text
+        // ---------------------------------------------------------------- localised text
 
         [Fact]
         public void LocalisedTextShowsTheStringOfTheLanguageAndFollowsALanguageChange()
@@ -1059,7 +1059,7 @@ namespace Program.Tests
             finally { FensaBex.Localization.Language = "English"; }
         }
 
-        // ---------------------------------------------------------------- ms J24 physics raycaster by event mask
+        // ---------------------------------------------------------------- physics raycaster by event mask
 
         [Fact]
         public void ThePointerRaycastUsesOnlyTheEventMaskAndSortsNearestFirst()
@@ -1083,7 +1083,7 @@ namespace Program.Tests
             Assert.Equal(new Vector3(0, 0, 2.5f), results[0].worldPosition);
         }
 
-        // ---------------------------------------------------------------- top J1 asset store
+        // ---------------------------------------------------------------- asset store
 
         [Fact]
         public void TheStoreListsTheServersPacksAndConfirmingOneAcquiresIt()
@@ -1129,7 +1129,7 @@ namespace Program.Tests
             Assert.False(confirm.gameObject.activeSelf);
         }
 
-        // ---------------------------------------------------------------- top J21 line helpers and the networked-line test
+        // ---------------------------------------------------------------- line helpers and the networked-line test
 
         [Fact]
         public void TheLineKeysCreateAndDeleteRoomLinesAndTheTrackerPinsItsLine()
@@ -1162,7 +1162,7 @@ namespace Program.Tests
             Assert.False(lr.useWorldSpace);
         }
 
-        // ---------------------------------------------------------------- top J22 UI button to MS button-action bridge
+        // ---------------------------------------------------------------- UI button to MS button-action bridge
 
         [Fact]
         public void AClickedBridgeButtonHidesItsMenuUntilThePanelCloses()

@@ -1,4 +1,4 @@
-// Area 4: VR input and interaction (vr J1-J12 with J1b, top J7-J10). Controllers are driven through the device state of the
+// VR input and interaction. Controllers are driven through the device state of the
 // Oculus and SteamVR stand-ins (OVRInput, SteamVR_Controller), which is static: it is cleared before and after each test.
 using System.Collections.Generic;
 using System.Linq;
@@ -131,7 +131,7 @@ namespace Program.Tests
                 OVRInput.SetAxis1D(OVRInput.Axis1D.PrimaryIndexTrigger, right ? OVRInput.Controller.RTouch : OVRInput.Controller.LTouch, value);
         }
 
-        // ---- J1 virtual buttons
+        // ---- virtual buttons
 
         static JalvirelVirtualButtonInputModule ButtonModule(VirtualButton button)
         {
@@ -316,7 +316,7 @@ namespace Program.Tests
             Assert.Contains("already has data for this controller type (GenericUserInput)", Log);
         }
 
-        // ---- J1b bindings kept as JSON
+        // ---- bindings kept as JSON
 
         [Fact]
         public void BindingsSurviveTheSerializerRoundTrip()
@@ -346,7 +346,7 @@ namespace Program.Tests
             Assert.Equal(VirtualButton.ButtonState.Pressed | VirtualButton.ButtonState.OnPress, loaded.State);
         }
 
-        // ---- J2 controller as a pointer
+        // ---- controller as a pointer
 
         [Theory]
         [InlineData(true)]
@@ -484,7 +484,7 @@ namespace Program.Tests
             Assert.Null(vr.RightHandController.HoveredObject);
         }
 
-        // ---- J3 attach to a controller
+        // ---- attach to a controller
 
         [Fact]
         public void AnObjectAttachedToTheLeftControllerFollowsIt()
@@ -513,7 +513,7 @@ namespace Program.Tests
             Assert.Contains("Cannot attach!", Log);
         }
 
-        // ---- J5 controller click-to-teleport
+        // ---- controller click-to-teleport
 
         const int FloorLayer = 8;
 
@@ -607,7 +607,7 @@ namespace Program.Tests
             Assert.Contains("The Controller Click to Teleport can't run without the JalvirelVRControllerInputModule", Log);
         }
 
-        // ---- J4 VR state and tracking-space bridge
+        // ---- VR state and tracking-space bridge
 
         [Fact]
         public void AJumpThatTurnsThePlayerTakesOffTheTrackingSpaceTurn()
@@ -634,7 +634,7 @@ namespace Program.Tests
             Assert.Equal(Quaternion.identity, Bridge.GetTrackingSpaceRotation(new GameObject("No rig")));
         }
 
-        // ---- J6 gaze click-to-teleport
+        // ---- gaze click-to-teleport
 
         static JalvirelClickToTeleportGaze GazeTeleport(out Animator arrow)
         {
@@ -742,7 +742,7 @@ namespace Program.Tests
             Assert.Equal(180f, player.eulerAngles.y, 3);
         }
 
-        // ---- J7 comfort mode
+        // ---- comfort mode
 
         static JalvirelVRComfortMode Comfort()
         {
@@ -799,7 +799,7 @@ namespace Program.Tests
             Near(new Vector3(0, 0, -0.2f), JalvirelPlayerManager.Player.transform.position);
         }
 
-        // ---- J8 drag with the controller
+        // ---- drag with the controller
 
         [Fact]
         public void ADraggedObjectKeepsItsOffsetFromTheMovingController()
@@ -836,7 +836,7 @@ namespace Program.Tests
             Assert.Equal(new[] { "begin", "end" }, heard);
         }
 
-        // ---- J10 hover flag
+        // ---- hover flag
 
         [Fact]
         public void TheHoverFlagFollowsTheControllerPointer()
@@ -853,7 +853,7 @@ namespace Program.Tests
             Assert.False(selectable.IsSelected);
         }
 
-        // ---- J11 Gear VR swipe
+        // ---- Gear VR swipe
 
         [Theory]
         [InlineData(1000f, 720f, JalvirelGearVREventData.SwipeDirection.Forward)]
@@ -893,7 +893,7 @@ namespace Program.Tests
             Assert.Equal(new[] { expected }, heard);
         }
 
-        // ---- J12 VR menu toggle and vignette fader
+        // ---- VR menu toggle and vignette fader
 
         [Fact]
         public void KeyOneTogglesTheMenuAndGazingAwayClosesIt()
@@ -959,7 +959,7 @@ namespace Program.Tests
             Assert.False(image.enabled);
         }
 
-        // ---- top J7 laser-pointer line
+        // ---- laser-pointer line
 
         [Fact]
         public void TheLaserDrawsItsLineScrollsItAndHidesItWhenOff()
@@ -988,7 +988,7 @@ namespace Program.Tests
             Assert.Equal(3, line.numPositions);
         }
 
-        // ---- top J8-J10 hand click, grab and trigger zone
+        // ---- hand click, grab and trigger zone
 
         static VirtualButton GripButton(JalvirelVRControllerInputModule vr, string name, UserInput.Controller hand)
         {
@@ -1117,7 +1117,7 @@ namespace Program.Tests
             Assert.Equal(new[] { "enter", "enter", "exit", "exit" }, heard);
         }
 
-        // ---- J9 drag limits and snapping
+        // ---- drag limits and snapping
 
         static (Transform right, GameObject box) DragScene(Vector3 boxAt, float size = 1f)
         {

@@ -1,4 +1,4 @@
-// Area 6: widgets and scene scripts (tools J14-J21, top J11-J20, J23). Each test builds the smallest scene its
+// Widgets and scene scripts. Each test builds the smallest scene its
 // job needs, as the host would, and checks the result through the program's own code.
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +48,7 @@ namespace Program.Tests
         static void AssertColor(Color expected, Color actual) =>
             Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) + Mathf.Abs(expected.a - actual.a) < 1e-4f, $"expected {expected} got {actual}");
 
-        // ---- tools J14: configurator swatches ----
+        // ---- configurator swatches ----
 
         [Fact]
         public void ConfiguratorSwatchClickAppliesItsAlternateAndMovesTheHighlight()
@@ -98,7 +98,7 @@ namespace Program.Tests
             Assert.Contains(widget.GetActions(), a => a.swapAlternatesActionData == widget.swapAlternatesAction);
         }
 
-        // ---- tools J15: colour picker ----
+        // ---- colour picker ----
 
         [Fact]
         public void ColorPickerHueClickTintsTargetAndSaturationImage()
@@ -156,7 +156,7 @@ namespace Program.Tests
             Assert.Equal(Utils.HSV2RGB(new Vector3(0.75f, 0.5f, 0.75f)), rend.sharedMaterial.color);
         }
 
-        // ---- tools J16: automatic door ----
+        // ---- automatic door ----
 
         [Fact]
         public void DoorOpensWhenThePlayerEntersAndClosesWhenTheyLeave()
@@ -227,7 +227,7 @@ namespace Program.Tests
             AssertNear(Vector3.zero, anim.transform.localPosition);
         }
 
-        // ---- tools J17: hover outline ----
+        // ---- hover outline ----
 
         [Fact]
         public void OutlineShellShowsOnlyWhileHovered()
@@ -261,7 +261,7 @@ namespace Program.Tests
             Assert.False(shell.activeSelf);
         }
 
-        // ---- tools J18: turntable ----
+        // ---- turntable ----
 
         [Fact]
         public void TurntableRaisesScalesAndSpinsThenReturns()
@@ -348,7 +348,7 @@ namespace Program.Tests
             AssertNear(Vector3.one * 1.5f, model.transform.localScale);
         }
 
-        // ---- tools J19: quality manager ----
+        // ---- quality manager ----
 
         [Theory]
         [InlineData(5f, 1, new[] { true, false, false }, new[] { false, false, true })]
@@ -432,7 +432,7 @@ namespace Program.Tests
             Assert.Contains("Lowering the quality settings because of low framerate from Ultra to Very High", Log);
         }
 
-        // ---- tools J20: connector line ----
+        // ---- connector line ----
 
         [Theory]
         [InlineData(JalvirelConnectorLine.Mode.FromThisToTarget)]
@@ -462,7 +462,7 @@ namespace Program.Tests
             Assert.Equal(Vector3.zero, lr.GetPosition(0));
         }
 
-        // ---- tools J21: named-trigger UnityEvents ----
+        // ---- named-trigger UnityEvents ----
 
         [Fact]
         public void UIColliderFiresOnlyForTheNamedCollider()
@@ -492,7 +492,7 @@ namespace Program.Tests
             EngineHost.Step();
             Assert.Equal(new[] { "enter", "exit" }, log);
         }
-        // ---- top J11: carousel and turntable menus ----
+        // ---- carousel and turntable menus ----
 
         static LerpableObject Item(string name, Vector3 at)
         {
@@ -589,7 +589,7 @@ namespace Program.Tests
             Assert.Equal(Vector3.zero, item.transform.localPosition);
         }
 
-        // ---- top J12: desktop crosshair ----
+        // ---- desktop crosshair ----
 
         [Fact]
         public void CrosshairMarksHoveredObjectAndSelectsOnE()
@@ -769,7 +769,7 @@ namespace Program.Tests
             Assert.All(lights, l => Assert.True(l.enabled));
         }
 
-        // ---- top J13: sliding doors ----
+        // ---- sliding doors ----
 
         [Fact]
         public void SlidingDoorOpensForAVisitorAndClosesByItself()
@@ -800,7 +800,7 @@ namespace Program.Tests
             AssertNear(Vector3.zero, door.transform.position);
         }
 
-        // ---- top J14: timed exhibit sequences ----
+        // ---- timed exhibit sequences ----
 
         static GameObject Tank()
         {
@@ -817,12 +817,12 @@ namespace Program.Tests
             var tank = Tank();
             var audio = Inactive("Audio");
             var labels = Active("Labels");
-            var stuff = Inactive("Bubbles");
-            var stuff2 = Inactive("Arrows");
+            var bubbles = Inactive("Bubbles");
+            var arrows = Inactive("Arrows");
             var go = Inactive("Zone");
             go.AddComponent<BoxCollider>().isTrigger = true;
             var tc = go.AddComponent<TeleportCollide>();
-            tc.tank1 = tank; tc.AudioSourceGO = audio; tc.labels = labels; tc.otherstuff = stuff; tc.otherstuff2 = stuff2;
+            tc.tank1 = tank; tc.AudioSourceGO = audio; tc.labels = labels; tc.otherstuff = bubbles; tc.otherstuff2 = arrows;
             tc.delayBetweenStartingAudioAndStartingAnimation = 1;
             tc.otherstuffstops = 2;
             tc.otherstuff2starts = 0.5f;
@@ -839,15 +839,15 @@ namespace Program.Tests
             Assert.False(tank.GetComponent<Animation>().isPlaying);
             Seconds(0.7f);
             Assert.True(tank.GetComponent<Animation>().IsPlaying("Take 001"));
-            Assert.True(stuff.activeSelf);
-            Assert.False(stuff2.activeSelf);
+            Assert.True(bubbles.activeSelf);
+            Assert.False(arrows.activeSelf);
             Seconds(0.5f);
-            Assert.True(stuff2.activeSelf);
+            Assert.True(arrows.activeSelf);
             Seconds(1f);
-            Assert.False(stuff2.activeSelf);
+            Assert.False(arrows.activeSelf);
             Seconds(0.5f);
             Assert.True(labels.activeSelf);
-            Assert.True(stuff.activeSelf);
+            Assert.True(bubbles.activeSelf);
             Assert.False(audio.activeSelf);
             Assert.False(tc.switcher);
         }
@@ -855,22 +855,22 @@ namespace Program.Tests
         [Fact]
         public void CustomExhibitSequenceTurnsItsSecondEffectOffAgain()
         {
-            var stuff2 = Inactive("Arrows");
+            var arrows = Inactive("Arrows");
             var go = Inactive("Zone");
             var tc = go.AddComponent<TeleportCollide_Custom>();
-            tc.tank1 = Tank(); tc.labels = Active("Labels"); tc.otherstuff = Inactive("Bubbles"); tc.otherstuff2 = stuff2;
+            tc.tank1 = Tank(); tc.labels = Active("Labels"); tc.otherstuff = Inactive("Bubbles"); tc.otherstuff2 = arrows;
             tc.otherstuffstops = 10;
             tc.otherstuff2starts = 1;
             tc.otherstuff2stops = 1;
             go.SetActive(true);
             tc.PlayAnimations();
             Seconds(1.5f);
-            Assert.True(stuff2.activeSelf);
+            Assert.True(arrows.activeSelf);
             Seconds(1f);
-            Assert.False(stuff2.activeSelf);
+            Assert.False(arrows.activeSelf);
         }
 
-        // ---- top J15: timed and triggered effect toggles ----
+        // ---- timed and triggered effect toggles ----
 
         [Fact]
         public void SparksFollowTheirScheduleAndPooledEffectsReturnToTheirParent()
@@ -922,7 +922,7 @@ namespace Program.Tests
             EngineHost.Step(2);
             Assert.False(sparks.activeSelf);
         }
-        // ---- top J16: continuous visual effects ----
+        // ---- continuous visual effects ----
 
         [Fact]
         public void EffectsFlickerScrollAndFaceTheCamera()
@@ -962,7 +962,7 @@ namespace Program.Tests
             AssertNear((water.transform.position - new Vector3(0, 0, -5)).normalized, water.transform.forward);
         }
 
-        // ---- top J17: animation and audio helpers ----
+        // ---- animation and audio helpers ----
 
         [Fact]
         public void MovieVolumeFollowsTheCustomRolloffCurve()
@@ -1016,7 +1016,7 @@ namespace Program.Tests
             Assert.True(narrator.GetComponent<AudioSource>().isPlaying);
         }
 
-        // ---- top J18: bloom demo scripts ----
+        // ---- bloom demo scripts ----
 
         [Fact]
         public void BloomDemoCameraOrbitsAndCubesPulseAgainstTheMainCubeColour()
@@ -1047,7 +1047,7 @@ namespace Program.Tests
             Assert.InRange(camGo.transform.position.magnitude, 14.99f, 15.1f);
         }
 
-        // ---- top J19: player modes and simple locomotion ----
+        // ---- player modes and simple locomotion ----
 
         [Fact]
         public void PlayerModesSwitchPlayersDoorsAndTourState()
@@ -1116,7 +1116,7 @@ namespace Program.Tests
             Assert.Equal(1, OVRManager.display.RecenterCount);
         }
 
-        // ---- top J20: environment toggles ----
+        // ---- environment toggles ----
 
         [Fact]
         public void SkyboxSwapsAndVisualsToggleByKey()
@@ -1156,7 +1156,7 @@ namespace Program.Tests
             Assert.All(walls, w => Assert.True(w.enabled));
         }
 
-        // ---- top J23: library and metadata types ----
+        // ---- library and metadata types ----
 
         [Fact]
         public void UnityStructsRoundTripThroughTheirJsonConverters()

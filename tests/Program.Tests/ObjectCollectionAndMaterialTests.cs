@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>The rules of the project's own types that were missing from the first commit.</summary>
-    public class GapsTests : EngineTest
+    /// <summary>GameObjectCollection's upgrade of legacy target fields, and SerializedMaterial's JSON round trip.</summary>
+    public class ObjectCollectionAndMaterialTests : EngineTest
     {
         [Fact]
         public void UpgradeMovesLegacyTargetFieldsIntoTheCollectionAndLeavesDirectSetupAlone()
