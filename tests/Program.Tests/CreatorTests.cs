@@ -52,7 +52,7 @@ namespace Program.Tests
             System.Environment.SetEnvironmentVariable("MS_SERVER", null);
             // The static hooks the collaboration controller and the program keep between scenes, as a fresh run has them.
             foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher),
-                typeof(MS_Interfaces.MSClientConfiguration), typeof(MS_Client.MSBootstrap), typeof(MS_Interfaces.RoomData), typeof(JalvirelScreenFadeManager), typeof(JalvirelSceneManager) })
+                typeof(MS_Interfaces.MSClientConfiguration), typeof(MS_Client.MSBootstrap), typeof(MS_Interfaces.RoomData), typeof(JalvirelSceneManager) })
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                 {
                     if (f.IsLiteral) continue;

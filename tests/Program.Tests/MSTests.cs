@@ -55,8 +55,7 @@ namespace Program.Tests
         /// <summary>The static hooks the controller and the program keep between scenes, as a fresh run has them.</summary>
         static void ResetStatics()
         {
-            foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher), typeof(MSClientConfiguration), typeof(MSBootstrap), typeof(RoomData),
-                typeof(JalvirelScreenFadeManager) })
+            foreach (var t in new[] { typeof(MSNetwork), typeof(MSNetworkDesignator), typeof(TourDispatcher), typeof(MSClientConfiguration), typeof(MSBootstrap), typeof(RoomData) })
                 foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     if (f.IsLiteral) continue;
