@@ -830,8 +830,7 @@ namespace Jalvirel
                                 rotationToUse *= Quaternion.Inverse(preservedTrackingSpaceRotation);
 
                                 Type fpcType = JalvirelCompilerUtils.JalvirelSimpleFPCType;
-                                // Rotation is applied only when the first-person controller type
-                                // exists. Without it, the player is moved but not rotated.
+                                // Without the first-person controller type, the transform is rotated directly.
                                 if (fpcType != null)
                                 {
                                     var simpleFpc = player.GetComponent(fpcType);
@@ -846,6 +845,10 @@ namespace Jalvirel
                                     {
                                         player.transform.rotation = rotationToUse;
                                     }
+                                }
+                                else
+                                {
+                                    player.transform.rotation = rotationToUse;
                                 }
                             }
                         }
@@ -2051,7 +2054,8 @@ namespace Jalvirel
                 }
                 else
                 {
-                    lastAffectedObjects = objectsInCollection;
+                    // Destroyed or unassigned entries are skipped, as in GetCurrentStateOfAllTargets.
+                    lastAffectedObjects = objectsInCollection.Where(go => go != null).ToList();
 
                     //Checking for whether the majority of objects in the list are currently on or off to determine what to do
                     int inactiveCount = 0, activeCount = 0;

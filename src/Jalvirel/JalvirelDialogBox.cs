@@ -118,10 +118,9 @@ namespace Jalvirel
 
 		public void btnClick(GenericCallbackHolder callback)
 		{
-			// Runs the callback before Close, so a callback that opens a new dialog has its
-			// buttons destroyed right after.
-			GenericCallbackHolder.DoCallback(callback);
+			// Closes before the callback runs, so a callback that opens a new dialog keeps it open.
 			Close();
+			GenericCallbackHolder.DoCallback(callback);
 		}
 
 		/// <summary>

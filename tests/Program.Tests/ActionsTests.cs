@@ -522,7 +522,7 @@ namespace Program.Tests
             var lamps = Enumerable.Range(0, 3).Select(i => WithId(Make("Lamp " + i, active: i < startOn))).ToList();
             var data = new JalvirelAction.ToggleObject { toggleType = type };
             data.ToggleVisibilityTargets.targetType = ObjectCollection.TargetType.List;
-            data.ToggleVisibilityTargets.Objects = lamps;
+            data.ToggleVisibilityTargets.Objects = lamps.Append(null).ToList(); // an unassigned entry is passed over
 
             new JalvirelAction(data).PerformAction();
 

@@ -663,6 +663,15 @@ namespace Program.Tests
             EngineHost.Step();
             Assert.False(dialog.activeSelf);
             Assert.Empty(dialog.GetComponentsInChildren<Button>(true));
+
+            // OK on a jump whose finished callback asks for the next jump leaves that dialog open with its buttons.
+            var move = new JalvirelAction.JumpToTarget { jumpType = JalvirelAction.JumpToTarget.JumpType.MoveCurrentPlayer, fadeBeforeJump = false, askBeforeJump = true };
+            new JalvirelAction(move).PerformAction(() => jump.PerformAction());
+            EngineHost.Step();
+            ClickOn(dialog.GetComponentsInChildren<Button>()[0].gameObject);
+            EngineHost.Step();
+            Assert.True(dialog.activeSelf);
+            Assert.Equal(2, dialog.GetComponentsInChildren<Button>().Length);
         }
 
         [Fact]

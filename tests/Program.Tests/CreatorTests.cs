@@ -501,6 +501,26 @@ namespace Program.Tests
             Assert.Equal(Color.white, renderer.sharedMaterial.color);
             Click(-1.95f, 1.2f); // Redo
             Assert.Equal(Color.red, renderer.sharedMaterial.color);
+
+            // A second piece painted, then deleted: Undo passes over it and the next Undo restores the first.
+            Track("controller_left", 0.2f, 1.2f, 0);
+            Click(MenuX(Shapes) + 0.5f, MenuY);
+            Click(0.1f, 1.2f);
+            var second = Creator.SelectionManager.selectedObject;
+            Click(MenuX(Materials) + 0.5f, MenuY);
+            Track("controller_left", -2, 1.2f, 0);
+            Click(0.2f, 1.2f); // the second piece
+            Assert.Equal(Color.red, second.GetComponent<Renderer>().sharedMaterial.color);
+            Track("controller_left", 0.2f, 1.2f, 0);
+            Click(MenuX(Shapes) + 0.5f, MenuY);
+            Click(0.3f, 0.85f); // Delete
+            EngineHost.Step();
+            Assert.True(second == null);
+            Click(MenuX(Materials) + 0.5f, MenuY);
+            Track("controller_left", -2, 1.2f, 0);
+            Click(-2.05f, 1.2f); // Undo
+            Click(-2.05f, 1.2f); // Undo
+            Assert.Equal(Color.white, renderer.sharedMaterial.color);
         }
 
         [Fact]

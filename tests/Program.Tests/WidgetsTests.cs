@@ -154,6 +154,13 @@ namespace Program.Tests
             pickerRoot.transform.localScale = new Vector3(1, 0, 1);
             widget.OnPointerDown(new PointerEventData(null) { rawPointerPress = hue, position = (Vector2)hue.transform.position });
             Assert.Equal(Utils.HSV2RGB(new Vector3(0.75f, 0.5f, 0.75f)), rend.sharedMaterial.color);
+
+            // With the default UI material, the hue tints the SV image alone, not the material every image shares.
+            pickerRoot.transform.localScale = Vector3.one;
+            svImage.material = null;
+            widget.OnPointerDown(new PointerEventData(null) { rawPointerPress = hue, position = (Vector2)hue.transform.position });
+            Assert.Equal(Utils.HSV2RGB(new Vector3(0.5f, 0.5f, 0.75f)), svImage.color);
+            Assert.Equal(Color.white, hue.GetComponent<Image>().material.color);
         }
 
         // ---- automatic door ----

@@ -76,8 +76,9 @@ public class JalvirelColorPickerWidget : JalvirelCanvas, IPointerClickHandler, I
 			currentHSV.x = 1f-fraction.y;
 			//set the background color of the saturationValuePicker to the current hue
 			saturationValuePicker.GetComponent<Image>().color = Utils.HSV2RGB(currentHSV);
-			// The material is tinted as well as the image colour so both show the new hue.
-			saturationValuePicker.GetComponent<Image>().material.color = Utils.HSV2RGB(currentHSV);
+			// An own material is tinted as well; the shared default UI material is left alone.
+			if (saturationValuePicker.GetComponent<Image>().material != saturationValuePicker.GetComponent<Image>().defaultMaterial)
+				saturationValuePicker.GetComponent<Image>().material.color = Utils.HSV2RGB(currentHSV);
 		}
 
 		JalvirelDebug.LogVerbose("HSV now "+currentHSV);

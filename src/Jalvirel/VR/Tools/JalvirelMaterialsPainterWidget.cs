@@ -287,8 +287,8 @@ namespace Jalvirel.VR.Tools
             int index = undoHistory.Count - 1;
 
             GameObject obj = undoHistory[index].gameObject;
-            // If the object has been destroyed, or has lost its renderer, the entry is left on the
-            // list. Every later Undo then stops at this same entry.
+            // An object that has lost its renderer leaves the entry on the list; a destroyed
+            // object's entry is dropped, so the next Undo reaches the older entries.
             if (obj != null)
             {
                 Renderer ren = obj.GetComponent<Renderer>();
@@ -304,6 +304,10 @@ namespace Jalvirel.VR.Tools
                 //Get the game object and swap back the material
                 SetMaterial(obj, undoHistory[index].material, materialIndex, false);
 
+                undoHistory.RemoveAt(index);
+            }
+            else
+            {
                 undoHistory.RemoveAt(index);
             }
         }
@@ -330,6 +334,10 @@ namespace Jalvirel.VR.Tools
                     return;
                 }
                 SetMaterial(obj, redoHistory[index].material, redoHistory[index].materialIndex, true);
+                redoHistory.RemoveAt(index);
+            }
+            else
+            {
                 redoHistory.RemoveAt(index);
             }
             
