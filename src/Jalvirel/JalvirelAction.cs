@@ -831,20 +831,13 @@ namespace Jalvirel
 
                                 Type fpcType = JalvirelCompilerUtils.JalvirelSimpleFPCType;
                                 // Without the first-person controller type, the transform is rotated directly.
-                                if (fpcType != null)
+                                var simpleFpc = fpcType != null ? player.GetComponent(fpcType) : null;
+                                if (simpleFpc != null)
                                 {
-                                    var simpleFpc = player.GetComponent(fpcType);
-                                    if (simpleFpc != null)
-                                    {
-                                        // When a controller component exists, rotation goes
-                                        // through its SetCharacterRotation method, found by
-                                        // reflection, instead of setting the transform directly.
-                                        simpleFpc.GetType().GetMethod("SetCharacterRotation", BindingFlags.Public | BindingFlags.Instance).Invoke(simpleFpc, new object[] { rotationToUse, true });
-                                    }
-                                    else
-                                    {
-                                        player.transform.rotation = rotationToUse;
-                                    }
+                                    // When a controller component exists, rotation goes
+                                    // through its SetCharacterRotation method, found by
+                                    // reflection, instead of setting the transform directly.
+                                    simpleFpc.GetType().GetMethod("SetCharacterRotation", BindingFlags.Public | BindingFlags.Instance).Invoke(simpleFpc, new object[] { rotationToUse, true });
                                 }
                                 else
                                 {

@@ -303,13 +303,8 @@ namespace Jalvirel.VR.Tools
                                 JalvirelDebug.LogVerbose("Undo set material on " + undoHistory[index].gameObject);
                 //Get the game object and swap back the material
                 SetMaterial(obj, undoHistory[index].material, materialIndex, false);
-
-                undoHistory.RemoveAt(index);
             }
-            else
-            {
-                undoHistory.RemoveAt(index);
-            }
+            undoHistory.RemoveAt(index);
         }
 
         /// <summary>
@@ -334,12 +329,8 @@ namespace Jalvirel.VR.Tools
                     return;
                 }
                 SetMaterial(obj, redoHistory[index].material, redoHistory[index].materialIndex, true);
-                redoHistory.RemoveAt(index);
             }
-            else
-            {
-                redoHistory.RemoveAt(index);
-            }
+            redoHistory.RemoveAt(index);
             
 
 
